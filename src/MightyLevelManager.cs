@@ -1,0 +1,9 @@
+using Rendavio;
+using UnityEngine;
+
+/// <summary>
+/// Holds no members.
+/// </summary>
+public class MightyLevelManager : MonoBehaviourExtended
+{
+}
