@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using Rendavio;
+using WelroLor;
 
 /// <summary>
 /// Builds a formula for each stat from the enemy stats sheet, one per row key.

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Rendavio;
+using WelroLor;
 using UnityEngine;
 using System.Linq;
 using UnityEngine.Assertions;

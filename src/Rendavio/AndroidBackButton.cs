@@ -27,7 +27,7 @@ namespace Rendavio
         public void QuitApplication()
         {
             // Releases the native service before quitting.
-            Rendavio.Online.ManualSingleton<Rendavio.Online.VallaraServices.Native.NativeVallaraService>.Instance.Release();
+            Rendavio.Online.ManualSingleton<Rendavio.Online.UbiServices.Native.NativeUbiService>.Instance.Release();
             Application.Quit();
         }
 

@@ -47,6 +47,9 @@ namespace Rendavio
             m_linkedEntity = linkedEntity;
         }
 
+        //! Each game creates and adds its own camera men here
+        public abstract void CreateGameCameras();
+
         public void ManualUpdate()
         {
             // Requires SetCamera to have been called first, otherwise there is no current

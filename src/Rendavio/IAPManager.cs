@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using Rendavio;
 using Rendavio.Online;
 using Rendavio.Online.OMS;
+using OMS = Rendavio.Online.OMS;
 
 namespace Rendavio
 {

@@ -40,7 +40,7 @@ namespace WelroLor
         }
 
         /// <summary>
-        /// Keys are RoomShapeType values cast to int; UNDEFINED has no entry and is filtered out in
+        /// Keys are RoomShapeType values cast to int; Null has no entry and is filtered out in
         /// GetRoomValues.
         /// </summary>
         private Dictionary<int, int> m_RoomShapeTypeToRoomAudioInfoIndex;
@@ -53,10 +53,10 @@ namespace WelroLor
         private void Awake()
         {
             m_RoomShapeTypeToRoomAudioInfoIndex = new Dictionary<int,int>((int)RoomAudioInfoIndex.Count);
-            m_RoomShapeTypeToRoomAudioInfoIndex.Add((int)RoomInfo.RoomShapeType.SMALL_WITHOUT_WALLS, (int)RoomAudioInfoIndex.SmallWithoutWalls);
-            m_RoomShapeTypeToRoomAudioInfoIndex.Add((int)RoomInfo.RoomShapeType.SMALL_WITH_WALLS, (int)RoomAudioInfoIndex.SmallWithWalls);
-            m_RoomShapeTypeToRoomAudioInfoIndex.Add((int)RoomInfo.RoomShapeType.BIG_WITHOUT_WALLS, (int)RoomAudioInfoIndex.BigWithoutWalls);
-            m_RoomShapeTypeToRoomAudioInfoIndex.Add((int)RoomInfo.RoomShapeType.BIG_WITH_WALLS, (int)RoomAudioInfoIndex.BigWithWalls);
+            m_RoomShapeTypeToRoomAudioInfoIndex.Add((int)(RoomInfo.RoomShapeType.Small | RoomInfo.RoomShapeType.WithoutWalls), (int)RoomAudioInfoIndex.SmallWithoutWalls);
+            m_RoomShapeTypeToRoomAudioInfoIndex.Add((int)(RoomInfo.RoomShapeType.Small | RoomInfo.RoomShapeType.WithWalls), (int)RoomAudioInfoIndex.SmallWithWalls);
+            m_RoomShapeTypeToRoomAudioInfoIndex.Add((int)(RoomInfo.RoomShapeType.Big | RoomInfo.RoomShapeType.WithoutWalls), (int)RoomAudioInfoIndex.BigWithoutWalls);
+            m_RoomShapeTypeToRoomAudioInfoIndex.Add((int)(RoomInfo.RoomShapeType.Big | RoomInfo.RoomShapeType.WithWalls), (int)RoomAudioInfoIndex.BigWithWalls);
         }
         private void Start()
         {
@@ -180,7 +180,7 @@ namespace WelroLor
 
             RoomInfo roomInfo = room.RoomInfo;
             RoomInfo.RoomShapeType eRoomShape = roomInfo.RoomShape;
-            if (eRoomShape == RoomInfo.RoomShapeType.UNDEFINED)
+            if (eRoomShape == RoomInfo.RoomShapeType.Null)
                 return;
             // Throws KeyNotFoundException for a shape that has no entry in the map.
             roomAudioInfo = m_RoomAudioInfo[m_RoomShapeTypeToRoomAudioInfoIndex[(int)eRoomShape]];

@@ -61,8 +61,8 @@ namespace WelroLor
 
             // Counts are snapshotted after the base generation fills m_undistributedDrops; they
             // don't follow later list changes.
-            GearDropCount = (byte)m_undistributedDrops[(int)WelroLor.Drop.DropType.Gear].Count;
-            MaterialDropCount = (byte)m_undistributedDrops[(int)WelroLor.Drop.DropType.Material].Count;
+            GearDropCount = (byte)m_undistributedDrops[(int)DropType.Gear].Count;
+            MaterialDropCount = (byte)m_undistributedDrops[(int)DropType.Material].Count;
         }
 
         //---------------------------------------------------------------------
@@ -76,7 +76,7 @@ namespace WelroLor
             base.RegroupMaterialDrops();
 
             // Regrouping can merge drops, so the count is refreshed from the regrouped list.
-            MaterialDropCount = (byte)UndistributedDrops[(int)WelroLor.Drop.DropType.Material].Count;
+            MaterialDropCount = (byte)UndistributedDrops[(int)DropType.Material].Count;
         }
 
         //---------------------------------------------------------------------

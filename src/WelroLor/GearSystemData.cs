@@ -99,20 +99,20 @@ namespace WelroLor
         static GearSystemData()
         {
             GearTypeNameDictionary gearTypeNameDictionary = new GearTypeNameDictionary();
-            gearTypeNameDictionary.Add( GearType.Boots, "Boots" );
-            gearTypeNameDictionary.Add( GearType.Chest, "Chest" );
-            gearTypeNameDictionary.Add( GearType.Gauntlets, "Gauntlets" );
-            gearTypeNameDictionary.Add( GearType.Helmet, "Helmet" );
-            gearTypeNameDictionary.Add( GearType.OneHandAxe, "One-hand Axe" );
-            gearTypeNameDictionary.Add( GearType.OneHandHammer, "One-hand Hammer" );
-            gearTypeNameDictionary.Add( GearType.OneHandSpear, "One-hand Spear" );
-            gearTypeNameDictionary.Add( GearType.OneHandStaff, "One-hand Staff" );
-            gearTypeNameDictionary.Add( GearType.OneHandSword, "One-hand Sword" );
-            gearTypeNameDictionary.Add( GearType.OneHandWand, "One-hand Wand" );
-            gearTypeNameDictionary.Add( GearType.Pants, "Pants" );
-            gearTypeNameDictionary.Add( GearType.Shield, "Shield" );
-            gearTypeNameDictionary.Add( GearType.Shoulder, "Shoulder" );
-            gearTypeNameDictionary.Add( GearType.TwoHandsHammer, "Two-hands Hammer" );
+            gearTypeNameDictionary.Add( (int)GearType.Boots, "Boots" );
+            gearTypeNameDictionary.Add( (int)GearType.Chest, "Chest" );
+            gearTypeNameDictionary.Add( (int)GearType.Gauntlets, "Gauntlets" );
+            gearTypeNameDictionary.Add( (int)GearType.Helmet, "Helmet" );
+            gearTypeNameDictionary.Add( (int)GearType.OneHandAxe, "One-hand Axe" );
+            gearTypeNameDictionary.Add( (int)GearType.OneHandHammer, "One-hand Hammer" );
+            gearTypeNameDictionary.Add( (int)GearType.OneHandSpear, "One-hand Spear" );
+            gearTypeNameDictionary.Add( (int)GearType.OneHandStaff, "One-hand Staff" );
+            gearTypeNameDictionary.Add( (int)GearType.OneHandSword, "One-hand Sword" );
+            gearTypeNameDictionary.Add( (int)GearType.OneHandWand, "One-hand Wand" );
+            gearTypeNameDictionary.Add( (int)GearType.Pants, "Pants" );
+            gearTypeNameDictionary.Add( (int)GearType.Shield, "Shield" );
+            gearTypeNameDictionary.Add( (int)GearType.Shoulder, "Shoulder" );
+            gearTypeNameDictionary.Add( (int)GearType.TwoHandsHammer, "Two-hands Hammer" );
             s_gearTypeNameDictionary = gearTypeNameDictionary;
         }
 

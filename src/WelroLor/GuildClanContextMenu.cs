@@ -82,7 +82,7 @@ namespace WelroLor
 						// After a successful disband the view returns to the player profile.
 						guildService.Disband(guildId).Then += () =>
 						{
-							mainProcess.ViewProfile((Action)null);
+							mainProcess.ViewProfile(null);
 						};
 					});
 				}

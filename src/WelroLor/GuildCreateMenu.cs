@@ -72,7 +72,7 @@ namespace WelroLor
             req.Then += () =>
             {
                 // success 
-                processor.ViewProfile((Action)null);
+                processor.ViewProfile(null);
             };
 
             req.MainThreadExcept += () =>

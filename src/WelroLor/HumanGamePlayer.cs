@@ -1,4 +1,5 @@
 using UnityEngine;
+using Rendavio;
 
 namespace WelroLor
 {
@@ -137,7 +138,7 @@ namespace WelroLor
         public override void OnHitLanded(int hitCount, bool isCritical, bool isOpponentDead, float shakeFactor)
         {
             float timeRemaining = -1f;
-            bool isStrBuff = m_buffComponent.IsBuffed(GameStats.STR, out timeRemaining);
+            bool isStrBuff = m_buffComponent.IsBuffed(GameStats.STR, ref timeRemaining);
             
             GameData gameData = MightyBaseGame.GameData;
             // Shake strength example: base critical factor 2, STR buff factor 1.5, shakeFactor 0.5

@@ -110,6 +110,19 @@ namespace WelroLor
             }
         }
 
+        /// <summary>
+        /// The castle's rectangle on screen, as viewport anchors (0..1) taken from its renderer's bounds.
+        /// </summary>
+        public void GetTransform2D(out Vector2 min, out Vector2 max)
+        {
+            Bounds bounds = m_MeshRenderer.bounds;
+            Camera camera = Camera.main;
+            Vector3 a = camera.ScreenToViewportPoint(camera.WorldToScreenPoint(bounds.min));
+            Vector3 b = camera.ScreenToViewportPoint(camera.WorldToScreenPoint(bounds.max));
+            min = new Vector2(Mathf.Min(a.x, b.x), Mathf.Min(a.y, b.y));
+            max = new Vector2(Mathf.Max(a.x, b.x), Mathf.Max(a.y, b.y));
+        }
+
         public void UpdateBillboards(Vector3 targetPosition)
         {
         }

@@ -356,7 +356,7 @@ namespace WelroLor
                     m_cardSlots[i].gameObject.SetActive(true);
                     // Indexes BestGearDrops by slot, so the gacha data needs at least as many best
                     // gear drops as there are card slots.
-                    card.SetCardData(WelroLor.Drop.GetDrop(gachaData.BestGearDrops[i]));
+                    card.SetCardData(WelroLor.Drop.GetDrop(gachaData.BestGearDrops[i], 1));
                 }
 
                 ShopPackPrice price = ShopPack.GetFirstAffordablePrice(pack.m_prices);

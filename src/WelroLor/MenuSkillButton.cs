@@ -158,7 +158,7 @@ namespace WelroLor
             }
 
 			MightyPlayerProfile profile = SingletonMonoBehaviour<MightyGlobalData>.Instance.PlayerProfile;
-			MightyExperience experience = profile.Experience;
+			MightyPlayerExperience experience = profile.Experience;
 
             // Unlocked when the unlock level is at or below the player's level, e.g. unlock 5 with
             // player level 5 is usable.

@@ -214,7 +214,7 @@ namespace WelroLor
             for (int i = 0; i < m_bestDrops.Count; ++i)
             {
                 MightyCard card = m_dropCards[i];
-                Drop drop = Drop.GetDrop(m_bestDrops[i]);
+                Drop drop = Drop.GetDrop(m_bestDrops[i], 1);
                 // Unknown drop ids leave the card in its unknown state.
                 if (drop != null)
                 {

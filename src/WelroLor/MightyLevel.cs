@@ -276,7 +276,7 @@ namespace WelroLor
 				return;
 			}
 
-            Rendavio.FloorSpawnersInfo floorSpawners = m_dungeonInfo.SpawnersNEW.GetFloor(m_currentFloorIndex);
+            FloorSpawnersInfo floorSpawners = m_dungeonInfo.SpawnersNEW.GetFloor(m_currentFloorIndex);
 
             if(floorSpawners == null)
             {
@@ -285,7 +285,7 @@ namespace WelroLor
 
 			for (int i = 0; i < m_currentFloor.Rooms.Count; ++i)
 			{
-                Rendavio.FloorSpawnersInfo.SpawnerList roomSpawners = 
+                FloorSpawnersInfo.SpawnerList roomSpawners = 
                     floorSpawners.GetRoomSpawners(i);
 
 				MightyRoom room = m_currentFloor.Rooms[i];
@@ -297,7 +297,7 @@ namespace WelroLor
 
                 for (int j = 0; j < roomSpawners.Count; ++j)
 				{
-                    Rendavio.SpawnerInfo spawnerInfo = roomSpawners[j];
+                    SpawnerInfo spawnerInfo = roomSpawners[j];
 
                     GameObject spawnerGO = Instantiate(SingletonMonoBehaviour<MightyDataManager>.Instance.SpawnerPrefab) as GameObject;
 					MightySpawner spawner = spawnerGO.GetComponent<MightySpawner>();
@@ -503,7 +503,7 @@ namespace WelroLor
 		public int GetPreviousRoomsSpawnerCount(int floorIndex, int roomIndex)
 		{
 			int numSpawners = 0;
-			Rendavio.FloorSpawnersInfo inSpawners = m_dungeonInfo.SpawnersNEW.GetFloor(floorIndex);
+			FloorSpawnersInfo inSpawners = m_dungeonInfo.SpawnersNEW.GetFloor(floorIndex);
 			// A roomIndex of 0 gives 0. SpawnersNEW must not be null here.
 			for (int i = roomIndex - 1; i >= 0; i--)
             {

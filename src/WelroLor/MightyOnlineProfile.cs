@@ -234,6 +234,31 @@ namespace WelroLor
             }
         }
 
+        /// <summary>
+        /// Copies the saved player profile into the online properties; Commit then sends them.
+        /// </summary>
+        public void FromPlayerProfile(MightyPlayerProfile playerProfile, PlayerProfileData data)
+        {
+            Version = ProfileVersion;
+            Metascore = playerProfile.Metascore;
+            Level = playerProfile.Experience.CurrentLevel;
+            Experience = (int)playerProfile.Experience.CurrentExperience;
+            Skills = data.m_skillsId;
+            SoftCurrency = (int)playerProfile.Resources.SoftCurrency;
+            HardCurrency = (int)playerProfile.Resources.HardCurrency;
+
+            uint[,] materials = playerProfile.Resources.Materials;
+            for (int i = 0; i < MightyResourcesPack.MaterialCount; ++i)
+            {
+                List<uint> counts = new List<uint>();
+                for (int j = 0; j < MightyResourcesPack.MaterialElementCount; ++j)
+                {
+                    counts.Add(materials[i, j]);
+                }
+                Materials[(MaterialType)i] = "[" + string.Join(",", counts) + "]";
+            }
+        }
+
         public void Revert()
         {
             m_publicFederated.Revert();

@@ -62,7 +62,7 @@ namespace WelroLor
 
 					GearDrop gd = new GearDrop(gt, ilvl, level, ge, DropRarity.Common);
 
-					Gear gc = Singleton<GearGenerator>.Instance.GenerateNewGear(gd, RNG, out drop_visual);
+					Gear gc = Singleton<GearGenerator>.Instance.GenerateNewGear(gd, RNG, out drop_visual, null);
 
 					PlayerProfile.Stash.AddStuffToStash(gc);
 				}
@@ -96,7 +96,7 @@ namespace WelroLor
 				{
 					foreach (GearType gt in availables)
 					{
-						List<string> visGuids = Singleton<GearGenerator>.Instance.GetStuffVisualGUIDsInRange(gt, rank, e);
+						List<string> visGuids = Singleton<GearGenerator>.Instance.GetStuffVisualGUIDsInRange(gt, rank, e, null);
 						if (visGuids != null)
 						{
 							foreach (string g in visGuids)

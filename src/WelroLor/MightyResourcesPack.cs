@@ -14,10 +14,10 @@ namespace WelroLor
 		public const int CurrencyCount = 8;
     
 		public uint[] Currencies		{ get { return m_currencies; } }
-		public uint SoftCurrency		{ get { return Currencies[((int)MightyCurrencyType.SoftCurrency)]; } }
-		public uint HardCurrency		{ get { return Currencies[((int)MightyCurrencyType.HardCurrency)]; } }
-		public uint ShardCurrency		{ get { return Currencies[((int)MightyCurrencyType.ShardCurrency)]; } }
-		public uint ExperienceCurrency	{ get { return Currencies[((int)MightyCurrencyType.ExperienceCurrency)]; } }
+		public uint SoftCurrency		{ get { return Currencies[((int)MightyCurrencyType.Soft)]; } }
+		public uint HardCurrency		{ get { return Currencies[((int)MightyCurrencyType.Hard)]; } }
+		public uint ShardCurrency		{ get { return Currencies[((int)MightyCurrencyType.Shard)]; } }
+		public uint ExperienceCurrency	{ get { return Currencies[((int)MightyCurrencyType.Experience)]; } }
 		public uint[,] Materials		{ get { return m_materials; } }
 		
 		public void Reset()
@@ -129,12 +129,12 @@ namespace WelroLor
 
 		public void PayCost(uint softCurrencyCost)
 		{
-			if (m_currencies[(int)MightyCurrencyType.SoftCurrency] < softCurrencyCost)
+			if (m_currencies[(int)MightyCurrencyType.Soft] < softCurrencyCost)
 			{
 				throw new Exception("Not enough currency!");
 			}
 
-			m_currencies[(int)MightyCurrencyType.SoftCurrency] -= softCurrencyCost;
+			m_currencies[(int)MightyCurrencyType.Soft] -= softCurrencyCost;
 			
 		}
 

@@ -143,7 +143,7 @@ namespace WelroLor
             LevelEndEvent_UbiServices(levelID, playStyle, levelType, endingHP, playerHP, metaScoreBase, metaScoreAdjusted);
         }
         
-        public static void LootEvent(string source, int itemLevel, string itemID, string itemType, GearSlot itemSlot, string affixType)
+        public static void LootEvent(string source, int itemLevel, string itemID, string itemType, GearSlot itemSlot, string affixType = "")
         {
             LootEvent_UbiServices(source, itemLevel, itemID, itemType, itemSlot, affixType);
         }

@@ -31,7 +31,7 @@ namespace WelroLor
 		/// </summary>
 		public override int GetTutorialId ()
 		{
-			return (int)MightyTutorialsIds.Primary_InventoryUpgrade;
+			return (int)TutorialPrimary.InventoryUpgrade;
 		}
 
 		protected override FlexibleFSM CreateFSM (bool shouldSkipSceneInitilizationWaiting)

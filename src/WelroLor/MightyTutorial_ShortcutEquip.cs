@@ -28,14 +28,14 @@ namespace WelroLor
 
             MightyGlobalData globalData = SingletonMonoBehaviour<MightyGlobalData>.Instance;
 
-            int castleId = globalData.StoryData.GetCastle(0).CastleId;
+            string castleId = globalData.StoryData.GetCastle(0).CastleId;
 
             return globalData.PlayerProfile.IsStoryQuestCompleted(castleId, StoryCastleDifficulty.NORMAL, 0);
 		}
 
 		public override int GetTutorialId ()
 		{
-			return (int)MightyTutorialsIds.Primary_ShortcutEquip;
+			return (int)TutorialPrimary.ShortcutEquip;
 		}
 
 		protected override FlexibleFSM CreateFSM (bool shouldSkipSceneInitilizationWaiting)

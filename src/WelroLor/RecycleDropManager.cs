@@ -66,7 +66,7 @@ namespace WelroLor
             LoadDropTables(recycleData.DropDefinitions);
             GenerateDrops(null);
 
-            for (int dropKindIt = 0; dropKindIt < (int)DropKind.Num; ++dropKindIt)
+            for (int dropKindIt = 0; dropKindIt < (int)DropType.Count; ++dropKindIt)
             {
                 foreach (Drop drop in UndistributedDrops[dropKindIt])
                 {

@@ -85,7 +85,7 @@ namespace WelroLor
 
         private UInt32 GetSoftCurrencyDropAmount()
         {
-            List<Drop> currencyDrops = UndistributedDrops[(int)DropKind.SoftCurrency];
+            List<Drop> currencyDrops = UndistributedDrops[(int)DropType.Coins];
             UInt32 amount = 0;
 
             foreach (CurrencyDrop drop in currencyDrops)
@@ -98,7 +98,7 @@ namespace WelroLor
 
         private void SplitSoftCurrencyDrops(UInt32 amount)
         {
-            List<Drop> currencyDrops = UndistributedDrops[(int)DropKind.SoftCurrency];
+            List<Drop> currencyDrops = UndistributedDrops[(int)DropType.Coins];
             currencyDrops.Clear();
             // The currency total is re-split into a new list of drops. Their rarities come from
             // the rare and uncommon percentages.
@@ -158,14 +158,14 @@ namespace WelroLor
                     if (GearDropCount > 0)
                     {
                         string[] bestDropIds = quest.GetBestGearDrops(difficulty);
-                        List<Drop> gearDrops = UndistributedDrops[(int)DropKind.GearNormal];
+                        List<Drop> gearDrops = UndistributedDrops[(int)DropType.Gear];
                         AssignDropRarity(bestDropIds, gearDrops);
                     }
 
                     if (MaterialDropCount > 0)
                     {
                         string[] bestDropIds = quest.GetBestMaterialDrops(difficulty);
-                        List<Drop> materialDrops = UndistributedDrops[(int)DropKind.Material];
+                        List<Drop> materialDrops = UndistributedDrops[(int)DropType.Material];
                         AssignDropRarity(bestDropIds, materialDrops);
                     }
 

@@ -82,7 +82,7 @@ namespace WelroLor
             marker.IsSkill = false;
            
             HumanGamePlayer humanPlayer = SingletonMonoBehaviour<WelroLorEntitiesManager>.Instance.HumanPlayer;
-            humanPlayer.AfflictionComponent.Afflict(SingletonMonoBehaviour<MightyTutorialManager>.Instance.TutorialsData.Primary_FirstDungeon.CooldownResetAffliction, humanPlayer.CurrentStats,new ActionFormReport(), marker);
+            humanPlayer.AfflictionComponent.Afflict(SingletonMonoBehaviour<MightyTutorialManager>.Instance.TutorialsData.Primary_FirstDungeon.CooldownResetAffliction, humanPlayer.CurrentStats,new ActionFormReport(), marker, humanPlayer.CharacterId);
 
             // The cast yields null if the running game is not a MightyTutorialGame, and the next
             // call would then throw.

@@ -148,7 +148,7 @@ namespace Rendavio.Online.RendezVous
         }
 
         /// <param name="fields">make it null <code>fields = null;</code> or create list of objects <code>fields = new List<object>() { "id", "name" };</code></param>
-        public AsyncValue<ClanInfo> GetClan( string category, long clanId, object fields )
+        public AsyncValue<ClanInfo> GetClan( string category, long clanId, object fields = null )
         {
             var requestParameters = new Dictionary<string, object>()
             {

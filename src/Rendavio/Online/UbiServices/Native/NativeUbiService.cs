@@ -2,6 +2,7 @@ using UnityEngine;
 
 // Native
 using UbiServices;
+using ApplicationId = UbiServices.ApplicationId;
 using System;
 using System.Threading;
 
