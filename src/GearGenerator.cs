@@ -4,7 +4,6 @@ using Rendavio;
 using WelroLor;
 using UnityEngine;
 using System.Linq;
-using UnityEngine.Assertions;
 
 public class GearGenerator : Singleton<GearGenerator>
 {
@@ -357,7 +356,7 @@ public class GearGenerator : Singleton<GearGenerator>
         m_gearStatDistribution = new Dictionary<GearType, StatsComponent>();
         foreach (GearType type in Enum.GetValues(typeof(GearType)))
         {
-            if (type < GearType.Shield)
+            if (type <= GearType.Shield)
             {
                 string gearKey = Enum.GetName(typeof(GearType), type);
                 if (gearStatsDatas.ContainsKey(gearKey))

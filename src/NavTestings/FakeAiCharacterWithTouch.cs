@@ -1,7 +1,6 @@
 using System.Diagnostics;      
 using UnityEngine;
 
-using Rendavio.BehaviorTree;
 using Rendavio;
 
 namespace NavTestings

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
-using Rendavio.BehaviorTree;
 using Rendavio;
 
 namespace NavTestings

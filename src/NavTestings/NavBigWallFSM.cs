@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using Rendavio.BehaviorTree;
 using Rendavio;
 
 namespace NavTestings

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 
-using Rendavio.BehaviorTree;
 using Rendavio;
 
 namespace NavTestings

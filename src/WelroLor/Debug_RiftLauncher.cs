@@ -1,8 +1,6 @@
-using Rendavio.NewsFeed;
 using UnityEngine;
 using WelroLor;
 using Rendavio;
-using Spine;
 using WelroLor.Cheats;
 
 namespace WelroLor

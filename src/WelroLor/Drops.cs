@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using Rendavio.ExMethods;
 namespace WelroLor
 {
 	/// <summary>

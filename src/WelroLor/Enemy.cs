@@ -398,7 +398,7 @@ namespace WelroLor
 
         public override MightyActionTrackingSourceType ActionTrackingSourceType
         {
-            get { return m_isBoss ? MightyActionTrackingSourceType.Boss : MightyActionTrackingSourceType.Basic; }
+            get { return m_isBoss ? MightyActionTrackingSourceType.Boss : MightyActionTrackingSourceType.BaseEnemy; }
         }
 
         protected override Color GetHitColor(bool isCritical)

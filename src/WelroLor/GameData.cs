@@ -1,6 +1,5 @@
 using UnityEngine;
 using Rendavio;
-using GameKit;
 
 namespace WelroLor
 {

@@ -22,8 +22,8 @@ namespace WelroLor
         /// Sizes come from the last enum value + 1, which assumes the enums start at 0 with no
         /// gaps.
         /// </summary>
-        private static int MaterialTypeCount = (int)MaterialType.T_5 + 1;
-        private static int MaterialElementCount = (int)MaterialElement.Black + 1;
+        private static int MaterialTypeCount = (int)MaterialType.E_2 + 1;
+        private static int MaterialElementCount = (int)MaterialElement.Nature + 1;
 
         private static uint[,] s_emptyMaterialsArray = new uint[MaterialTypeCount, MaterialElementCount];
 

@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.UI;
 
 using Rendavio;
-using Rendavio.Graphics.Texture;
 using Rendavio.Online;
 using Rendavio.Online.Guild;
 

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 
 using Rendavio;
-using Rendavio.Graphics.Texture;
 using Rendavio.Online;
 using Rendavio.Online.Guild;
 

@@ -3,7 +3,6 @@ using System.Linq;
 using UnityEngine;
 
 using Rendavio;
-using Rendavio.Graphics.Texture;
 using Rendavio.Online;
 using Rendavio.Online.Guild;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using WelroLor;
-using Assets.Scripts.Enum;
 
 namespace WelroLor
 {

@@ -1,6 +1,4 @@
-using Mighty.Extensions;
 using Rendavio;
-using Rendavio.Merge;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using Rendavio;
-using Rendavio.Merge;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -332,14 +332,14 @@ namespace WelroLor
             return !IsInCooldown();
         }
         public bool IsInCooldown() {
-            return m_data.m_cooldownType != CooldownType.NoCooldown && m_Cooldown > 0;
+            return m_data.m_cooldownType != CooldownType.None && m_Cooldown > 0;
         }
         /// <summary>
         /// Goes from 0 just after the cooldown starts to 1 when it is ready. Returns 1 for
-        /// NoCooldown or a zero cooldown, which also avoids a division by zero.
+        /// no cooldown type or a zero cooldown, which also avoids a division by zero.
         /// </summary>
         public float GetCooldownProgress() {
-            if(m_data.m_cooldownType == CooldownType.NoCooldown || m_data.m_cooldownValue == 0) {
+            if(m_data.m_cooldownType == CooldownType.None || m_data.m_cooldownValue == 0) {
                 return 1.0f;
             }
 

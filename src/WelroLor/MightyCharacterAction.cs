@@ -79,17 +79,17 @@ namespace WelroLor
             GearSlot gearSlot = m_data.m_effect.m_effectVfx.m_attachedSlot;
             ExoticAttachSlot exoticAttachedSlot = m_data.m_effect.m_effectVfx.m_exoticAttachedSlot;
 
-            if (gearSlot != GearSlot.NoSlot || exoticAttachedSlot != ExoticAttachSlot.NoSlot)
+            if (gearSlot != GearSlot.None || exoticAttachedSlot != ExoticAttachSlot.None)
             {
                 GameCharacter gc = (GameCharacter)source;
 
                 Transform gearAttachTransform = null;
 
-                if (gearSlot != GearSlot.NoSlot)
+                if (gearSlot != GearSlot.None)
                 {
                     gearAttachTransform = gc.VisualComponent.GetAttachTransform(gearSlot);
                 }
-                else if (exoticAttachedSlot != ExoticAttachSlot.NoSlot)
+                else if (exoticAttachedSlot != ExoticAttachSlot.None)
                 {
                     gearAttachTransform = gc.VisualComponent.GetAttachTransform(exoticAttachedSlot);
                 }

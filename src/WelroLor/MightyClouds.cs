@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Rendavio;
-using Rendavio.ExMethods;
 using UnityEngine;
 
 namespace WelroLor

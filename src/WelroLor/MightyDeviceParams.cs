@@ -1,4 +1,3 @@
-using GameSettings;
 using UnityEngine;
 using DeviceBuckets;
 using Rendavio;

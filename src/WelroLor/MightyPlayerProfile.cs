@@ -124,9 +124,9 @@ namespace WelroLor
 
             // CreatureEnhancment TrackingEvent
             MightyTrackingManager.GearUpgradeEvent(string.Empty, gear.StatsLevel, gear.VisualGUID, gear.GearSlot, string.Empty, 0, "rankup", (int)s_gearUpgradeCostPack.SoftCurrency);
-            for (MaterialType materialType = MaterialType.A_1; materialType <= MaterialType.T_5; ++materialType)
+            for (MaterialType materialType = MaterialType.A_1; materialType <= MaterialType.E_2; ++materialType)
             {
-                for (MaterialElement materialElement = MaterialElement.Universal; materialElement <= MaterialElement.Black; ++materialElement)
+                for (MaterialElement materialElement = MaterialElement.Universal; materialElement <= MaterialElement.Nature; ++materialElement)
                 {
                     var count = s_gearUpgradeCostPack.Materials[(int)materialType, (int)materialElement];
                     if (count > 0)

@@ -58,7 +58,7 @@ namespace WelroLor
 					byte ilvl = (byte)(1 + data[1] % Singleton<GearSystemData>.Instance.BestRankMax);
 					byte level = (byte)(data[1] % (Singleton<GearSystemData>.Instance.AffixLevelMax + 1));
 					// data[2] is never read.
-					GearElement ge = (GearElement)(data[3] % ((int)GearElement.Gear_ELEMENT_LENGTH));
+					GearElement ge = (GearElement)(data[3] % ((int)GearElement.Count));
 
 					GearDrop gd = new GearDrop(gt, ilvl, level, ge, DropRarity.Common);
 
@@ -90,7 +90,7 @@ namespace WelroLor
 			}
 
 			// For each elements and for each possible RANK, retrieve all visuals and use GenerateNewGear to create a new instance for each of them (stored in stash)
-			for (GearElement e = GearElement.Neutral; e < GearElement.Gear_ELEMENT_LENGTH; e++)
+			for (GearElement e = GearElement.Neutral; e < GearElement.Count; e++)
 			{
 				for (byte rank = 1; rank <= Singleton<GearSystemData>.Instance.BestRankMax; rank++)
 				{

@@ -1,7 +1,6 @@
 namespace WelroLor
 {
 	using System;
-	using Ramses;
 	using Rendavio;
 	using UnityEngine;
 

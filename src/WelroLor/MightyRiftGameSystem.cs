@@ -2,7 +2,6 @@ namespace WelroLor
 {
 	using System.Collections.Generic;
 	using UnityEngine;
-	using Ramses;
 	using Rendavio;
 
 	/// <summary>

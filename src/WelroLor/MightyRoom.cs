@@ -1,4 +1,3 @@
-using Mighty.Api;
 using Mighty.Tools.Utils;
 using Rendavio;
 using System;

@@ -105,9 +105,9 @@ namespace WelroLor
 				playerProfile.Experience.Reset();
 				playerProfile.Resources.Reset();
 
-				// Walks every gear slot from weapon through waist, so the enum order must keep
+				// Walks every gear slot from the first through the last, so the enum order must keep
 				// those slots contiguous.
-				for (int i = (int)GearSlot.GEAR_SLOT_WEAPON; i <= (int)GearSlot.GEAR_SLOT_WAIST; ++i)
+				for (int i = (int)GearSlot.Helmet; i <= (int)GearSlot.OffHand; ++i)
 				{
 					System.Collections.Generic.List<Gear> gears = playerProfile.Stash.GetStashedGears((GearSlot)i);
 					int gearCount = gears.Count;

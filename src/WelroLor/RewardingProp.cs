@@ -2,7 +2,6 @@ using MightyAttributes;
 using Rendavio;
 using System.Collections.Generic;
 using UnityEngine;
-using MightyGoogleAnalytics;
 
 namespace WelroLor
 {

@@ -1,7 +1,5 @@
 using UnityEngine;
 using Rendavio;
-using GameKit;
-using CrushSmash;
 
 namespace WelroLor
 {

@@ -84,7 +84,7 @@ namespace WelroLor
                         {
                             playerProfile.UnlockStoryQuest(nextLevel.CastleId, nextLevel.CastleDifficulty, nextLevel.QuestIndex);
                         }
-                        else if (level.CastleDifficulty == StoryCastleDifficulty.EASY)
+                        else if (level.CastleDifficulty == StoryCastleDifficulty.NORMAL)
                         {
                             playerProfile.UnlockStoryCastle(nextLevel.CastleData);
                             playerProfile.UnlockStoryQuest(nextLevel.CastleId, StoryCastleDifficulty.NORMAL, 0);

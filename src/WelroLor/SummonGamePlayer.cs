@@ -1,6 +1,5 @@
 using UnityEngine;
 using Rendavio;
-using Rendavio.EasyProcedurals;
 using BehaviorDesigner.Runtime;
 
 namespace WelroLor

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using Rendavio;
-using Ramses;
 
 namespace WelroLor
 {

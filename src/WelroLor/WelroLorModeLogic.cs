@@ -1,8 +1,6 @@
 using UnityEngine;
 using Rendavio;
 using System.Collections.Generic;
-using GameKit;
-using CrushSmash;
 
 namespace WelroLor
 {

@@ -1,6 +1,5 @@
 namespace WelroLor
 {
-	using Ramses;
 	using Rendavio;
 
 	using UnityEngine;

@@ -1,6 +1,5 @@
 using BehaviorDesigner.Runtime;
 using BehaviorDesigner.Runtime.Tasks;
-using Rendavio.ComponentModel;
 using UnityEngine;
 using Rendavio;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Rendavio;
-using Rendavio.ComponentModel;
 
 namespace WelroLor
 {

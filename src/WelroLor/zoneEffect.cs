@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using BehaviorDesigner.Runtime;
 using BehaviorDesigner.Runtime.Tasks;
-using Rendavio.ComponentModel;
 using UnityEngine;
 using Rendavio;
 

@@ -144,6 +144,12 @@ namespace Rendavio.Online
         static public bool IsTestingGoogle { get; set; }
 
         /// <summary>
+        /// Base address of the game's servers: the Houston configuration and the UbiServices REST
+        /// sessions are asked here. Set to the local stand-in in the static constructor.
+        /// </summary>
+        static public string ServerBaseUrl { get; set; }
+
+        /// <summary>
         /// Runs once before first use and sets the defaults; the Houston version and portal
         /// strings, the sandbox name and the timeout are all set here.
         /// </summary>
@@ -171,6 +177,8 @@ namespace Rendavio.Online
             IsTestingGoogle = false;
 
             RequestTimout = 60000;
+
+            ServerBaseUrl = "http://127.0.0.1:9115";
 
             UseDebugLogin = false;
 

@@ -287,7 +287,7 @@ namespace WelroLor.Cheats
 				int difficultyNumber = 1;
 				if (shouldUnlockAllDifficulty)
 				{
-					difficultyNumber = (int)StoryCastleDifficulty.MAX_COUNT;
+					difficultyNumber = (int)StoryCastleDifficulty.COUNT;
 				}
 
 				for (int questIndex = 0; questIndex < defaultQuestNumber; questIndex++)

@@ -1,6 +1,5 @@
 using SimpleJSON;
 using Rendavio.Online;
-using Rendavio.Houston.Messages;
 
 namespace WelroLor.MessageBox
 {

@@ -1,4 +1,3 @@
-using Rendavio.Houston.Auth;
 using Rendavio.Online;
 using Rendavio.Online.Guild;
 

@@ -64,7 +64,7 @@ namespace Rendavio.Online.OMS
 		public string				DeviceUID				{get; set;}
 		
 		// config server url
-		public string				ConfigServerUrl			{get{return "https://gamecfg.example/";}}
+		public string				ConfigServerUrl			{get{return OnlineConfiguration.ServerBaseUrl + "/";}}
 		
 		// ILogger
 		public string				LogPrefix				{get{return "[OMS]";}}
@@ -185,7 +185,7 @@ namespace Rendavio.Online.OMS
 			// with the same key.
 			parameters["gzip"] = "off";
 			
-			string url = "https://gamecfg.example";
+			string url = ConfigServerUrl;
 			
 			AsyncValue<HoustonConfiguration> requestResult = SendRequest<HoustonConfiguration>("GET", url, parameters);
 			requestResult.Then += delegate() {

@@ -103,7 +103,7 @@ namespace Rendavio.Online.UbiServices.Rest
             HttpRequestResult<UbiServiceAuthentification> request = new HttpRequestResult<UbiServiceAuthentification>()
             {
                 Method = "POST",
-                Url = "https://uat-public-services.backend.example/v2/profiles/sessions",
+                Url = OnlineConfiguration.ServerBaseUrl + "/v2/profiles/sessions",
                 Body = "{}",
                 Headers = headers
             };
@@ -129,7 +129,7 @@ namespace Rendavio.Online.UbiServices.Rest
             HttpRequestResult<UbiServiceAuthentification> request = new HttpRequestResult<UbiServiceAuthentification>()
             {
                 Method = "POST",
-                Url = "https://uat-public-services.backend.example/v2/profiles/sessions",
+                Url = OnlineConfiguration.ServerBaseUrl + "/v2/profiles/sessions",
                 Body = "{}",
                 Headers = headers
             };
@@ -152,7 +152,7 @@ namespace Rendavio.Online.UbiServices.Rest
             HttpRequestResult<UbiServiceAuthentification> request = new HttpRequestResult<UbiServiceAuthentification>()
             {
                 Method = "POST",
-                Url = "https://uat-public-services.backend.example/v1/profiles/sessions",
+                Url = OnlineConfiguration.ServerBaseUrl + "/v1/profiles/sessions",
                 Body = "{}",
                 Headers = headers
             };

@@ -1,0 +1,7 @@
+namespace Rendavio
+{
+    /// <summary>
+    /// Replaces AndroidBackButton's quit popup while set.
+    /// </summary>
+    public delegate void AndroidBackButtonCallback();
+}

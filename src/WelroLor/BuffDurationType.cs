@@ -1,0 +1,11 @@
+namespace WelroLor
+{
+    /// <summary>
+    /// Unit a buff lifetime is counted in.
+    /// </summary>
+    public enum BuffDurationType
+    {
+        Seconds,
+        NbAttacks
+    }
+}

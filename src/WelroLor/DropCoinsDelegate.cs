@@ -1,0 +1,7 @@
+namespace WelroLor
+{
+    /// <summary>
+    /// Targetable hook to drop coins.
+    /// </summary>
+    public delegate void DropCoinsDelegate();
+}

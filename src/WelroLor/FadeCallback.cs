@@ -1,0 +1,7 @@
+namespace WelroLor
+{
+    /// <summary>
+    /// Step callback of a FadeData sequence.
+    /// </summary>
+    public delegate void FadeCallback();
+}

@@ -1,0 +1,7 @@
+namespace WelroLor
+{
+    /// <summary>
+    /// Targetable hook forwarding a heal.
+    /// </summary>
+    public delegate void HealDelegate(float value);
+}

@@ -1,0 +1,7 @@
+namespace WelroLor
+{
+    /// <summary>
+    /// Menu history (back stack) entry callback.
+    /// </summary>
+    public delegate void HistoryCallback();
+}

@@ -1,0 +1,7 @@
+namespace WelroLor
+{
+    /// <summary>
+    /// Action cooldown watcher.
+    /// </summary>
+    public delegate void OnActionCooldownProgressChanged();
+}

@@ -1,0 +1,7 @@
+namespace WelroLor
+{
+    /// <summary>
+    /// Alteration stop watcher.
+    /// </summary>
+    public delegate void OnAlterationStopped();
+}

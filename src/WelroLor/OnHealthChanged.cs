@@ -1,0 +1,7 @@
+namespace WelroLor
+{
+    /// <summary>
+    /// Health watcher (normalized health).
+    /// </summary>
+    public delegate void OnHealthChanged(float normalizedHealth);
+}

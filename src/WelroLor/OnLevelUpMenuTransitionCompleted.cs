@@ -1,0 +1,7 @@
+namespace WelroLor
+{
+    /// <summary>
+    /// Level-up menu transition callback.
+    /// </summary>
+    public delegate void OnLevelUpMenuTransitionCompleted();
+}

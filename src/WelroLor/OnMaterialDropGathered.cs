@@ -1,0 +1,7 @@
+namespace WelroLor
+{
+    /// <summary>
+    /// RewardPack watcher for material pickups.
+    /// </summary>
+    public delegate void OnMaterialDropGathered(int materialDropIndex);
+}

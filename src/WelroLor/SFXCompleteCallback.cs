@@ -1,0 +1,7 @@
+namespace WelroLor
+{
+    /// <summary>
+    /// SoundPlayer completion/abort callback.
+    /// </summary>
+    public delegate void SFXCompleteCallback(SoundPlayer soundPlayer);
+}

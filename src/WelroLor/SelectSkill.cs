@@ -1,0 +1,7 @@
+namespace WelroLor
+{
+    /// <summary>
+    /// Skill button selection callback (skill index).
+    /// </summary>
+    public delegate void SelectSkill(int skillIndex);
+}

@@ -1,0 +1,12 @@
+namespace WelroLor
+{
+    /// <summary>
+    /// Kind of shop pack.
+    /// </summary>
+    public enum ShopPackType
+    {
+        Empty,
+        Common,
+        Gacha
+    }
+}

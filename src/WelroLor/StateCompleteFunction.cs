@@ -1,0 +1,7 @@
+namespace WelroLor
+{
+    /// <summary>
+    /// StateCompleteNotifier (animator behaviour) callback.
+    /// </summary>
+    public delegate void StateCompleteFunction();
+}

@@ -1,0 +1,74 @@
+// Stand-in for the Unity engine: LayerMask, a 32-bit mask of layers, and the project's layer names.
+using System;
+
+namespace UnityEngine
+{
+    [Serializable]
+    public struct LayerMask
+    {
+        // The layer table of the project's tag manager settings (not part of the scripts). Layers 0-7 are the
+        // engine's built-in ones; the user layers follow the "Physics_<Side>[_MinusProjectile]" and
+        // "Physics_Projectile_<Side>" scheme that MightyGlobals reads.
+        static readonly string[] s_layerNames = new string[32]
+        {
+            "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "",
+            "Physics_Environment", "Physics_Environment_MinusProjectile", "Physics_Player", "Physics_Enemy",
+            "Physics_Projectile_Environment", "Physics_Projectile_Player", "Physics_Projectile_Enemy", "",
+            "", "", "", "", "", "", "", "",
+            "", "", "", "", "", "", "", "",
+        };
+
+        int m_Mask;
+
+        public int value
+        {
+            get { return m_Mask; }
+            set { m_Mask = value; }
+        }
+
+        public static implicit operator int(LayerMask mask)
+        {
+            return mask.m_Mask;
+        }
+
+        public static implicit operator LayerMask(int intVal)
+        {
+            LayerMask mask;
+            mask.m_Mask = intVal;
+            return mask;
+        }
+
+        // An unnamed or out-of-range layer gives the empty string.
+        public static string LayerToName(int layer)
+        {
+            if (layer < 0 || layer >= s_layerNames.Length)
+            {
+                return "";
+            }
+            return s_layerNames[layer];
+        }
+
+        public static int NameToLayer(string layerName)
+        {
+            if (string.IsNullOrEmpty(layerName))
+            {
+                return -1;
+            }
+            return Array.IndexOf(s_layerNames, layerName);
+        }
+
+        public static int GetMask(params string[] layerNames)
+        {
+            int mask = 0;
+            foreach (string layerName in layerNames)
+            {
+                int layer = NameToLayer(layerName);
+                if (layer != -1)
+                {
+                    mask |= 1 << layer;
+                }
+            }
+            return mask;
+        }
+    }
+}
