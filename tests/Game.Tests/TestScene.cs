@@ -1,0 +1,37 @@
+using System;
+using System.IO;
+using UnityEngine;
+
+// The engine stand-in's state is static: the tests run one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// Does the scene's part for a test: a fresh engine with its own persistent-data folder.
+    /// </summary>
+    public static class TestScene
+    {
+        public static string Reset()
+        {
+            string dataPath = Path.Combine(Path.GetTempPath(), "welrolor-tests", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dataPath);
+            Environment.SetEnvironmentVariable(Application.PersistentDataPathVariable, dataPath);
+            PlayerLoop.Reset();
+            return dataPath;
+        }
+
+        /// <summary>
+        /// A GameObject in the active scene, with components added in order (Awake runs at once).
+        /// </summary>
+        public static GameObject Create(string name, params Type[] components)
+        {
+            GameObject go = new GameObject(name);
+            foreach (Type type in components)
+            {
+                go.AddComponent(type);
+            }
+            return go;
+        }
+    }
+}
