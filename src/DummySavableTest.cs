@@ -16,7 +16,7 @@ public class DummySavableTest : MonoBehaviour
 	// Update is called once per frame
 	void Update () {
 		if (m_profile != null)
-			XPText.text = "" + m_profile.Resources.ExperienceCurrency;
+			XPText.text = "" + m_profile.Resources.SoftCurrency;
 		else
 			XPText.text = "No savable";
 	}

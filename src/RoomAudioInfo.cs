@@ -83,10 +83,9 @@ public class RoomAudioInfo : ScriptableObject
 
 
 	/// <summary>
-	/// Resets every field on each enable, so serialized or edited values are replaced by these
-	/// defaults whenever the asset is loaded.
+	/// The defaults a new asset starts from (Reset runs in the editor only, so loaded values stay).
 	/// </summary>
-	void OnEnable()
+	void Reset()
 	{
 		m_dryLevel = 0.0f;
 		m_decayHFRatio = 0.5f;

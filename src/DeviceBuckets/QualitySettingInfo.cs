@@ -90,7 +90,7 @@ namespace DeviceBuckets
         public int asyncUploadBufferSize = 4;
         /// </BUILT-IN SETTINGS
 
-        private void ApplyBuiltinUnityQualitySettings()
+        public void ApplyBuiltinUnityQualitySettings()
         {
             QualitySettings.pixelLightCount = PixelLightCount;
             QualitySettings.masterTextureLimit = masterTextureLimit;

@@ -61,8 +61,7 @@ namespace Rendavio
         /// <param name="effect">The effect to stop.</param>
         public void StopCameraEffect(BaseCameraEffect effect)
         {
-            // This only removes the effect from the list. The effect's own Stop, which resets the
-            // camera offset, is not called here.
+            effect.Stop();
             m_currentEffects.Remove(effect);
         }
 

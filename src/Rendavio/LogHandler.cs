@@ -5,17 +5,19 @@ using WelroLor;
 namespace Rendavio
 {
 	/// <summary>
-	/// Both register methods are empty, so LogHandle is never subscribed to Unity's log events from
-	/// the code here.
+	/// Subscribes LogHandle to Unity's log events (once, however often MainProcess registers it).
 	/// </summary>
 	public class LogHandler 
 	{
 		public static void RegisterLogHandler()
 		{
+			Application.logMessageReceived -= LogHandle;
+			Application.logMessageReceived += LogHandle;
 		}
 
 		public static void UnregisterLogHandler()
 		{
+			Application.logMessageReceived -= LogHandle;
 		}
 
 		static private void LogHandle(string logString, string stackTrace, LogType type)
@@ -27,6 +29,8 @@ namespace Rendavio
 				case LogType.Error:
 				case LogType.Assert:
 				case LogType.Exception:
+					// The app is quitting: what the release logs is not handled again.
+					UnregisterLogHandler();
 					// The native service is released before Quit, so it is shut down even if
 					// quitting is deferred.
 					ManualSingleton<Online.UbiServices.Native.NativeUbiService>.Instance.Release();

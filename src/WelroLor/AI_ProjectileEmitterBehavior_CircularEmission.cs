@@ -25,9 +25,8 @@ namespace WelroLor
 			{
 				emitter.EmitProjectile(
 					m_ProjectilePoolElement, 
-					m_ProjectileVelocity,
-					rotationOffset + i * step, 
-					0);
+					velocity: m_ProjectileVelocity,
+					angle: rotationOffset + i * step);
 			}
 		}
 	}

@@ -12,9 +12,8 @@ namespace WelroLor
 			ProjectileEmitter layerAnimControl = animator.gameObject.GetComponent<ProjectileEmitter>();
 			layerAnimControl.EmitProjectile(
 				m_ProjectilePoolElement, 
-				m_ProjectileVelocity,
-				m_ProjectileEmitterAngle, 
-				0);
+				velocity: m_ProjectileVelocity,
+				angle: m_ProjectileEmitterAngle);
 
 		}
 	}

@@ -69,6 +69,13 @@ namespace WelroLor
         public abstract void ApplyActionEffectToTargets(StatsComponent sourceStats, ushort sourceId, ActionFormReport sourceActionFormReport);
 
         /// <summary>
+        /// Called every frame with the action's normalized time, for logic that runs timed parts.
+        /// </summary>
+        public virtual void OnNormalizedTimeUpdate(float normalizedTime, IMightyActionSource source)
+        {
+        }
+
+        /// <summary>
         /// Called when we need to reset the state of the logic.
         /// </summary>
         public abstract void Reset();

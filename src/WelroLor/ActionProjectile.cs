@@ -51,12 +51,13 @@ namespace WelroLor
         }
 
         /// <summary>
-        /// Unlike the base class, this does not set the report position and does not return to the
-        /// pool; the action must still play out.
+        /// Unlike the base class, this does not return to the pool; the action must still play
+        /// out.
         /// </summary>
         public override void ImpactTargetable(Targetable character)
         {
             // Apply the action effect immediately on impact
+            m_SourceActionFormReport.Position = gameObject.transform.position;
             m_ActionEffect.ClearTargets();
             m_ActionEffect.AddTarget(character);
             m_ActionEffect.ApplyActionEffectToTargets(m_SourceStats, m_SourceId, m_SourceActionFormReport);

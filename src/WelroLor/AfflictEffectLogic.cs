@@ -8,6 +8,7 @@ namespace WelroLor
 
         public override void Initialize(IMightyActionSource source)
         {
+            base.Initialize(source);
         }
 
         public override void ApplyActionEffectToTargets(StatsComponent sourceStats, ushort sourceId, ActionFormReport sourceActionFormReport)

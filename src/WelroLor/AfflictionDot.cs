@@ -45,6 +45,8 @@ namespace WelroLor
             // A single tick deals fixed damage at once and never becomes active, so it has no
             // interface, stacking or stat scaling.
             if (HasSingleTick()) {
+                m_SourceId = sourceId;
+                m_SourceActionTrackingMarkers = sourceActionTrackingMarkers;
                 m_Damage = m_AfflictionEffectData.m_Damage;
                 TriggerDotTick(character);
                 return;

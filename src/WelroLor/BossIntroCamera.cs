@@ -5,6 +5,7 @@ namespace WelroLor
 {
     public sealed class BossIntroCamera : CameraMan
     {
+        private HumanGamePlayer m_player;
         private Vector3 m_playerPosition;
         private Vector3 m_bossPosition;
         private Vector3 m_finalPos;
@@ -13,13 +14,13 @@ namespace WelroLor
         public BossIntroCamera(CameraManager manager, GameObject linkedEntity)
             : base(manager, linkedEntity)
         {
-            // The player position is read once at construction, so the approach direction comes
-            // from where the player stood when the camera men were created.
-            m_playerPosition = ((HumanGamePlayer)linkedEntity.GetComponent<GameCharacter>()).transform.position;
+            m_player = (HumanGamePlayer)linkedEntity.GetComponent<GameCharacter>();
         }
 
         public override void Start(ref Vector3 newPos, ref Vector3 newTarget)
         {
+            // The approach direction comes from where the player stands now.
+            m_playerPosition = m_player.transform.position;
             m_bossPosition = SingletonMonoBehaviour<WelroLorEntitiesManager>.Instance.GetBossPosition();
 
             // Position and target are placed at fixed heights above the boss's ground point,

@@ -56,6 +56,17 @@ namespace WelroLor
             }
         }
 
+        /// <summary>
+        /// The combined actions follow this action's animation time, so timed ones fire on it.
+        /// </summary>
+        public override void OnNormalizedTimeUpdate(float normalizedTime, IMightyActionSource source)
+        {
+            for (int i = 0, length = m_combinedActions.Count; i < length; i++)
+            {
+                m_combinedActions[i].OnNormalizedTimeUpdate(normalizedTime, source);
+            }
+        }
+
         public override void Reset()
         {
         }

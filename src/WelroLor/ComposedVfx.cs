@@ -254,14 +254,13 @@ namespace WelroLor
 		}
 
 		/// <summary>
-		/// Note that delta, the callback ticks and the yield sit inside the per-system loop, so
-		/// each pass yields once per system.
+		/// Runs until every system has ended and every timed callback has fired, one pass per frame.
 		/// </summary>
 		private IEnumerator DisableParticleSystems()
 		{
 			float timeStart = Time.realtimeSinceStartup;
 			int nbSystemsAlive = m_nbActiveSystems;
-			while (nbSystemsAlive > 0)
+			while (nbSystemsAlive > 0 || m_timedCallbacks.Count > 0)
 			{
 				for (int i = 0; i < m_nbActiveSystems; ++i)
 				{
@@ -271,31 +270,31 @@ namespace WelroLor
 						m_activeSystems[i] = false;
 						--nbSystemsAlive;
 					}
-
-					// Callbacks are counted in unscaled real time, so timeScale has no effect on
-					// them.
-					float delta = Time.realtimeSinceStartup - timeStart;
-					timeStart = Time.realtimeSinceStartup;
-
-					// Update timed delegates
-					int timedCallbackCount = m_timedCallbacks.Count;
-					// Iterates in reverse so RemoveAt leaves the entries still to be visited in
-					// place. A callback must not be null.
-					for (int timedCallbackIndex = timedCallbackCount - 1; timedCallbackIndex >= 0; timedCallbackIndex--)
-					{
-						var callback = m_timedCallbacks[timedCallbackIndex];
-						callback.RemainingTime -= delta;
-						if (callback.RemainingTime.FloatLessOrEquals(0.0f))
-						{
-							callback.Callback(this); // delegate the responsability to release the delegate
-							m_timedCallbacks.RemoveAt(timedCallbackIndex);
-						}
-					}
-					// Loop mode is kept until the longest start delay has passed, so late-starting
-					// systems can still fire.
-					TryRemoveLoopMode();
-					yield return null;
 				}
+
+				// Callbacks are counted in unscaled real time, so timeScale has no effect on
+				// them.
+				float delta = Time.realtimeSinceStartup - timeStart;
+				timeStart = Time.realtimeSinceStartup;
+
+				// Update timed delegates
+				int timedCallbackCount = m_timedCallbacks.Count;
+				// Iterates in reverse so RemoveAt leaves the entries still to be visited in
+				// place. A callback must not be null.
+				for (int timedCallbackIndex = timedCallbackCount - 1; timedCallbackIndex >= 0; timedCallbackIndex--)
+				{
+					var callback = m_timedCallbacks[timedCallbackIndex];
+					callback.RemainingTime -= delta;
+					if (callback.RemainingTime.FloatLessOrEquals(0.0f))
+					{
+						callback.Callback(this); // delegate the responsability to release the delegate
+						m_timedCallbacks.RemoveAt(timedCallbackIndex);
+					}
+				}
+				// Loop mode is kept until the longest start delay has passed, so late-starting
+				// systems can still fire.
+				TryRemoveLoopMode();
+				yield return null;
 			}
 
 			// Execute complete callback once the frame has been rendered

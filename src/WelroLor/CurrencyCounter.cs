@@ -86,9 +86,9 @@ namespace WelroLor
             {
                 // No animation, direct change of value.
                 m_CurrencyIncrementMax = currencyValueNewMax;
-                // A lower total is shown at once, without animation. The label text, however, only
-                // changes in the counting branch below.
+                // A lower total is shown at once, without animation.
                 m_CurrencyAmount = currencyValueNewMax;
+                m_Label.text = Mathf.Round(m_CurrencyAmount).ToString(CultureInfo.InvariantCulture);
             }
 
             if (m_CurrencyIncrementMax > m_CurrencyAmount)

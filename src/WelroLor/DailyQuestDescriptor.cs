@@ -34,7 +34,7 @@ namespace WelroLor {
 			
 			case ImplementedWatcher.UnlockSpecifiqueCastle:
 				// This type takes no target value, so m_numberedTargetValue is ignored.
-				progressionObjective = new Reache_Castle_Objective ();
+				progressionObjective = new Reache_Castle_Objective (m_ScriptableParameter.Guid);
 				break;
 				
 			case ImplementedWatcher.LevelUp_X_Item:

@@ -246,6 +246,7 @@ namespace WelroLor
 			m_default["Metascore"] = new PropertyInfo(0f);
 			m_default["Level"] = new PropertyInfo(0);
 			m_default["Experience"] = new PropertyInfo(0);
+			m_default["AP"] = new PropertyInfo(0);
 			m_default["Skills"] = new PropertyInfo("[]");
 			
 			// Gear slots 1 to 8, 15 material types and 6 game stats each get their own property

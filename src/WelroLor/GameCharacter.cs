@@ -391,6 +391,12 @@ namespace WelroLor
             return 1f;
         }
 
+        /// <summary>The skill an action request names: its place in m_skills (GamePlayer finds it by slot).</summary>
+        protected virtual MightySkill GetSkill(int skillIndex)
+        {
+            return m_skills[skillIndex];
+        }
+
         public void RegisterActionCooldown(MightyAction action)
         {
             // Actions without a cooldown type are never registered and so never tick.
@@ -690,7 +696,7 @@ namespace WelroLor
                     break;
                 case ActionType.Skill:
                     {
-                        action = m_skills[skillIndex].SkillAction;
+                        action = GetSkill(skillIndex).SkillAction;
                         if (IsFettered(action.ActionEffectTypes))
                         {
                             return false;
@@ -701,7 +707,7 @@ namespace WelroLor
                     break;
                 case ActionType.Teleport:
                     {
-                        action = m_skills[skillIndex].SkillAction;
+                        action = GetSkill(skillIndex).SkillAction;
                         if (IsFettered(action.ActionEffectTypes))
                         {
                             return false;
@@ -778,6 +784,7 @@ namespace WelroLor
             }
 
             m_chargeActionState = ChargeActionState.Prepare;
+            m_chargeSkillIndex = skillIndex;
             m_chargePrepareTimer = 0.0f;
             m_chargePrepareDuration = loopDuration;
             m_chargeSpeedMultiplier = speedMultiplier;
@@ -849,7 +856,7 @@ namespace WelroLor
             }
             else
             {
-                m_prepareAction = m_skills[skillIndex].SkillAction;
+                m_prepareAction = GetSkill(skillIndex).SkillAction;
             }
 
             // The action is told the full animation length, which includes the precharge when

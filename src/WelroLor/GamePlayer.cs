@@ -195,7 +195,7 @@ namespace WelroLor
         private void InitializeSkills()
         {
             // The slot index i is passed on even when earlier slots are empty, so skill indices
-            // match EquippedSkills and not m_skills. An empty slot adds nothing.
+            // match EquippedSkills (GetSkill finds them by it). An empty slot adds nothing.
             for (int i = 0; i < m_playerInfo.EquippedSkills.Length; i++)
             {
                 SkillData skillData = m_playerInfo.EquippedSkills[i];
@@ -212,13 +212,15 @@ namespace WelroLor
             }
         }
 
-        /// <summary>
-        /// skillIndex here indexes m_skills, which only matches the equipped slot when no earlier
-        /// slot is empty.
-        /// </summary>
         protected override float GetSkillProgress(int skillIndex)
         {
-            return m_skills[skillIndex].SkillAction.GetCooldownProgress();
+            return GetSkill(skillIndex).SkillAction.GetCooldownProgress();
+        }
+
+        /// <summary>skillIndex is the equipped slot, which m_skills (empty slots left out) does not follow.</summary>
+        protected override MightySkill GetSkill(int skillIndex)
+        {
+            return m_skills.Find(skill => skill.SkillIndex == skillIndex);
         }
         #endregion //Skills
 

@@ -165,6 +165,7 @@ namespace WelroLor
 				throw new InvalidOperationException("CanUpgrade returned false!");
 			}
 			UpgradeLevel++;
+			UpdateGearScores();
 			MightyGlobalData.Instance.RemoteNotifyProgression(TrackedProgressionValue.ItemUpgraded, null, false);
 		}
 

@@ -705,8 +705,8 @@ namespace WelroLor
                 onGearUpgradeReceived(AvailableFeatures.Sell);
             }
 
-            // Hides directly instead of through HistoryPop.
-            _HideGearPopup();
+            // Closes through the history, so Back is not left with this popup's entry.
+            SingletonMonoBehaviour<MightyMenuSystem>.Instance.HistoryPop();
         }
 
         //-------------------------------------------------------------------------

@@ -66,7 +66,7 @@ namespace WelroLor
 
         /// <summary>
         /// Wires the section buttons, then sets the participate button from the war-effort state;
-        /// an inactive endless season hides both sections.
+        /// both sections show only while the endless season is active (so not before it is loaded).
         /// </summary>
         public override void RefreshUI()
         {
@@ -83,6 +83,8 @@ namespace WelroLor
             // Remaining time is the phase end minus local now, so the label only changes when
             // RefreshUI runs again.
             DateTime now = DateTime.Now;
+            m_guildEndlessDepth.gameObject.SetActive(endlessInfo.IsActive);
+            m_guildEndlessWarEffort.gameObject.SetActive(endlessInfo.IsActive);
             if (endlessInfo.IsActive)
             {
                 SeasonInfo.EndlessInfoProxy.WarEffortInfoProxy warEffort = endlessInfo.WarEffort;
@@ -109,11 +111,6 @@ namespace WelroLor
                         global::Debug.LogWarning("Unknown War effort state " + endlessInfo.WarEffort.State, null);
                         break;
                 }
-            }
-            else
-            {
-                m_guildEndlessDepth.gameObject.SetActive(false);
-                m_guildEndlessWarEffort.gameObject.SetActive(false);
             }
         }
     }

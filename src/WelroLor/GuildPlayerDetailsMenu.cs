@@ -32,10 +32,19 @@ namespace WelroLor
 
         Text[] m_statNames;
         Text[] m_statValues;
+
+        /// <summary>
+        /// The profile asked for is read on each opening and its values filled in again.
+        /// </summary>
+        void OnEnable()
+        {
+            m_targetProfile = OnlineMainProcess.Instance.TargetProfile;
+            m_updated = m_propertyNames != null;
+        }
+
         // Use this for initialization
         void Start()
         {
-            m_targetProfile = OnlineMainProcess.Instance.TargetProfile;
             m_propertyNames = m_targetProfile.GetEditablePropertyNames();
 
             // The template is detached and hidden so it never shows as a row itself; clones are

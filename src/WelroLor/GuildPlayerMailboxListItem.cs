@@ -232,19 +232,19 @@ namespace WelroLor
 			
 			if(hasButton1)
 			{
-				m_leftButton.GetComponentInChildren<Text>().text = leftLabel;
+				m_leftButton.GetComponentInChildren<Text>(true).text = leftLabel;
 				m_leftButtonAction = leftCb;
 			} 
 
 			if(hasButton2)
 			{
-				m_midButton.GetComponentInChildren<Text>().text = midLabel;
+				m_midButton.GetComponentInChildren<Text>(true).text = midLabel;
 				m_midButtonAction = midCb;
 			} 
 
 			if(hasButton3)
 			{
-				m_rightButton.GetComponentInChildren<Text>().text = rightLabel;
+				m_rightButton.GetComponentInChildren<Text>(true).text = rightLabel;
 				m_rightButtonAction = rightCB;
 			}
 			
@@ -260,19 +260,19 @@ namespace WelroLor
 			
 			if(hasButton1)
 			{
-				m_leftLinkButton.GetComponentInChildren<Text>().text = leftLabel;
+				m_leftLinkButton.GetComponentInChildren<Text>(true).text = leftLabel;
 				m_leftLinkButtonAction = leftCb;
 			} 
 			
 			if(hasButton2)
 			{
-				m_midLinkButton.GetComponentInChildren<Text>().text = midLabel;
+				m_midLinkButton.GetComponentInChildren<Text>(true).text = midLabel;
 				m_midLinkButtonAction = midCb;
 			} 
 			
 			if(hasButton3)
 			{
-				m_rightLinkButton.GetComponentInChildren<Text>().text = rightLabel;
+				m_rightLinkButton.GetComponentInChildren<Text>(true).text = rightLabel;
 				m_rightLinkButtonAction = rightCB;
 			}
 			

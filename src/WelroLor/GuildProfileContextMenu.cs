@@ -13,8 +13,9 @@ namespace WelroLor {
 			get { return m_profile.ProfileId; }
 			// Setting the id replaces the profile, refreshes at once with the empty profile, then
 			// requests data if online; this request has no continuation, so the menu is not
-			// refreshed when it completes.
-			set { m_profile = new MightyOnlineProfile { ProfileId = value }; ContentUpdated(); if (OnlineMainProcess.Instance.IsOnline) m_profile.Request(); }
+			// refreshed when it completes. Offline no profile is made (it needs the online
+			// services), so the refresh shows only Logout.
+			set { m_profile = OnlineMainProcess.Instance.IsOnline ? new MightyOnlineProfile { ProfileId = value } : null; ContentUpdated(); if (OnlineMainProcess.Instance.IsOnline) m_profile.Request(); }
 		}
 
 		/// <summary>

@@ -56,14 +56,19 @@ namespace WelroLor
         public void Revert()
         {
             var id = Guild.GuildId;
+            // The refresh handler moves to the new guild object.
+            Guild.Changed -= ContentUpdated;
             Guild = new MightyGuild() { GuildId = id };
+            if (isActiveAndEnabled)
+            {
+                Guild.Changed += ContentUpdated;
+            }
         }
 
         public override void OnEnable()
         {
             base.OnEnable();
-            // Subscribing to the current Guild object; Revert replaces it, so a handler attached
-            // before Revert stays on the old object.
+            // Subscribing to the current Guild object; Revert moves the handler to its new one.
             Guild.Changed += ContentUpdated;
         }
 

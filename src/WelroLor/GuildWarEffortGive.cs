@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Rendavio;
+using Rendavio.Online.RendezVous;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -39,12 +40,14 @@ namespace WelroLor
             MightyPlayerProfile player = SingletonMonoBehaviour<MightyGlobalData>.Instance.PlayerProfile;
             MightyPlayerStash stash = player.Stash;
 
-            // Every selected card's gear is removed from the stash; the selection is resolved
-            // before the list is rebuilt.
-            foreach (var item in SelectedGears)
+            // Every selected card's gear is removed from the stash and counted for the guild's war
+            // effort; the selection is resolved before the list is rebuilt.
+            List<Gear> given = SelectedGears.ToList();
+            foreach (var item in given)
             {
                 stash.RemoveStuffFromStash(item);
             }
+            OnlineMainProcess.GuildService.FinishInstance(new List<DungeonFinishedDelta> { new DungeonFinishedDelta { Type = "war_effort", Parameters = "gear", Value = given.Count } });
 
             // The map is cleared and the list rebuilt so removed gear no longer appears as a card.
             m_cardToStuff.Clear();
@@ -84,7 +87,7 @@ namespace WelroLor
                     // Types run from Helmet up to but not including WarriorEquip, in enum order.
                     for (GearType type = GearType.Helmet; type < GearType.WarriorEquip; type += 1)
                     {
-                        if (type != GearType.WEAPONS && type == GearType.Max)
+                        if (type != GearType.WEAPONS && type != GearType.Max)
                         {
                             List<Gear> gears = stash.GetStashedGears(type);
                             // Equipped gear is left out so only items not worn can be given.

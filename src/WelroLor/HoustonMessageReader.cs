@@ -325,6 +325,9 @@ namespace WelroLor
                 case HoustonMessages.Reward_Popup:
                     break;
             }
+            // The grant is kept with the local profile.
+            profile.IsDirty = true;
+            SaveManager.Instance.Save(profile);
         }
         
         /// <summary>

@@ -120,8 +120,7 @@ namespace WelroLor
         private void PopulateContent()
         {
             // Creates a fixed pool of 150 cards, matching the stash capacity shown in the
-            // subtitle; Populate indexes this pool, so more gears than cards would go out of
-            // range.
+            // subtitle; Populate shows no more gears than the pool holds.
             int maxCount = 150;
 
             for (int i = 0; i < maxCount; ++i)
@@ -241,6 +240,8 @@ namespace WelroLor
             // Shows at least 5 full rows even with few gears; extra slots stay unknown and not
             // interactable.
             int test = minCardCount >= gearCount ? minCardCount : compositeCount;
+            // Gear past the card pool is not shown.
+            test = Mathf.Min(test, m_cards.Count);
 
             for (int i = 0; i < test; ++i)
             {
@@ -345,6 +346,8 @@ namespace WelroLor
                 // The index points into m_gears, which must still be in the order used when the
                 // cards were filled.
                 m_playerprofileRef.Stash.EquipStuff(m_gears[m_selectedIndex]);
+                m_playerprofileRef.IsDirty = true;
+                SingletonMonoBehaviour<SaveManager>.Instance.Save(m_playerprofileRef);
                 SingletonMonoBehaviour<MightyMenuSystem>.Instance.OnPlayerEquipmentChanged();
             }
 

@@ -198,9 +198,7 @@ namespace WelroLor
 
 				if (this.m_useAutoLoginToggle.isOn == true)
 				{
-					// Only SilentLogin and Offline are acted on. OnOfflineClicked stores
-					// "OfflineLogin", which matches neither case, so an offline session is not
-					// replayed automatically.
+					// Only SilentLogin and Offline are acted on.
 					switch (m_loginOption.OnlineOption.AutoLoginMethod)
 					{
 						case "SilentLogin":
@@ -228,7 +226,7 @@ namespace WelroLor
 		
 		public void OnOfflineClicked()
 		{
-			this.AutoLogin = "OfflineLogin";
+			this.AutoLogin = "Offline";
 			OnlineMainProcess.Instance.IsFullyInitialized = false;
 			OnlineMainProcess.Instance.IsOnline = false;
 			if (m_connectionCB != null)
@@ -325,6 +323,7 @@ namespace WelroLor
 			// When the fixed-ticket toggle is on, the RendezVous service does not use Ubi
 			// authentication.
 			OnlineConfiguration.RdvUseUbiAuth = !m_fixedUbiTicketToggle.isOn;
+			this.AutoLogin = "UbiLogin";
 			guildService.Connect(callback, ConnectionMode.FakeUbi);
 		}
 
@@ -332,6 +331,7 @@ namespace WelroLor
 		{
 			var guildService = OnlineMainProcess.GuildService;
 			var callback = InitLoginButtonClicked();
+			this.AutoLogin = "SilentLogin";
 			guildService.Connect(callback, ConnectionMode.UbimobileToolkit);
 		}
 
@@ -339,6 +339,7 @@ namespace WelroLor
 		{
 			var guildService = OnlineMainProcess.GuildService;
 			var callback = InitLoginButtonClicked();
+			this.AutoLogin = "GoogleLogin";
 			guildService.Connect(callback, ConnectionMode.Google);
 		}
 
@@ -346,6 +347,7 @@ namespace WelroLor
 		{
 			var guildService = OnlineMainProcess.GuildService;
 			var callback = InitLoginButtonClicked();
+			this.AutoLogin = "FakeGoogleLogin";
 			guildService.Connect(callback, ConnectionMode.FakeGoogle);
 		}
 
@@ -455,10 +457,8 @@ namespace WelroLor
 
 			if (OnlineConfiguration.ResetAccount)
 			{
-				// Deleting the local profile save makes the next login create a new profile. The
-				// path is normalised to backslashes.
-				var path = Application.persistentDataPath + "\\PlayerProfile.sav";
-				path = path.Replace("/", "\\");
+				// Deleting the local profile save makes the next login create a new profile.
+				var path = Path.Combine(Application.persistentDataPath, "PlayerProfile.sav");
 				if (File.Exists(path))
 				{
 					File.Delete(path);
@@ -628,6 +628,8 @@ namespace WelroLor
                         this.m_loginOption.OnlineOption.IsUsingHouston = this.m_useHoustonToggle.isOn;
                         this.m_loginOption.OnlineOption.IsUsingUbiservices = this.m_useUbiservicesToggle.isOn;
                         this.m_loginOption.OnlineOption.IsUsingRendezVous = this.m_useRendezVousToggle.isOn;
+                        this.m_loginOption.OnlineOption.IsUsingAutoLogin = this.m_useAutoLoginToggle.isOn;
+                        this.m_loginOption.OnlineOption.IsUsingNativeUbiservice = this.m_useNativeUbiServiceToggle.isOn;
                         SaveManager.Instance.Save(this.m_loginOption);
                     }
 

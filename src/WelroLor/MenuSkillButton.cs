@@ -241,8 +241,7 @@ namespace WelroLor
         {
             m_stringBuilder.Remove( 0, m_stringBuilder.Length );
 
-            // Shows the current level, or "MAX" once current reaches max; with the callers' values
-            // 1 and 2 this always shows "1".
+            // Shows the current level, or "MAX" once current reaches max.
             if( m_skillLevelCurrent < m_skillLevelMax )
             {
                 m_stringBuilder.Append( m_skillLevelCurrent );

@@ -145,6 +145,9 @@ namespace WelroLor
         // variables
         //****************************************************************************
 
+        // A skill's level (SkillData.m_level) goes from 1 to 3.
+        private const int c_skillLevelMax = 3;
+
         [SerializeField]
         private int m_selectionSkillButtonFontSize = 50;
         [SerializeField]
@@ -287,8 +290,7 @@ namespace WelroLor
                 MightyLevelUpManager.RichSkillData data = m_richSkillsData[i];
 
                 MenuSkillButton button = skillButtonGameObject.GetComponent<MenuSkillButton>();
-                // Level values 1 and 2 are passed for every skill, so the labels never show "MAX".
-                button.SetSkillData( i, data.SkillData.m_icon, 1, 2, data.UnlockLevel );
+                button.SetSkillData( i, data.SkillData.m_icon, data.SkillData.m_level, c_skillLevelMax, data.UnlockLevel );
                 button.SetSkillSelectedCallback( SelectCollectionSkill, i );
                 button.SetFontSize( m_collectionSkillButtonFontSize );
                 // This replaces the listener added on the line above, so a click sends the
@@ -340,7 +342,7 @@ namespace WelroLor
 				}
 
                 MenuSkillButton button = m_selectionSkillButtons[i];
-                button.SetSkillData( matchingDataIndex, richData.SkillData.m_icon, 1, 2, richData.UnlockLevel );
+                button.SetSkillData( matchingDataIndex, richData.SkillData.m_icon, richData.SkillData.m_level, c_skillLevelMax, richData.UnlockLevel );
                 button.SetButtonData( ReplaceSelectionSkill );
                 button.Refresh();
             }
@@ -411,7 +413,8 @@ namespace WelroLor
             m_contextualMenuCanvas.blocksRaycasts = true;
 
             // Unlock level 0 keeps the copy in the contextual menu always unlocked.
-            m_contextualMenuSkillButton.SetSkillData( m_collectionSkillIndex, m_richSkillsData[m_collectionSkillIndex].SkillData.m_icon, 1, 2, 0 );
+            SkillData contextualSkill = m_richSkillsData[m_collectionSkillIndex].SkillData;
+            m_contextualMenuSkillButton.SetSkillData( m_collectionSkillIndex, contextualSkill.m_icon, contextualSkill.m_level, c_skillLevelMax, 0 );
             m_contextualMenuSkillButton.Refresh();
 
             // Compute offset
@@ -574,7 +577,7 @@ namespace WelroLor
                 // Looked up by skill index, so if two slots hold the same index the first one is
                 // replaced.
                 MenuSkillButton button = FindSelectionSkillButton( skillIndex );
-                button.SetSkillData( m_collectionSkillIndex, data.SkillData.m_icon, 1, 2, data.UnlockLevel );
+                button.SetSkillData( m_collectionSkillIndex, data.SkillData.m_icon, data.SkillData.m_level, c_skillLevelMax, data.UnlockLevel );
                 button.Refresh();
             }
 
@@ -582,7 +585,7 @@ namespace WelroLor
             if( targetButton != null )
             {
                 data = m_richSkillsData[skillIndex];
-                targetButton.SetSkillData( skillIndex, data.SkillData.m_icon, 1, 2, data.UnlockLevel );
+                targetButton.SetSkillData( skillIndex, data.SkillData.m_icon, data.SkillData.m_level, c_skillLevelMax, data.UnlockLevel );
                 targetButton.Refresh();
             }
 

@@ -40,6 +40,7 @@ namespace WelroLor
         private List<string>                m_bestDrops = new List<string>(DropCardTotal);
         
         protected MenuStoryQuestObjectives  m_storyQuestObjectives;
+        protected MenuStoryQuestSummonButton m_summonButton;
 
         [SerializeField]
         private Button                      m_PlayButton;
@@ -48,6 +49,7 @@ namespace WelroLor
         private void Awake()
         {
             m_storyQuestObjectives = GetComponentInChildren<MenuStoryQuestObjectives>();
+            m_summonButton = GetComponentInChildren<MenuStoryQuestSummonButton>();
         }
 
         private void Start()
@@ -91,6 +93,15 @@ namespace WelroLor
 
             RefreshElementalReduction(castleData.Element, difficulty);
             SetNavigationButtonsState();
+            RefreshSummonButton();
+        }
+
+        private void RefreshSummonButton()
+        {
+            if (m_summonButton != null)
+            {
+                m_summonButton.Refresh();
+            }
         }
 
         public void GoToDungeon(int offset)
@@ -234,6 +245,7 @@ namespace WelroLor
         {
             MightyMenuSystem.Instance.MainMenuAudio.PlayButtonReleased();
             MenuStoryQuest.Instance.SetNextSummon();
+            RefreshSummonButton();
         }
     }
 }

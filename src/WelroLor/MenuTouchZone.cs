@@ -259,13 +259,13 @@ namespace WelroLor
                 }
 
                 float sqrMagnitude = m_velocity.sqrMagnitude;
-                // The thresholds are compared to the squared magnitude; the clamp sets the length
-                // to maxVelocity squared, e.g. 0.1 gives 0.01.
-                if ( sqrMagnitude > m_minVelocity )
+                // The squared magnitude is compared to the squared limits; a faster speed is
+                // clamped to maxVelocity.
+                if ( sqrMagnitude > m_minVelocity * m_minVelocity )
                 {
-                    if ( sqrMagnitude > m_maxVelocity )
+                    if ( sqrMagnitude > m_maxVelocity * m_maxVelocity )
                     {
-                        m_velocity = Vector3.Normalize( m_velocity ) * m_maxVelocity * m_maxVelocity;
+                        m_velocity = Vector3.Normalize( m_velocity ) * m_maxVelocity;
                     }
 
                     m_animationNormTime = Mathf.
@@ -273,7 +273,7 @@ namespace WelroLor
                     m_velocity = ExtendedMath.Damping( m_velocity, Vector2.zero, Time.deltaTime, m_scrollDamping );
                     // Below the minimum, the speed is set to zero so the map stops instead of
                     // creeping.
-                    if ( m_velocity.sqrMagnitude <= m_minVelocity )
+                    if ( m_velocity.sqrMagnitude <= m_minVelocity * m_minVelocity )
                     {
                         m_velocity = Vector2.zero;
                     }

@@ -229,6 +229,10 @@ namespace WelroLor
         public void OnNormalizedTimeUpdate(float normalizedTime, IMightyActionSource source)
         {
             EffectUpdate(normalizedTime, source);
+            if (m_effectActivated)
+            {
+                m_effectLogic.OnNormalizedTimeUpdate(normalizedTime, source);
+            }
             VfxUpdate(normalizedTime);
         }
 

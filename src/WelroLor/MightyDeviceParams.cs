@@ -151,6 +151,7 @@ namespace WelroLor
 		    string levelName;
 		    // Reads the tier for this device, falling back to "High-end".
 		    var tierResult = DeviceBucketDatabase.GetCurrentQualitySetting( out levelName, "High-end" );
+		    tierResult.ApplyBuiltinUnityQualitySettings();
 
 		    VBlankCount						    = tierResult.VBlankCount;
             // Goes through the property so the screen resolution is actually applied; the other

@@ -528,6 +528,10 @@ namespace WelroLor
                         MightyTrackingManager.LootEvent("dungeon", (int)currencyValue, string.Empty, currencyType.ToString(), GearSlot.None);
                     }
                 }
+
+                ushort oldLevel = PlayerProfile.Experience.CurrentLevel;
+                PlayerProfile.Experience.RewardExperience(RewardPack.Experience);
+                menuSystem.UnlockLevelUpRewards(oldLevel, PlayerProfile.Experience.CurrentLevel);
             }
 
             // The pack is cleared only after every drop has been credited. Clearing it earlier

@@ -222,6 +222,7 @@ namespace WelroLor
                 m_playerProfile.Stash.SetupDefaultStash(m_playerProfile.Stash);
                 SaveManager.Instance.loadSavable<MightyPlayerProfile>(m_playerProfile);
                 m_playerProfile.Initialize();
+                SaveManager.Instance.RegisterSavable(m_playerProfile);
             }
             else
             {
@@ -240,6 +241,7 @@ namespace WelroLor
             m_progressionMonitor.DailyQuestList = m_DailyQuestList.QuestList;
             saveManager.loadSavable<ProgressionMonitor>(m_progressionMonitor);
             m_progressionMonitor.CheckDailyQuests();
+            saveManager.RegisterSavable(m_progressionMonitor);
 
             // Copied into a list of the interface type, because List<ShopPack> cannot be passed as
             // List<IIapPack>.
@@ -254,6 +256,7 @@ namespace WelroLor
             // Saved shop state is loaded before InitializeShopManager receives the pack list.
             saveManager.loadSavable<ShopManager>(m_ShopManager);
             m_ShopManager.InitializeShopManager(tempAllPacks);
+            saveManager.RegisterSavable(m_ShopManager);
         }
 
         /// <summary>
@@ -307,7 +310,10 @@ namespace WelroLor
         public void ResetPlayerProfile(GameObject profileDataPrefab)
         {
             GameObject profileData = (GameObject)GameObject.Instantiate(profileDataPrefab);
+            // SaveAll saves the profile in use.
+            SaveManager.Instance.UnregisterSavable(m_playerProfile);
             m_playerProfile = profileData.GetComponent<DefaultPlayerProfileHolder>().PlayerProfile;
+            SaveManager.Instance.RegisterSavable(m_playerProfile);
             m_playerProfile.Stash.SetupDefaultStash(m_playerProfile.Stash);
             m_playerProfile.Initialize();
             // Marked dirty so the save that follows writes it.

@@ -476,14 +476,15 @@ namespace WelroLor
 		}
 
 		/// <summary>
-		/// This assumes the room's spawners are its last children. The base is the child count
-		/// minus that room's spawner count, which points at the first spawner. For example, 10
-		/// children with 3 spawners gives a base of 7.
+		/// The room's spawners come last before its game event triggers, which an earlier room
+		/// already holds. The base is the child count minus that room's triggers and spawners,
+		/// which points at the first spawner. For example, 10 children with 3 spawners and 1
+		/// trigger gives a base of 6.
 		/// </summary>
 		public int GetGameEventBaseIndex_Game(int roomIndex, RoomGameEventType gameEventType = RoomGameEventType.Spawner)
 		{
 			MightyRoom roomToCheck = m_currentFloor.Rooms[roomIndex];
-			int gameEventBaseIndex = roomToCheck.transform.childCount;
+			int gameEventBaseIndex = roomToCheck.transform.childCount - roomToCheck.GetComponentsInChildren<GameEventTrigger>(true).Length;
 
 			if (m_dungeonInfo.SpawnersNEW != null &&
                 m_dungeonInfo.SpawnersNEW.ContainsFloor(m_currentFloorIndex) &&

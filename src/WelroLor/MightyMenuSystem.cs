@@ -802,6 +802,7 @@ namespace WelroLor
 			if (CheckStateCalledCounter(MenuStateNames.Quest))
 			{
                 StoryCastleDifficulty difficulty = StoryCastleDifficulty.NORMAL;
+                LevelDescriptor briefingLevel = m_nextStoryLevel;
                 // A briefing request from ShowStoryQuestBriefing is consumed once here. Clearing
                 // it afterwards stops later Quest transitions from reopening that castle.
                 if (m_nextStoryLevel != null)
@@ -820,6 +821,13 @@ namespace WelroLor
                 SetRotationControllerTarget(null);
 				UpdateFromPlayerProfile();
                 MenuStoryQuest.Instance.ShowStoryQuestDifficultyButton(difficulty);
+
+                // The requested quest's briefing then opens over its castle's quest list.
+                if (briefingLevel != null)
+                {
+                    MenuStoryQuest.Instance.m_questIndex = briefingLevel.QuestIndex;
+                    MenuStoryQuest.Instance.ShowStoryQuestBriefing();
+                }
 
                 TutorialWatcherComponent.OnTutorialMilestoneReached();
 			}

@@ -667,6 +667,10 @@ namespace WelroLor
                     // cache does not count as an update.
                     if (oldJSon != clan.Value.ToString())
                         Interlocked.Increment(ref m_dataUpdated);
+                    // This lands on the main thread, possibly after the batch has ended: it then
+                    // raises Changed itself.
+                    if (requests.Triggered && Interlocked.Exchange(ref m_dataUpdated, 0) != 0 && Changed != null)
+                        Changed();
                 };
                 clan.Except += () =>
                 {

@@ -450,7 +450,10 @@ namespace WelroLor
             m_dropTableProgression = playerProfileData.m_dropTableProgression;
             m_gachaProgression = playerProfileData.m_gachaProgression;
             LevelDescriptor = playerProfileData.m_levelDescriptor;
-            LevelDescriptor.OnLoad();
+            if (LevelDescriptor != null)
+            {
+                LevelDescriptor.OnLoad();
+            }
         }
 
         public void Initialize()

@@ -15,9 +15,9 @@ namespace WelroLor
 		}
 
 		/// <summary>
-		/// Always false, so nothing here enforces MightyStashMaxSize.
+		/// True once the stash holds MightyStashMaxSize items.
 		/// </summary>
-		public bool IsFull { get { return false; } }
+		public bool IsFull { get { return StashCount >= MightyStashMaxSize; } }
 
 		public int StashCount { get { return m_stashedGear.Count; } }
 

@@ -21,6 +21,8 @@ namespace WelroLor
             get{ return m_SkillAction; }
         }
 
+        public int SkillIndex { get { return m_SkillIndex; } }
+
         /// <summary>
         /// The default index of int.MinValue is what listeners receive when no index was given.
         /// </summary>

@@ -264,11 +264,11 @@ namespace WelroLor
             return this.transform;
         }
         /// <summary>
-        /// Returns early only when the condition is not a trigger and the spawner has not started.
+        /// Starts only a spawner waiting for a game event trigger, and only once.
         /// </summary>
         public void StartGameEvent()
         {
-            if (StartCondition != SpawnerStartCondition.GameEventTrigger && m_isStarted == false)
+            if (StartCondition != SpawnerStartCondition.GameEventTrigger || m_isStarted)
             {
                 return;
             }
@@ -544,14 +544,15 @@ namespace WelroLor
             }
         }
         /// <summary>
-        /// Runs as the object leaves the pool and places it at the next position, in spawn order.
+        /// Runs as the object leaves the pool and places it at the position of the factory
+        /// spawning it.
         /// </summary>
         private void PlaceSpawnedObjectCallback(PoolElement poolElement)
         {
             Transform poolableElementTransform = poolElement.transform;
             
-            poolableElementTransform.position = m_objectToSpawns[m_currentSpawnPositionId].Position;
-            poolableElementTransform.rotation = m_objectToSpawns[m_currentSpawnPositionId].Rotation;
+            poolableElementTransform.position = m_objectToSpawns[m_currentDefinitionIndex].Position;
+            poolableElementTransform.rotation = m_objectToSpawns[m_currentDefinitionIndex].Rotation;
 
             ++m_currentSpawnPositionId;
         }

@@ -31,7 +31,6 @@ namespace WelroLor
             currentGame2.GetInstanceID();
 
             var tutorialManager = SingletonMonoBehaviour<MightyTutorialManager>.Instance;
-            tutorialManager.StartPrimaryTutorial();
 
             // Init player data
             MightyGlobalData gData = SingletonMonoBehaviour<MightyGlobalData>.Instance;
@@ -40,6 +39,7 @@ namespace WelroLor
             gData.ResetPlayerProfile(m_tutorialProfileData);
             gData.PlayerProfile.TutorialProgression.m_areTutorialsAllowed = true;
             SaveManager.Instance.Save(gData.PlayerProfile);
+            tutorialManager.StartPrimaryTutorial();
 
             // Configure level data
             MightyTutorialsData data = tutorialManager.TutorialsData;

@@ -76,7 +76,7 @@ namespace WelroLor
 				else
 				{
 					// Skipping the tutorial because the gear is already upgraded or the upgrade can't be afforded.
-					State = (int)TutorialState.TutorialCompleted;
+					InitialState = (int)TutorialState.TutorialCompleted;
 				}
 			}
 

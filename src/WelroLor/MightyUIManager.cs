@@ -25,6 +25,8 @@ namespace WelroLor
 
         MenuAudio m_menuAudio;
 
+        DungeonIntroGUI m_dungeonIntro;
+
         /// <summary>
         /// The fade overlay belongs to the global data, so it lives longer than this UI.
         /// </summary>
@@ -47,6 +49,7 @@ namespace WelroLor
         protected virtual void Awake()
         {
             m_gameUI = GetComponentInChildren<InGameUI>();
+            m_dungeonIntro = GetComponentInChildren<DungeonIntroGUI>(true);
         }
 
         protected virtual void Start()
@@ -66,10 +69,18 @@ namespace WelroLor
 
         public void SetDungeonFloor(int floorIndex)
         {
+            if (m_dungeonIntro != null)
+            {
+                m_dungeonIntro.SetDungeonFloor(floorIndex);
+            }
         }
 
         public void SetDungeonName(string name)
         {
+            if (m_dungeonIntro != null)
+            {
+                m_dungeonIntro.SetDungeonName(name);
+            }
         }
 
         public void HideGameUI()
@@ -161,7 +172,7 @@ namespace WelroLor
             if (gameSystem != null)
             {
                 StoryObjectiveManager objectiveManager = gameSystem.ObjectiveManager;
-                float nbDeaths = objectiveManager.TrackedValues[StoryTrackedValueType.DungeonDeathCount];
+                float nbDeaths = objectiveManager.TrackedValues[StoryTrackedValueType.Death];
                 return (int)nbDeaths - 1;
             }
             else

@@ -31,6 +31,7 @@ namespace WelroLor
 
 		public void EndVfx()
 		{
+			m_particleSystem.Stop();
 		}
 
 		public GameObject GetGameObject()

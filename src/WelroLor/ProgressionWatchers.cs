@@ -18,20 +18,20 @@ namespace WelroLor
     public abstract class WatcherData : SavableData
     {
         /// <summary>
-        /// The runtime type is kept so GetWatcherFromData can build the right watcher class back on
-        /// load.
+        /// The runtime type is kept, by name (the binary formatter does not write a Type), so
+        /// GetWatcherFromData can build the right watcher class back on load.
         /// </summary>
         public WatcherData(Type savedObjectType)
         {
-            objectType = savedObjectType;
+            objectType = savedObjectType.AssemblyQualifiedName;
         }
 
-        private Type objectType;
+        private string objectType;
 
         public static ProgressionWatcher GetWatcherFromData(WatcherData data)
         {
             // Needs a public parameterless constructor on the saved type.
-            ProgressionWatcher obj = (ProgressionWatcher)Activator.CreateInstance(data.objectType);
+            ProgressionWatcher obj = (ProgressionWatcher)Activator.CreateInstance(Type.GetType(data.objectType));
             obj.SetupFromSavableObject(data);
             return obj;
         }

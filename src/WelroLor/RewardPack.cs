@@ -69,7 +69,7 @@ namespace WelroLor
         {
             m_ExperienceDropWatchers.Add(watcher);
 
-            watcher.Invoke((int)Resources.ExperienceCurrency);
+            watcher.Invoke((int)Experience);
         }
 
         public void ClearWatchers()

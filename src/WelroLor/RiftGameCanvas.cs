@@ -10,13 +10,6 @@ namespace WelroLor
     {
         [SerializeField] private RiftProgressBar m_RiftProgressBar;
 
-        /// <summary>
-        /// Empty Awake hides the base one, so the base Awake is never run for this class.
-        /// </summary>
-        void Awake()
-        {
-        }
-
         protected override void InitializeGameSystemWatchers()
         {
             // Update GUI when game changes.

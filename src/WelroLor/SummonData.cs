@@ -29,6 +29,11 @@ namespace WelroLor
       if (m_summonEquippedStuff == null) {
         return;
       }
+
+      for (int i = 0; i < m_summonEquippedStuff.Length; ++i)
+      {
+        m_summonEquippedStuff[i].UpdateGearScores();
+      }
     }
 
     /// <summary>

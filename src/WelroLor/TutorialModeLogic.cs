@@ -337,6 +337,7 @@ namespace WelroLor
       public void NotifyAttack()
       {
         m_actionParams.m_actionType = ActionType.Attack;
+        m_actionParams.m_alwaysCast = false;
         m_character.StartAction(ref m_actionParams);
       }
 

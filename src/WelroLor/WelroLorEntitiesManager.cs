@@ -126,10 +126,11 @@ namespace WelroLor
 			// both use it.
 			CreateAndSetupHumanPlayer();
 
-			// The companion is created only when summon data is assigned and global data asks for
-			// it; otherwise m_summonPlayer stays null.
-			if (m_summonData != null && SingletonMonoBehaviour<MightyGlobalData>.Instance.ShouldSpawnSummon)
+			// The companion is the summon chosen with the level, created only when global data asks
+			// for it; otherwise m_summonPlayer stays null.
+			if (SingletonMonoBehaviour<MightyGlobalData>.Instance.ShouldSpawnSummon)
 			{
+				m_summonData = SingletonMonoBehaviour<MightyGlobalData>.Instance.PlayerProfile.LevelDescriptor.SummonData;
 				CreateAndSetupSummon();
 			}
 

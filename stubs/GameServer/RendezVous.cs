@@ -365,22 +365,19 @@ namespace GameServer
         private JsonObject ClanRef(Clan clan) => new JsonObject { ["id"] = clan.Id, ["category"] = clan.Category, ["name"] = clan.Name };
 
         /// <summary>
-        /// An entry carries every name the client reads it by: clanId, clan.id and, for
-        /// applications, application.clan.id.
+        /// An application, invitation or ban as the profile and clan lists show it.
         /// </summary>
         private JsonObject EntryJson(Clan clan, Entry entry, string kind)
         {
             var json = new JsonObject
             {
                 ["clanId"] = clan.Id,
-                ["clan"] = ClanRef(clan),
                 ["profileId"] = entry.ProfileId,
                 ["creationDate"] = entry.Date
             };
             if (kind == "applications")
             {
                 json["plea"] = entry.Text;
-                json["application"] = new JsonObject { ["clan"] = ClanRef(clan), ["creationDate"] = entry.Date, ["plea"] = entry.Text };
             }
             else if (kind == "invitations")
             {
@@ -406,13 +403,12 @@ namespace GameServer
             => m_clans.Values.Where(c => c.Category == category).OrderByDescending(c => IntOf(c.Metadata["guild_points"])).ThenBy(c => c.Id).ToList();
 
         /// <summary>
-        /// The clan as the client reads it, counts under both names (membersCount and
-        /// membershipsCount; invitations and invitation).
+        /// The clan as the client reads it.
         /// </summary>
         private JsonObject ClanJson(Clan clan)
         {
             Member leader = clan.Members.FirstOrDefault(x => x.Role == "leader");
-            var members = clan.Members.Select(x => (JsonNode)new JsonObject { ["profileId"] = x.ProfileId, ["role"] = x.Role, ["joinDate"] = x.Date, ["clanId"] = clan.Id });
+            var members = clan.Members.Select(x => (JsonNode)new JsonObject { ["profileId"] = x.ProfileId, ["role"] = x.Role, ["joinDate"] = x.Date });
             JsonObject metadata = (JsonObject)clan.Metadata.DeepClone();
             metadata["guild_points"] = IntOf(clan.Metadata["guild_points"]);
             metadata["guild_rank"] = RankOf(clan);
@@ -427,16 +423,13 @@ namespace GameServer
                 ["creationDate"] = clan.Created,
                 ["maxMembersCount"] = c_maxMembers,
                 ["membersCount"] = clan.Members.Count,
-                ["membershipsCount"] = clan.Members.Count,
                 ["applicationsCount"] = clan.Applications.Count,
                 ["invitationsCount"] = clan.Invitations.Count,
                 ["bannedMembersCount"] = clan.Bans.Count,
-                ["bansCount"] = clan.Bans.Count,
                 ["leader"] = new JsonObject { ["profileId"] = leader != null ? leader.ProfileId : null },
                 ["members"] = new JsonArray(members.ToArray()),
                 ["applications"] = Entries(clan, clan.Applications, "applications"),
                 ["invitations"] = Entries(clan, clan.Invitations, "invitations"),
-                ["invitation"] = Entries(clan, clan.Invitations, "invitations"),
                 ["bannedMembers"] = Entries(clan, clan.Bans, "bans"),
                 ["metadata"] = metadata,
                 ["guild_rank"] = RankOf(clan)
@@ -454,7 +447,7 @@ namespace GameServer
                 Member member = FindMember(clan, profileId);
                 if (member != null)
                 {
-                    memberships.Add(new JsonObject { ["clan"] = ClanRef(clan), ["clanId"] = clan.Id, ["role"] = member.Role, ["profileId"] = profileId, ["joinDate"] = member.Date });
+                    memberships.Add(new JsonObject { ["clan"] = ClanRef(clan), ["role"] = member.Role, ["profileId"] = profileId, ["joinDate"] = member.Date });
                 }
                 foreach (Entry e in clan.Bans.Where(x => x.ProfileId == profileId))
                     bans.Add(EntryJson(clan, e, "bans"));

@@ -707,11 +707,13 @@ namespace UbiServices
 
     /// <summary>
     /// Tracking events. There is no tracking server: an event pushed while signed in is written
-    /// to the log when verbose output is on, and then dropped.
+    /// to the log when verbose output is on and kept in PushedEvents (its description).
     /// </summary>
     public class EventClient
     {
         private readonly AuthenticationClient m_authenticationClient;
+
+        public readonly List<string> PushedEvents = new List<string>();
 
         internal EventClient(AuthenticationClient authenticationClient)
         {
@@ -724,6 +726,7 @@ namespace UbiServices
             {
                 return;
             }
+            PushedEvents.Add(eventInfo.Describe());
             if (ubiservices.s_verbose)
             {
                 UnityEngine.Debug.Log("[UbiServices] event: " + eventInfo.Describe());

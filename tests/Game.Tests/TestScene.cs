@@ -18,6 +18,10 @@ namespace Game.Tests
             Directory.CreateDirectory(dataPath);
             Environment.SetEnvironmentVariable(Application.PersistentDataPathVariable, dataPath);
             PlayerLoop.Reset();
+            // Static state of the game that outlives a scene: the log handler and the online flags.
+            Rendavio.LogHandler.UnregisterLogHandler();
+            WelroLor.OnlineMainProcess.Instance.IsOnline = false;
+            WelroLor.OnlineMainProcess.Instance.IsFullyInitialized = false;
             return dataPath;
         }
 

@@ -116,8 +116,7 @@ namespace WelroLor.Cheats
 
 			Type cheatsType = typeof(MightyCheats);
 			// Only private static methods are scanned. A cheat, validation or state method made
-			// public or instance is never registered. CanAddAllStuffVisualsToStash is public, so
-			// its attribute is not picked up by this scan.
+			// public or instance is never registered.
 			BindingFlags methodFlags = BindingFlags.Static | BindingFlags.NonPublic;
 
 			MethodInfo[] attributedMethodList = cheatsType.GetMethods(methodFlags);
@@ -340,7 +339,7 @@ namespace WelroLor.Cheats
 		}
 
 		[MightyCheatCodeMethodAttribute(MightyCheatCode.AddAllStuffVisualsToStash, true)]
-		public static bool CanAddAllStuffVisualsToStash()
+		private static bool CanAddAllStuffVisualsToStash()
 		{
 			return SingletonMonoBehaviour<MightyGlobalData>.IsCreated() && SingletonMonoBehaviour<MightyGlobalData>.Instance.PlayerProfile != null;
 		}
@@ -414,6 +413,7 @@ namespace WelroLor.Cheats
 		[MightyCheatCodeMethodAttribute(MightyCheatCode.AddMediumQuantityOfSoftCurrency, true)]
 		[MightyCheatCodeMethodAttribute(MightyCheatCode.AddLargeQuantityOfSoftCurrency, true)]
 		[MightyCheatCodeMethodAttribute(MightyCheatCode.AddSmallQuantityOfSoftCurrency, true)]
+		[MightyCheatCodeMethodAttribute(MightyCheatCode.AddXLargeQuantityOfSoftCurrency, true)]
 		private static bool _CanAddQuantityOfSoftCurrency()
 		{
 			return SingletonMonoBehaviour<MightyGlobalData>.IsCreated() && SingletonMonoBehaviour<MightyGlobalData>.Instance.PlayerProfile != null;
@@ -2084,10 +2084,14 @@ namespace WelroLor.Cheats
 			#endregion
 			
 			#region Base type fields
+			// Each class's own private fields, down to the engine's ScriptableObject, whose
+			// fields tie the object to its engine side and are never copied.
 			do
 			{
 				FieldInfo[] staticfieldListList = instanceType.GetFields(
-					BindingFlags.NonPublic);
+					BindingFlags.NonPublic |
+					BindingFlags.Instance |
+					BindingFlags.DeclaredOnly);
 			
 				foreach (FieldInfo field in staticfieldListList)
 				{
@@ -2096,7 +2100,7 @@ namespace WelroLor.Cheats
 
 				instanceType = instanceType.BaseType;
 			}
-			while (instanceType != null);
+			while (instanceType != null && instanceType != typeof(ScriptableObject));
 			#endregion
 
 			return scriptableObject;

@@ -239,6 +239,7 @@ namespace UnityEngine
                 }
             }
             Component component = (Component)Activator.CreateInstance(componentType, true);
+            Instantiator.FillSerializedDefaults(component, 0);
             AttachComponent(component);
             if (activeInHierarchy)
             {
@@ -341,9 +342,34 @@ namespace UnityEngine
             return GetComponentInChildren(type, false);
         }
 
+        // Searches in a prefab asset follow its objects' own active flags, as the engine's do.
+        private bool ActiveForSearch
+        {
+            get
+            {
+                if (activeInHierarchy)
+                {
+                    return true;
+                }
+                Transform root = m_transform;
+                while (root.parent != null)
+                {
+                    root = root.parent;
+                }
+                for (Transform t = m_transform; t != null; t = t.parent)
+                {
+                    if (!t.gameObject.m_activeSelf || t.gameObject.m_engineDestroyed)
+                    {
+                        return false;
+                    }
+                }
+                return root.gameObject.m_isPrefabAsset;
+            }
+        }
+
         public Component GetComponentInChildren(Type type, bool includeInactive)
         {
-            if (!includeInactive && !activeInHierarchy)
+            if (!includeInactive && !ActiveForSearch)
             {
                 return null;
             }
@@ -383,7 +409,7 @@ namespace UnityEngine
 
         private void CollectInChildren<T>(bool includeInactive, List<T> results)
         {
-            if (!includeInactive && !activeInHierarchy)
+            if (!includeInactive && !ActiveForSearch)
             {
                 return;
             }

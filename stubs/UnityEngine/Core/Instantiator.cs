@@ -177,6 +177,45 @@ namespace UnityEngine
             return result;
         }
 
+        // The engine's serializer leaves no serialized string, array or class field of a script null: it fills
+        // them with empty values when it creates the object (UnityEngine.Object references stay null).
+        internal static void FillSerializedDefaults(object target, int depth)
+        {
+            if (target == null || depth > k_maxDepth || target.GetType().Assembly == s_engineAssembly)
+            {
+                return;
+            }
+            foreach (FieldInfo field in JsonUtility.SerializedFields(target.GetType()))
+            {
+                Type type = field.FieldType;
+                if (typeof(Object).IsAssignableFrom(type) || type.IsValueType)
+                {
+                    continue;
+                }
+                object value = field.GetValue(target);
+                if (value == null)
+                {
+                    if (type == typeof(string))
+                    {
+                        value = "";
+                    }
+                    else if (type.IsArray)
+                    {
+                        value = Array.CreateInstance(type.GetElementType(), 0);
+                    }
+                    else if (!type.IsAbstract && type.GetConstructor(Type.EmptyTypes) != null)
+                    {
+                        value = Activator.CreateInstance(type);
+                    }
+                    field.SetValue(target, value);
+                }
+                if (value != null && !(value is string) && !(value is System.Collections.IEnumerable))
+                {
+                    FillSerializedDefaults(value, depth + 1);
+                }
+            }
+        }
+
         // The engine's rule for a script field: public or [SerializeField], not readonly, of a type it can store.
         internal static bool IsSerializedField(FieldInfo field)
         {

@@ -227,6 +227,7 @@ namespace UnityEngine
                 ScriptableObject asset = (ScriptableObject)Activator.CreateInstance(type, true);
                 Remember(key, asset, file);
                 JsonUtility.PopulateObject(asset, root, 0);
+                Instantiator.FillSerializedDefaults(asset, 0);
                 asset.RunCreated();
                 return asset;
             }
@@ -298,6 +299,7 @@ namespace UnityEngine
                         go.AttachComponent(component);
                     }
                     JsonUtility.PopulateObject(component, c, 0);
+                    Instantiator.FillSerializedDefaults(component, 0);
                 }
             }
             if (e.TryGetProperty("children", out JsonElement children) && children.ValueKind == JsonValueKind.Array)

@@ -13,6 +13,7 @@ namespace UnityEngine
         public static ScriptableObject CreateInstance(Type type)
         {
             ScriptableObject instance = (ScriptableObject)Activator.CreateInstance(type, true);
+            Instantiator.FillSerializedDefaults(instance, 0);
             instance.RunCreated();
             return instance;
         }

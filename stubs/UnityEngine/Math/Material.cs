@@ -108,6 +108,11 @@ namespace UnityEngine
         // The renderer that made this material as its own instance (Renderer.material), if any.
         internal Renderer m_instanceOwner;
 
+        // A material asset read from a data file (Resources), with no shader.
+        private Material() : this((Shader)null)
+        {
+        }
+
         public Material(Shader shader)
         {
             this.shader = shader;

@@ -62,7 +62,7 @@ namespace UnityEngine
             s_ignoredLayers[layer2, layer1] = ignore;
         }
 
-        internal static bool GetIgnoreLayerCollision(int layer1, int layer2)
+        public static bool GetIgnoreLayerCollision(int layer1, int layer2)
         {
             CheckReset();
             return s_ignoredLayers[layer1 & 31, layer2 & 31];

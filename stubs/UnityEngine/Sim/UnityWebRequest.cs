@@ -27,7 +27,7 @@ namespace UnityEngine.Networking
     {
         private AssetBundle m_bundle;
 
-        /// <summary>The downloaded bundle (blank, see AssetBundle), or null unless the download succeeded.</summary>
+        /// <summary>The downloaded bundle (see AssetBundle), or null unless the download succeeded.</summary>
         public static AssetBundle GetContent(UnityWebRequest www)
         {
             DownloadHandlerAssetBundle handler = www != null ? www.downloadHandler as DownloadHandlerAssetBundle : null;
@@ -37,8 +37,7 @@ namespace UnityEngine.Networking
             }
             if (ReferenceEquals(handler.m_bundle, null))
             {
-                handler.m_bundle = new AssetBundle();
-                handler.m_bundle.name = System.IO.Path.GetFileName(www.url);
+                handler.m_bundle = AssetBundle.FromBytes(System.IO.Path.GetFileName(www.url), www.m_transfer.data);
             }
             return handler.m_bundle;
         }

@@ -42,7 +42,7 @@ namespace UnityEngine
 
         public string text { get { return m_transfer.isDone ? Encoding.UTF8.GetString(m_transfer.data) : ""; } }
 
-        /// <summary>The downloaded bundle (blank, see AssetBundle), or null while loading or after a failure.</summary>
+        /// <summary>The downloaded bundle (see AssetBundle), or null while loading or after a failure.</summary>
         public AssetBundle assetBundle
         {
             get
@@ -53,8 +53,7 @@ namespace UnityEngine
                 }
                 if (ReferenceEquals(m_assetBundle, null))
                 {
-                    m_assetBundle = new AssetBundle();
-                    m_assetBundle.name = System.IO.Path.GetFileName(m_url);
+                    m_assetBundle = AssetBundle.FromBytes(System.IO.Path.GetFileName(m_url), m_transfer.data);
                 }
                 return m_assetBundle;
             }

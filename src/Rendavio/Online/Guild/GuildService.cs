@@ -265,9 +265,9 @@ namespace Rendavio.Online.Guild
             {
                 // Matched with AsInt, so the int truncation noted in GetProfileRole applies here
                 // too. The invitation and ban lookups compare string ids instead.
-                if (application["application"]["clan"]["id"].AsInt == guildId)
+                if (application["clanId"].AsInt == guildId)
                 {
-                    return application["application"]["creationDate"];
+                    return application["creationDate"];
                 }
             }
 
@@ -398,7 +398,7 @@ namespace Rendavio.Online.Guild
             if (!IsRoleOfficer(role))
                 return false;
 
-            if (guildInfo["invitation"].AsArray.Count <= 0)
+            if (guildInfo["invitations"].AsArray.Count <= 0)
                 return false;
 
             return true;
@@ -473,7 +473,7 @@ namespace Rendavio.Online.Guild
             var sguildId = System.Convert.ToString(guildId);
             foreach (var invitation in playerClanCache["invitations"].AsArray)
             {
-                if (invitation["clan"]["id"].Value == sguildId)
+                if (invitation["clanId"].Value == sguildId)
                 {
                     return invitation["creationDate"].Value;
                 }
@@ -599,7 +599,7 @@ namespace Rendavio.Online.Guild
             var sguildId = System.Convert.ToString(guildId);
             foreach (var ban in playerCache["bans"].AsArray)
             {
-                if (ban["clan"]["id"].Value == sguildId)
+                if (ban["clanId"].Value == sguildId)
                 {
                     return ban["creationDate"].Value;
                 }
@@ -886,6 +886,7 @@ namespace Rendavio.Online.Guild
             metadata.Add("banner", banner);
             metadata.Add("description", description);
             metadata.Add("required_mighty", mightyRequired);
+            metadata.Add("required_level", levelRequired);
             var req = RendezVous.UpdateClan(RdvClanCategory, GetPlayerGuildId(), name, string.Empty, location, inviteType, metadata);
             req.Then += () =>
             {               
@@ -1470,8 +1471,7 @@ namespace Rendavio.Online.Guild
             var guildInfo = GetClanInfo(guildId);
             if (guildInfo == null)
                 return 0;
-            // Reads "membershipsCount", while CanLeave reads "membersCount".
-            return guildInfo["membershipsCount"].AsInt;
+            return guildInfo["membersCount"].AsInt;
         }
 
         private bool IsRoleOfficer(string role)

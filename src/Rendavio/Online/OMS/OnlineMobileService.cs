@@ -306,7 +306,7 @@ namespace Rendavio.Online.OMS
 						Profile = profile;
 						return;
 					}
-					if(profile["federated_id"] != null && profile["federated_id"].ToString() == RegisteredDevice.device.federated_id)
+					if(profile["federated_id"] != null && profile["federated_id"].Value == RegisteredDevice.device.federated_id)
 					{
 						Profile = profile;
 						return;

@@ -514,7 +514,7 @@ namespace Rendavio.Online.RendezVous
 
         public void SetLocalSandbox( )
         {
-            m_sandboxUrl = "http://localhost:9115";
+            m_sandboxUrl = OnlineConfiguration.ServerBaseUrl;
             m_removeRestVersion = false;
         }
 
