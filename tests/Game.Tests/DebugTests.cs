@@ -12,6 +12,7 @@ using UnityEngine.UI;
 using WelroLor;
 using WelroLor.Cheats;
 using Xunit;
+using static Game.Tests.GameSceneBuilder;
 
 namespace Game.Tests
 {
@@ -21,33 +22,6 @@ namespace Game.Tests
     public class DebugTests
     {
         #region Scene helpers
-
-        private static void Set(object target, string field, object value)
-        {
-            for (Type t = target.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (f != null)
-                {
-                    f.SetValue(target, value);
-                    return;
-                }
-            }
-            throw new MissingFieldException(target.GetType().Name, field);
-        }
-
-        private static T Get<T>(object target, string field)
-        {
-            for (Type t = target.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (f != null)
-                {
-                    return (T)f.GetValue(target);
-                }
-            }
-            throw new MissingFieldException(target.GetType().Name, field);
-        }
 
         /// <summary>
         /// Scene 0's SaveManager and MightyGlobalData (fade canvas, default profile prefab, daily quests, gear tables

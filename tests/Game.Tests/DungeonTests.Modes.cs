@@ -2,6 +2,7 @@ using Rendavio;
 using UnityEngine;
 using WelroLor;
 using Xunit;
+using static Game.Tests.GameSceneBuilder;
 
 namespace Game.Tests
 {

@@ -4,6 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using WelroLor;
 using Xunit;
+using static Game.Tests.GameSceneBuilder;
 
 namespace Game.Tests
 {
