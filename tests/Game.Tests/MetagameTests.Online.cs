@@ -215,7 +215,7 @@ namespace Game.Tests
                 Assert.Contains("\"levelType\":\"Story\"", pushed[3].Replace(" ", ""));
                 Assert.StartsWith("game localization", pushed[4]);
                 Assert.Equal("context stop menu shop", pushed[5]);
-                Assert.Equal(0, PlayerLoop.ExceptionCount);
+                Assert.True(PlayerLoop.ExceptionCount == 0, "" + PlayerLoop.LastException);
             }
             finally
             {

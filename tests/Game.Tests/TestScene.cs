@@ -1,5 +1,7 @@
 using System;
+using System.Collections;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 
 // The engine stand-in's state is static: the tests run one at a time.
@@ -22,6 +24,10 @@ namespace Game.Tests
             Rendavio.LogHandler.UnregisterLogHandler();
             WelroLor.OnlineMainProcess.Instance.IsOnline = false;
             WelroLor.OnlineMainProcess.Instance.IsFullyInitialized = false;
+            // Online requests of an earlier test are not delivered into this one.
+            Type asyncManager = typeof(Rendavio.Online.Guild.GuildService).Assembly.GetType("Rendavio.Online.AsyncManager");
+            object manager = asyncManager.GetProperty("Instance", BindingFlags.Public | BindingFlags.Static).GetValue(null);
+            ((IDictionary)asyncManager.GetField("m_tasks", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(manager)).Clear();
             return dataPath;
         }
 
