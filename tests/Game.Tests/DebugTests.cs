@@ -261,9 +261,10 @@ namespace Game.Tests
         }
 
         /// <summary>A game scene whose hero has one skill equipped (a self-buff with a 10 s cooldown), and a summon.</summary>
-        private static GameSceneBuilder GameWithSkilledHero()
+        private static GameSceneBuilder GameWithSkilledHero(Action<GameSceneBuilder> dress = null)
         {
             GameSceneBuilder b = GameSceneBuilder.Create();
+            dress?.Invoke(b);
             b.SummonPrefab = b.CharacterPrefab("Summon");
             b.SummonData = new SummonData();
             Set(b.SummonData, "m_summonEquippedStuff", new Gear[0]);
@@ -369,6 +370,66 @@ namespace Game.Tests
             Cheat(MightyCheatCode.KillFloorEnemies);
             Assert.All(enemies, e => Assert.Equal(0f, e.CurrentStats.HP));
             Assert.False(b.Player.IsDying);
+        }
+
+        [Fact]
+        public void X2_skill_cooldown_cheats_toggle_enemy_and_summon_skills_and_restore_their_data()
+        {
+            // The enemy's data holds one skill with a 5 s cooldown, as a skilled enemy's asset would.
+            MightyActionData enemySkill = null;
+            GameSceneBuilder b = GameWithSkilledHero(g =>
+            {
+                // The floor intro reads the hero's main-hand weapon.
+                g.Equip(GearType.OneHandSword, "stuff-onehandsword-neutral-1");
+                g.EnemyPrefab("SoldierSkeleton", GameSceneBuilder.Tree(new BehaviorDesigner.Runtime.Tasks.Sequence()));
+                enemySkill = GameSceneBuilder.Action(GameSceneBuilder.TargetForm(TargetTypes.Self), ScriptableObject.CreateInstance<BuffEffect>(), cooldownType: CooldownType.Timer, cooldown: 5f);
+                Resources.Load<EnemyData>("Data/Enemies/EnemiesData/SoldierSkeleton").m_skills = new[] { enemySkill };
+            });
+            Enemy enemy = GameSceneBuilder.SpawnEnemy("SoldierSkeleton", new Vector3(3f, 0f, 0f));
+            PlayerLoop.Run(1f);
+            MightySkill skill = Get<List<MightySkill>>(enemy, "m_skills").Single();
+
+            Cheat(MightyCheatCode.EnemiesNoSkillCooldown);
+            Assert.True(IsActive(MightyCheatCode.EnemiesNoSkillCooldown));
+            Assert.Equal(CooldownType.None, skill.SkillAction.ActionCooldownType);
+            Assert.Equal(CooldownType.Timer, enemySkill.m_cooldownType);
+            Cheat(MightyCheatCode.EnemiesNoSkillCooldown);
+            Assert.False(IsActive(MightyCheatCode.EnemiesNoSkillCooldown));
+            Assert.Equal(CooldownType.Timer, skill.SkillAction.ActionCooldownType);
+
+            // The summon given the hero's skill (its cooldowns are restored from the hero's equipped skills).
+            GamePlayer summon = b.Entities.SummonPlayer;
+            summon.PlayerInfo.EquippedSkills = (SkillData[])b.Profile.EquippedSkills.Clone();
+            typeof(GamePlayer).GetMethod("InitializeSkills", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(summon, null);
+            MightySkill summonSkill = Get<List<MightySkill>>(summon, "m_skills").Single();
+            Cheat(MightyCheatCode.SummonNoSkillCooldown);
+            Assert.True(IsActive(MightyCheatCode.SummonNoSkillCooldown));
+            Assert.Equal(CooldownType.None, summonSkill.SkillAction.ActionCooldownType);
+            Assert.False(IsActive(MightyCheatCode.PlayerNoSkillCooldown));
+            Cheat(MightyCheatCode.SummonNoSkillCooldown);
+            Assert.False(IsActive(MightyCheatCode.SummonNoSkillCooldown));
+            Assert.Equal(CooldownType.Timer, summonSkill.SkillAction.ActionCooldownType);
+            Assert.True(PlayerLoop.ExceptionCount == 0, "script exception: " + PlayerLoop.LastException);
+        }
+
+        [Fact]
+        public void X2_complete_floor_takes_the_player_to_the_next_floor()
+        {
+            // The dungeon tests' story scene: a real level of two floors from the test dungeon.
+            GameSceneBuilder b = (GameSceneBuilder)typeof(DungeonTests).GetMethod("StoryScene", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { GameModes.Story });
+            b.Start();
+            MightyLevel level = (MightyLevel)b.Game.CurrentLevel;
+            Assert.True(GameSceneBuilder.RunUntil(() => !ControlManager.Instance.Lock, 20f), "intro never ends");
+            Assert.Equal(0, level.CurrentFloorIndex);
+            List<string> errors = new List<string>();
+            Application.LogCallback onLog = (message, stack, type) => { if (type == LogType.Error || type == LogType.Exception) errors.Add(message); };
+            Application.logMessageReceived += onLog;
+
+            Cheat(MightyCheatCode.CompleteFloor);
+            Assert.True(GameSceneBuilder.RunUntil(() => level.CurrentFloorIndex == 1 && !ControlManager.Instance.Lock, 20f), "no floor change");
+            Application.logMessageReceived -= onLog;
+            Assert.True(errors.Count == 0, string.Join("\n", errors));
+            Assert.True(PlayerLoop.ExceptionCount == 0, "script exception: " + PlayerLoop.LastException);
         }
 
         [Fact]
