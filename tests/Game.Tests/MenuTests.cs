@@ -122,6 +122,77 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void U8_mail_button_online_opens_the_players_own_profile_menu()
+        {
+            MenuSceneBuilder scene = Start();
+            GameServer.Server server = new GameServer.Server();
+            server.Start(0);
+            // MetagameTests.LoginOnline's steps on the scene's own GuildService, then MenuLogin's part: the player's profile id.
+            bool houston = Rendavio.Online.OnlineConfiguration.IsUsingHouston, ubi = Rendavio.Online.OnlineConfiguration.IsUsingUbiServices, rdv = Rendavio.Online.OnlineConfiguration.IsUsingRendezVous;
+            bool local = Rendavio.Online.OnlineConfiguration.RdvIsLocalhost;
+            string appId = Rendavio.Online.OnlineConfiguration.ApplicationId, baseUrl = Rendavio.Online.OnlineConfiguration.ServerBaseUrl;
+            try
+            {
+                typeof(MetagameTests).GetMethod("ConnectHouston", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).Invoke(null, new object[] { server });
+                Rendavio.Online.OnlineConfiguration.IsUsingHouston = true;
+                Rendavio.Online.OnlineConfiguration.IsUsingUbiServices = true;
+                Rendavio.Online.OnlineConfiguration.IsUsingRendezVous = true;
+                Rendavio.Online.OnlineConfiguration.RdvIsLocalhost = true;
+                Rendavio.Online.OnlineConfiguration.ApplicationId = "YOUR_UAT_APP_ID_B";
+                Rendavio.Online.ConnectionCB connection = new Rendavio.Online.ConnectionCB();
+                connection.CreateNewFederatedProfile = name =>
+                {
+                    Rendavio.Online.OMS.FederatedProfile profile = new Rendavio.Online.OMS.FederatedProfile();
+                    profile.Add("public", SimpleJSON.JSON.Parse("{\"Name\":\"Freya\",\"Level\":5}"));
+                    return profile;
+                };
+                OnlineMainProcess.GuildService.Connect(connection, Rendavio.Online.Guild.ConnectionMode.FakeUbi);
+                Assert.True(MenuSceneBuilder.RunUntil(() => { System.Threading.Thread.Sleep(2); return connection.Triggered; }, 60f) && !connection.IsFailed, "login failed: " + connection.FailedValue + string.Join("\n", s_errors));
+                OnlineMainProcess online = OnlineMainProcess.Instance;
+                online.IsFullyInitialized = true;
+                online.IsOnline = true;
+                online.IsUsingHouston = true;
+                online.IsUsingVallaraServices = true;
+                online.IsUsingRendezVous = true;
+                string me = OnlineMainProcess.GuildService.PlayerProfileId;
+                OnlineMainProcess.Instance.PlayerProfile.ProfileId = me;
+                s_errors.Clear();
+                scene.Menu.OnMailboxButtonReleased();
+                Assert.Equal("Guild", CurrentState(scene.Menu));
+                GameObject page = scene.Menu.GuildMenu.GetPage<GuildProfileContextMenu>();
+                List<string> buttons = new List<string>();
+                Assert.True(MenuSceneBuilder.RunUntil(() =>
+                {
+                    buttons.Clear();
+                    foreach (Transform child in Field<GameObject>(page.GetComponent<GuildContextMenu>(), "m_actionBarPanel").transform)
+                    {
+                        buttons.Add(child.GetComponent<GuildContexualListItem>().Text.text);
+                    }
+                    System.Threading.Thread.Sleep(2);
+                    return buttons.Contains("Chat");
+                }), string.Join(",", buttons));
+                Assert.True(page.activeInHierarchy);
+                Assert.Equal(me, Field<MightyOnlineProfile>(page.GetComponent<GuildProfileContextMenu>(), "m_profile").ProfileId);
+                Assert.Equal("Logout", buttons[0]);
+                Assert.Contains("Info", buttons);
+                Assert.Contains("Season", buttons);
+                Assert.Contains("Mailbox", buttons);
+                AssertNoErrors();
+                Assert.Empty(s_errors);
+            }
+            finally
+            {
+                Rendavio.Online.OnlineConfiguration.IsUsingHouston = houston;
+                Rendavio.Online.OnlineConfiguration.IsUsingUbiServices = ubi;
+                Rendavio.Online.OnlineConfiguration.IsUsingRendezVous = rdv;
+                Rendavio.Online.OnlineConfiguration.RdvIsLocalhost = local;
+                Rendavio.Online.OnlineConfiguration.ApplicationId = appId;
+                Rendavio.Online.OnlineConfiguration.ServerBaseUrl = baseUrl;
+                server.Stop();
+            }
+        }
+
+        [Fact]
         public void U9_feedback_opens_the_feedback_address()
         {
             MenuSceneBuilder scene = Start();
