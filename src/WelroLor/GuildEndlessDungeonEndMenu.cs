@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -7,12 +8,13 @@ using UnityEngine.UI;
 using Rendavio;
 using Rendavio.Online;
 using Rendavio.Online.Guild;
+using Rendavio.Online.RendezVous;
 
 namespace WelroLor
 {
     /// <summary>
     /// End-of-run page for the endless dungeon. The run button reads the input field as an integer,
-    /// so text that is not a number makes Convert throw.
+    /// so text that is not a number makes Convert throw, and sends it as the run's depth.
     /// </summary>
     public class GuildEndlessDungeonEndMenu : GuildPlayerClanBaseMenu
     {
@@ -34,11 +36,18 @@ namespace WelroLor
 
 
         /// <summary>
-        /// Reloads the content and redraws the page after a run.
+        /// Sends the run's result, shows the server's reply, then reloads the content and redraws
+        /// the page.
         /// </summary>
         public void OnRunButtonClicked()
         {
             int result = Convert.ToInt32(m_inputField.text);
+
+            var finishAsync = OnlineMainProcess.GuildService.FinishInstance(new List<DungeonFinishedDelta> { new DungeonFinishedDelta { Type = "endless", Parameters = "depth", Value = result } });
+            finishAsync.MainThreadThen += () =>
+            {
+                m_resultText.text = finishAsync.Value.ToString();
+            };
 
             ContentUpdated();
             RefreshUI();

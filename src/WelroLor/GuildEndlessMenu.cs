@@ -57,6 +57,7 @@ namespace WelroLor
 
         public void OnGoToDepthButtonClick()
         {
+            MightyMenuSystem.Instance.GuildMenu.ChangeSubstate<GuildEndlessDungeonEndMenu>();
         }
 
         public void OnParticipateButtonClick()

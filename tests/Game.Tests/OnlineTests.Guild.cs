@@ -115,6 +115,30 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void G14_endless_result_reaches_server()
+        {
+            Scene<GuildService>("GuildService");
+            LoginOnline();
+            long guildId = CreateOwnGuild("Deepdelvers");
+            GuildMenu menu = GuildScene(new[] { typeof(GuildEndlessMenu), typeof(GuildDefaultPage) }, new[] { typeof(GuildEndlessDungeonEndMenu) });
+            OnlineMainProcess.Instance.ViewEndless();
+            GuildEndlessMenu endless = menu.GetPage<GuildEndlessMenu>().GetComponent<GuildEndlessMenu>();
+            Assert.True(RunUntil(() => Get<GuildEndlessWarEffort>(endless, "m_guildEndlessWarEffort").ParticipateButton.GetComponentInChildren<Text>(true).text == "Participate"));
+
+            // "Go to depth" opens the end page; its run sends the typed result.
+            Get<GuildEndlessDepth>(endless, "m_guildEndlessDepth").GoToDepthButton.onClick.Invoke();
+            GuildEndlessDungeonEndMenu end = menu.GetPage<GuildEndlessDungeonEndMenu>().GetComponent<GuildEndlessDungeonEndMenu>();
+            PlayerLoop.Step();
+            Assert.True(end.isActiveAndEnabled);
+            Get<InputField>(end, "m_inputField").text = "42";
+            end.OnRunButtonClicked();
+            Text result = Get<Text>(end, "m_resultText");
+            Assert.True(RunUntil(() => result.text != string.Empty));
+            Assert.Contains("\"type\":\"endless\",\"params\":\"depth\",\"value\":42", (string)ServerSeason(guildId)["season_info"]["season_content"]["Chapter 1"]);
+            NoExceptions();
+        }
+
+        [Fact]
         public void G13_profile_shown_edited_saved_reset_mailed()
         {
             // Astrid's profile: a guild, a helmet and her strength.
