@@ -17,8 +17,8 @@ namespace WelroLor
         public MightyTutorialWatcherComponent TutorialWatcherComponent { get { return m_tutorialWatcherComponent; } }
 
         /// <summary>
-        /// Everything here runs before base.Awake so the profile and level to load are ready when
-        /// base initialization reads them.
+        /// Everything but the tutorial skill runs before base.Awake so the profile and level to load
+        /// are ready when base initialization reads them.
         /// </summary>
         protected override void Awake()
         {
@@ -48,6 +48,10 @@ namespace WelroLor
             // otherwise clear it.
             gData.PlayerProfile.UnlockStoryCastle( data.Primary_FirstDungeon.Castle );
             base.Awake();
+
+            // The skill needs the game system created there; the player, built from the profile at
+            // Start, then holds it.
+            (SingletonMonoBehaviour<WelroLorSystem>.Instance as MightyTutorialGameSystem).InitializeTutorialSkill();
         }
 
         /// <summary>

@@ -75,8 +75,15 @@ namespace Game.Tests
             Assert.Equal(kill, system.TimerProgress < 1f);
             AssertNoErrors();
         }
+        /// <summary>The running tutorial's state (its FSM's state number).</summary>
+        static int TutorialState()
+        {
+            MightyTutorial tutorial = Get<MightyTutorial>(MightyTutorialManager.Instance, "m_tutorial");
+            return tutorial == null ? -1 : Get<FlexibleFSM>(tutorial, "m_FSM").State;
+        }
+
         [Fact]
-        public void D9_the_tutorial_game_resets_the_profile_and_sets_the_first_dungeon()
+        public void D9_the_tutorial_first_dungeon_is_played_to_its_completion()
         {
             GameSceneBuilder b = StoryScene(GameModes.Tutorial);
             // A profile that finished every tutorial.
@@ -88,6 +95,10 @@ namespace Game.Tests
 
             new GameObject("MightyCardData").AddComponent<MightyCardData>();
             new GameObject("MightyTutorialManager").AddComponent<MightyTutorialManager>();
+            // The Loading scene's part: the quest's preset variation is the one loaded.
+            object loaded = System.Activator.CreateInstance(typeof(MightyAssetBundleManager).GetNestedType("LoadedPresetVariation", System.Reflection.BindingFlags.NonPublic));
+            Set(loaded, "variation", Resources.Load<PresetVariationInfo>(Dungeon + "Preset/TestVariation"));
+            Set(MightyAssetBundleManager.Instance, "currentlyLoadedVariation", loaded);
 
             // GameSceneBuilder.Start's scene with the tutorial game in place of the base game.
             GameObject threeC = b.Prefab("3C");
@@ -105,21 +116,85 @@ namespace Game.Tests
             Set(game, "m_gameMode", GameModes.Tutorial);
             Set(game, "m_3CPrefab", threeC);
             Set(game, "m_levelPrefab", b.LevelPrefab);
-            Set(game, "m_UIPrefab", b.UIPrefab);
-            Set(game, "m_gameSystemPrefab", b.GameSystemPrefab);
-            Set(game, "m_tutorialProfileData", Resources.Load<GameObject>("GlobalData/DefaultPlayerProfile"));
+            // The tutorial UI: its pause button, thumb and tap pointers, revive price and introduction panel.
+            GameObject ui = UIPrefab(b, typeof(MightyTutorialUIManager));
+            MightyTutorialUIManager tutorialUI = ui.GetComponent<MightyTutorialUIManager>();
+            Set(tutorialUI, "m_pauseButton", Child(ui, "Pause", typeof(RectTransform), typeof(UnityEngine.UI.Button)).GetComponent<UnityEngine.UI.Button>());
+            Set(tutorialUI, "m_thumbHandler", ui.GetComponentInChildren<ThumbHandler>(true));
+            Set(tutorialUI, "m_thumbHandlerPointer", Child(ui, "ThumbPointer", typeof(RectTransform)).GetComponent<RectTransform>());
+            Set(tutorialUI, "m_tapPointer", Child(ui, "TapPointer", typeof(RectTransform), typeof(ParticleSystem)).GetComponent<RectTransform>());
+            Set(tutorialUI, "m_revivePriceText", Child(ui, "RevivePrice", typeof(RectTransform), typeof(UnityEngine.UI.Text)).GetComponent<UnityEngine.UI.Text>());
+            Child(ui.GetComponentInChildren<InGameUI>(true).gameObject, "TutorialIntroduction", typeof(RectTransform), typeof(CanvasGroup), typeof(TutorialIntroductionUI));
+            Set(game, "m_UIPrefab", ui);
+            // The tutorial game system and its skill: a strike with a timed cooldown.
+            GameObject system = GameSystemPrefab(b, typeof(MightyTutorialGameSystem));
+            MightyActionData strike = GameSceneBuilder.Action(GameSceneBuilder.TargetForm(TargetTypes.Target), GameSceneBuilder.Attack(1f), (ActionAnimationAlias)20, CooldownType.Timer, 1f);
+            SkillData skill = GameSceneBuilder.Asset<SkillData>("Name", "Strike", "Guid", "skill-whirlwind", "m_action", strike);
+            Set(system.GetComponent<MightyTutorialGameSystem>(), "m_tutorialSkill", skill);
+            Set(game, "m_gameSystemPrefab", system);
+            // The tutorial profile: a new profile holding the scene's sword.
+            GameObject tutorialProfile = b.Prefab("TutorialProfile", typeof(DefaultPlayerProfileHolder));
+            MightyPlayerProfile starter = new MightyPlayerProfile();
+            Gear sword = b.Profile.Stash.GetEquippedGear(GearSlot.MainHand);
+            starter.Stash.AddStuffToStash(sword);
+            starter.Stash.EquipStuff(sword);
+            Set(tutorialProfile.GetComponent<DefaultPlayerProfileHolder>(), "DefaultPlayerProfile", starter);
+            Set(game, "m_tutorialProfileData", tutorialProfile);
             b.DataManager.DungeonAudioSourcesPrefab.GetComponent<DungeonAudio>().enabled = false;
-            go.SetActive(true);
-            PlayerLoop.Step();
+            // The dungeon's skeletons target the hero and prepare their attack while alive.
+            Enemy skeleton = Prefab("Prefabs/Skeleton").GetComponent<Enemy>();
+            BehaviorDesigner.Runtime.ExternalBehaviorTree standing = skeleton.m_behaviour;
+            SharedCommandsReceiver receiver = GameSceneBuilder.Shared<SharedCommandsReceiver>("commandsReceiver");
+            skeleton.m_behaviour = GameSceneBuilder.Tree(new BehaviorDesigner.Runtime.Tasks.Selector()
+                .AddChild(new BehaviorDesigner.Runtime.Tasks.Sequence()
+                    .AddChild(new IsAlive())
+                    .AddChild(new Target { m_targetType = TargetTypes.Enemy, m_commandReceiver = receiver })
+                    .AddChild(new PrepareAction { m_actionType = PrepareActionType.BasicAttack, m_skillIndex = 0, m_prechargeDuration = 30f, m_loopDuration = 30f, m_commandsReceiver = receiver }))
+                .AddChild(new Death { m_commandReceiver = receiver }));
+            try
+            {
+                go.SetActive(true);
+                PlayerLoop.Step();
+                b.Game = game;
+                b.Entities = WelroLorEntitiesManager.Instance;
 
-            // The tutorial profile replaced the finished one; the first dungeon's castle is open and its level is loaded.
-            // (Tutorials/FirstDungeonQuest names no dungeon yet, so the level itself fails to load: not checked here.)
-            Assert.DoesNotContain("MightyTutorialGame.Awake", GameSceneBuilder.ErrorText);
-            MightyTutorialsData data = MightyTutorialManager.Instance.TutorialsData;
-            Assert.Equal(TutorialPrimary.FirstDungeon, b.Profile.TutorialProgression.GetNextPrimaryTutorial());
-            Assert.True(b.Profile.IsStoryCastleUnlocked(data.Primary_FirstDungeon.Castle.CastleId), GameSceneBuilder.ErrorText);
-            Assert.Equal(GameModes.Tutorial, b.GlobalData.CurrentLevelDesc.GameMode);
-            Assert.Same(data.Primary_FirstDungeon.Castle, b.GlobalData.CurrentLevelDesc.CastleData);
+                // The tutorial profile replaced the finished one; the first dungeon's castle is open and its level is loaded.
+                Assert.DoesNotContain("MightyTutorialGame.Awake", GameSceneBuilder.ErrorText);
+                MightyTutorialsData data = MightyTutorialManager.Instance.TutorialsData;
+                Assert.Equal(TutorialPrimary.FirstDungeon, b.Profile.TutorialProgression.GetNextPrimaryTutorial());
+                Assert.True(b.Profile.IsStoryCastleUnlocked(data.Primary_FirstDungeon.Castle.CastleId), GameSceneBuilder.ErrorText);
+                Assert.Equal(GameModes.Tutorial, b.GlobalData.CurrentLevelDesc.GameMode);
+                Assert.Same(data.Primary_FirstDungeon.Castle, b.GlobalData.CurrentLevelDesc.CastleData);
+                Assert.Same(skill, b.Profile.EquippedSkills[0]);
+                AssertNoErrors();
+                MightyLevel level = (MightyLevel)game.CurrentLevel;
+                Assert.Equal("FirstDungeon", level.Dungeon.name);
+
+                // After the intros the first enemy targets the hero: the tutorial waits for the second floor.
+                Assert.True(GameSceneBuilder.RunUntil(() => TutorialState() == 5, 20f), "state " + TutorialState() + "\n" + GameSceneBuilder.ErrorText);
+                Enter(b, level.CurrentFloor.Rooms[level.CurrentFloor.RoomCount - 1].GetComponentInChildren<FloorTrigger>());
+                // On the second floor the skill is full: the tutorial waits for its use, then for the last floor.
+                Assert.True(GameSceneBuilder.RunUntil(() => TutorialState() == 8, 20f), "state " + TutorialState() + "\n" + GameSceneBuilder.ErrorText);
+                Object.FindObjectOfType<SkillButtonGroup>().SkillButtons[0].TryCastSkill();
+                Assert.Equal(10, TutorialState());
+                Assert.True(GameSceneBuilder.RunUntil(() => !ControlManager.Instance.Lock, 20f), GameSceneBuilder.ErrorText);
+                Enter(b, level.CurrentFloor.Rooms[level.CurrentFloor.RoomCount - 1].GetComponentInChildren<FloorTrigger>());
+                // On the last floor the boss prepares its attack: the dodge prompt plays, then the tutorial waits for the end.
+                Assert.True(GameSceneBuilder.RunUntil(() => TutorialState() == 13, 20f), "state " + TutorialState() + "\n" + GameSceneBuilder.ErrorText);
+                Assert.Equal(2, level.CurrentFloorIndex);
+
+                // The boss falls: after the outro the first dungeon is completed and saved.
+                Enemy boss = (Enemy)WelroLorEntitiesManager.Instance.GetCharacter(data.Primary_FirstDungeon.BossId);
+                AttackReport report = new AttackReport();
+                boss.GetTargetable().Hit(ActionEffectTypes.Physical, boss.CurrentStats.HP * 100f, false, b.Player.CharacterId, 1f, ref report);
+                Assert.True(GameSceneBuilder.RunUntil(() => b.Profile.TutorialProgression.IsTutorialCompleted(TutorialPrimary.FirstDungeon), 30f), "state " + TutorialState() + "\n" + GameSceneBuilder.ErrorText);
+                Assert.Equal(TutorialPrimary.FirstDungeonRewards, SaveManager.Instance.loadSavable(new MightyPlayerProfile()).TutorialProgression.GetNextPrimaryTutorial());
+                AssertNoErrors();
+            }
+            finally
+            {
+                skeleton.m_behaviour = standing;
+            }
         }
     }
 }

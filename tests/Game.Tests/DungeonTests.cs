@@ -234,9 +234,9 @@ namespace Game.Tests
         }
 
         /// <summary>The in-game UI prefab: transitions animator, canvas, HUD (skills, health, currency, afflictions), thumb, intro, pause and revive screens.</summary>
-        static GameObject UIPrefab(GameSceneBuilder b)
+        static GameObject UIPrefab(GameSceneBuilder b, System.Type manager = null)
         {
-            GameObject ui = b.Prefab("UI", typeof(RectTransform), typeof(Canvas), typeof(Animator), typeof(MightyUIManager));
+            GameObject ui = b.Prefab("UI", typeof(RectTransform), typeof(Canvas), typeof(Animator), manager ?? typeof(MightyUIManager));
             RuntimeAnimatorController transitions = new RuntimeAnimatorController();
             foreach (string screen in new[] { "Default", "Game", "Pause", "Revive", "FloorIntro", "Victory" })
             {

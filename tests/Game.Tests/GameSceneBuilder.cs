@@ -600,13 +600,13 @@ namespace Game.Tests
             return this;
         }
 
-        /// <summary>Runs frames until the condition holds or the game time runs out.</summary>
+        /// <summary>Runs frames until the condition holds or the time runs out (unscaled, so a paused game ends it too).</summary>
         public static bool RunUntil(Func<bool> condition, float seconds = 5f)
         {
-            float end = Time.time + seconds;
+            float end = Time.unscaledTime + seconds;
             while (!condition())
             {
-                if (Time.time > end)
+                if (Time.unscaledTime > end)
                 {
                     return false;
                 }
