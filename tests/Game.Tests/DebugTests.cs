@@ -500,8 +500,8 @@ namespace Game.Tests
             OnlineMainProcess.Instance.IsOnline = false;
             MenuSceneBuilder menu = MenuSceneBuilder.Build(b =>
             {
-                MenuSceneBuilder.Set(b.Menu, "m_levelUpsData", levelUps);
-                MenuSceneBuilder.Set(b.Menu.LevelUpPopup, "m_rewardPrefab", reward);
+                GameSceneBuilder.Set(b.Menu, "m_levelUpsData", levelUps);
+                GameSceneBuilder.Set(b.Menu.LevelUpPopup, "m_rewardPrefab", reward);
             });
             LevelUpPopup popup = menu.Menu.LevelUpPopup;
             popup.gameObject.SetActive(false);
@@ -509,8 +509,8 @@ namespace Game.Tests
             menu.Menu.TestLevelUp();
 
             Assert.True(popup.gameObject.activeInHierarchy);
-            Assert.Equal("2", MenuSceneBuilder.Get<Text>(popup, "m_levelText").text);
-            Transform rewards = MenuSceneBuilder.Get<Transform>(popup, "m_rewardsLayout");
+            Assert.Equal("2", GameSceneBuilder.Get<Text>(popup, "m_levelText").text);
+            Transform rewards = GameSceneBuilder.Get<Transform>(popup, "m_rewardsLayout");
             Assert.Equal(2, rewards.childCount);
             Assert.Equal("10", rewards.GetChild(0).GetChild(1).GetComponent<Text>().text);
             Assert.Equal("150 K", rewards.GetChild(1).GetChild(1).GetComponent<Text>().text);
@@ -518,7 +518,7 @@ namespace Game.Tests
             popup.OnNextTapped();
             Assert.False(popup.gameObject.activeInHierarchy);
             menu.Menu.TestLevelUp();
-            Assert.Equal("3", MenuSceneBuilder.Get<Text>(popup, "m_levelText").text);
+            Assert.Equal("3", GameSceneBuilder.Get<Text>(popup, "m_levelText").text);
             Assert.True(PlayerLoop.ExceptionCount == 0, "script exception: " + PlayerLoop.LastException);
         }
 

@@ -7,6 +7,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using WelroLor;
+using static Game.Tests.GameSceneBuilder;
 
 namespace Game.Tests
 {
@@ -35,34 +36,6 @@ namespace Game.Tests
         public readonly List<SkillData> SkillList = new List<SkillData>();
 
         // ---- the scene's wiring ----
-
-        public static void Set(object target, string field, object value)
-        {
-            FieldInfo info = FindField(target.GetType(), field);
-            if (info == null)
-            {
-                throw new ArgumentException(target.GetType().Name + " has no field " + field);
-            }
-            info.SetValue(target, value);
-        }
-
-        public static T Get<T>(object target, string field)
-        {
-            return (T)FindField(target.GetType(), field).GetValue(target);
-        }
-
-        private static FieldInfo FindField(Type type, string field)
-        {
-            for (; type != null; type = type.BaseType)
-            {
-                FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (info != null)
-                {
-                    return info;
-                }
-            }
-            return null;
-        }
 
         /// <summary>A root object, inactive until Activate (its components' Awake waits for it).</summary>
         public GameObject Root(string name)

@@ -43,7 +43,7 @@ namespace Game.Tests
 
         private static string CurrentState(MightyMenuSystem menu)
         {
-            return MenuSceneBuilder.Get<string>(menu, "m_currentState");
+            return GameSceneBuilder.Get<string>(menu, "m_currentState");
         }
 
         [Fact]
@@ -54,23 +54,23 @@ namespace Game.Tests
 
             menu.OnFooterButtonReleased(MightyMenuSystem.FooterButtons.Quest);
             Assert.Equal("Quest", CurrentState(menu));
-            Assert.True(MenuSceneBuilder.RunUntil(() => MenuSceneBuilder.Get<int>(menu, "m_stateCompleteCalled") == 2));
+            Assert.True(MenuSceneBuilder.RunUntil(() => GameSceneBuilder.Get<int>(menu, "m_stateCompleteCalled") == 2));
             Assert.True(menu.MenuTouchZone.enabled);
-            Assert.True(MenuSceneBuilder.Get<GameObject>(menu, "m_backButton").activeSelf);
+            Assert.True(GameSceneBuilder.Get<GameObject>(menu, "m_backButton").activeSelf);
 
             menu.OnBackButtonReleased();
             Assert.Equal("Home", CurrentState(menu));
-            Assert.False(MenuSceneBuilder.Get<GameObject>(menu, "m_backButton").activeSelf);
+            Assert.False(GameSceneBuilder.Get<GameObject>(menu, "m_backButton").activeSelf);
 
             menu.OnFooterButtonReleased(MightyMenuSystem.FooterButtons.Hero);
-            Assert.True(MenuSceneBuilder.RunUntil(() => MenuSceneBuilder.Get<int>(menu, "m_stateCompleteCalled") == 2));
+            Assert.True(MenuSceneBuilder.RunUntil(() => GameSceneBuilder.Get<int>(menu, "m_stateCompleteCalled") == 2));
             Assert.Same(menu.Player, menu.HeroPage != null ? menu.Player : null);
             AssertNoErrors();
         }
 
         private static T Field<T>(object target, string name)
         {
-            return MenuSceneBuilder.Get<T>(target, name);
+            return GameSceneBuilder.Get<T>(target, name);
         }
 
         [Fact]
@@ -500,7 +500,7 @@ namespace Game.Tests
             MightyPlayerProfile profile = scene.Profile;
 
             GearDetailsPopup.ShowGearPopup(helmet, 2);
-            Assert.True(MenuSceneBuilder.Get<GameObject>(menu, "m_backButton").activeSelf);
+            Assert.True(GameSceneBuilder.Get<GameObject>(menu, "m_backButton").activeSelf);
             List<string> rows = StatRows(popup);
             Assert.NotEmpty(rows);
             Assert.Contains(rows, row => row.Contains("(+"));
@@ -520,7 +520,7 @@ namespace Game.Tests
             popup.EquipButton.onClick.Invoke();
             Assert.Same(helmet, profile.Stash.GetEquippedGear(GearSlot.Helmet));
             Assert.True(System.IO.File.Exists(save));
-            Assert.False(MenuSceneBuilder.Get<GameObject>(menu, "m_backButton").activeSelf);
+            Assert.False(GameSceneBuilder.Get<GameObject>(menu, "m_backButton").activeSelf);
 
             // Sell the spare: it leaves the stash, coins come in, the popup and its history entry go.
             menu.OnFooterButtonReleased(MightyMenuSystem.FooterButtons.Quest);
@@ -592,8 +592,8 @@ namespace Game.Tests
             {
                 GameObject stats = MenuSceneBuilder.Child(b.MenuUI, "PlayerStats");
                 layout = stats.AddComponent<MenuPlayerStatsLayout>();
-                MenuSceneBuilder.Set(layout, "m_gearStatisticPrefab", b.PrefabWith<GearStatisticUI>("StatRow"));
-                MenuSceneBuilder.Set(layout, "m_displayedStats", new[] { GameStats.HP, GameStats.STR, GameStats.DEF });
+                GameSceneBuilder.Set(layout, "m_gearStatisticPrefab", b.PrefabWith<GearStatisticUI>("StatRow"));
+                GameSceneBuilder.Set(layout, "m_displayedStats", new[] { GameStats.HP, GameStats.STR, GameStats.DEF });
                 chest = b.Give(GearType.Chest, 4);
             });
             Func<GameStats, float> sum = stat =>
@@ -640,7 +640,7 @@ namespace Game.Tests
             MightyLoadingDownloadPopup popup = popupObject.AddComponent<MightyLoadingDownloadPopup>();
             scene.Fill(popupObject);
             popupObject.SetActive(false);
-            Toggle dontAsk = MenuSceneBuilder.Get<Toggle>(popup, "dontAskCheckbox");
+            Toggle dontAsk = GameSceneBuilder.Get<Toggle>(popup, "dontAskCheckbox");
             dontAsk.isOn = true;
             bool answered = false;
             IEnumerator<object> Ask()
@@ -652,7 +652,7 @@ namespace Game.Tests
             PlayerLoop.Run(1f);
             Assert.False(answered);
             Assert.True(popupObject.activeSelf);
-            MenuSceneBuilder.Get<Button>(popup, "downloadButton").onClick.Invoke();
+            GameSceneBuilder.Get<Button>(popup, "downloadButton").onClick.Invoke();
             PlayerLoop.Run(0.2f);
             Assert.True(answered);
             Assert.True(popup.ShouldDownload);

@@ -124,7 +124,7 @@ namespace Game.Tests
 
         static T Shared<T>(MenuSceneBuilder b)
         {
-            return (T)MenuSceneBuilder.Get<Dictionary<Type, object>>(b, "m_shared")[typeof(T)];
+            return (T)GameSceneBuilder.Get<Dictionary<Type, object>>(b, "m_shared")[typeof(T)];
         }
 
         static ShopPackPrice[] Prices(ShopPackCurrency currency, float amount)
@@ -687,7 +687,7 @@ namespace Game.Tests
             levelUps.LevelUpsData[2].Rewards.Add(new MightySkillRewardData { SkillData = skill });
             levelUps.LevelUpsData[3] = ScriptableObject.CreateInstance<MightyLevelUpData>();
             levelUps.LevelUpsData[3].Rewards.Add(new MightyCurrencyRewardData { CurrencyType = MightyCurrencyType.Hard, CurrencyQuantity = 10 });
-            MenuSceneBuilder scene = BuildMenu(b => MenuSceneBuilder.Set(b.Menu, "m_levelUpsData", levelUps));
+            MenuSceneBuilder scene = BuildMenu(b => GameSceneBuilder.Set(b.Menu, "m_levelUpsData", levelUps));
             MightyPlayerProfile profile = scene.Profile;
             uint soft = profile.Resources.SoftCurrency;
             uint hard = profile.Resources.HardCurrency;

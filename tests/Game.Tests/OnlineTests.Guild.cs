@@ -8,6 +8,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using WelroLor;
 using Xunit;
+using static Game.Tests.GameSceneBuilder;
 
 namespace Game.Tests
 {

@@ -18,6 +18,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using WelroLor;
 using Xunit;
+using static Game.Tests.GameSceneBuilder;
 
 namespace Game.Tests
 {
@@ -96,30 +97,6 @@ namespace Game.Tests
                 singleton.SetValue(manager, go);
                 type.GetMethod("RegisterUpdateable").Invoke(manager, new[] { manager });
             }
-        }
-
-        private static void Set(object target, string field, object value)
-        {
-            Type type = target.GetType();
-            FieldInfo info = null;
-            while (info == null && type != null)
-            {
-                info = type.GetField(field, c_all);
-                type = type.BaseType;
-            }
-            info.SetValue(target, value);
-        }
-
-        private static T Get<T>(object target, string field)
-        {
-            Type type = target.GetType();
-            FieldInfo info = null;
-            while (info == null && type != null)
-            {
-                info = type.GetField(field, c_all);
-                type = type.BaseType;
-            }
-            return (T)info.GetValue(target);
         }
 
         /// <summary>
@@ -313,7 +290,7 @@ namespace Game.Tests
             GuildMenu menu = null;
             MenuSceneBuilder.Build(b =>
             {
-                menu = (GuildMenu)MenuSceneBuilder.Get<Dictionary<Type, object>>(b, "m_shared")[typeof(GuildMenu)];
+                menu = (GuildMenu)GameSceneBuilder.Get<Dictionary<Type, object>>(b, "m_shared")[typeof(GuildMenu)];
                 menu.Menus = pages.Where(p => p[0] != typeof(GuildMessagePopup)).Select(components => Page(b, components)).ToArray();
                 menu.Popups = pages.Where(p => p[0] == typeof(GuildMessagePopup)).Select(components => Prefab(Page(b, components))).ToArray();
             });
