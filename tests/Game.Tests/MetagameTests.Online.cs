@@ -9,6 +9,7 @@ using SimpleJSON;
 using UnityEngine;
 using WelroLor;
 using Xunit;
+using static Game.Tests.GameSceneBuilder;
 
 namespace Game.Tests
 {
@@ -32,8 +33,8 @@ namespace Game.Tests
             open.AddBehaviour(ScriptableObject.CreateInstance<StatePercentageNotifier>());
             open.AddBehaviour(ScriptableObject.CreateInstance<StateCompleteNotifier>());
             chest.GetComponent<Animator>().runtimeAnimatorController = opening;
-            GameSceneBuilder.Set(chest.GetComponent<ChestProp>(), "BeforeActivationMaterial", new Material((Shader)null));
-            GameSceneBuilder.Set(chest.GetComponent<ChestProp>(), "FadeActivationMaterial", new Material((Shader)null));
+            Set(chest.GetComponent<ChestProp>(), "BeforeActivationMaterial", new Material((Shader)null));
+            Set(chest.GetComponent<ChestProp>(), "FadeActivationMaterial", new Material((Shader)null));
             return chest;
         }
 
@@ -45,7 +46,7 @@ namespace Game.Tests
             QuestData quest = b.GlobalData.CurrentLevelDesc.Quest;
             quest.DifficultiesData[0] = new QuestDifficultyData { DropDefinitions = new[] { new MightyDropDefinition { DropTableName = "Quest_Arena_Coins" } } };
             b.LevelPrefab.GetComponent<EmptyMightyLevel>().DropDefinitions = quest.GetDropDefinitions(StoryCastleDifficulty.NORMAL);
-            GameObject collectible = GetField<GameObject>(b.GameSystemPrefab.GetComponent<MightyStoryGameSystem>(), "m_collectibleDropBasePrefab");
+            GameObject collectible = Get<GameObject>(b.GameSystemPrefab.GetComponent<MightyStoryGameSystem>(), "m_collectibleDropBasePrefab");
             collectible.GetComponentInChildren<Animation>(true).AddClip(new AnimationClip { length = 1f }, "CollectibleDroping");
             SpawnerInfo spawner = ScriptableObject.CreateInstance<SpawnerInfo>();
             spawner.AddWave(ChestPrefab(b), 1);
@@ -278,7 +279,7 @@ namespace Game.Tests
                 Assert.True(anchors[i]() != null, "step " + i + " has no button");
                 Assert.True(MenuSceneBuilder.RunUntil(() => button.parent == anchors[i]() && button.GetComponentInChildren<ParticleSystemRenderer>(true).enabled, 3f),
                     "step " + i + " not highlighted; under " + button.parent.name + "; " + PlayerLoop.LastException);
-                Assert.False(GetField<CanvasGroup>(menu, "m_UICanvasGroup").blocksRaycasts);
+                Assert.False(Get<CanvasGroup>(menu, "m_UICanvasGroup").blocksRaycasts);
                 button.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
                 PlayerLoop.Step();
             }
@@ -286,7 +287,7 @@ namespace Game.Tests
             Assert.True(tutorials.IsPrimaryTutorialCompleted());
             Assert.Equal(1, chest.UpgradeLevel);
             Assert.Equal(soft - cost, b.Profile.Resources.SoftCurrency);
-            Assert.True(GetField<CanvasGroup>(menu, "m_UICanvasGroup").blocksRaycasts);
+            Assert.True(Get<CanvasGroup>(menu, "m_UICanvasGroup").blocksRaycasts);
             // Saved on completion (the test's castle is not in the asset database, so the file is not read back).
             Assert.False(b.Profile.IsDirty);
             Assert.True(System.IO.File.Exists(System.IO.Path.Combine(Application.persistentDataPath, "PlayerProfile.sav")));
@@ -302,7 +303,7 @@ namespace Game.Tests
             Assert.True(tutorials.IsPrimaryTutorialCompleted());
             Assert.False(tutorials.TutorialButton.GetComponentInChildren<ParticleSystemRenderer>(true).enabled);
             Assert.Same(tutorials.transform, tutorials.TutorialButton.transform.parent);
-            Assert.True(GetField<CanvasGroup>(b.Menu, "m_UICanvasGroup").blocksRaycasts);
+            Assert.True(Get<CanvasGroup>(b.Menu, "m_UICanvasGroup").blocksRaycasts);
             Assert.True(MainProcess.Instance.AndroidBackButton.enabled);
             Assert.Equal(0, PlayerLoop.ExceptionCount);
         }

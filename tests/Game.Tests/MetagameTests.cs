@@ -9,6 +9,7 @@ using Rendavio.Online.OMS;
 using UnityEngine;
 using WelroLor;
 using Xunit;
+using static Game.Tests.GameSceneBuilder;
 
 namespace Game.Tests
 {
@@ -18,40 +19,6 @@ namespace Game.Tests
     public partial class MetagameTests
     {
         // ---- the scene's part ----
-
-        static void SetField(object target, string name, object value)
-        {
-            for (Type t = target.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo field = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (field != null)
-                {
-                    field.SetValue(target, value);
-                    return;
-                }
-            }
-            throw new ArgumentException(target.GetType().Name + " has no field " + name);
-        }
-
-        static T GetField<T>(object target, string name)
-        {
-            for (Type t = target.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo field = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (field != null)
-                {
-                    return (T)field.GetValue(target);
-                }
-            }
-            throw new ArgumentException(target.GetType().Name + " has no field " + name);
-        }
-
-        static TextAsset Csv(string path)
-        {
-            TextAsset csv = UnityEngine.Resources.Load<TextAsset>(path);
-            Assert.True(csv != null, "missing Resources " + path);
-            return csv;
-        }
 
         /// <summary>
         /// Scene 0's SaveManager and MightyGlobalData (fade canvas, default profile, CSVs).
@@ -66,26 +33,26 @@ namespace Game.Tests
             GameObject defaultProfile = new GameObject("DefaultProfile");
             defaultProfile.SetActive(false);
             DefaultPlayerProfileHolder holder = defaultProfile.AddComponent<DefaultPlayerProfileHolder>();
-            SetField(holder, "DefaultPlayerProfile", new MightyPlayerProfile());
+            Set(holder, "DefaultPlayerProfile", new MightyPlayerProfile());
 
 
             GameObject go = new GameObject("MightyGlobalData");
             go.SetActive(false);
             MightyGlobalData data = go.AddComponent<MightyGlobalData>();
-            SetField(data, "m_fadeCanvas", fade.GetComponent<Canvas>());
-            SetField(data, "m_fadeOverlay", overlay);
-            SetField(data, "m_defaultProfileData", defaultProfile);
-            SetField(data, "m_DailyQuestList", UnityEngine.Resources.Load<DailyQuestsHolder>("GlobalData/DailyQuests"));
-            SetField(data, "m_AllIapPacks", iapPacks ?? new List<ShopPack>());
-            SetField(data, "m_experiencePerLevelCsv", Csv("Data/Gear/ExperiencePerLevel"));
-            SetField(data, "m_gearVariables", Csv("Data/Gear/GearVariables"));
-            SetField(data, "m_gearStats", Csv("Data/Gear/GearStats"));
-            SetField(data, "m_enemyStats", Csv("Data/Gear/EnemyStats"));
-            SetField(data, "m_gearUpgrades", Csv("Data/Gear/GearUpgrades"));
-            SetField(data, "m_gearUpgradeCostsSC", Csv("Data/Gear/GearUpgradeCostsSC"));
-            SetField(data, "m_gearRankUpRecipes", Csv("Data/Gear/GearRankUpRecipes"));
-            SetField(data, "m_gearConversionToFuse", Csv("Data/Gear/GearFusePointsConversion"));
-            SetField(data, "m_gearFuseRequirements", Csv("Data/Gear/GearFuseRequirements"));
+            Set(data, "m_fadeCanvas", fade.GetComponent<Canvas>());
+            Set(data, "m_fadeOverlay", overlay);
+            Set(data, "m_defaultProfileData", defaultProfile);
+            Set(data, "m_DailyQuestList", UnityEngine.Resources.Load<DailyQuestsHolder>("GlobalData/DailyQuests"));
+            Set(data, "m_AllIapPacks", iapPacks ?? new List<ShopPack>());
+            Set(data, "m_experiencePerLevelCsv", Csv("Data/Gear/ExperiencePerLevel"));
+            Set(data, "m_gearVariables", Csv("Data/Gear/GearVariables"));
+            Set(data, "m_gearStats", Csv("Data/Gear/GearStats"));
+            Set(data, "m_enemyStats", Csv("Data/Gear/EnemyStats"));
+            Set(data, "m_gearUpgrades", Csv("Data/Gear/GearUpgrades"));
+            Set(data, "m_gearUpgradeCostsSC", Csv("Data/Gear/GearUpgradeCostsSC"));
+            Set(data, "m_gearRankUpRecipes", Csv("Data/Gear/GearRankUpRecipes"));
+            Set(data, "m_gearConversionToFuse", Csv("Data/Gear/GearFusePointsConversion"));
+            Set(data, "m_gearFuseRequirements", Csv("Data/Gear/GearFuseRequirements"));
             go.SetActive(true);
             return data;
         }
@@ -114,7 +81,7 @@ namespace Game.Tests
                     opening.CardSlots[i] = MenuSceneBuilder.Child(grid, "Slot" + i).transform;
                 }
                 opening.MightyCardPrefab = b.CardPrefab;
-                SetField(b.Menu.GachaManager, "m_rewardSource", UnityEngine.Resources.Load<RewardSource>("Data/RewardSources/Gacha"));
+                Set(b.Menu.GachaManager, "m_rewardSource", UnityEngine.Resources.Load<RewardSource>("Data/RewardSources/Gacha"));
                 if (setup != null)
                 {
                     setup(b);
@@ -124,7 +91,7 @@ namespace Game.Tests
 
         static T Shared<T>(MenuSceneBuilder b)
         {
-            return (T)GameSceneBuilder.Get<Dictionary<Type, object>>(b, "m_shared")[typeof(T)];
+            return (T)Get<Dictionary<Type, object>>(b, "m_shared")[typeof(T)];
         }
 
         static ShopPackPrice[] Prices(ShopPackCurrency currency, float amount)
@@ -346,7 +313,7 @@ namespace Game.Tests
             // As MightyLevel does: the level's tables are its quest's.
             b.LevelPrefab.GetComponent<EmptyMightyLevel>().DropDefinitions = quest.GetDropDefinitions(StoryCastleDifficulty.NORMAL);
             // The collectible's drop animation clip.
-            GameObject collectible = GetField<GameObject>(b.GameSystemPrefab.GetComponent<MightyStoryGameSystem>(), "m_collectibleDropBasePrefab");
+            GameObject collectible = Get<GameObject>(b.GameSystemPrefab.GetComponent<MightyStoryGameSystem>(), "m_collectibleDropBasePrefab");
             collectible.GetComponentInChildren<Animation>(true).AddClip(new AnimationClip { length = 1f }, "CollectibleDroping");
             b.Start();
 
@@ -390,19 +357,19 @@ namespace Game.Tests
             GameObject potion = b.Prefab("HealPotion", typeof(EffectiveCollectible));
             GameObject mesh = GameSceneBuilder.Child(potion, "Mesh", typeof(MeshFilter), typeof(Animation));
             mesh.GetComponent<Animation>().AddClip(new AnimationClip { length = 1f }, "CollectibleDroping");
-            SetField(potion.GetComponent<EffectiveCollectible>(), "m_mesh", mesh);
-            SetField(potion.GetComponent<EffectiveCollectible>(), "m_contentsRoot", GameSceneBuilder.Child(potion, "Contents").transform);
+            Set(potion.GetComponent<EffectiveCollectible>(), "m_mesh", mesh);
+            Set(potion.GetComponent<EffectiveCollectible>(), "m_contentsRoot", GameSceneBuilder.Child(potion, "Contents").transform);
             HealEffect heal = ScriptableObject.CreateInstance<HealEffect>();
             heal.m_HealParametersType = HealParametersType.Relative;
             heal.m_HealParametersValue = 0.25f;
-            SetField(potion.GetComponent<EffectiveCollectible>(), "m_ActionData", GameSceneBuilder.Action(GameSceneBuilder.TargetForm(TargetTypes.Self), heal));
+            Set(potion.GetComponent<EffectiveCollectible>(), "m_ActionData", GameSceneBuilder.Action(GameSceneBuilder.TargetForm(TargetTypes.Self), heal));
             potion.GetComponent<EffectiveCollectible>().m_AutoCollectThresholdTimer = 0.2f;
             HealPotionDistributor distributor = ScriptableObject.CreateInstance<HealPotionDistributor>();
             distributor.m_CollectiblePoolPrefab = potion;
             distributor.m_HealPotionCountPerFloor = 2;
             CollectibleDistributorData data = ScriptableObject.CreateInstance<CollectibleDistributorData>();
             data.m_CollectibleDistributor = distributor;
-            SetField(b.LevelPrefab.GetComponent<EmptyMightyLevel>(), "m_collectibleDistributorsData", new List<CollectibleDistributorData> { data });
+            Set(b.LevelPrefab.GetComponent<EmptyMightyLevel>(), "m_collectibleDistributorsData", new List<CollectibleDistributorData> { data });
             Gear chest = NewGear(GearType.Chest);
             b.Profile.Stash.AddStuffToStash(chest);
             b.Profile.Stash.EquipStuff(chest);
@@ -654,8 +621,8 @@ namespace Game.Tests
             GameSceneBuilder b = GameSceneBuilder.Create();
             // The level's three objective slots: finish the dungeon, (none), kill five enemies.
             EmptyMightyLevel level = b.LevelPrefab.GetComponent<EmptyMightyLevel>();
-            SetField(level, "m_castleId", "castle-arena");
-            SetField(level, "m_questId", "quest-arena");
+            Set(level, "m_castleId", "castle-arena");
+            Set(level, "m_questId", "quest-arena");
             level.LevelObjectives.Add(Objective(StoryTrackedValueType.DungeonFinished, StoryComparator.SuperiorEqual, 1, "HC", 5));
             level.LevelObjectives.Add(null);
             level.LevelObjectives.Add(Objective(StoryTrackedValueType.EnemiesKilled, StoryComparator.SuperiorEqual, 5, "SC", 300));
@@ -687,7 +654,7 @@ namespace Game.Tests
             levelUps.LevelUpsData[2].Rewards.Add(new MightySkillRewardData { SkillData = skill });
             levelUps.LevelUpsData[3] = ScriptableObject.CreateInstance<MightyLevelUpData>();
             levelUps.LevelUpsData[3].Rewards.Add(new MightyCurrencyRewardData { CurrencyType = MightyCurrencyType.Hard, CurrencyQuantity = 10 });
-            MenuSceneBuilder scene = BuildMenu(b => GameSceneBuilder.Set(b.Menu, "m_levelUpsData", levelUps));
+            MenuSceneBuilder scene = BuildMenu(b => Set(b.Menu, "m_levelUpsData", levelUps));
             MightyPlayerProfile profile = scene.Profile;
             uint soft = profile.Resources.SoftCurrency;
             uint hard = profile.Resources.HardCurrency;
@@ -774,7 +741,7 @@ namespace Game.Tests
                 SummonData summon = new SummonData();
                 stuff[i] = new[] { GearGenerator.GenerateNewGear(0.5f, 3, 1, GearType.Chest, "", GearElement.Neutral), GearGenerator.GenerateNewGear(0.5f, 3, 1, GearType.OneHandAxe, "", GearElement.Neutral) };
                 stuff[i][0].UpgradeLevel = (ushort)i;
-                SetField(summon, "m_summonEquippedStuff", stuff[i]);
+                Set(summon, "m_summonEquippedStuff", stuff[i]);
                 storyQuest.m_FakeSummonsData[i] = summon;
             }
 
