@@ -5,13 +5,21 @@ namespace Rendavio
     /// </summary>
     public enum PoolEmptyStrategy
     {
-        /// <summary>Adds as many new elements as are in use, then hands one out.</summary>
+        /// <summary>
+        /// Adds as many new elements as are in use, then hands one out.
+        /// </summary>
         Extend_Double,
-        /// <summary>Throws PoolEmptyException.</summary>
+        /// <summary>
+        /// Throws PoolEmptyException.
+        /// </summary>
         Crash,
-        /// <summary>Logs a warning and hands out null.</summary>
+        /// <summary>
+        /// Logs a warning and hands out null.
+        /// </summary>
         ReturnNull,
-        /// <summary>Takes back the element handed out longest ago and hands it out again.</summary>
+        /// <summary>
+        /// Takes back the element handed out longest ago and hands it out again.
+        /// </summary>
         ReturnOldest
     }
 }

@@ -391,7 +391,9 @@ namespace WelroLor
             return 1f;
         }
 
-        /// <summary>The skill an action request names: its place in m_skills (GamePlayer finds it by slot).</summary>
+        /// <summary>
+        /// The skill an action request names: its place in m_skills (GamePlayer finds it by slot).
+        /// </summary>
         protected virtual MightySkill GetSkill(int skillIndex)
         {
             return m_skills[skillIndex];

@@ -217,7 +217,9 @@ namespace WelroLor
             return GetSkill(skillIndex).SkillAction.GetCooldownProgress();
         }
 
-        /// <summary>skillIndex is the equipped slot, which m_skills (empty slots left out) does not follow.</summary>
+        /// <summary>
+        /// skillIndex is the equipped slot, which m_skills (empty slots left out) does not follow.
+        /// </summary>
         protected override MightySkill GetSkill(int skillIndex)
         {
             return m_skills.Find(skill => skill.SkillIndex == skillIndex);
