@@ -28,7 +28,7 @@ namespace WelroLor
 
 		public override int GetTutorialId()
 		{
-			return (int)TutorialPrimary.FirstDungeonRewards;
+			return 1;
 		}
 
 

@@ -26,7 +26,7 @@ namespace WelroLor
 		}
 
 		/// <summary>
-		/// The id comes from the shared MightyTutorialsIds enum, so no other tutorial may reuse
+		/// The id comes from the shared TutorialPrimary enum, so no other tutorial may reuse
 		/// this value.
 		/// </summary>
 		public override int GetTutorialId ()
