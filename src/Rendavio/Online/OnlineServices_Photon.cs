@@ -145,7 +145,8 @@ namespace Rendavio.Online
 
         /// <summary>
         /// Base address of the game's servers: the Houston configuration and the UbiServices REST
-        /// sessions are asked here. Set to the local stand-in in the static constructor.
+        /// sessions are asked here. The static constructor sets this machine's server,
+        /// http://127.0.0.1:9115, as the default.
         /// </summary>
         static public string ServerBaseUrl { get; set; }
 
