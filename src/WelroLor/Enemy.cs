@@ -414,25 +414,20 @@ namespace WelroLor
 
             teleportVfx.ActivateVFX();
 
-            // A summoned enemy joins the summoner's wave first, so it gets the wave's power factor
-            // before it is marked as summoned.
-            MightyPoolManager.GetFreeElement(enemy, delegate (PoolElement poolElement)
+            // A summoned enemy joins the summoner's wave once out of the pool, as the wave's own
+            // spawns do, so Initialize does not reset the wave's power factor.
+            Enemy newEnemy = MightyPoolManager.GetFreeElement<Enemy>(enemy, delegate (PoolElement poolElement)
             {
                 poolElement.transform.position = spawnPosition;
 
-                Enemy newEnemy = poolElement.GetComponent<Enemy>();
-
-                if (m_spawnerWave != null)
-                {
-                    newEnemy.OnSpawnedBySpawnerWave(m_spawnerWave);
-                }
-                newEnemy.InitializeAsSummonedEnemy(spawnDataIndex, deathDelegate);
-
-                if (m_spawnerWave != null)
-                {
-                    m_spawnerWave.RegisterTrackedObject(newEnemy);
-                }
+                poolElement.GetComponent<Enemy>().InitializeAsSummonedEnemy(spawnDataIndex, deathDelegate);
             });
+
+            if (m_spawnerWave != null)
+            {
+                newEnemy.OnSpawnedBySpawnerWave(m_spawnerWave);
+                m_spawnerWave.RegisterTrackedObject(newEnemy);
+            }
         }
 
         public void OnSpawnedBySpawnerWave(MightySpawnerWave wave)

@@ -471,7 +471,8 @@ namespace Game.Tests
             ShieldEffectData half = GameSceneBuilder.Asset<ShieldEffectData>("m_OffenseType", ActionEffectTypes.Physical, "m_OffenseReduction", 0.5f, "m_Duration", 5f);
             ShieldEffect shield = GameSceneBuilder.Asset<ShieldEffect>("m_shieldData", GameSceneBuilder.Asset<ShieldData>("m_EffectsData", new List<ShieldEffectData> { half }));
             SpawnEffect spawn = ScriptableObject.CreateInstance<SpawnEffect>();
-            b.EnemyPrefab("SoldierSkeleton", IdleTree()).AddComponent<NavMeshAgent>();
+            GameObject summoner = b.EnemyPrefab("SoldierSkeleton", IdleTree());
+            summoner.AddComponent<NavMeshAgent>();
             // The minion's pool comes from the spawn effect itself.
             GameObject minion = b.CharacterPrefab("SkeletonMinion", typeof(GameplayElement), typeof(EnemyPoolElement), typeof(Enemy));
             minion.GetComponent<Enemy>().m_enemyName = "SkeletonMinion";
@@ -481,8 +482,21 @@ namespace Game.Tests
             EnemyData data = UnityEngine.Resources.Load<EnemyData>("Data/Enemies/EnemiesData/SoldierSkeleton");
             data.m_skills = new[] { SelfAction(combined, 20), SelfAction(shield, 21), SelfAction(spawn, 22) };
             b.Start();
-            Enemy enemy = GameSceneBuilder.SpawnEnemy("SoldierSkeleton", new Vector3(6f, 0f, 0f));
+            // The summoner comes from a spawner wave of power factor 1.6 (its spawner stays off: no room to start in).
+            SpawnerInfo info = ScriptableObject.CreateInstance<SpawnerInfo>();
+            info.PowerLevel = 1.6f;
+            info.AddWave(summoner);
+            GameObject spawnerObject = new GameObject("Spawner");
+            spawnerObject.SetActive(false);
+            spawnerObject.transform.position = new Vector3(6f, 0f, 0f);
+            MightySpawner spawner = spawnerObject.AddComponent<MightySpawner>();
+            spawner.SpawnerInfo = info;
+            MightySpawnerWave wave = info.CreateSpawnerWaves(spawner, ScriptableObject.CreateInstance<PresetInfo>())[0];
+            wave.Start();
+            List<ITrackedObject> tracked = GameSceneBuilder.Get<List<ITrackedObject>>(wave, "m_trackedObjects");
+            Enemy enemy = (Enemy)tracked[0];
             Run(0.5f);
+            Assert.Equal(1.6f, enemy.transform.localScale.x, 3);
             CommandsReceiver commands = Commands(enemy);
             float max = enemy.BaseStats.HP, str = enemy.CurrentStats.STR;
             AttackReport report = new AttackReport();
@@ -510,6 +524,11 @@ namespace Game.Tests
             Enemy spawned = null;
             Until(() => (spawned = System.Array.Find(Object.FindObjectsOfType<Enemy>(), e => e != enemy && e.gameObject.activeInHierarchy)) != null, 1f, "no minion spawned");
             Assert.True(Vector3.Distance(enemy.transform.position + enemy.transform.rotation * new Vector3(0f, 0f, 2f), spawned.transform.position) < 0.01f);
+            // The minion has its summoner's wave power (factor 1.6 -> power level 18) and is tracked by the wave.
+            Assert.Equal(1.6f, spawned.transform.localScale.x, 3);
+            Assert.Equal(EnemyGenerator.GetStat(GameStats.HP, 1 + b.Game.CurrentLevel.DifficultyLevel + 18), spawned.BaseStats.HP, 3);
+            Assert.Equal(spawned.BaseStats.HP, spawned.CurrentStats.HP, 3);
+            Assert.Equal(new ITrackedObject[] { enemy, spawned }, tracked);
             AssertNoErrors();
         }
 
