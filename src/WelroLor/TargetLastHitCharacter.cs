@@ -51,7 +51,7 @@ namespace WelroLor
 
         /// <summary>
         /// Targets within m_minDistance score by time since their last hit, lower being more
-        /// recent; targets outside it score float.MaxValue.
+        /// recent; targets outside it score -1, which the target manager rejects.
         /// </summary>
         private float GetLastHitTargetable(Transform origin, Targetable target)
         {
@@ -65,7 +65,7 @@ namespace WelroLor
                 return timeDiff;
             }
 
-            return float.MaxValue;
+            return -1;
         }
     }
 }

@@ -624,6 +624,9 @@ namespace Game.Tests
         {
             GameSceneBuilder b = Scene();
             b.EnemyPrefab("SoldierSkeleton", MeleeTree(), 4);
+            // Minions whose tree targets the foe last hit within 3 units.
+            Task lastHit = new Sequence().AddChild(new IsAlive()).AddChild(new TargetLastHitCharacter { m_targetType = TargetTypes.Enemy, m_minDistance = 3f, m_commandsReceiver = Receiver() });
+            b.EnemyPrefab("SkeletonMinion", GameSceneBuilder.Tree(lastHit), 2);
             b.Start();
             HumanGamePlayer player = b.Player;
             Enemy far = GameSceneBuilder.SpawnEnemy("SoldierSkeleton", new Vector3(6f, 0f, 0f));
@@ -634,6 +637,14 @@ namespace Game.Tests
             Assert.Same(player.GetTargetable(), near.TargetComponent.AITarget);
             Assert.Same(player.GetTargetable(), far.TargetComponent.AITarget);
             Assert.Null(outOfRange.TargetComponent.AITarget);
+
+            // The player, hit, is targeted by the minion 2 units away, not by the one 8 units away.
+            Enemy inside = GameSceneBuilder.SpawnEnemy("SkeletonMinion", player.transform.position + new Vector3(0f, 0f, 2f));
+            Enemy outside = GameSceneBuilder.SpawnEnemy("SkeletonMinion", player.transform.position + new Vector3(0f, 0f, 8f));
+            AttackReport report = new AttackReport();
+            player.GetTargetable().Hit(ActionEffectTypes.Physical, 1f, false, near.CharacterId, 1f, ref report);
+            Until(() => inside.TargetComponent.AITarget == player.GetTargetable(), 2f, "the minion in range never targeted the player");
+            Assert.Null(outside.TargetComponent.AITarget);
             AssertNoErrors();
         }
 
