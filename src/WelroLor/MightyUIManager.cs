@@ -198,7 +198,9 @@ namespace WelroLor
             WelroLorSystem gameSystem = SingletonMonoBehaviour<WelroLorSystem>.Instance;
             if (gameSystem != null)
             {
-                return ((MightyStoryGameSystem)gameSystem).Revives;
+                // Only a story game system sells revive packs; any other has none.
+                MightyStoryGameSystem storyGameSystem = gameSystem as MightyStoryGameSystem;
+                return storyGameSystem != null ? storyGameSystem.Revives : new System.Collections.Generic.List<EmptyShopPack>();
             }
             else
             {

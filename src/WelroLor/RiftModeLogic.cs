@@ -191,6 +191,10 @@ namespace WelroLor
 
             m_StateMap.Add(WelroLorStates.EndGame, new RiftEndGameState(this, game));
             m_StateMap.Add(WelroLorStates.Outro, new RiftOutroState(this, game));
+
+            // As in the story mode, the objectives are set up here; they count the deaths the
+            // revive screen reads.
+            SingletonMonoBehaviour<WelroLorSystem>.Instance.ObjectiveManager.Initialize(SingletonMonoBehaviour<MightyBaseGame>.Instance.CurrentLevel);
         }
     }
 }

@@ -49,12 +49,14 @@ namespace Game.Tests
         }
 
         [Theory]
-        [InlineData(true)]
-        [InlineData(false)]
-        public void D7_a_rift_run_is_won_on_its_kills_and_lost_on_timeout(bool kill)
+        [InlineData(true, false)]
+        [InlineData(false, false)]
+        [InlineData(false, true)]
+        public void D7_a_rift_run_is_won_on_its_kills_lost_on_timeout_and_left_after_a_death(bool kill, bool death)
         {
             GameSceneBuilder b = RiftScene();
             b.LevelPrefab.GetComponent<MightyLevel>().DropDefinitions = new[] { new MightyDropDefinition { DropTableName = "Quest_Arena_Coins" } };
+            Child(b.UIPrefab, "Pause", typeof(RectTransform), typeof(CanvasGroup), typeof(StoryPauseUI));
             b.Start();
             AssertNoErrors();
             MightyRiftGameSystem system = (MightyRiftGameSystem)WelroLorSystem.Instance;
@@ -64,11 +66,30 @@ namespace Game.Tests
             // The dungeon's enemy count: each non-summoned enemy's death counts toward completion.
             Set(b.Game.CurrentLevel.Dungeon, "m_EnemyCount", 2u);
             system.ResetDefeatedEnemyCount();
+            if (death)
+            {
+                // The app started from its first scene: revives are sold, and a rift sells none. The player dies, is
+                // not revived, and leaves for the menu.
+                Set(MainProcess.Instance, "_isNormalFlow", true);
+                AttackReport report = new AttackReport();
+                b.Player.GetTargetable().Hit(ActionEffectTypes.Physical, b.Player.BaseStats.HP * 100f, false, 0, 1f, ref report);
+                Assert.True(GameSceneBuilder.RunUntil(() => Time.timeScale == 0f, 5f), "the revive screen never opened\n" + GameSceneBuilder.ErrorText);
+                MightyUIManager ui = UnityEngine.Object.FindObjectOfType<MightyUIManager>();
+                Assert.False(ui.CanRevive());
+                ui.ReviveButtonPressed();
+                Assert.False(b.Player.IsAlive());
+                Assert.Equal(0f, Time.timeScale);
+                ui.HomeButtonPressed();
+                Assert.True(GameSceneBuilder.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex == (int)ScenesIndex.Menu, 10f), "no return to the menu\n" + GameSceneBuilder.ErrorText);
+                AssertNoErrors();
+                return;
+            }
             if (kill)
             {
-                system.GameEvent.OnEnemyDeath(null, true);
-                system.GameEvent.OnEnemyDeath(null, false);
-                system.GameEvent.OnEnemyDeath(null, false);
+                EnemyData skeleton = Resources.Load<EnemyData>("Data/Enemies/EnemiesData/SoldierSkeleton");
+                system.GameEvent.OnEnemyDeath(skeleton, true);
+                system.GameEvent.OnEnemyDeath(skeleton, false);
+                system.GameEvent.OnEnemyDeath(skeleton, false);
             }
             Assert.True(GameSceneBuilder.RunUntil(() => ModeState(b) == "RiftOutroState", 60f), "no outro\n" + GameSceneBuilder.ErrorText);
             Assert.Equal(kill ? 1f : 0f, system.CompletionProgress);
