@@ -213,15 +213,9 @@ namespace Game.Tests
             stash.EquipStuff(helmet);
             int count = stash.StashedGear.Count;
 
-            // Each of the 100 random drops is added, or logged when the shipped visuals (every type neutral in
-            // ranks 1-4, elemental in rank 1) have none for its type, rank and element.
-            int failed = 0;
-            Application.LogCallback onLog = (message, stack, type) => failed += message.StartsWith("Drop generation raised") ? 1 : 0;
-            Application.logMessageReceived += onLog;
+            // Each of the 100 random drops is added: the shipped visuals hold every type and element in every tier.
             Cheat(MightyCheatCode.Add100StuffsToStash);
-            Application.logMessageReceived -= onLog;
-            Assert.InRange(stash.StashedGear.Count - count, 1, 100);
-            Assert.Equal(100, stash.StashedGear.Count - count + failed);
+            Assert.Equal(100, stash.StashedGear.Count - count);
             count = stash.StashedGear.Count;
             Cheat(MightyCheatCode.AddAllStuffVisualsToStash);
             Assert.True(stash.StashedGear.Count > count);

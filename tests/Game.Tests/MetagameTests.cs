@@ -766,14 +766,15 @@ namespace Game.Tests
         {
             TestScene.Reset();
             CreateGlobalData();
-            GearDrop drop = new GearDrop(GearType.Gauntlets, 2, 1, GearElement.Ice, DropRarity.Rare);
+            GearDrop drop = new GearDrop(GearType.Gauntlets, 3, 1, GearElement.Ice, DropRarity.Rare);
 
             StuffVisual visual;
             Gear gear = Singleton<GearGenerator>.Instance.GenerateNewGear(drop, new System.Random(7), out visual, null);
 
             Assert.Equal(GearType.Gauntlets, gear.EquipmentType);
             Assert.Equal(GearElement.Ice, gear.Element);
-            Assert.Equal("stuff-gauntlets-ice-1", gear.VisualGUID);
+            // Rank max 3 asks for a tier 2 visual.
+            Assert.Equal("stuff-gauntlets-ice-2", gear.VisualGUID);
             Assert.Equal(visual.Guid, gear.VisualGUID);
             Assert.Equal(GearElement.Ice, visual.m_element);
             Assert.True(gear.Metascore > 0);
