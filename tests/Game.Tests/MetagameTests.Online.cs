@@ -226,15 +226,16 @@ namespace Game.Tests
         }
     
         /// <summary>
-        /// The Menu scene for a player with every primary tutorial done but InventoryUpgrade, the last: the menu's
-        /// start starts it.
+        /// The Menu scene for a player with every primary tutorial done but InventoryUpgrade, the last, and, back from
+        /// the first dungeon, FirstDungeonRewards: the menu's start starts the first one left.
         /// </summary>
-        static MenuSceneBuilder UpgradeTutorialMenu(ushort chestUpgrade)
+        static MenuSceneBuilder UpgradeTutorialMenu(ushort chestUpgrade, bool firstDungeonRewards = false)
         {
             TestScene.Reset();
             return BuildMenu(b =>
             {
                 b.Profile.TutorialProgression.m_areTutorialsAllowed = true;
+                b.Profile.TutorialProgression.m_primaryTutorialCompletions[(int)TutorialPrimary.FirstDungeonRewards] = !firstDungeonRewards;
                 b.Profile.TutorialProgression.m_primaryTutorialCompletions[(int)TutorialPrimary.InventoryUpgrade] = false;
                 b.Profile.Stash.GetEquippedGear(GearSlot.Chest).UpgradeLevel = chestUpgrade;
                 b.Profile.Resources.AddCurrency(MightyCurrencyType.Soft, 10000);
@@ -244,7 +245,35 @@ namespace Game.Tests
                 menu.CampaignButton.onClick.AddListener(() => menu.OnFooterButtonReleased("Quest"));
                 menu.FooterButtonReferences.HeroButton.onClick.AddListener(() => menu.OnFooterButtonReleased("Hero"));
                 menu.EquipmentPage.ContextualMenuButtonReferences.InfoButton.onClick.AddListener(menu.EquipmentPage.OnInfoPressed);
+                // The drop opening's part: the camera states the menu's animators play for it, the chest's and the
+                // altar's animators, its effects and the cards' animator.
+                foreach (Animator animator in Get<List<Animator>>(menu, "m_menuAnimators"))
+                {
+                    foreach (string state in new[] { "DropOpening_Start", "DropOpening_MoveToVictory", "DropOpening_ZoomOnChest", "DropOpening_PlaceForOpening", "DropOpening_UnzoomFromChest", "DropOpening_Final" })
+                    {
+                        StateCompleteNotifier notifier = ScriptableObject.CreateInstance<StateCompleteNotifier>();
+                        Set(notifier, "m_stateName", state);
+                        animator.runtimeAnimatorController.AddState(state, 0.5f).AddBehaviour(notifier);
+                        animator.runtimeAnimatorController.AddAnyStateTransition(state).WhenTrigger(state);
+                    }
+                }
+                MightyDropOpening opening = Shared<MightyDropOpening>(b);
+                opening.GatchaChest.AddComponent<Animator>();
+                opening.GatchaAltar.AddComponent<Animator>();
+                foreach (GameObject vfx in new[] { opening.GatchaChest_VFX_Opening, opening.GatchaChest_VFX_Felt, opening.Player_VFX_Fall })
+                {
+                    vfx.AddComponent<ParticleSystem>();
+                    vfx.AddComponent<ParticleVfx>();
+                }
+                b.CardPrefab.AddComponent<Animator>();
             });
+        }
+
+        /// <summary>The drop opening's state (its FSM's state name).</summary>
+        static string DropOpeningState()
+        {
+            FlexibleFSM fsm = Get<FlexibleFSM>(MightyDropOpening.Instance, "m_FSM");
+            return Enum.GetName(fsm.GetType().GetNestedType("DropOpeningStates", BindingFlags.NonPublic), fsm.State);
         }
 
         [Fact]
@@ -295,10 +324,28 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void M16_upgrade_tutorial_skipped_for_an_upgraded_chest_completes_without_highlight()
+        public void M16_first_dungeon_rewards_then_upgrade_tutorial_skipped_for_an_upgraded_chest()
         {
-            MenuSceneBuilder b = UpgradeTutorialMenu(1);
+            MenuSceneBuilder b = UpgradeTutorialMenu(1, true);
             MightyTutorialManager tutorials = MightyTutorialManager.Instance;
+
+            // Back from the first dungeon, the rewards tutorial opens a pack of the tutorial quest's drops (an axe and
+            // 200 coins, on reset resources) from the dungeon reward source: the chest's clip opens it, each card's
+            // clip reveals it.
+            Assert.True(MenuSceneBuilder.RunUntil(() => DropOpeningState() == "OpenChest"), DropOpeningState() + "; " + PlayerLoop.LastException);
+            MightyDropOpening.Instance.OnAnimationEvent("ChestOpened");
+            Assert.True(MenuSceneBuilder.RunUntil(() => DropOpeningState() == "RevealCards"), DropOpeningState() + "; " + PlayerLoop.LastException);
+            foreach (MightyCard card in MightyDropOpening.Instance.GetComponentsInChildren<MightyCard>())
+            {
+                typeof(MightyCard).GetMethod("OnCardRevealed", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(card, null);
+            }
+            // At its end the opening is done and the rewards tutorial completed; the next one, the upgrade, starts.
+            Assert.True(MenuSceneBuilder.RunUntil(() => tutorials.IsTutorialCompleted(TutorialPrimary.FirstDungeonRewards)), DropOpeningState() + "; " + PlayerLoop.LastException);
+            Assert.Equal("Done", DropOpeningState());
+            Assert.Single(b.Profile.Stash.StashedGear.FindAll(g => g.EquipmentType == GearType.OneHandAxe));
+            Assert.Equal(200u, b.Profile.Resources.SoftCurrency);
+
+            // The upgrade tutorial is skipped: the chest is upgraded.
 
             Assert.True(tutorials.IsPrimaryTutorialCompleted());
             Assert.False(tutorials.TutorialButton.GetComponentInChildren<ParticleSystemRenderer>(true).enabled);
