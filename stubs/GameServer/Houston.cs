@@ -1,6 +1,7 @@
 // Stand-in for the game's servers (Houston, RendezVous, UbiServices REST): Houston (config, profiles, mail, game sessions, DLC, receipts) and the UbiServices REST sessions.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Text;
 using System.Text.Json.Nodes;
@@ -46,6 +47,10 @@ namespace GameServer
         private Dictionary<string, string> m_ubiPasswords;
         private HashSet<string> m_validatedOrders;
         private int m_nextMessageId;
+        // The DLC packages, given at the start and kept by Reset: "product/game_version" -> its
+        // package version, and each file by its path under /dlc/.
+        private readonly Dictionary<string, string> m_dlcVersions = new Dictionary<string, string>();
+        private readonly Dictionary<string, byte[]> m_dlcFiles = new Dictionary<string, byte[]>();
 
         private void ResetHouston()
         {
@@ -89,7 +94,7 @@ namespace GameServer
                 case "game_session":
                     return GameSessionCall(call);
                 case "dlc_check":
-                    return Ok(new JsonObject { ["package_version"] = "1.0.0", ["base_url"] = BaseUrl + "/dlc/", ["manifest"] = string.Empty });
+                    return DlcCheck(call);
                 case "google_receipt_validation":
                     return ValidateReceipt(call);
                 default:
@@ -325,6 +330,51 @@ namespace GameServer
                 default:
                     return Error(400, "unknown action " + action);
             }
+        }
+
+        /// <summary>
+        /// Reads the DLC packages of a folder laid out as
+        /// &lt;product&gt;/&lt;game_version&gt;/&lt;package_version&gt;/&lt;files&gt;, e.g.
+        /// welrolor/1.0/1.2.0/Android/environment_dlc. Of several package versions for one game
+        /// version, the last in name order is the current one.
+        /// </summary>
+        private void LoadDlc(string folder)
+        {
+            foreach (string file in Directory.GetFiles(folder, "*", SearchOption.AllDirectories))
+            {
+                string[] parts = Path.GetRelativePath(folder, file).Split(Path.DirectorySeparatorChar);
+                if (parts.Length < 4)
+                    continue;
+                string key = parts[0] + "/" + parts[1];
+                string current;
+                if (!m_dlcVersions.TryGetValue(key, out current) || string.CompareOrdinal(parts[2], current) > 0)
+                    m_dlcVersions[key] = parts[2];
+                m_dlcFiles[string.Join("/", parts)] = File.ReadAllBytes(file);
+            }
+        }
+
+        /// <summary>
+        /// GET ?product&amp;game_version: the current package of that product and game version,
+        /// and the address its files are served under.
+        /// </summary>
+        private Reply DlcCheck(Call call)
+        {
+            string key = call.Q("product") + "/" + call.Q("game_version");
+            string version;
+            if (!m_dlcVersions.TryGetValue(key, out version))
+                return Error(404, "no DLC package for " + key);
+            return Ok(new JsonObject { ["package_version"] = version, ["base_url"] = BaseUrl + "/dlc/" + key + "/" + version + "/", ["manifest"] = string.Empty });
+        }
+
+        /// <summary>
+        /// GET /dlc/&lt;product&gt;/&lt;game_version&gt;/&lt;package_version&gt;/&lt;file&gt;: the file's bytes.
+        /// </summary>
+        private Reply DlcFile(Call call)
+        {
+            byte[] data;
+            if (call.Method != "GET" || !m_dlcFiles.TryGetValue(string.Join("/", call.Path.Skip(1)), out data))
+                return Error(404, "unknown path /" + string.Join("/", call.Path));
+            return new Reply(200, null) { Data = data };
         }
 
         /// <summary>

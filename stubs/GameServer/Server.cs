@@ -19,13 +19,14 @@ using Microsoft.Extensions.Logging;
 namespace GameServer
 {
     /// <summary>
-    /// One answer: an HTTP status and a JSON body. Empty marks a long-poll read that found
-    /// nothing new yet.
+    /// One answer: an HTTP status and a JSON body, or the bytes of a file. Empty marks a
+    /// long-poll read that found nothing new yet.
     /// </summary>
     public class Reply
     {
         public int Status;
         public JsonNode Body;
+        public byte[] Data;
         public bool Empty;
 
         public Reply(int status, JsonNode body)
@@ -61,7 +62,8 @@ namespace GameServer
     /// The three servers on one loopback port. Houston answers its configuration at "/" and
     /// points every other Houston URL at "/houston/..."; UbiServices REST answers
     /// "/v1|v2/profiles/sessions"; RendezVous answers its "/public/..." paths as the client
-    /// writes them. All state is in memory and shared by every call, under one lock.
+    /// writes them; the DLC packages' files are served under "/dlc/...". All state is in memory
+    /// and shared by every call, under one lock.
     /// </summary>
     public partial class Server
     {
@@ -83,10 +85,12 @@ namespace GameServer
 
         /// <summary>
         /// Listens on 127.0.0.1 at the port; 0 picks a free port (read it back from Port or
-        /// BaseUrl).
+        /// BaseUrl). The DLC packages are read from dlcFolder when given (see LoadDlc).
         /// </summary>
-        public void Start(int port)
+        public void Start(int port, string dlcFolder = null)
         {
+            if (dlcFolder != null)
+                LoadDlc(dlcFolder);
             WebApplicationBuilder builder = WebApplication.CreateSlimBuilder(new WebApplicationOptions { Args = new string[0] });
             builder.Logging.ClearProviders();
             builder.WebHost.ConfigureKestrel(options => options.Listen(IPAddress.Loopback, port));
@@ -169,6 +173,12 @@ namespace GameServer
             }
 
             context.Response.StatusCode = reply.Status;
+            if (reply.Data != null)
+            {
+                context.Response.ContentType = "application/octet-stream";
+                await context.Response.Body.WriteAsync(reply.Data);
+                return;
+            }
             context.Response.ContentType = "application/json";
             await context.Response.WriteAsync(reply.Body != null ? reply.Body.ToJsonString() : "{}");
         }
@@ -186,6 +196,8 @@ namespace GameServer
                     return UbiSession(call);
                 if (first == "public")
                     return RendezVous(call);
+                if (first == "dlc")
+                    return DlcFile(call);
                 return Error(404, "unknown path /" + string.Join("/", call.Path));
             }
         }
@@ -282,13 +294,14 @@ namespace GameServer
     public static class Program
     {
         /// <summary>
-        /// dotnet run --project stubs/GameServer -- [port]; runs until Ctrl+C or SIGTERM.
+        /// dotnet run --project stubs/GameServer -- [port] [dlc folder]; runs until Ctrl+C or
+        /// SIGTERM.
         /// </summary>
         public static int Main(string[] args)
         {
             int port = args.Length > 0 ? int.Parse(args[0]) : 9115;
             var server = new Server();
-            server.Start(port);
+            server.Start(port, args.Length > 1 ? args[1] : null);
             Console.WriteLine("Game server stand-in listening on " + server.BaseUrl);
 
             // The host's console lifetime ends the wait on Ctrl+C or SIGTERM.

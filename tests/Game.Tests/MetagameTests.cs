@@ -125,7 +125,7 @@ namespace Game.Tests
         /// Scene 0's online side for Houston calls: the async manager's updater (dropped by the engine
         /// reset) and the mobile service configured from the server stand-in.
         /// </summary>
-        static OnlineMobileService ConnectHouston(GameServer.Server server)
+        internal static OnlineMobileService ConnectHouston(GameServer.Server server)
         {
             OnlineConfiguration.ServerBaseUrl = server.BaseUrl;
             Type type = typeof(OnlineMobileService).Assembly.GetType("Rendavio.Online.AsyncManager");

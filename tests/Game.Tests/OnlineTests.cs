@@ -23,15 +23,22 @@ using static Game.Tests.GameSceneBuilder;
 namespace Game.Tests
 {
     /// <summary>
-    /// The server stand-in, started once on a free loopback port for the whole class.
+    /// The server stand-in, started once on a free loopback port for the whole class, holding
+    /// one DLC package of the game's version.
     /// </summary>
     public sealed class OnlineServerFixture : IDisposable
     {
+        public const string DlcVersion = "1.2.0";
+
         public Server Server { get; } = new Server();
 
         public OnlineServerFixture()
         {
-            Server.Start(0);
+            string dlc = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "welrolor-tests", Guid.NewGuid().ToString("N"));
+            string package = System.IO.Path.Combine(dlc, "welrolor", "1.0", DlcVersion, "Android");
+            System.IO.Directory.CreateDirectory(package);
+            System.IO.File.WriteAllText(System.IO.Path.Combine(package, "environment_dlc"), "{\"DlcVariation\": \"Loading/TestVariation\"}");
+            Server.Start(0, dlc);
         }
 
         public void Dispose()
@@ -1042,7 +1049,8 @@ namespace Game.Tests
 
             AsyncValue<CheckDLCData> dlc = oms.CheckDLC("1.0");
             Await(dlc);
-            Assert.Equal("1.0.0", dlc.Value.package_version);
+            Assert.Equal(OnlineServerFixture.DlcVersion, dlc.Value.package_version);
+            Assert.StartsWith(m_server.BaseUrl + "/dlc/", dlc.Value.base_url);
             NoExceptions();
         }
 

@@ -4,6 +4,7 @@ using System.Reflection;
 using DeviceBuckets;
 using Rendavio;
 using Rendavio.Online;
+using Rendavio.Online.Guild;
 using Rendavio.Online.UbiServices.Native;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -20,10 +21,14 @@ namespace Game.Tests
     /// </summary>
     public class StartTests : IDisposable
     {
+        // The server stand-in of a test that starts one.
+        GameServer.Server m_server;
+
         // MainProcess registers the game's log handler; it must not outlive the test.
         public void Dispose()
         {
             LogHandler.UnregisterLogHandler();
+            m_server?.Stop();
         }
 
         // ---- scene helpers ----
@@ -315,16 +320,26 @@ namespace Game.Tests
         [InlineData(GameModes.Tutorial, "variation-test", ScenesIndex.Game_Tutorial)]
         [InlineData(GameModes.Rift, "variation-test", ScenesIndex.Game_Rift)]
         [InlineData(GameModes.Story, "variation-unknown", ScenesIndex.Menu)]
-        [InlineData(GameModes.Story, "variation-dlc", ScenesIndex.Menu)]
+        [InlineData(GameModes.Story, "variation-dlc", ScenesIndex.Game_Story)]
         public void S7_level_loads_through_loading_scene_with_its_variation(GameModes mode, string variation, ScenesIndex expected)
         {
-            TestScene.Reset();
+            string dataPath = TestScene.Reset();
             // The bundle shipped in StreamingAssets: its file names the asset's Resources path.
             string bundle = Path.Combine(Application.streamingAssetsPath, "AssetBundles", "Android", "environment_test");
             Directory.CreateDirectory(Path.GetDirectoryName(bundle));
             File.WriteAllText(bundle, "{\"TestVariation\": \"Loading/TestVariation\"}");
+            // The one not shipped is in the server's DLC package for the game's version, and the
+            // player is online.
+            string dlc = Path.Combine(dataPath, "dlc", "welrolor", "1.0", "1.2.0", "Android");
+            Directory.CreateDirectory(dlc);
+            File.WriteAllText(Path.Combine(dlc, "environment_dlc"), "{\"DlcVariation\": \"Loading/TestVariation\"}");
+            m_server = new GameServer.Server();
+            m_server.Start(0, Path.Combine(dataPath, "dlc"));
+            new GameObject("GuildService").AddComponent<GuildService>();
+            MetagameTests.ConnectHouston(m_server);
             MainProcess mainProcess = MainProcessObject(out Camera camera);
             MightyGlobalData globalData = GlobalData();
+            OnlineMainProcess.Instance.IsFullyInitialized = true;
             QuestData quest = ScriptableObject.CreateInstance<QuestData>();
             Set(quest, "m_presetVariationInfoGUID", variation);
             CastleData castle = ScriptableObject.CreateInstance<CastleData>();
@@ -337,11 +352,21 @@ namespace Game.Tests
             // The Loading scene's part.
             Button back = new GameObject("Back").AddComponent<Button>();
             MightyLoadingErrorPopup errorPopup = Scene<MightyLoadingErrorPopup>("ErrorPopup", "backButton", back, "contentText", NewText());
+            Button download = new GameObject("Download").AddComponent<Button>();
+            MightyLoadingDownloadPopup downloadPopup = Scene<MightyLoadingDownloadPopup>("DownloadPopup", "backButton", new GameObject("No").AddComponent<Button>(),
+                "downloadButton", download, "dontAskCheckbox", new GameObject("DontAsk").AddComponent<Toggle>());
             Text questName = NewText();
             Scene<MightyLoadSceneData>("LoadSceneData", "m_waitBeforeLoad", 0.2f, "m_progressionText", NewText(),
                 "m_questNameText", questName, "m_dungeonNameText", NewText(), "m_tipsText", NewText(),
-                "m_subProgressionInfoText", NewText(), "m_subProgressionInfoPercent", NewText(), "m_errorPopUp", errorPopup);
-            PlayerLoop.Run(1f);
+                "m_subProgressionInfoText", NewText(), "m_subProgressionInfoPercent", NewText(), "m_errorPopUp", errorPopup, "m_downloadPopUp", downloadPopup);
+            // Its Start hides both popups, then the variation loads, or a popup asks.
+            PlayerLoop.Step();
+            RunUntil(() => ActiveScene != (int)ScenesIndex.Loading || errorPopup.gameObject.activeSelf || downloadPopup.gameObject.activeSelf, 120f);
+            if (downloadPopup.gameObject.activeSelf)
+            {
+                download.onClick.Invoke();
+                RunUntil(() => ActiveScene != (int)ScenesIndex.Loading || errorPopup.gameObject.activeSelf, 120f);
+            }
             if (errorPopup.gameObject.activeSelf)
             {
                 back.onClick.Invoke();
