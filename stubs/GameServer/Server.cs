@@ -62,8 +62,9 @@ namespace GameServer
     /// The three servers on one loopback port. Houston answers its configuration at "/" and
     /// points every other Houston URL at "/houston/..."; UbiServices REST answers
     /// "/v1|v2/profiles/sessions"; RendezVous answers its "/public/..." paths as the client
-    /// writes them; the DLC packages' files are served under "/dlc/...". All state is in memory
-    /// and shared by every call, under one lock.
+    /// writes them, and the same under a sandbox's "/v1/spaces/.../sandboxes/..."; the DLC
+    /// packages' files are served under "/dlc/...". All state is in memory and shared by every
+    /// call, under one lock.
     /// </summary>
     public partial class Server
     {
@@ -196,6 +197,13 @@ namespace GameServer
                     return UbiSession(call);
                 if (first == "public")
                     return RendezVous(call);
+                // A RendezVous sandbox: /v1/spaces/<spaceId>/sandboxes/<name>/ and the public path
+                // without "/public" and its version, e.g. .../clans/clans/<category>.
+                if (first == "v1" && call.Seg(1) == "spaces" && call.Seg(3) == "sandboxes" && call.Path.Length > 5)
+                {
+                    call.Path = new[] { "public", call.Seg(5), "v1" }.Concat(call.Path.Skip(6)).ToArray();
+                    return RendezVous(call);
+                }
                 if (first == "dlc")
                     return DlcFile(call);
                 return Error(404, "unknown path /" + string.Join("/", call.Path));

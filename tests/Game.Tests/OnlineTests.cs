@@ -563,22 +563,26 @@ namespace Game.Tests
             Toggle(login, "m_useRendezVousToggle", true);
             Toggle(login, "m_useNativeUbiServiceToggle", false);
             Toggle(login, "m_useAutoLoginToggle", false);
-            Get<Dropdown>(login, "m_sandboxDropdown").value = 1;
+            // The first sandbox: RendezVous on its named remote sandbox, in the space of the
+            // UbiServices session.
+            Get<Dropdown>(login, "m_sandboxDropdown").value = 0;
 
-            login.OnUbiLoginButtonClicked();
+            login.OnSilentLoginButtonClicked();
             Assert.True(RunUntil(() => OnlineMainProcess.Instance.IsOnline), Get<Text>(login, "m_infoText").text);
+            Assert.Equal(0, Get<int>(login, "m_connectionTry"));
             Assert.True(OnlineConfiguration.IsUsingHouston && OnlineConfiguration.IsUsingUbiServices && OnlineConfiguration.IsUsingRendezVous);
             Assert.False(OnlineConfiguration.IsUsingNativeUbiServices);
-            Assert.Equal("YOUR_UAT_APP_ID_B", OnlineConfiguration.ApplicationId);
+            Assert.Equal("YOUR_UAT_APP_ID_A", OnlineConfiguration.ApplicationId);
+            Assert.Equal("CS_PC_UAT_A", Guild.RendezVous.SandboxName);
             Assert.Equal(Guild.PlayerProfileId, OnlineMainProcess.Instance.PlayerProfile.ProfileId);
 
             var saved = new LoginOption();
             SaveManager.Instance.loadSavable(saved);
-            Assert.Equal(1, saved.OnlineOption.SandboxIndex);
+            Assert.Equal(0, saved.OnlineOption.SandboxIndex);
             Assert.True(saved.OnlineOption.IsUsingRendezVous);
             Assert.False(saved.OnlineOption.IsUsingNativeUbiservice);
             Assert.False(saved.OnlineOption.IsUsingAutoLogin);
-            Assert.Equal("UbiLogin", saved.OnlineOption.AutoLoginMethod);
+            Assert.Equal("SilentLogin", saved.OnlineOption.AutoLoginMethod);
             NoExceptions();
         }
 

@@ -519,12 +519,12 @@ namespace Rendavio.Online.RendezVous
         }
 
         /// <summary>
-        /// The pattern keeps its placeholders and is filled in per request, so later changes to the
-        /// authentication's environment or space id are picked up.
+        /// The sandbox's path on the servers' base address. The pattern keeps its placeholders and
+        /// is filled in per request, so later changes to the authentication's space id are picked up.
         /// </summary>
         public void SetRemoteSandboxUrl( string sandboxName )
         {
-            m_sandboxUrl = "https://{env}public-ubiservices.ubi.com/v1/spaces/{spaceId}/sandboxes/{friendlyName}";
+            m_sandboxUrl = OnlineConfiguration.ServerBaseUrl + "/v1/spaces/{spaceId}/sandboxes/{friendlyName}";
             
             SandboxName = sandboxName;
             m_removeRestVersion = true;
@@ -537,9 +537,9 @@ namespace Rendavio.Online.RendezVous
             var env = string.Empty;
             var restEnv = ManualSingleton<RestUbiService>.Instance.Authentification.environment;
 
-            // Only a UAT environment gets a host prefix, such as "uat-". Any other value leaves
-            // "{env}" empty and points at the default host. restEnv must not be null, or ToUpper
-            // throws.
+            // Only a UAT environment fills "{env}", with "uat-"; the sandbox pattern on the
+            // servers' base address has no "{env}", so the address is the same for every
+            // environment. restEnv must not be null, or ToUpper throws.
             if( restEnv.ToUpper() == "UAT" )
             {
                 env = restEnv.ToLower() + "-";
