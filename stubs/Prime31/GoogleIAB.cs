@@ -9,7 +9,8 @@ namespace Prime31
     /// <summary>
     /// The billing calls. As on a device, each answer comes back later, as an event of
     /// GoogleIABManager raised on the next engine frame. init reports billing supported (given a public key);
-    /// queryInventory succeeds with the asked SKUs and the purchases still owned (none until a paid
+    /// queryInventory succeeds with the asked SKUs that the store's catalogue holds (given by
+    /// AddStoreProduct), each with its own price, and the purchases still owned (none until a paid
     /// purchase); purchaseProduct answers unpaid (purchaseFailedEvent) unless a test has set
     /// TestPaidAnswer; consuming succeeds for an owned SKU.
     /// </summary>
@@ -25,17 +26,28 @@ namespace Prime31
         private const string c_packageName = "com.rendavio.welrolor";
 
         private static readonly Dictionary<string, GooglePurchase> s_owned = new Dictionary<string, GooglePurchase>();
+        private static readonly Dictionary<string, GoogleSkuInfo> s_catalogue = new Dictionary<string, GoogleSkuInfo>();
         private static bool s_initialized;
         private static int s_orderCounter;
 
         /// <summary>
+        /// Puts a product in the store's catalogue (or changes its price), as the store's console
+        /// would; a test or the host calls it.
+        /// </summary>
+        public static void AddStoreProduct(string sku, string price, string priceCurrencyCode)
+        {
+            s_catalogue[sku] = new GoogleSkuInfo(sku, price, priceCurrencyCode);
+        }
+
+        /// <summary>
         /// Test hook: forgets the subscribers of every GoogleIABManager event, the answers not yet
-        /// delivered, the owned purchases and TestPaidAnswer.
+        /// delivered, the owned purchases, the catalogue and TestPaidAnswer.
         /// </summary>
         public static void TestReset()
         {
             TestPaidAnswer = false;
             s_owned.Clear();
+            s_catalogue.Clear();
             s_initialized = false;
             GoogleIABManager.ResetForTests();
         }
@@ -67,7 +79,13 @@ namespace Prime31
             List<GoogleSkuInfo> skuInfos = new List<GoogleSkuInfo>();
             foreach (string sku in skus)
             {
-                skuInfos.Add(new GoogleSkuInfo(sku, "$0.99", "USD"));
+                GoogleSkuInfo info;
+                if (!s_catalogue.TryGetValue(sku, out info))
+                {
+                    // Not sold by the store: left out of the answer.
+                    continue;
+                }
+                skuInfos.Add(info);
                 GooglePurchase owned;
                 if (s_owned.TryGetValue(sku, out owned))
                 {

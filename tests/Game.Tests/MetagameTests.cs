@@ -504,6 +504,8 @@ namespace Game.Tests
         public void M12_iap_pack_granted_only_on_a_paid_answer_and_receipt_checked_by_houston()
         {
             GoogleIAB.TestReset();
+            // The store sells the first pack only.
+            GoogleIAB.AddStoreProduct("pack.gems.50", "1,09 €", "EUR");
             TestScene.Reset();
             GameServer.Server server = new GameServer.Server();
             server.Start(0);
@@ -517,11 +519,17 @@ namespace Game.Tests
                 pack.m_shopSku = "pack.gems.50";
                 pack.m_rewardList.Add(reward);
                 pack.m_prices = Prices(ShopPackCurrency.IAP, 0.99f);
-                MightyGlobalData data = CreateGlobalData(iapPacks: new List<ShopPack> { pack });
+                CommonShopPack unsold = ScriptableObject.CreateInstance<CommonShopPack>();
+                unsold.m_shopSku = "pack.gems.500";
+                unsold.m_prices = Prices(ShopPackCurrency.IAP, 4.99f);
+                MightyGlobalData data = CreateGlobalData(iapPacks: new List<ShopPack> { pack, unsold });
                 ShopManager shop = data.ShopManager;
                 MightyResourcesPack resources = data.PlayerProfile.Resources;
-                // Billing set up and the store's products listed.
+                // Billing set up and the store's products listed with the store's own price.
                 Assert.True(RunUntil(() => shop.GetStoreIAP("pack.gems.50") != null));
+                Assert.Equal("1,09 €", shop.GetStoreIAP("pack.gems.50").FormatedPrice);
+                Assert.Equal("EUR", shop.GetStoreIAP("pack.gems.50").CurrencyCode);
+                Assert.Null(shop.GetStoreIAP("pack.gems.500"));
                 GooglePurchase bought = null;
                 Action<GooglePurchase> capture = purchase => bought = purchase;
                 GoogleIABManager.purchaseSucceededEvent += capture;
