@@ -98,7 +98,7 @@ namespace GameServer
                 case "google_receipt_validation":
                     return ValidateReceipt(call);
                 default:
-                    return Ok(new JsonObject());
+                    return Error(404, "unknown path /" + string.Join("/", call.Path));
             }
         }
 
