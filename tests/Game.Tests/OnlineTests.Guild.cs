@@ -161,6 +161,8 @@ namespace Game.Tests
             Assert.True(RunUntil(() => Get<Text>(main, "m_playerNameText").text == "Astrid" && Get<Text>(main, "m_guildNameText").text == "Far Keep"), Get<Text>(main, "m_playerNameText").text);
             Assert.Equal("(leader)", Get<Text>(main, "m_guildRoleText").text);
             Assert.Equal("Helmet Fire", Get<Text[]>(main, "m_slots")[0].text);
+            // A slot she left empty shows empty.
+            Assert.Equal(string.Empty, Get<Text[]>(main, "m_slots")[1].text);
             Assert.Equal("STR 12.500", Get<Text[]>(main, "m_stats")[0].text);
             Assert.False(Get<GameObject>(main, "m_editButton").activeSelf);
 

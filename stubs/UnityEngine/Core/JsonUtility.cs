@@ -57,11 +57,12 @@ namespace UnityEngine
             {
                 throw new ArgumentException("Cannot deserialize JSON to new instances of type '" + type.Name + ".'");
             }
-            object instance = Instantiator.CreatePlain(type);
+            // As in the engine, no text gives no object.
             if (string.IsNullOrEmpty(json))
             {
-                return instance;
+                return null;
             }
+            object instance = Instantiator.CreatePlain(type);
             using (JsonDocument document = JsonDocument.Parse(json, new JsonDocumentOptions { AllowTrailingCommas = true, CommentHandling = JsonCommentHandling.Skip }))
             {
                 return PopulateObject(instance, document.RootElement, 0);
