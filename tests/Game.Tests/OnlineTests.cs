@@ -23,15 +23,22 @@ using static Game.Tests.GameSceneBuilder;
 namespace Game.Tests
 {
     /// <summary>
-    /// The server stand-in, started once on a free loopback port for the whole class.
+    /// The server stand-in, started once on a free loopback port for the whole class, holding
+    /// one DLC package of the game's version.
     /// </summary>
     public sealed class OnlineServerFixture : IDisposable
     {
+        public const string DlcVersion = "1.2.0";
+
         public Server Server { get; } = new Server();
 
         public OnlineServerFixture()
         {
-            Server.Start(0);
+            string dlc = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "welrolor-tests", Guid.NewGuid().ToString("N"));
+            string package = System.IO.Path.Combine(dlc, "welrolor", "1.0", DlcVersion, "Android");
+            System.IO.Directory.CreateDirectory(package);
+            System.IO.File.WriteAllText(System.IO.Path.Combine(package, "environment_dlc"), "{\"DlcVariation\": \"Loading/TestVariation\"}");
+            Server.Start(0, dlc);
         }
 
         public void Dispose()
@@ -556,22 +563,26 @@ namespace Game.Tests
             Toggle(login, "m_useRendezVousToggle", true);
             Toggle(login, "m_useNativeUbiServiceToggle", false);
             Toggle(login, "m_useAutoLoginToggle", false);
-            Get<Dropdown>(login, "m_sandboxDropdown").value = 1;
+            // The first sandbox: RendezVous on its named remote sandbox, in the space of the
+            // UbiServices session.
+            Get<Dropdown>(login, "m_sandboxDropdown").value = 0;
 
-            login.OnUbiLoginButtonClicked();
+            login.OnSilentLoginButtonClicked();
             Assert.True(RunUntil(() => OnlineMainProcess.Instance.IsOnline), Get<Text>(login, "m_infoText").text);
+            Assert.Equal(0, Get<int>(login, "m_connectionTry"));
             Assert.True(OnlineConfiguration.IsUsingHouston && OnlineConfiguration.IsUsingUbiServices && OnlineConfiguration.IsUsingRendezVous);
             Assert.False(OnlineConfiguration.IsUsingNativeUbiServices);
-            Assert.Equal("YOUR_UAT_APP_ID_B", OnlineConfiguration.ApplicationId);
+            Assert.Equal("YOUR_UAT_APP_ID_A", OnlineConfiguration.ApplicationId);
+            Assert.Equal("CS_PC_UAT_A", Guild.RendezVous.SandboxName);
             Assert.Equal(Guild.PlayerProfileId, OnlineMainProcess.Instance.PlayerProfile.ProfileId);
 
             var saved = new LoginOption();
             SaveManager.Instance.loadSavable(saved);
-            Assert.Equal(1, saved.OnlineOption.SandboxIndex);
+            Assert.Equal(0, saved.OnlineOption.SandboxIndex);
             Assert.True(saved.OnlineOption.IsUsingRendezVous);
             Assert.False(saved.OnlineOption.IsUsingNativeUbiservice);
             Assert.False(saved.OnlineOption.IsUsingAutoLogin);
-            Assert.Equal("UbiLogin", saved.OnlineOption.AutoLoginMethod);
+            Assert.Equal("SilentLogin", saved.OnlineOption.AutoLoginMethod);
             NoExceptions();
         }
 
@@ -1042,7 +1053,8 @@ namespace Game.Tests
 
             AsyncValue<CheckDLCData> dlc = oms.CheckDLC("1.0");
             Await(dlc);
-            Assert.Equal("1.0.0", dlc.Value.package_version);
+            Assert.Equal(OnlineServerFixture.DlcVersion, dlc.Value.package_version);
+            Assert.StartsWith(m_server.BaseUrl + "/dlc/", dlc.Value.base_url);
             NoExceptions();
         }
 
