@@ -34,20 +34,12 @@ namespace UnityEngine
     {
         public AddComponentMenu(string menuName)
         {
-            componentMenu = menuName;
         }
-
-        public string componentMenu { get; private set; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class CreateAssetMenuAttribute : Attribute
     {
-        public string menuName { get; set; }
-
-        public string fileName { get; set; }
-
-        public int order { get; set; }
     }
 
     public sealed class ExecuteInEditMode : Attribute
@@ -70,46 +62,26 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
     public abstract class PropertyAttribute : Attribute
     {
-        public int order { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = true)]
     public class HeaderAttribute : PropertyAttribute
     {
-        public readonly string header;
-
         public HeaderAttribute(string header)
         {
-            this.header = header;
         }
     }
 
     [AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = true)]
     public class SpaceAttribute : PropertyAttribute
     {
-        public readonly float height;
-
-        public SpaceAttribute()
-        {
-            height = 8f;
-        }
-
-        public SpaceAttribute(float height)
-        {
-            this.height = height;
-        }
     }
 
     [AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
     public sealed class RangeAttribute : PropertyAttribute
     {
-        public readonly float min;
-        public readonly float max;
-
         public RangeAttribute(float min, float max)
         {
-            this.min = min;
-            this.max = max;
         }
     }
 
@@ -120,10 +92,6 @@ namespace UnityEngine
         }
 
         public UnityException(string message) : base(message)
-        {
-        }
-
-        public UnityException(string message, Exception innerException) : base(message, innerException)
         {
         }
     }

@@ -1,7 +1,4 @@
 // Stand-in for the Unity engine: Component and Behaviour (a part of a GameObject, and one that can be enabled).
-using System;
-using System.Collections.Generic;
-
 namespace UnityEngine
 {
     public class Component : Object
@@ -39,12 +36,6 @@ namespace UnityEngine
             }
         }
 
-        public string tag
-        {
-            get { return m_engineGameObject.tag; }
-            set { m_engineGameObject.tag = value; }
-        }
-
         public bool CompareTag(string tag)
         {
             return m_engineGameObject.CompareTag(tag);
@@ -56,29 +47,9 @@ namespace UnityEngine
             get { return true; }
         }
 
-        public Component GetComponent(Type type)
-        {
-            return m_engineGameObject.GetComponent(type);
-        }
-
         public T GetComponent<T>()
         {
             return m_engineGameObject.GetComponent<T>();
-        }
-
-        public Component[] GetComponents(Type type)
-        {
-            return m_engineGameObject.GetComponents(type);
-        }
-
-        public T[] GetComponents<T>()
-        {
-            return m_engineGameObject.GetComponents<T>();
-        }
-
-        public void GetComponents<T>(List<T> results)
-        {
-            m_engineGameObject.GetComponents<T>(results);
         }
 
         public T GetComponentInChildren<T>()
@@ -91,16 +62,6 @@ namespace UnityEngine
             return m_engineGameObject.GetComponentInChildren<T>(includeInactive);
         }
 
-        public Component GetComponentInChildren(Type type)
-        {
-            return m_engineGameObject.GetComponentInChildren(type, false);
-        }
-
-        public Component GetComponentInChildren(Type type, bool includeInactive)
-        {
-            return m_engineGameObject.GetComponentInChildren(type, includeInactive);
-        }
-
         public T[] GetComponentsInChildren<T>()
         {
             return m_engineGameObject.GetComponentsInChildren<T>(false);
@@ -111,29 +72,9 @@ namespace UnityEngine
             return m_engineGameObject.GetComponentsInChildren<T>(includeInactive);
         }
 
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
-        {
-            m_engineGameObject.GetComponentsInChildren<T>(includeInactive, results);
-        }
-
         public T GetComponentInParent<T>()
         {
             return m_engineGameObject.GetComponentInParent<T>();
-        }
-
-        public Component GetComponentInParent(Type type)
-        {
-            return m_engineGameObject.GetComponentInParent(type);
-        }
-
-        public T[] GetComponentsInParent<T>()
-        {
-            return m_engineGameObject.GetComponentsInParent<T>(false);
-        }
-
-        public T[] GetComponentsInParent<T>(bool includeInactive)
-        {
-            return m_engineGameObject.GetComponentsInParent<T>(includeInactive);
         }
 
         // Destruction of the component alone: OnDisable, OnDestroy, then it leaves its GameObject.

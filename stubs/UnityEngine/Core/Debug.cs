@@ -14,29 +14,9 @@ namespace UnityEngine
 
     public sealed class Debug
     {
-        public static bool isDebugBuild
-        {
-            get { return true; }
-        }
-
         public static void Log(object message)
         {
             Write(LogType.Log, message, null);
-        }
-
-        public static void Log(object message, Object context)
-        {
-            Write(LogType.Log, message, null);
-        }
-
-        public static void LogFormat(string format, params object[] args)
-        {
-            Write(LogType.Log, string.Format(format, args), null);
-        }
-
-        public static void LogFormat(Object context, string format, params object[] args)
-        {
-            Write(LogType.Log, string.Format(format, args), null);
         }
 
         public static void LogWarning(object message)
@@ -49,16 +29,6 @@ namespace UnityEngine
             Write(LogType.Warning, message, null);
         }
 
-        public static void LogWarningFormat(string format, params object[] args)
-        {
-            Write(LogType.Warning, string.Format(format, args), null);
-        }
-
-        public static void LogWarningFormat(Object context, string format, params object[] args)
-        {
-            Write(LogType.Warning, string.Format(format, args), null);
-        }
-
         public static void LogError(object message)
         {
             Write(LogType.Error, message, null);
@@ -69,16 +39,6 @@ namespace UnityEngine
             Write(LogType.Error, message, null);
         }
 
-        public static void LogErrorFormat(string format, params object[] args)
-        {
-            Write(LogType.Error, string.Format(format, args), null);
-        }
-
-        public static void LogErrorFormat(Object context, string format, params object[] args)
-        {
-            Write(LogType.Error, string.Format(format, args), null);
-        }
-
         public static void LogException(Exception exception)
         {
             PlayerLoop.ExceptionCount++;
@@ -86,52 +46,7 @@ namespace UnityEngine
             Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception.StackTrace);
         }
 
-        public static void LogException(Exception exception, Object context)
-        {
-            LogException(exception);
-        }
-
-        public static void Assert(bool condition)
-        {
-            if (!condition)
-            {
-                Write(LogType.Assert, "Assertion failed", null);
-            }
-        }
-
-        public static void Assert(bool condition, object message)
-        {
-            if (!condition)
-            {
-                Write(LogType.Assert, message, null);
-            }
-        }
-
-        public static void DrawLine(Vector3 start, Vector3 end)
-        {
-        }
-
         public static void DrawLine(Vector3 start, Vector3 end, Color color)
-        {
-        }
-
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration)
-        {
-        }
-
-        public static void DrawRay(Vector3 start, Vector3 dir)
-        {
-        }
-
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color)
-        {
-        }
-
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration)
-        {
-        }
-
-        public static void Break()
         {
         }
 

@@ -13,10 +13,6 @@ namespace UnityEngine.Events
     [Serializable]
     public abstract class UnityEventBase
     {
-        public int GetPersistentEventCount()
-        {
-            return 0;
-        }
     }
 
     [Serializable]
@@ -68,20 +64,6 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction<T0> call)
         {
             m_listeners.Add(call);
-        }
-
-        public void RemoveListener(UnityAction<T0> call)
-        {
-            int index = m_listeners.LastIndexOf(call);
-            if (index >= 0)
-            {
-                m_listeners.RemoveAt(index);
-            }
-        }
-
-        public void RemoveAllListeners()
-        {
-            m_listeners.Clear();
         }
 
         public void Invoke(T0 arg0)

@@ -294,19 +294,6 @@ namespace UnityEngine
             return default(T);
         }
 
-        public Component[] GetComponents(Type type)
-        {
-            List<Component> result = new List<Component>();
-            foreach (Component c in m_components)
-            {
-                if (IsAlive(c) && type.IsInstanceOfType(c))
-                {
-                    result.Add(c);
-                }
-            }
-            return result.ToArray();
-        }
-
         public T[] GetComponents<T>()
         {
             List<T> result = new List<T>();
@@ -335,11 +322,6 @@ namespace UnityEngine
         {
             Component found = GetComponentInChildren(typeof(T), includeInactive);
             return found != null ? (T)(object)found : default(T);
-        }
-
-        public Component GetComponentInChildren(Type type)
-        {
-            return GetComponentInChildren(type, false);
         }
 
         // Searches in a prefab asset follow its objects' own active flags, as the engine's do.
@@ -447,26 +429,6 @@ namespace UnityEngine
                 }
             }
             return null;
-        }
-
-        public T[] GetComponentsInParent<T>(bool includeInactive)
-        {
-            List<T> result = new List<T>();
-            for (Transform t = m_transform; t != null; t = t.parent)
-            {
-                if (!includeInactive && !t.gameObject.activeInHierarchy)
-                {
-                    continue;
-                }
-                foreach (Component c in t.gameObject.m_components)
-                {
-                    if (IsAlive(c) && c is T)
-                    {
-                        result.Add((T)(object)c);
-                    }
-                }
-            }
-            return result.ToArray();
         }
 
         // ---- messages ----

@@ -5,33 +5,9 @@ namespace UnityEngine
 {
     public enum KeyCode
     {
-        None = 0,
-        Backspace = 8,
-        Tab = 9,
         Return = 13,
         Escape = 27,
-        Space = 32,
-        Alpha0 = 48,
-        Alpha1 = 49,
-        Alpha2 = 50,
-        Alpha3 = 51,
-        Alpha4 = 52,
-        Alpha5 = 53,
-        Alpha6 = 54,
-        Alpha7 = 55,
-        Alpha8 = 56,
-        Alpha9 = 57,
-        A = 97,
-        D = 100,
-        S = 115,
-        W = 119,
-        UpArrow = 273,
-        DownArrow = 274,
-        RightArrow = 275,
-        LeftArrow = 276,
         Mouse0 = 323,
-        Mouse1 = 324,
-        Mouse2 = 325
     }
 
     public enum TouchPhase
@@ -49,11 +25,7 @@ namespace UnityEngine
 
         public Vector2 position { get; set; }
 
-        public Vector2 deltaPosition { get; set; }
-
         public TouchPhase phase { get; set; }
-
-        public int tapCount { get; set; }
     }
 
     public class Gyroscope
@@ -102,11 +74,6 @@ namespace UnityEngine
             get { return s_touches.Length; }
         }
 
-        public static Touch[] touches
-        {
-            get { return (Touch[])s_touches.Clone(); }
-        }
-
         public static Touch GetTouch(int index)
         {
             return s_touches[index];
@@ -115,11 +82,6 @@ namespace UnityEngine
         public static void SetTouches(params Touch[] touches)
         {
             s_touches = touches != null ? (Touch[])touches.Clone() : new Touch[0];
-        }
-
-        public static bool GetKey(KeyCode key)
-        {
-            return s_held.Contains(key);
         }
 
         public static bool GetKeyDown(KeyCode key)
@@ -140,11 +102,6 @@ namespace UnityEngine
         public static bool GetMouseButtonDown(int button)
         {
             return s_down.Contains(KeyCode.Mouse0 + button);
-        }
-
-        public static bool GetMouseButtonUp(int button)
-        {
-            return s_up.Contains(KeyCode.Mouse0 + button);
         }
 
         internal static void EndFrame()

@@ -68,18 +68,6 @@ namespace UnityEngine
             }
         }
 
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
-        {
-            if (string.IsNullOrEmpty(json) || objectToOverwrite == null)
-            {
-                return;
-            }
-            using (JsonDocument document = JsonDocument.Parse(json, new JsonDocumentOptions { AllowTrailingCommas = true, CommentHandling = JsonCommentHandling.Skip }))
-            {
-                PopulateObject(objectToOverwrite, document.RootElement, 0);
-            }
-        }
-
         // ---- fields ----
 
         internal static FieldInfo[] SerializedFields(Type type)

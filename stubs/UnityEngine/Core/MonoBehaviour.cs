@@ -1,16 +1,13 @@
-// Stand-in for the Unity engine: MonoBehaviour (the base of game scripts: coroutines and delayed invokes).
+// Stand-in for the Unity engine: MonoBehaviour (the base of game scripts: coroutines).
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Reflection;
 
 namespace UnityEngine
 {
     public class MonoBehaviour : Behaviour
     {
         internal readonly List<Coroutine> m_coroutines = new List<Coroutine>();
-
-        public bool useGUILayout { get; set; }
 
         public static void print(object message)
         {
@@ -31,68 +28,11 @@ namespace UnityEngine
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
                 return null;
             }
-            Coroutine coroutine = new Coroutine(this, routine, null);
+            Coroutine coroutine = new Coroutine(this, routine);
             m_coroutines.Add(coroutine);
             PlayerLoop.AddCoroutine(coroutine);
             coroutine.Advance();
             return coroutine;
-        }
-
-        public Coroutine StartCoroutine(string methodName)
-        {
-            return StartCoroutine(methodName, null);
-        }
-
-        public Coroutine StartCoroutine(string methodName, object value)
-        {
-            MethodInfo method = Messages.FindMethod(GetType(), methodName, value == null ? 0 : 1);
-            if (method == null && value == null)
-            {
-                method = Messages.FindMethod(GetType(), methodName, 1);
-            }
-            if (method == null || !typeof(IEnumerator).IsAssignableFrom(method.ReturnType))
-            {
-                Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
-                return null;
-            }
-            object[] args = method.GetParameters().Length == 0 ? null : new object[] { value };
-            IEnumerator routine = (IEnumerator)method.Invoke(this, args);
-            Coroutine coroutine = StartCoroutine(routine);
-            if (coroutine != null)
-            {
-                coroutine.m_methodName = methodName;
-            }
-            return coroutine;
-        }
-
-        public void StopCoroutine(Coroutine routine)
-        {
-            if (routine != null && routine.m_owner == this)
-            {
-                routine.Stop();
-            }
-        }
-
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (Coroutine coroutine in m_coroutines.ToArray())
-            {
-                if (coroutine.m_routine == routine)
-                {
-                    coroutine.Stop();
-                }
-            }
-        }
-
-        public void StopCoroutine(string methodName)
-        {
-            foreach (Coroutine coroutine in m_coroutines.ToArray())
-            {
-                if (coroutine.m_methodName == methodName)
-                {
-                    coroutine.Stop();
-                }
-            }
         }
 
         public void StopAllCoroutines()
@@ -105,34 +45,9 @@ namespace UnityEngine
 
         // ---- invokes by method name ----
 
-        public void Invoke(string methodName, float time)
-        {
-            PlayerLoop.AddInvoke(this, methodName, time, -1f);
-        }
-
-        public void InvokeRepeating(string methodName, float time, float repeatRate)
-        {
-            PlayerLoop.AddInvoke(this, methodName, time, repeatRate);
-        }
-
+        // Nothing is invoked by method name here, so there is nothing to cancel.
         public void CancelInvoke()
         {
-            PlayerLoop.CancelInvokes(this, null);
-        }
-
-        public void CancelInvoke(string methodName)
-        {
-            PlayerLoop.CancelInvokes(this, methodName);
-        }
-
-        public bool IsInvoking()
-        {
-            return PlayerLoop.IsInvoking(this, null);
-        }
-
-        public bool IsInvoking(string methodName)
-        {
-            return PlayerLoop.IsInvoking(this, methodName);
         }
     }
 
@@ -151,10 +66,6 @@ namespace UnityEngine
     }
 
     public sealed class WaitForEndOfFrame : YieldInstruction
-    {
-    }
-
-    public sealed class WaitForFixedUpdate : YieldInstruction
     {
     }
 
@@ -178,59 +89,20 @@ namespace UnityEngine
         }
     }
 
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        private readonly Func<bool> m_predicate;
-
-        public WaitUntil(Func<bool> predicate)
-        {
-            m_predicate = predicate;
-        }
-
-        public override bool keepWaiting
-        {
-            get { return !m_predicate(); }
-        }
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        private readonly Func<bool> m_predicate;
-
-        public WaitWhile(Func<bool> predicate)
-        {
-            m_predicate = predicate;
-        }
-
-        public override bool keepWaiting
-        {
-            get { return m_predicate(); }
-        }
-    }
-
     // A running coroutine: a stack of IEnumerators (nested ones on top) and what the top one waits for.
     public sealed class Coroutine : YieldInstruction
     {
         internal readonly MonoBehaviour m_owner;
-        internal readonly IEnumerator m_routine;
-        internal string m_methodName;
         private readonly Stack<IEnumerator> m_stack = new Stack<IEnumerator>();
         private object m_waitingFor;
         private float m_resumeTime;
         private int m_lastStepFrame = -1;
         internal bool m_done;
 
-        internal Coroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
+        internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             m_owner = owner;
-            m_routine = routine;
-            m_methodName = methodName;
             m_stack.Push(routine);
-        }
-
-        internal bool WaitsForEndOfFrame
-        {
-            get { return m_waitingFor is WaitForEndOfFrame; }
         }
 
         internal void Stop()
@@ -334,8 +206,6 @@ namespace UnityEngine
         {
             get { return m_progress; }
         }
-
-        public int priority { get; set; }
 
         public bool allowSceneActivation { get; set; } = true;
 

@@ -123,11 +123,6 @@ namespace UnityEngine
             Destroy(obj, 0f);
         }
 
-        public static void DestroyObject(Object obj, float t)
-        {
-            Destroy(obj, t);
-        }
-
         public static void DestroyImmediate(Object obj)
         {
             if (!IsAlive(obj))
@@ -140,11 +135,6 @@ namespace UnityEngine
                 return;
             }
             obj.DestroyNow();
-        }
-
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets)
-        {
-            DestroyImmediate(obj);
         }
 
         // Runs the destruction itself (OnDisable, OnDestroy, detaching); overridden by GameObject and Component.
@@ -273,39 +263,9 @@ namespace UnityEngine
 
         // ---- instantiation (see Instantiator.cs) ----
 
-        public static Object Instantiate(Object original)
-        {
-            return Instantiator.Instantiate(original, null, false, null);
-        }
-
-        public static Object Instantiate(Object original, Transform parent)
-        {
-            return Instantiator.Instantiate(original, parent, false, null);
-        }
-
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
-        {
-            return Instantiator.Instantiate(original, parent, instantiateInWorldSpace, null);
-        }
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-        {
-            return Instantiator.Instantiate(original, null, true, new Pose(position, rotation));
-        }
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent)
-        {
-            return Instantiator.Instantiate(original, parent, true, new Pose(position, rotation));
-        }
-
         public static T Instantiate<T>(T original) where T : Object
         {
             return (T)Instantiator.Instantiate(original, null, false, null);
-        }
-
-        public static T Instantiate<T>(T original, Transform parent) where T : Object
-        {
-            return (T)Instantiator.Instantiate(original, parent, false, null);
         }
 
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
@@ -316,11 +276,6 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
             return (T)Instantiator.Instantiate(original, null, true, new Pose(position, rotation));
-        }
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-        {
-            return (T)Instantiator.Instantiate(original, parent, true, new Pose(position, rotation));
         }
 
         // Position and rotation handed to Instantiate.

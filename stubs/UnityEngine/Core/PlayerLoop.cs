@@ -7,17 +7,9 @@ using UnityEngine.SceneManagement;
 namespace UnityEngine
 {
     // One frame (Step): Time advances; pending scene loads finish; pending Starts; FixedUpdate; Physics.InternalStep();
-    // Update; Invokes; coroutines; LateUpdate; WaitForEndOfFrame coroutines; end-of-frame destroys.
+    // Update; coroutines; LateUpdate; WaitForEndOfFrame coroutines; end-of-frame destroys.
     public static class PlayerLoop
     {
-        private sealed class InvokeEntry
-        {
-            public MonoBehaviour owner;
-            public string methodName;
-            public float time;
-            public float repeatRate;
-        }
-
         private sealed class PendingDestroy
         {
             public Object target;
@@ -28,7 +20,6 @@ namespace UnityEngine
         private static List<Component> s_updatables = new List<Component>();
         private static readonly List<Component> s_startQueue = new List<Component>();
         private static List<Coroutine> s_coroutines = new List<Coroutine>();
-        private static readonly List<InvokeEntry> s_invokes = new List<InvokeEntry>();
         private static readonly List<PendingDestroy> s_destroys = new List<PendingDestroy>();
 
         // Length of one frame in seconds (unscaled); Time.deltaTime is this times Time.timeScale.
@@ -74,7 +65,6 @@ namespace UnityEngine
                 }
             }
 
-            RunInvokes();
             RunCoroutines(false);
 
             foreach (Component c in updatables)
@@ -116,7 +106,6 @@ namespace UnityEngine
             s_updatables = new List<Component>();
             s_startQueue.Clear();
             s_coroutines = new List<Coroutine>();
-            s_invokes.Clear();
             s_destroys.Clear();
             QuitRequested = false;
             ExceptionCount = 0;
@@ -232,53 +221,6 @@ namespace UnityEngine
                 {
                     coroutine.Advance();
                 }
-            }
-        }
-
-        // ---- invokes ----
-
-        internal static void AddInvoke(MonoBehaviour owner, string methodName, float time, float repeatRate)
-        {
-            s_invokes.Add(new InvokeEntry { owner = owner, methodName = methodName, time = Time.time + time, repeatRate = repeatRate });
-        }
-
-        internal static void CancelInvokes(MonoBehaviour owner, string methodName)
-        {
-            s_invokes.RemoveAll(e => e.owner == (object)owner && (methodName == null || e.methodName == methodName));
-        }
-
-        internal static bool IsInvoking(MonoBehaviour owner, string methodName)
-        {
-            return s_invokes.Exists(e => e.owner == (object)owner && (methodName == null || e.methodName == methodName));
-        }
-
-        private static void RunInvokes()
-        {
-            foreach (InvokeEntry entry in s_invokes.ToArray())
-            {
-                if (!s_invokes.Contains(entry) || entry.time > Time.time)
-                {
-                    continue;
-                }
-                if (entry.owner.m_engineDestroyed)
-                {
-                    s_invokes.Remove(entry);
-                    continue;
-                }
-                if (entry.repeatRate > 0f)
-                {
-                    entry.time += entry.repeatRate;
-                }
-                else
-                {
-                    s_invokes.Remove(entry);
-                }
-                if (Messages.FindMethod(entry.owner.GetType(), entry.methodName, 0) == null)
-                {
-                    Debug.LogError("Trying to Invoke method: " + entry.owner.GetType().Name + "." + entry.methodName + " couldn't be called.");
-                    continue;
-                }
-                Messages.Call(entry.owner, entry.methodName);
             }
         }
 

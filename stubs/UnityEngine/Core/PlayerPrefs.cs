@@ -48,21 +48,6 @@ namespace UnityEngine
             Set(key, "i:" + value.ToString(CultureInfo.InvariantCulture));
         }
 
-        public static void SetFloat(string key, float value)
-        {
-            Set(key, "f:" + value.ToString("R", CultureInfo.InvariantCulture));
-        }
-
-        public static void SetString(string key, string value)
-        {
-            Set(key, "s:" + (value ?? ""));
-        }
-
-        public static int GetInt(string key)
-        {
-            return GetInt(key, 0);
-        }
-
         public static int GetInt(string key, int defaultValue)
         {
             string stored;
@@ -71,55 +56,6 @@ namespace UnityEngine
                 return value;
             }
             return defaultValue;
-        }
-
-        public static float GetFloat(string key)
-        {
-            return GetFloat(key, 0f);
-        }
-
-        public static float GetFloat(string key, float defaultValue)
-        {
-            string stored;
-            if (Values.TryGetValue(key, out stored) && stored.StartsWith("f:") && float.TryParse(stored.Substring(2), NumberStyles.Float, CultureInfo.InvariantCulture, out float value))
-            {
-                return value;
-            }
-            return defaultValue;
-        }
-
-        public static string GetString(string key)
-        {
-            return GetString(key, "");
-        }
-
-        public static string GetString(string key, string defaultValue)
-        {
-            string stored;
-            if (Values.TryGetValue(key, out stored) && stored.StartsWith("s:"))
-            {
-                return stored.Substring(2);
-            }
-            return defaultValue;
-        }
-
-        public static bool HasKey(string key)
-        {
-            return Values.ContainsKey(key);
-        }
-
-        public static void DeleteKey(string key)
-        {
-            if (Values.Remove(key))
-            {
-                Save();
-            }
-        }
-
-        public static void DeleteAll()
-        {
-            Values.Clear();
-            Save();
         }
 
         public static void Save()

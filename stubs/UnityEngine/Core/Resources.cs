@@ -52,48 +52,15 @@ namespace UnityEngine
             return AsRequested(asset, systemTypeInstance);
         }
 
-        public static ResourceRequest LoadAsync(string path)
-        {
-            return LoadAsync(path, typeof(Object));
-        }
-
-        public static ResourceRequest LoadAsync<T>(string path) where T : Object
-        {
-            return LoadAsync(path, typeof(T));
-        }
-
-        public static ResourceRequest LoadAsync(string path, Type type)
-        {
-            ResourceRequest request = new ResourceRequest(Load(path, type));
-            request.Complete();
-            return request;
-        }
-
         // Every live object of the type, inactive ones and assets included.
         public static Object[] FindObjectsOfTypeAll(Type type)
         {
             return Object.FindObjects(type, true, false);
         }
 
-        public static T[] FindObjectsOfTypeAll<T>() where T : Object
-        {
-            Object[] found = FindObjectsOfTypeAll(typeof(T));
-            T[] result = new T[found.Length];
-            Array.Copy(found, result, found.Length);
-            return result;
-        }
-
         public static AsyncOperation UnloadUnusedAssets()
         {
             return AsyncOperation.Done();
-        }
-
-        public static void UnloadAsset(Object assetToUnload)
-        {
-            if (assetToUnload != null && s_paths.TryGetValue(assetToUnload, out string path))
-            {
-                s_cache.Remove(path);
-            }
         }
 
         // ---- engine side ----
@@ -387,21 +354,6 @@ namespace UnityEngine
                 }
             }
             return null;
-        }
-    }
-
-    public class ResourceRequest : AsyncOperation
-    {
-        private readonly Object m_asset;
-
-        internal ResourceRequest(Object asset)
-        {
-            m_asset = asset;
-        }
-
-        public Object asset
-        {
-            get { return m_asset; }
         }
     }
 }

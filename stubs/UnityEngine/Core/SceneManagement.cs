@@ -43,15 +43,6 @@ namespace UnityEngine.SceneManagement
             }
         }
 
-        public string path
-        {
-            get
-            {
-                SceneManager.SceneData data = SceneManager.GetData(m_Handle);
-                return data != null ? "Assets/Scenes/" + data.name + ".unity" : "";
-            }
-        }
-
         public bool isLoaded
         {
             get
@@ -59,16 +50,6 @@ namespace UnityEngine.SceneManagement
                 SceneManager.SceneData data = SceneManager.GetData(m_Handle);
                 return data != null && data.isLoaded;
             }
-        }
-
-        public int rootCount
-        {
-            get { return GetRootGameObjects().Length; }
-        }
-
-        public bool IsValid()
-        {
-            return SceneManager.GetData(m_Handle) != null;
         }
 
         public GameObject[] GetRootGameObjects()
@@ -166,11 +147,6 @@ namespace UnityEngine.SceneManagement
             }
         }
 
-        public static int sceneCountInBuildSettings
-        {
-            get { return s_buildScenes.Count; }
-        }
-
         public static int sceneCount
         {
             get { return s_loaded.Count; }
@@ -197,28 +173,11 @@ namespace UnityEngine.SceneManagement
             return true;
         }
 
-        public static Scene GetSceneAt(int index)
-        {
-            return new Scene(s_loaded[index].handle);
-        }
-
         public static Scene GetSceneByBuildIndex(int buildIndex)
         {
             foreach (SceneData data in s_loaded)
             {
                 if (data.buildIndex == buildIndex)
-                {
-                    return new Scene(data.handle);
-                }
-            }
-            return new Scene(0);
-        }
-
-        public static Scene GetSceneByName(string name)
-        {
-            foreach (SceneData data in s_loaded)
-            {
-                if (data.name == name)
                 {
                     return new Scene(data.handle);
                 }
@@ -236,34 +195,9 @@ namespace UnityEngine.SceneManagement
             Request(sceneBuildIndex, mode);
         }
 
-        public static void LoadScene(string sceneName)
-        {
-            LoadScene(sceneName, LoadSceneMode.Single);
-        }
-
-        public static void LoadScene(string sceneName, LoadSceneMode mode)
-        {
-            Request(IndexOf(sceneName), mode);
-        }
-
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex)
-        {
-            return LoadSceneAsync(sceneBuildIndex, LoadSceneMode.Single);
-        }
-
         public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode)
         {
             return Request(sceneBuildIndex, mode);
-        }
-
-        public static AsyncOperation LoadSceneAsync(string sceneName)
-        {
-            return LoadSceneAsync(sceneName, LoadSceneMode.Single);
-        }
-
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
-        {
-            return Request(IndexOf(sceneName), mode);
         }
 
         // Unloads an additive scene: its objects are destroyed at once.
@@ -294,19 +228,6 @@ namespace UnityEngine.SceneManagement
                 sceneUnloaded(scene);
             }
             return AsyncOperation.Done();
-        }
-
-        private static int IndexOf(string sceneName)
-        {
-            for (int i = 0; i < s_buildScenes.Count; i++)
-            {
-                string name = s_buildScenes[i];
-                if (name == sceneName || name.EndsWith("/" + sceneName) || name == sceneName + ".unity")
-                {
-                    return i;
-                }
-            }
-            return -1;
         }
 
         private static AsyncOperation Request(int buildIndex, LoadSceneMode mode)

@@ -18,21 +18,6 @@ namespace UnityEngine
             return instance;
         }
 
-        public static ScriptableObject CreateInstance(string className)
-        {
-            foreach (System.Reflection.Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
-            {
-                foreach (Type type in SafeTypes(assembly))
-                {
-                    if ((type.Name == className || type.FullName == className) && typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract)
-                    {
-                        return CreateInstance(type);
-                    }
-                }
-            }
-            return null;
-        }
-
         public static T CreateInstance<T>() where T : ScriptableObject
         {
             return (T)CreateInstance(typeof(T));
@@ -54,18 +39,6 @@ namespace UnityEngine
             Messages.Call(this, "OnDisable");
             Messages.Call(this, "OnDestroy");
             m_engineDestroyed = true;
-        }
-
-        private static Type[] SafeTypes(System.Reflection.Assembly assembly)
-        {
-            try
-            {
-                return assembly.GetTypes();
-            }
-            catch (System.Reflection.ReflectionTypeLoadException e)
-            {
-                return Array.FindAll(e.Types, t => t != null);
-            }
         }
     }
 
@@ -94,11 +67,6 @@ namespace UnityEngine
                 int start = m_bytes.Length >= 3 && m_bytes[0] == 0xEF && m_bytes[1] == 0xBB && m_bytes[2] == 0xBF ? 3 : 0;
                 return Encoding.UTF8.GetString(m_bytes, start, m_bytes.Length - start);
             }
-        }
-
-        public byte[] bytes
-        {
-            get { return m_bytes; }
         }
 
         public override string ToString()

@@ -24,11 +24,6 @@ namespace UnityEngine
             get { return s_deltaTime; }
         }
 
-        public static float smoothDeltaTime
-        {
-            get { return s_deltaTime; }
-        }
-
         public static float unscaledTime
         {
             get { return s_unscaledTime; }
@@ -71,8 +66,6 @@ namespace UnityEngine
             get { return s_timeScale; }
             set { s_timeScale = value < 0f ? 0f : value; }
         }
-
-        public static float maximumDeltaTime { get; set; } = 1f / 3f;
 
         internal static void Advance(float frameDuration)
         {

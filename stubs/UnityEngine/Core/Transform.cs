@@ -131,11 +131,6 @@ namespace UnityEngine
             return false;
         }
 
-        public int GetSiblingIndex()
-        {
-            return m_parent != null ? m_parent.m_children.IndexOf(this) : 0;
-        }
-
         public void SetSiblingIndex(int index)
         {
             if (m_parent == null)
@@ -153,11 +148,6 @@ namespace UnityEngine
                 index = siblings.Count;
             }
             siblings.Insert(index, this);
-        }
-
-        public void SetAsFirstSibling()
-        {
-            SetSiblingIndex(0);
         }
 
         public void SetAsLastSibling()
@@ -352,11 +342,6 @@ namespace UnityEngine
             return rotation * direction;
         }
 
-        public Vector3 InverseTransformDirection(Vector3 direction)
-        {
-            return Quaternion.Inverse(rotation) * direction;
-        }
-
         // ---- moves ----
 
         // Moves along the object's own axes.
@@ -394,14 +379,6 @@ namespace UnityEngine
                 return;
             }
             rotation = Quaternion.LookRotation(direction, worldUp);
-        }
-
-        public void LookAt(Transform target)
-        {
-            if (target != null)
-            {
-                LookAt(target.position, new Vector3(0f, 1f, 0f));
-            }
         }
 
         // ---- engine side ----
