@@ -10,7 +10,6 @@ namespace UnityEngine
         PingPong = 4,
         Default = 0,
         ClampForever = 8,
-        Clamp = 1
     }
 
     /// <summary>An animation asset; art is not loaded, so it is blank with a length the host or a test sets.</summary>
@@ -61,7 +60,7 @@ namespace UnityEngine
             get { return m_clip != null ? m_clip.length : 0.0f; }
         }
 
-        // Whether the state has played to its end and stops (Once/Clamp); Loop, PingPong and ClampForever go on.
+        // Whether the state has played to its end and stops (Once); Loop, PingPong and ClampForever go on.
         internal bool IsFinished()
         {
             if (m_wrapMode == WrapMode.Loop || m_wrapMode == WrapMode.PingPong || m_wrapMode == WrapMode.ClampForever)

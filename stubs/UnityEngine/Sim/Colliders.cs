@@ -8,11 +8,8 @@ namespace UnityEngine
     {
         None = 0,
         Sides = 1,
-        CollidedSides = 1,
         Above = 2,
-        CollidedAbove = 2,
         Below = 4,
-        CollidedBelow = 4
     }
 
     /// <summary>
@@ -106,12 +103,6 @@ namespace UnityEngine
             set { m_size = value; }
         }
 
-        public Vector3 center
-        {
-            get { return m_center; }
-            set { m_center = value; }
-        }
-
         internal override void GetLocalBox(out Vector3 center, out Vector3 size)
         {
             center = m_center;
@@ -194,7 +185,7 @@ namespace UnityEngine
             if (hitCollider != null)
             {
                 Vector3 ownCenter = ComputeBounds(position).center;
-                ControllerColliderHit hit = new ControllerColliderHit(this, hitCollider, hitCollider.bounds.ClosestPoint(ownCenter));
+                ControllerColliderHit hit = new ControllerColliderHit(hitCollider.bounds.ClosestPoint(ownCenter));
                 gameObject.InternalSendMessage("OnControllerColliderHit", hit);
             }
             return flags;
@@ -254,20 +245,12 @@ namespace UnityEngine
     /// <summary>What a CharacterController touched while moving.</summary>
     public class ControllerColliderHit
     {
-        private readonly CharacterController m_controller;
-        private readonly Collider m_collider;
         private readonly Vector3 m_point;
 
-        internal ControllerColliderHit(CharacterController controller, Collider collider, Vector3 point)
+        internal ControllerColliderHit(Vector3 point)
         {
-            m_controller = controller;
-            m_collider = collider;
             m_point = point;
         }
-
-        internal CharacterController controllerInternal { get { return m_controller; } }
-
-        internal Collider colliderInternal { get { return m_collider; } }
 
         /// <summary>The contact point in world space.</summary>
         public Vector3 point { get { return m_point; } }

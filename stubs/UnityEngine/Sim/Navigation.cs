@@ -4,7 +4,6 @@ namespace UnityEngine
     public enum NavMeshPathStatus
     {
         PathComplete = 0,
-        PathPartial = 1,
         PathInvalid = 2
     }
 
@@ -35,12 +34,6 @@ namespace UnityEngine
         {
             m_corners = new Vector3[] { from, to };
             m_status = NavMeshPathStatus.PathComplete;
-        }
-
-        internal void Clear()
-        {
-            m_corners = new Vector3[0];
-            m_status = NavMeshPathStatus.PathInvalid;
         }
     }
 

@@ -30,7 +30,6 @@ namespace UnityEngine
     {
         public const int IgnoreRaycastLayer = 1 << 2;
         public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
-        public const int AllLayers = ~0;
 
         private static readonly bool[,] s_ignoredLayers = new bool[32, 32];
         private static HashSet<(int, int)> s_triggerPairs = new HashSet<(int, int)>();

@@ -48,18 +48,6 @@ namespace UnityEngine
             return null;
         }
 
-        internal AnimatorControllerState FindState(int hash)
-        {
-            for (int i = 0; i < m_states.Count; i++)
-            {
-                if (m_states[i].shortNameHash == hash || m_states[i].fullPathHash == hash)
-                {
-                    return m_states[i];
-                }
-            }
-            return null;
-        }
-
         internal AnimatorControllerState GetDefaultState()
         {
             if (!string.IsNullOrEmpty(defaultState))
@@ -152,7 +140,6 @@ namespace UnityEngine
         Greater,
         Less,
         Equals,
-        NotEqual
     }
 
     public sealed class AnimatorControllerCondition
@@ -214,12 +201,6 @@ namespace UnityEngine
         {
             hasExitTime = true;
             exitTime = normalizedExitTime;
-            return this;
-        }
-
-        public AnimatorControllerTransition WithDuration(float seconds)
-        {
-            duration = seconds;
             return this;
         }
     }

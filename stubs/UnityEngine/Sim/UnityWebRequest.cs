@@ -1,26 +1,8 @@
 // Stand-in for the Unity engine: UnityEngine.Networking.UnityWebRequest (5.4 API: Send, isError) and its download handlers, over real HTTP.
-using System.Collections.Generic;
-using System.Text;
-
 namespace UnityEngine.Networking
 {
     public class DownloadHandler
     {
-        internal UnityWebRequest m_request;
-
-        public byte[] data
-        {
-            get { return m_request != null && m_request.isDone ? m_request.m_transfer.data : null; }
-        }
-
-        public string text
-        {
-            get
-            {
-                byte[] bytes = data;
-                return bytes != null ? Encoding.UTF8.GetString(bytes) : null;
-            }
-        }
     }
 
     public sealed class DownloadHandlerAssetBundle : DownloadHandler
@@ -45,15 +27,14 @@ namespace UnityEngine.Networking
 
     /// <summary>
     /// A request sent by Send(): its AsyncOperation completes when the HTTP exchange ends. isError
-    /// means the exchange failed (no connection, timeout); an HTTP error status only shows in
-    /// responseCode, as in the 5.4 API.
+    /// means the exchange failed (no connection, timeout); an HTTP error status does not set it, as in
+    /// the 5.4 API.
     /// </summary>
     public class UnityWebRequest
     {
         internal readonly WebTransfer m_transfer;
         private readonly string m_method;
         private readonly string m_url;
-        private readonly Dictionary<string, string> m_headers = new Dictionary<string, string>();
         private DownloadHandler m_downloadHandler;
         private bool m_sent;
 
@@ -78,19 +59,7 @@ namespace UnityEngine.Networking
         public DownloadHandler downloadHandler
         {
             get { return m_downloadHandler; }
-            set
-            {
-                m_downloadHandler = value;
-                if (value != null)
-                {
-                    value.m_request = this;
-                }
-            }
-        }
-
-        public void SetRequestHeader(string name, string value)
-        {
-            m_headers[name] = value;
+            set { m_downloadHandler = value; }
         }
 
         public AsyncOperation Send()
@@ -98,17 +67,13 @@ namespace UnityEngine.Networking
             if (!m_sent)
             {
                 m_sent = true;
-                m_transfer.Start(m_method, m_url, null, m_headers, timeout);
+                m_transfer.Start(m_method, m_url, null, null, timeout);
             }
             return m_transfer.operation;
         }
 
-        public bool isDone { get { return m_transfer.isDone; } }
-
         public bool isError { get { return m_transfer.isDone && m_transfer.transportError; } }
 
         public string error { get { return isError ? m_transfer.error : null; } }
-
-        public long responseCode { get { return m_transfer.isDone ? m_transfer.responseCode : -1; } }
     }
 }

@@ -19,10 +19,6 @@ namespace UnityEngine
         {
         }
 
-        public WWW(string url, byte[] postData) : this(url, postData, null)
-        {
-        }
-
         public WWW(string url, byte[] postData, Dictionary<string, string> headers)
         {
             m_url = url;
@@ -30,17 +26,9 @@ namespace UnityEngine
             m_transfer.Start(postData != null ? "POST" : "GET", url, postData, headers, 0);
         }
 
-        public string url { get { return m_url; } }
-
-        public bool isDone { get { return m_transfer.isDone; } }
-
         public override bool keepWaiting { get { return !m_transfer.isDone; } }
 
         public string error { get { return m_transfer.isDone ? m_transfer.error : null; } }
-
-        public byte[] bytes { get { return m_transfer.isDone ? m_transfer.data : new byte[0]; } }
-
-        public string text { get { return m_transfer.isDone ? Encoding.UTF8.GetString(m_transfer.data) : ""; } }
 
         /// <summary>The downloaded bundle (see AssetBundle), or null while loading or after a failure.</summary>
         public AssetBundle assetBundle

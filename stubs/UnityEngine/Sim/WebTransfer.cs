@@ -42,8 +42,6 @@ namespace UnityEngine
 
         public string error { get { lock (m_lock) { return m_error; } } }
 
-        public long responseCode { get { lock (m_lock) { return m_responseCode; } } }
-
         public byte[] data { get { lock (m_lock) { return m_data; } } }
 
         public bool succeeded

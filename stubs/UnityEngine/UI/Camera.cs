@@ -44,19 +44,6 @@ namespace UnityEngine
             }
         }
 
-        // Vertical field of view in degrees.
-        public float fieldOfView
-        {
-            get { return m_fieldOfView; }
-            set { m_fieldOfView = Mathf.Clamp(value, 1e-5f, 179f); }
-        }
-
-        public float nearClipPlane
-        {
-            get { return m_nearClipPlane; }
-            set { m_nearClipPlane = value; }
-        }
-
         public RenderTexture targetTexture
         {
             get { return m_targetTexture; }

@@ -1,21 +1,17 @@
-// Stand-in for the Unity engine: UIBehaviour, BaseRaycaster, EventSystem and the event data of a click.
+// Stand-in for the Unity engine: UIBehaviour, BaseRaycaster and EventSystem.
 using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
 {
     public abstract class UIBehaviour : MonoBehaviour
     {
-        public virtual bool IsActive()
-        {
-            return isActiveAndEnabled;
-        }
     }
 
     public abstract class BaseRaycaster : UIBehaviour
     {
     }
 
-    // The first enabled EventSystem is current; it remembers the selected object (a click or Select() sets it).
+    // The first enabled EventSystem is current; it remembers the selected object (Select() sets it).
     public class EventSystem : UIBehaviour
     {
         private static readonly List<EventSystem> s_systems = new List<EventSystem>();
@@ -53,45 +49,5 @@ namespace UnityEngine.EventSystems
         {
             s_systems.Remove(this);
         }
-    }
-
-    public class BaseEventData
-    {
-        public BaseEventData(EventSystem eventSystem)
-        {
-            this.eventSystem = eventSystem;
-        }
-
-        public EventSystem eventSystem { get; private set; }
-
-        public GameObject selectedObject
-        {
-            get { return eventSystem != null ? eventSystem.currentSelectedGameObject : null; }
-            set
-            {
-                if (eventSystem != null)
-                {
-                    eventSystem.SetSelectedGameObject(value);
-                }
-            }
-        }
-    }
-
-    // What a test passes to Button/Toggle.OnPointerClick to click them as a pointer would.
-    public class PointerEventData : BaseEventData
-    {
-        public enum InputButton
-        {
-            Left = 0,
-            Right = 1,
-            Middle = 2
-        }
-
-        public PointerEventData(EventSystem eventSystem) : base(eventSystem)
-        {
-            button = InputButton.Left;
-        }
-
-        public InputButton button { get; set; }
     }
 }

@@ -48,23 +48,6 @@ namespace UnityEngine.UI
             get { return m_wasCanceled; }
         }
 
-        public bool isFocused
-        {
-            get { return m_isFocused; }
-        }
-
-        public SubmitEvent onEndEdit
-        {
-            get { return m_onEndEdit; }
-            set { m_onEndEdit = value; }
-        }
-
-        public OnChangeEvent onValueChanged
-        {
-            get { return m_onValueChanged; }
-            set { m_onValueChanged = value; }
-        }
-
         public void ActivateInputField()
         {
             if (!isActiveAndEnabled || !IsInteractable())

@@ -12,7 +12,6 @@ namespace UnityEngine.UI
         {
             Unrestricted = 0,
             Elastic = 1,
-            Clamped = 2
         }
 
         private RectTransform m_content;
@@ -141,24 +140,16 @@ namespace UnityEngine.UI
         }
     }
 
-    // Scales the root canvas with the screen size against referenceResolution, blending width and height
-    // matching logarithmically by matchWidthOrHeight (0 = width, the engine's default; 1 = height).
+    // Scales the root canvas with the screen width against referenceResolution (the engine's default match).
     [RequireComponent(typeof(Canvas))]
     public class CanvasScaler : UIBehaviour
     {
         private Vector2 m_referenceResolution = new Vector2(800f, 600f);
-        private float m_matchWidthOrHeight;
 
         public Vector2 referenceResolution
         {
             get { return m_referenceResolution; }
             set { m_referenceResolution = value; Refit(); }
-        }
-
-        public float matchWidthOrHeight
-        {
-            get { return m_matchWidthOrHeight; }
-            set { m_matchWidthOrHeight = Mathf.Clamp01(value); Refit(); }
         }
 
         internal float ScaleFactor(Vector2 screen)
@@ -167,10 +158,7 @@ namespace UnityEngine.UI
             {
                 return 1f;
             }
-            float logWidth = Mathf.Log(screen.x / m_referenceResolution.x) / Mathf.Log(2f);
-            float logHeight = Mathf.Log(screen.y / m_referenceResolution.y) / Mathf.Log(2f);
-            float blended = logWidth + (logHeight - logWidth) * m_matchWidthOrHeight;
-            return Mathf.Pow(2f, blended);
+            return screen.x / m_referenceResolution.x;
         }
 
         private void OnEnable()

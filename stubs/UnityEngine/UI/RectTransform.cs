@@ -48,12 +48,6 @@ namespace UnityEngine
             set { ChangeLayout(() => m_anchorMax = value); }
         }
 
-        public Vector2 pivot
-        {
-            get { return m_pivot; }
-            set { ChangeLayout(() => m_pivot = value); }
-        }
-
         // The lower-left corner relative to the anchors (the engine's definition).
         public Vector2 offsetMin
         {

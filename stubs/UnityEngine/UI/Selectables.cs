@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: UI Selectable, Button, Toggle, Slider, Dropdown and ColorBlock (values kept; clicks invoke their events).
+// Stand-in for the Unity engine: UI Selectable, Button, Toggle, Slider, Dropdown and ColorBlock (values kept).
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
@@ -94,21 +94,6 @@ namespace UnityEngine.UI
                 m_targetGraphic = GetComponent<Graphic>();
             }
         }
-
-        // A left click on an active, interactable control selects it first (the pointer press does) and reports whether it counts.
-        internal bool AcceptClick(PointerEventData eventData)
-        {
-            if (eventData != null && eventData.button != PointerEventData.InputButton.Left)
-            {
-                return false;
-            }
-            if (!IsActive() || !IsInteractable())
-            {
-                return false;
-            }
-            Select();
-            return true;
-        }
     }
 
     public class Button : Selectable
@@ -124,15 +109,6 @@ namespace UnityEngine.UI
         {
             get { return m_onClick; }
             set { m_onClick = value; }
-        }
-
-        // A pointer click: ignored while inactive or not interactable, as in the engine.
-        public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            if (AcceptClick(eventData))
-            {
-                m_onClick.Invoke();
-            }
         }
     }
 
@@ -161,14 +137,6 @@ namespace UnityEngine.UI
                 onValueChanged.Invoke(m_isOn);
             }
         }
-
-        public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            if (AcceptClick(eventData))
-            {
-                isOn = !isOn;
-            }
-        }
     }
 
     public class Slider : Selectable
@@ -178,22 +146,9 @@ namespace UnityEngine.UI
         {
         }
 
-        private float m_minValue;
         private float m_maxValue = 1f;
         private float m_value;
         private SliderEvent m_onValueChanged = new SliderEvent();
-
-        public SliderEvent onValueChanged
-        {
-            get { return m_onValueChanged; }
-            set { m_onValueChanged = value; }
-        }
-
-        public float minValue
-        {
-            get { return m_minValue; }
-            set { m_minValue = value; Set(m_value, false); }
-        }
 
         public float maxValue
         {
@@ -201,7 +156,7 @@ namespace UnityEngine.UI
             set { m_maxValue = value; Set(m_value, false); }
         }
 
-        // Clamped between minValue and maxValue; a change invokes onValueChanged.
+        // Clamped between 0 and maxValue; a change invokes onValueChanged.
         public float value
         {
             get { return m_value; }
@@ -210,7 +165,7 @@ namespace UnityEngine.UI
 
         private void Set(float input, bool sendCallback)
         {
-            float clamped = Mathf.Clamp(input, m_minValue, m_maxValue);
+            float clamped = Mathf.Clamp(input, 0f, m_maxValue);
             if (m_value == clamped)
             {
                 return;
@@ -246,7 +201,8 @@ namespace UnityEngine.UI
         }
 
         private List<OptionData> m_options = new List<OptionData>();
-        private Text m_captionText;
+        // The chosen option's text is shown here; the scene wires it (a test sets it by reflection).
+        private Text m_captionText = null;
         private int m_value;
         private DropdownEvent m_onValueChanged = new DropdownEvent();
 
@@ -255,19 +211,6 @@ namespace UnityEngine.UI
         {
             get { return m_options; }
             set { m_options = value; RefreshShownValue(); }
-        }
-
-        // Shows the chosen option's text.
-        public Text captionText
-        {
-            get { return m_captionText; }
-            set { m_captionText = value; RefreshShownValue(); }
-        }
-
-        public DropdownEvent onValueChanged
-        {
-            get { return m_onValueChanged; }
-            set { m_onValueChanged = value; }
         }
 
         // As in the engine: clamped to the options; ignored while there are none; a change invokes onValueChanged.
