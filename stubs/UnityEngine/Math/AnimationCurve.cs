@@ -15,14 +15,6 @@ namespace UnityEngine
         [SerializeField]
         float outSlope;
 
-        public Keyframe(float time, float value)
-        {
-            this.time = time;
-            this.value = value;
-            inSlope = 0f;
-            outSlope = 0f;
-        }
-
         public Keyframe(float time, float value, float inTangent, float outTangent)
         {
             this.time = time;
@@ -62,34 +54,8 @@ namespace UnityEngine
             }
         }
 
-        public int length { get { return Curve.Length; } }
-
-        public Keyframe this[int index] { get { return Curve[index]; } }
-
         // A curve read from data may come with a null key array.
         Keyframe[] Curve { get { return m_Curve ?? (m_Curve = new Keyframe[0]); } }
-
-        public int AddKey(Keyframe key)
-        {
-            Keyframe[] current = Curve;
-            for (int i = 0; i < current.Length; i++)
-            {
-                if (current[i].time == key.time)
-                {
-                    // The engine refuses a second key at the same time.
-                    return -1;
-                }
-            }
-            List<Keyframe> list = new List<Keyframe>(current);
-            list.Add(key);
-            keys = list.ToArray();
-            return Array.IndexOf(m_Curve, key);
-        }
-
-        public int AddKey(float time, float value)
-        {
-            return AddKey(new Keyframe(time, value));
-        }
 
         public float Evaluate(float time)
         {
@@ -138,16 +104,6 @@ namespace UnityEngine
         {
             float slope = timeEnd == timeStart ? 0f : (valueEnd - valueStart) / (timeEnd - timeStart);
             return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, slope), new Keyframe(timeEnd, valueEnd, slope, 0f));
-        }
-
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));
-        }
-
-        public static AnimationCurve Constant(float timeStart, float timeEnd, float value)
-        {
-            return new AnimationCurve(new Keyframe(timeStart, value, 0f, 0f), new Keyframe(timeEnd, value, 0f, 0f));
         }
     }
 }

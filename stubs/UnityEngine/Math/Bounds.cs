@@ -84,20 +84,9 @@ namespace UnityEngine
             return true;
         }
 
-        public bool IntersectRay(Ray ray)
-        {
-            float distance;
-            return IntersectRay(ray, out distance);
-        }
-
         public Vector3 ClosestPoint(Vector3 point)
         {
             return Vector3.Max(min, Vector3.Min(max, point));
-        }
-
-        public float SqrDistance(Vector3 point)
-        {
-            return (ClosestPoint(point) - point).sqrMagnitude;
         }
 
         public void Encapsulate(Vector3 point)
@@ -111,26 +100,9 @@ namespace UnityEngine
             Encapsulate(bounds.max);
         }
 
-        // Grows the size by amount (half of it on each side).
-        public void Expand(float amount)
-        {
-            amount *= 0.5f;
-            m_Extents += new Vector3(amount, amount, amount);
-        }
-
         public void Expand(Vector3 amount)
         {
             m_Extents += amount * 0.5f;
-        }
-
-        public static bool operator ==(Bounds lhs, Bounds rhs)
-        {
-            return lhs.m_Center == rhs.m_Center && lhs.m_Extents == rhs.m_Extents;
-        }
-
-        public static bool operator !=(Bounds lhs, Bounds rhs)
-        {
-            return !(lhs == rhs);
         }
 
         public bool Equals(Bounds other)

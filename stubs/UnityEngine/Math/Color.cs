@@ -29,13 +29,11 @@ namespace UnityEngine
         }
 
         public static Color white { get { return new Color(1f, 1f, 1f, 1f); } }
-        public static Color black { get { return new Color(0f, 0f, 0f, 1f); } }
         public static Color red { get { return new Color(1f, 0f, 0f, 1f); } }
         public static Color green { get { return new Color(0f, 1f, 0f, 1f); } }
         public static Color blue { get { return new Color(0f, 0f, 1f, 1f); } }
         public static Color yellow { get { return new Color(1f, 0.921568632f, 0.0156862754f, 1f); } }
         public static Color cyan { get { return new Color(0f, 1f, 1f, 1f); } }
-        public static Color magenta { get { return new Color(1f, 0f, 1f, 1f); } }
         public static Color grey { get { return new Color(0.5f, 0.5f, 0.5f, 1f); } }
         public static Color gray { get { return new Color(0.5f, 0.5f, 0.5f, 1f); } }
         public static Color clear { get { return new Color(0f, 0f, 0f, 0f); } }
@@ -49,13 +47,7 @@ namespace UnityEngine
         {
             return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
         }
-
-        public static Color operator +(Color a, Color b) { return new Color(a.r + b.r, a.g + b.g, a.b + b.b, a.a + b.a); }
-        public static Color operator -(Color a, Color b) { return new Color(a.r - b.r, a.g - b.g, a.b - b.b, a.a - b.a); }
-        public static Color operator *(Color a, Color b) { return new Color(a.r * b.r, a.g * b.g, a.b * b.b, a.a * b.a); }
         public static Color operator *(Color a, float b) { return new Color(a.r * b, a.g * b, a.b * b, a.a * b); }
-        public static Color operator *(float b, Color a) { return new Color(a.r * b, a.g * b, a.b * b, a.a * b); }
-        public static Color operator /(Color a, float b) { return new Color(a.r / b, a.g / b, a.b / b, a.a / b); }
 
         // Compared as Vector4s, within the engine's tolerance.
         public static bool operator ==(Color lhs, Color rhs)
@@ -158,74 +150,6 @@ namespace UnityEngine
         {
             Color32 c = color;
             return string.Format(CultureInfo.InvariantCulture, "{0:X2}{1:X2}{2:X2}", c.r, c.g, c.b);
-        }
-
-        public static string ToHtmlStringRGBA(Color color)
-        {
-            Color32 c = color;
-            return string.Format(CultureInfo.InvariantCulture, "{0:X2}{1:X2}{2:X2}{3:X2}", c.r, c.g, c.b, c.a);
-        }
-
-        // Reads #RGB, #RRGGBB, #RGBA, #RRGGBBAA and the common colour names.
-        public static bool TryParseHtmlString(string htmlString, out Color color)
-        {
-            color = new Color(1f, 1f, 1f, 1f);
-            if (string.IsNullOrEmpty(htmlString))
-            {
-                return false;
-            }
-            string text = htmlString.Trim();
-            if (!text.StartsWith("#"))
-            {
-                switch (text.ToLowerInvariant())
-                {
-                    case "red": color = Color.red; return true;
-                    case "cyan": color = Color.cyan; return true;
-                    case "blue": color = Color.blue; return true;
-                    case "darkblue": color = new Color(0f, 0f, 160f / 255f); return true;
-                    case "lightblue": color = new Color(173f / 255f, 216f / 255f, 230f / 255f); return true;
-                    case "purple": color = new Color(128f / 255f, 0f, 128f / 255f); return true;
-                    case "yellow": color = new Color(1f, 1f, 0f); return true;
-                    case "lime": color = Color.green; return true;
-                    case "fuchsia":
-                    case "magenta": color = Color.magenta; return true;
-                    case "white": color = Color.white; return true;
-                    case "silver": color = new Color(192f / 255f, 192f / 255f, 192f / 255f); return true;
-                    case "grey":
-                    case "gray": color = new Color(128f / 255f, 128f / 255f, 128f / 255f); return true;
-                    case "black": color = Color.black; return true;
-                    case "orange": color = new Color(1f, 165f / 255f, 0f); return true;
-                    case "brown": color = new Color(165f / 255f, 42f / 255f, 42f / 255f); return true;
-                    case "maroon": color = new Color(128f / 255f, 0f, 0f); return true;
-                    case "green": color = new Color(0f, 128f / 255f, 0f); return true;
-                    case "olive": color = new Color(128f / 255f, 128f / 255f, 0f); return true;
-                    case "navy": color = new Color(0f, 0f, 128f / 255f); return true;
-                    case "teal": color = new Color(0f, 128f / 255f, 128f / 255f); return true;
-                    case "aqua": color = Color.cyan; return true;
-                    default: return false;
-                }
-            }
-            string hex = text.Substring(1);
-            int digits = hex.Length;
-            if (digits != 3 && digits != 4 && digits != 6 && digits != 8)
-            {
-                return false;
-            }
-            uint value;
-            if (!uint.TryParse(hex, NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture, out value))
-            {
-                return false;
-            }
-            byte[] channels = new byte[] { 255, 255, 255, 255 };
-            int count = digits <= 4 ? digits : digits / 2;
-            int width = digits <= 4 ? 1 : 2;
-            for (int i = 0; i < count; i++)
-            {
-                int part = Convert.ToInt32(hex.Substring(i * width, width), 16);
-                channels[i] = (byte)(width == 1 ? part * 17 : part);
-            }
-            color = new Color32(channels[0], channels[1], channels[2], channels[3]);
-            return true;
         }
     }
 }

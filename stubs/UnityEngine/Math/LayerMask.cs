@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: LayerMask, a 32-bit mask of layers, and the project's layer names.
+// Stand-in for the Unity engine: LayerMask, here the project's layer names.
 using System;
 
 namespace UnityEngine
@@ -18,26 +18,6 @@ namespace UnityEngine
             "", "", "", "", "", "", "", "",
         };
 
-        int m_Mask;
-
-        public int value
-        {
-            get { return m_Mask; }
-            set { m_Mask = value; }
-        }
-
-        public static implicit operator int(LayerMask mask)
-        {
-            return mask.m_Mask;
-        }
-
-        public static implicit operator LayerMask(int intVal)
-        {
-            LayerMask mask;
-            mask.m_Mask = intVal;
-            return mask;
-        }
-
         // An unnamed or out-of-range layer gives the empty string.
         public static string LayerToName(int layer)
         {
@@ -55,20 +35,6 @@ namespace UnityEngine
                 return -1;
             }
             return Array.IndexOf(s_layerNames, layerName);
-        }
-
-        public static int GetMask(params string[] layerNames)
-        {
-            int mask = 0;
-            foreach (string layerName in layerNames)
-            {
-                int layer = NameToLayer(layerName);
-                if (layer != -1)
-                {
-                    mask |= 1 << layer;
-                }
-            }
-            return mask;
         }
     }
 }

@@ -5,17 +5,13 @@ namespace UnityEngine
 {
     public enum LightType
     {
-        Spot = 0,
         Directional = 1,
         Point = 2,
-        Area = 3,
     }
 
     public enum LightShadows
     {
         None = 0,
-        Hard = 1,
-        Soft = 2,
     }
 
     public sealed class Light : Behaviour
@@ -26,8 +22,6 @@ namespace UnityEngine
             color = new Color(1f, 1f, 1f, 1f);
             intensity = 1f;
             bounceIntensity = 1f;
-            range = 10f;
-            spotAngle = 30f;
             cullingMask = -1;
         }
 
@@ -36,8 +30,6 @@ namespace UnityEngine
         public float intensity { get; set; }
         public LightShadows shadows { get; set; }
         public float bounceIntensity { get; set; }
-        public float range { get; set; }
-        public float spotAngle { get; set; }
         public int cullingMask { get; set; }
 
         // The enabled, active lights of that type whose culling mask takes in the layer.

@@ -7,26 +7,21 @@ namespace UnityEngine
     {
         public const float PI = (float)Math.PI;
         public const float Infinity = float.PositiveInfinity;
-        public const float NegativeInfinity = float.NegativeInfinity;
         public const float Deg2Rad = PI * 2f / 360f;
         public const float Rad2Deg = 1f / Deg2Rad;
         public static readonly float Epsilon = float.Epsilon;
 
         public static float Abs(float f) { return Math.Abs(f); }
-        public static int Abs(int value) { return Math.Abs(value); }
         public static float Sin(float f) { return (float)Math.Sin(f); }
         public static float Cos(float f) { return (float)Math.Cos(f); }
         public static float Tan(float f) { return (float)Math.Tan(f); }
         public static float Asin(float f) { return (float)Math.Asin(f); }
         public static float Acos(float f) { return (float)Math.Acos(f); }
-        public static float Atan(float f) { return (float)Math.Atan(f); }
         public static float Atan2(float y, float x) { return (float)Math.Atan2(y, x); }
         public static float Sqrt(float f) { return (float)Math.Sqrt(f); }
         public static float Pow(float f, float p) { return (float)Math.Pow(f, p); }
         public static float Exp(float power) { return (float)Math.Exp(power); }
-        public static float Log(float f) { return (float)Math.Log(f); }
         public static float Floor(float f) { return (float)Math.Floor(f); }
-        public static float Ceil(float f) { return (float)Math.Ceiling(f); }
         // The engine rounds halves to even, as .NET's default does.
         public static float Round(float f) { return (float)Math.Round(f); }
         public static int FloorToInt(float f) { return (int)Math.Floor(f); }
@@ -49,23 +44,6 @@ namespace UnityEngine
             for (int i = 1; i < values.Length; i++)
             {
                 if (values[i] < result)
-                {
-                    result = values[i];
-                }
-            }
-            return result;
-        }
-
-        public static float Max(params float[] values)
-        {
-            if (values.Length == 0)
-            {
-                return 0f;
-            }
-            float result = values[0];
-            for (int i = 1; i < values.Length; i++)
-            {
-                if (values[i] > result)
                 {
                     result = values[i];
                 }
@@ -107,45 +85,6 @@ namespace UnityEngine
         public static float Lerp(float a, float b, float t)
         {
             return a + (b - a) * Clamp01(t);
-        }
-
-        public static float LerpUnclamped(float a, float b, float t)
-        {
-            return a + (b - a) * t;
-        }
-
-        public static float InverseLerp(float a, float b, float value)
-        {
-            if (a != b)
-            {
-                return Clamp01((value - a) / (b - a));
-            }
-            return 0f;
-        }
-
-        public static float MoveTowards(float current, float target, float maxDelta)
-        {
-            if (Abs(target - current) <= maxDelta)
-            {
-                return target;
-            }
-            return current + Sign(target - current) * maxDelta;
-        }
-
-        public static float Repeat(float t, float length)
-        {
-            return Clamp(t - Floor(t / length) * length, 0f, length);
-        }
-
-        public static float PingPong(float t, float length)
-        {
-            t = Repeat(t, length * 2f);
-            return length - Abs(t - length);
-        }
-
-        public static bool Approximately(float a, float b)
-        {
-            return Abs(b - a) < Max(1E-06f * Max(Abs(a), Abs(b)), Epsilon * 8f);
         }
 
         public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime)

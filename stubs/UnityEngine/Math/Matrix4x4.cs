@@ -12,8 +12,6 @@ namespace UnityEngine
         public float m02, m12, m22, m32;
         public float m03, m13, m23, m33;
 
-        public static Matrix4x4 zero { get { return new Matrix4x4(); } }
-
         public static Matrix4x4 identity
         {
             get
@@ -89,37 +87,6 @@ namespace UnityEngine
             return new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]);
         }
 
-        public Vector4 GetRow(int index)
-        {
-            return new Vector4(this[index, 0], this[index, 1], this[index, 2], this[index, 3]);
-        }
-
-        public void SetColumn(int index, Vector4 column)
-        {
-            this[0, index] = column.x;
-            this[1, index] = column.y;
-            this[2, index] = column.z;
-            this[3, index] = column.w;
-        }
-
-        public static Matrix4x4 Translate(Vector3 vector)
-        {
-            Matrix4x4 m = identity;
-            m.m03 = vector.x;
-            m.m13 = vector.y;
-            m.m23 = vector.z;
-            return m;
-        }
-
-        public static Matrix4x4 Scale(Vector3 vector)
-        {
-            Matrix4x4 m = identity;
-            m.m00 = vector.x;
-            m.m11 = vector.y;
-            m.m22 = vector.z;
-            return m;
-        }
-
         public static Matrix4x4 Rotate(Quaternion q)
         {
             float x2 = q.x * 2f, y2 = q.y * 2f, z2 = q.z * 2f;
@@ -158,70 +125,6 @@ namespace UnityEngine
             return m;
         }
 
-        public void SetTRS(Vector3 pos, Quaternion q, Vector3 s)
-        {
-            this = TRS(pos, q, s);
-        }
-
-        public Matrix4x4 transpose
-        {
-            get
-            {
-                Matrix4x4 result = new Matrix4x4();
-                for (int row = 0; row < 4; row++)
-                {
-                    for (int column = 0; column < 4; column++)
-                    {
-                        result[row, column] = this[column, row];
-                    }
-                }
-                return result;
-            }
-        }
-
-        public Matrix4x4 inverse { get { return Inverse(this); } }
-
-        public bool isIdentity { get { return this == identity; } }
-
-        // General inverse by cofactors; a singular matrix gives the zero matrix, as in the engine.
-        public static Matrix4x4 Inverse(Matrix4x4 m)
-        {
-            float[] a = new float[16];
-            for (int i = 0; i < 16; i++)
-            {
-                a[i] = m[i];
-            }
-            float[] inv = new float[16];
-            inv[0] = a[5] * a[10] * a[15] - a[5] * a[11] * a[14] - a[9] * a[6] * a[15] + a[9] * a[7] * a[14] + a[13] * a[6] * a[11] - a[13] * a[7] * a[10];
-            inv[4] = -a[4] * a[10] * a[15] + a[4] * a[11] * a[14] + a[8] * a[6] * a[15] - a[8] * a[7] * a[14] - a[12] * a[6] * a[11] + a[12] * a[7] * a[10];
-            inv[8] = a[4] * a[9] * a[15] - a[4] * a[11] * a[13] - a[8] * a[5] * a[15] + a[8] * a[7] * a[13] + a[12] * a[5] * a[11] - a[12] * a[7] * a[9];
-            inv[12] = -a[4] * a[9] * a[14] + a[4] * a[10] * a[13] + a[8] * a[5] * a[14] - a[8] * a[6] * a[13] - a[12] * a[5] * a[10] + a[12] * a[6] * a[9];
-            inv[1] = -a[1] * a[10] * a[15] + a[1] * a[11] * a[14] + a[9] * a[2] * a[15] - a[9] * a[3] * a[14] - a[13] * a[2] * a[11] + a[13] * a[3] * a[10];
-            inv[5] = a[0] * a[10] * a[15] - a[0] * a[11] * a[14] - a[8] * a[2] * a[15] + a[8] * a[3] * a[14] + a[12] * a[2] * a[11] - a[12] * a[3] * a[10];
-            inv[9] = -a[0] * a[9] * a[15] + a[0] * a[11] * a[13] + a[8] * a[1] * a[15] - a[8] * a[3] * a[13] - a[12] * a[1] * a[11] + a[12] * a[3] * a[9];
-            inv[13] = a[0] * a[9] * a[14] - a[0] * a[10] * a[13] - a[8] * a[1] * a[14] + a[8] * a[2] * a[13] + a[12] * a[1] * a[10] - a[12] * a[2] * a[9];
-            inv[2] = a[1] * a[6] * a[15] - a[1] * a[7] * a[14] - a[5] * a[2] * a[15] + a[5] * a[3] * a[14] + a[13] * a[2] * a[7] - a[13] * a[3] * a[6];
-            inv[6] = -a[0] * a[6] * a[15] + a[0] * a[7] * a[14] + a[4] * a[2] * a[15] - a[4] * a[3] * a[14] - a[12] * a[2] * a[7] + a[12] * a[3] * a[6];
-            inv[10] = a[0] * a[5] * a[15] - a[0] * a[7] * a[13] - a[4] * a[1] * a[15] + a[4] * a[3] * a[13] + a[12] * a[1] * a[7] - a[12] * a[3] * a[5];
-            inv[14] = -a[0] * a[5] * a[14] + a[0] * a[6] * a[13] + a[4] * a[1] * a[14] - a[4] * a[2] * a[13] - a[12] * a[1] * a[6] + a[12] * a[2] * a[5];
-            inv[3] = -a[1] * a[6] * a[11] + a[1] * a[7] * a[10] + a[5] * a[2] * a[11] - a[5] * a[3] * a[10] - a[9] * a[2] * a[7] + a[9] * a[3] * a[6];
-            inv[7] = a[0] * a[6] * a[11] - a[0] * a[7] * a[10] - a[4] * a[2] * a[11] + a[4] * a[3] * a[10] + a[8] * a[2] * a[7] - a[8] * a[3] * a[6];
-            inv[11] = -a[0] * a[5] * a[11] + a[0] * a[7] * a[9] + a[4] * a[1] * a[11] - a[4] * a[3] * a[9] - a[8] * a[1] * a[7] + a[8] * a[3] * a[5];
-            inv[15] = a[0] * a[5] * a[10] - a[0] * a[6] * a[9] - a[4] * a[1] * a[10] + a[4] * a[2] * a[9] + a[8] * a[1] * a[6] - a[8] * a[2] * a[5];
-            float det = a[0] * inv[0] + a[1] * inv[4] + a[2] * inv[8] + a[3] * inv[12];
-            Matrix4x4 result = new Matrix4x4();
-            if (det == 0f)
-            {
-                return result;
-            }
-            float invDet = 1f / det;
-            for (int i = 0; i < 16; i++)
-            {
-                result[i] = inv[i] * invDet;
-            }
-            return result;
-        }
-
         public Vector3 MultiplyPoint(Vector3 point)
         {
             Vector3 result = MultiplyPoint3x4(point);
@@ -241,14 +144,6 @@ namespace UnityEngine
                 m20 * point.x + m21 * point.y + m22 * point.z + m23);
         }
 
-        public Vector3 MultiplyVector(Vector3 vector)
-        {
-            return new Vector3(
-                m00 * vector.x + m01 * vector.y + m02 * vector.z,
-                m10 * vector.x + m11 * vector.y + m12 * vector.z,
-                m20 * vector.x + m21 * vector.y + m22 * vector.z);
-        }
-
         public static Matrix4x4 operator *(Matrix4x4 lhs, Matrix4x4 rhs)
         {
             Matrix4x4 result = new Matrix4x4();
@@ -265,25 +160,6 @@ namespace UnityEngine
                 }
             }
             return result;
-        }
-
-        public static Vector4 operator *(Matrix4x4 lhs, Vector4 vector)
-        {
-            return new Vector4(
-                lhs.m00 * vector.x + lhs.m01 * vector.y + lhs.m02 * vector.z + lhs.m03 * vector.w,
-                lhs.m10 * vector.x + lhs.m11 * vector.y + lhs.m12 * vector.z + lhs.m13 * vector.w,
-                lhs.m20 * vector.x + lhs.m21 * vector.y + lhs.m22 * vector.z + lhs.m23 * vector.w,
-                lhs.m30 * vector.x + lhs.m31 * vector.y + lhs.m32 * vector.z + lhs.m33 * vector.w);
-        }
-
-        public static bool operator ==(Matrix4x4 lhs, Matrix4x4 rhs)
-        {
-            return lhs.Equals(rhs);
-        }
-
-        public static bool operator !=(Matrix4x4 lhs, Matrix4x4 rhs)
-        {
-            return !lhs.Equals(rhs);
         }
 
         public bool Equals(Matrix4x4 other)

@@ -30,16 +30,6 @@ namespace UnityEngine
             set { this = Euler(value); }
         }
 
-        public Quaternion normalized { get { return Normalize(this); } }
-
-        public void Set(float newX, float newY, float newZ, float newW)
-        {
-            x = newX;
-            y = newY;
-            z = newZ;
-            w = newW;
-        }
-
         public static Quaternion Euler(float x, float y, float z)
         {
             // The engine applies z first, then x, then y (all about the fixed axes).
@@ -61,15 +51,6 @@ namespace UnityEngine
             float half = angle * Mathf.Deg2Rad * 0.5f;
             float s = Mathf.Sin(half);
             return new Quaternion(normal.x * s, normal.y * s, normal.z * s, Mathf.Cos(half));
-        }
-
-        public void ToAngleAxis(out float angle, out Vector3 axis)
-        {
-            Quaternion q = Normalize(this);
-            float clampedW = Mathf.Clamp(q.w, -1f, 1f);
-            angle = 2f * Mathf.Acos(clampedW) * Mathf.Rad2Deg;
-            float s = Mathf.Sqrt(1f - clampedW * clampedW);
-            axis = s < 0.0001f ? Vector3.right : new Vector3(q.x / s, q.y / s, q.z / s);
         }
 
         public static Quaternion LookRotation(Vector3 forward)
@@ -150,21 +131,6 @@ namespace UnityEngine
             return dot > 1f - kEpsilon ? 0f : Mathf.Acos(dot) * 2f * Mathf.Rad2Deg;
         }
 
-        public static Quaternion RotateTowards(Quaternion from, Quaternion to, float maxDegreesDelta)
-        {
-            float angle = Angle(from, to);
-            if (angle == 0f)
-            {
-                return to;
-            }
-            return SlerpUnclamped(from, to, Mathf.Min(1f, maxDegreesDelta / angle));
-        }
-
-        public static Quaternion Slerp(Quaternion a, Quaternion b, float t)
-        {
-            return SlerpUnclamped(a, b, Mathf.Clamp01(t));
-        }
-
         public static Quaternion SlerpUnclamped(Quaternion a, Quaternion b, float t)
         {
             a = Normalize(a);
@@ -191,20 +157,6 @@ namespace UnityEngine
                 wb = Mathf.Sin(t * theta) / sin;
             }
             return Normalize(new Quaternion(a.x * wa + b.x * wb, a.y * wa + b.y * wb, a.z * wa + b.z * wb, a.w * wa + b.w * wb));
-        }
-
-        public static Quaternion Lerp(Quaternion a, Quaternion b, float t)
-        {
-            return LerpUnclamped(a, b, Mathf.Clamp01(t));
-        }
-
-        public static Quaternion LerpUnclamped(Quaternion a, Quaternion b, float t)
-        {
-            if (Dot(a, b) < 0f)
-            {
-                b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
-            }
-            return Normalize(new Quaternion(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t, a.w + (b.w - a.w) * t));
         }
 
         public static Quaternion operator *(Quaternion lhs, Quaternion rhs)
@@ -234,17 +186,6 @@ namespace UnityEngine
                 (1f - (yy + zz)) * point.x + (xy - wz) * point.y + (xz + wy) * point.z,
                 (xy + wz) * point.x + (1f - (xx + zz)) * point.y + (yz - wx) * point.z,
                 (xz - wy) * point.x + (yz + wx) * point.y + (1f - (xx + yy)) * point.z);
-        }
-
-        // Same rotation when the dot product is within the engine's tolerance.
-        public static bool operator ==(Quaternion lhs, Quaternion rhs)
-        {
-            return Dot(lhs, rhs) > 1f - kEpsilon;
-        }
-
-        public static bool operator !=(Quaternion lhs, Quaternion rhs)
-        {
-            return !(lhs == rhs);
         }
 
         // Rotation whose matrix has the columns right, up, forward (orthonormal).

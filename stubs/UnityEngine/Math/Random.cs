@@ -7,12 +7,6 @@ namespace UnityEngine
     {
         static System.Random s_random = new System.Random();
 
-        // Reseeds the shared source so that a run can be repeated.
-        public static void InitState(int seed)
-        {
-            s_random = new System.Random(seed);
-        }
-
         // In [0, 1], both ends included.
         public static float value
         {
@@ -70,11 +64,6 @@ namespace UnityEngine
                 double radius = Math.Pow(s_random.NextDouble(), 1.0 / 3.0);
                 return onUnitSphere * (float)radius;
             }
-        }
-
-        public static Quaternion rotation
-        {
-            get { return Quaternion.Euler(Range(0f, 360f), Range(0f, 360f), Range(0f, 360f)); }
         }
     }
 }

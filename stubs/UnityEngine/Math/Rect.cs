@@ -20,16 +20,6 @@ namespace UnityEngine
             m_Height = height;
         }
 
-        public Rect(Vector2 position, Vector2 size)
-        {
-            m_XMin = position.x;
-            m_YMin = position.y;
-            m_Width = size.x;
-            m_Height = size.y;
-        }
-
-        public static Rect zero { get { return new Rect(0f, 0f, 0f, 0f); } }
-
         public static Rect MinMaxRect(float xmin, float ymin, float xmax, float ymax)
         {
             return new Rect(xmin, ymin, xmax - xmin, ymax - ymin);
@@ -40,22 +30,10 @@ namespace UnityEngine
         public float width { get { return m_Width; } set { m_Width = value; } }
         public float height { get { return m_Height; } set { m_Height = value; } }
 
-        public Vector2 position
-        {
-            get { return new Vector2(m_XMin, m_YMin); }
-            set { m_XMin = value.x; m_YMin = value.y; }
-        }
-
         public Vector2 size
         {
             get { return new Vector2(m_Width, m_Height); }
             set { m_Width = value.x; m_Height = value.y; }
-        }
-
-        public Vector2 center
-        {
-            get { return new Vector2(m_XMin + m_Width / 2f, m_YMin + m_Height / 2f); }
-            set { m_XMin = value.x - m_Width / 2f; m_YMin = value.y - m_Height / 2f; }
         }
 
         // Moving a min or max edge keeps the opposite edge where it is.
@@ -93,31 +71,6 @@ namespace UnityEngine
         {
             get { return new Vector2(xMax, yMax); }
             set { xMax = value.x; yMax = value.y; }
-        }
-
-        public bool Contains(Vector2 point)
-        {
-            return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
-        }
-
-        public bool Contains(Vector3 point)
-        {
-            return Contains(new Vector2(point.x, point.y));
-        }
-
-        public bool Overlaps(Rect other)
-        {
-            return other.xMax > xMin && other.xMin < xMax && other.yMax > yMin && other.yMin < yMax;
-        }
-
-        public static bool operator ==(Rect lhs, Rect rhs)
-        {
-            return lhs.Equals(rhs);
-        }
-
-        public static bool operator !=(Rect lhs, Rect rhs)
-        {
-            return !lhs.Equals(rhs);
         }
 
         public bool Equals(Rect other)

@@ -15,11 +15,6 @@ namespace UnityEngine
 
         public bool enabled { get; set; }
 
-        public bool isVisible
-        {
-            get { return enabled && gameObject != null && gameObject.activeInHierarchy; }
-        }
-
         public Material sharedMaterial
         {
             get { return m_materials.Length > 0 ? m_materials[0] : null; }
@@ -31,12 +26,6 @@ namespace UnityEngine
                 }
                 m_materials[0] = value;
             }
-        }
-
-        public Material[] sharedMaterials
-        {
-            get { return (Material[])m_materials.Clone(); }
-            set { m_materials = value != null ? (Material[])value.Clone() : new Material[0]; }
         }
 
         // Reading material gives this renderer its own copy of the shared material (made once), as in the engine.
@@ -57,32 +46,6 @@ namespace UnityEngine
                 if (value != null && value.m_instanceOwner == null)
                 {
                     value.m_instanceOwner = this;
-                }
-            }
-        }
-
-        public Material[] materials
-        {
-            get
-            {
-                for (int i = 0; i < m_materials.Length; i++)
-                {
-                    if (m_materials[i] != null)
-                    {
-                        m_materials[i] = OwnInstance(m_materials[i]);
-                    }
-                }
-                return (Material[])m_materials.Clone();
-            }
-            set
-            {
-                sharedMaterials = value;
-                foreach (Material assigned in m_materials)
-                {
-                    if (assigned != null && assigned.m_instanceOwner == null)
-                    {
-                        assigned.m_instanceOwner = this;
-                    }
                 }
             }
         }
@@ -131,11 +94,6 @@ namespace UnityEngine
             }
         }
 
-        public bool HasPropertyBlock()
-        {
-            return !m_propertyBlock.isEmpty;
-        }
-
         // A fresh block each time, so that a copy made by Instantiate never shares one with its original.
         public void SetPropertyBlock(MaterialPropertyBlock properties)
         {
@@ -168,12 +126,6 @@ namespace UnityEngine
 
     public sealed class TrailRenderer : Renderer
     {
-        public float time { get; set; }
-
-        // Trail points are not kept, so there is nothing to clear.
-        public void Clear()
-        {
-        }
     }
 
     public sealed class MeshFilter : Component

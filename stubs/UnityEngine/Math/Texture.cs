@@ -6,21 +6,7 @@ namespace UnityEngine
     public enum RenderTextureFormat
     {
         ARGB32 = 0,
-        Depth = 1,
-        ARGBHalf = 2,
-        Shadowmap = 3,
         RGB565 = 4,
-        ARGB4444 = 5,
-        ARGB1555 = 6,
-        Default = 7,
-        ARGB2101010 = 8,
-        DefaultHDR = 9,
-        ARGBFloat = 11,
-        RGFloat = 12,
-        RGHalf = 13,
-        RFloat = 14,
-        RHalf = 15,
-        R8 = 16,
     }
 
     public class Texture : Object
@@ -31,11 +17,6 @@ namespace UnityEngine
 
     public sealed class Texture2D : Texture
     {
-        public Texture2D(int width, int height)
-        {
-            this.width = width;
-            this.height = height;
-        }
     }
 
     public sealed class RenderTexture : Texture
@@ -50,11 +31,6 @@ namespace UnityEngine
             this.depth = depth;
             this.format = format;
             antiAliasing = 1;
-        }
-
-        public RenderTexture(int width, int height, int depth)
-            : this(width, height, depth, RenderTextureFormat.Default)
-        {
         }
 
         public int depth { get; set; }
@@ -75,11 +51,6 @@ namespace UnityEngine
             return new RenderTexture(width, height, depthBuffer, format);
         }
 
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer)
-        {
-            return GetTemporary(width, height, depthBuffer, RenderTextureFormat.Default);
-        }
-
         public static void ReleaseTemporary(RenderTexture temp)
         {
             if (temp != null && !s_temporaryPool.Contains(temp))
@@ -90,10 +61,6 @@ namespace UnityEngine
 
         // No pixels are kept, so there is nothing to discard.
         public void DiscardContents()
-        {
-        }
-
-        public void Release()
         {
         }
     }

@@ -20,21 +20,11 @@ namespace UnityEngine
             this.z = z;
         }
 
-        public Vector3(float x, float y)
-        {
-            this.x = x;
-            this.y = y;
-            this.z = 0f;
-        }
-
         public static Vector3 zero { get { return new Vector3(0f, 0f, 0f); } }
         public static Vector3 one { get { return new Vector3(1f, 1f, 1f); } }
         public static Vector3 up { get { return new Vector3(0f, 1f, 0f); } }
-        public static Vector3 down { get { return new Vector3(0f, -1f, 0f); } }
         public static Vector3 forward { get { return new Vector3(0f, 0f, 1f); } }
-        public static Vector3 back { get { return new Vector3(0f, 0f, -1f); } }
         public static Vector3 right { get { return new Vector3(1f, 0f, 0f); } }
-        public static Vector3 left { get { return new Vector3(-1f, 0f, 0f); } }
 
         public float this[int index]
         {
@@ -74,11 +64,6 @@ namespace UnityEngine
             x = newX;
             y = newY;
             z = newZ;
-        }
-
-        public static float Magnitude(Vector3 vector)
-        {
-            return vector.magnitude;
         }
 
         public static float SqrMagnitude(Vector3 vector)
@@ -133,17 +118,6 @@ namespace UnityEngine
             return new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t);
         }
 
-        public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDistanceDelta)
-        {
-            Vector3 toTarget = target - current;
-            float distance = toTarget.magnitude;
-            if (distance <= maxDistanceDelta || distance == 0f)
-            {
-                return target;
-            }
-            return current + toTarget / distance * maxDistanceDelta;
-        }
-
         public static Vector3 ClampMagnitude(Vector3 vector, float maxLength)
         {
             if (vector.sqrMagnitude > maxLength * maxLength)
@@ -166,21 +140,6 @@ namespace UnityEngine
         public static Vector3 Max(Vector3 lhs, Vector3 rhs)
         {
             return new Vector3(Mathf.Max(lhs.x, rhs.x), Mathf.Max(lhs.y, rhs.y), Mathf.Max(lhs.z, rhs.z));
-        }
-
-        public static Vector3 Project(Vector3 vector, Vector3 onNormal)
-        {
-            float sqrLength = Dot(onNormal, onNormal);
-            if (sqrLength < Mathf.Epsilon)
-            {
-                return zero;
-            }
-            return onNormal * (Dot(vector, onNormal) / sqrLength);
-        }
-
-        public static Vector3 ProjectOnPlane(Vector3 vector, Vector3 planeNormal)
-        {
-            return vector - Project(vector, planeNormal);
         }
 
         public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime)
@@ -250,11 +209,6 @@ namespace UnityEngine
         public override string ToString()
         {
             return string.Format(CultureInfo.InvariantCulture, "({0:F1}, {1:F1}, {2:F1})", x, y, z);
-        }
-
-        public string ToString(string format)
-        {
-            return string.Format("({0}, {1}, {2})", x.ToString(format, CultureInfo.InvariantCulture), y.ToString(format, CultureInfo.InvariantCulture), z.ToString(format, CultureInfo.InvariantCulture));
         }
     }
 }
