@@ -16,22 +16,16 @@ namespace BehaviorDesigner.Runtime.Tasks
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = false, Inherited = true)]
     public class TaskCategoryAttribute : Attribute
     {
-        public readonly string mCategory;
-
         public TaskCategoryAttribute(string category)
         {
-            mCategory = category;
         }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = false, Inherited = true)]
     public class TaskDescriptionAttribute : Attribute
     {
-        public readonly string mDescription;
-
         public TaskDescriptionAttribute(string description)
         {
-            mDescription = description;
         }
     }
 

@@ -15,15 +15,12 @@ namespace MightyAttributes
     {
     }
 
-    // Inspector only: clamps the value typed in the inspector to at least Min.
+    // Inspector only: clamps the value typed in the inspector to at least min.
     [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property, AllowMultiple = false, Inherited = true)]
     public class MinValueAttribute : Attribute
     {
-        public readonly float Min;
-
         public MinValueAttribute(float min)
         {
-            Min = min;
         }
     }
 }

@@ -17,7 +17,6 @@ namespace UbiServices
         internal static bool s_initialized;
         internal static GameConfig s_config;
         internal static bool s_verbose;
-        internal static bool s_multiLines;
 
         public static void initializeSdk()
         {
@@ -45,7 +44,6 @@ namespace UbiServices
 
         public static void enableMultiLines(bool enable)
         {
-            s_multiLines = enable;
         }
 
         public static UninitializeResult.Enum uninitializeSDK()
@@ -146,12 +144,10 @@ namespace UbiServices
     public class GameConfig : IDisposable
     {
         internal readonly string m_applicationId;
-        internal readonly string m_buildId;
 
         public GameConfig(ApplicationId applicationId, String buildId)
         {
             m_applicationId = applicationId != null ? applicationId.getTextUtf8() : null;
-            m_buildId = buildId != null ? buildId.getUtf8() : null;
         }
 
         public void Dispose()
@@ -162,12 +158,10 @@ namespace UbiServices
     public class PlayerCredentials : IDisposable
     {
         internal readonly string m_token;
-        internal readonly CredentialsType.Enum m_type;
 
         public PlayerCredentials(String token, CredentialsType.Enum type)
         {
             m_token = token != null ? token.getUtf8() : null;
-            m_type = type;
         }
 
         public void Dispose()
@@ -407,11 +401,6 @@ namespace UbiServices
     {
         private SessionInfo m_session;
         private readonly List<sdk_ListenerHandler_AuthenticationNotification> m_listeners = new List<sdk_ListenerHandler_AuthenticationNotification>();
-
-        internal SessionInfo Session
-        {
-            get { return m_session; }
-        }
 
         internal void SetSession(SessionInfo session)
         {
