@@ -12,7 +12,9 @@ namespace UnityEngine
         ClampForever = 8,
     }
 
-    /// <summary>An animation asset; art is not loaded, so it is blank with a length the host or a test sets.</summary>
+    /// <summary>
+    /// An animation asset; art is not loaded, so it is blank with a length the host or a test sets.
+    /// </summary>
     public sealed class AnimationClip : Object
     {
         private float m_length;
@@ -24,7 +26,9 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>One clip of an Animation component: where it is (time) and how fast it plays.</summary>
+    /// <summary>
+    /// One clip of an Animation component: where it is (time) and how fast it plays.
+    /// </summary>
     public sealed class AnimationState
     {
         private readonly AnimationClip m_clip;
@@ -138,7 +142,9 @@ namespace UnityEngine
             return m_states.Count > 0 && Play(m_states[0].name);
         }
 
-        /// <summary>Plays that clip from its start and stops the others.</summary>
+        /// <summary>
+        /// Plays that clip from its start and stops the others.
+        /// </summary>
         public bool Play(string animation)
         {
             AnimationState target = Find(animation);

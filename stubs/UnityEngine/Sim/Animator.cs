@@ -128,7 +128,9 @@ namespace UnityEngine
 
         // ---- behaviours ----
 
-        /// <summary>Back to the default state with default parameters; the behaviours are created anew.</summary>
+        /// <summary>
+        /// Back to the default state with default parameters; the behaviours are created anew.
+        /// </summary>
         public void Rebind()
         {
             ResetRuntime();
@@ -223,7 +225,9 @@ namespace UnityEngine
             return new AnimatorClipInfo[] { new AnimatorClipInfo(clip) };
         }
 
-        /// <summary>Evaluates the animator by deltaTime seconds now (times speed).</summary>
+        /// <summary>
+        /// Evaluates the animator by deltaTime seconds now (times speed).
+        /// </summary>
         public void Update(float deltaTime)
         {
             Step(deltaTime);
@@ -579,10 +583,14 @@ namespace UnityEngine
             m_length = length;
         }
 
-        /// <summary>Time in the state: the integer part is the number of loops played, the fraction the progress of the current one.</summary>
+        /// <summary>
+        /// Time in the state: the integer part is the number of loops played, the fraction the progress of the current one.
+        /// </summary>
         public float normalizedTime { get { return m_normalizedTime; } }
 
-        /// <summary>Duration of the state in seconds at the current speed.</summary>
+        /// <summary>
+        /// Duration of the state in seconds at the current speed.
+        /// </summary>
         public float length { get { return m_length; } }
 
         public bool IsName(string name)

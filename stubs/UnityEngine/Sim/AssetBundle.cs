@@ -57,7 +57,9 @@ namespace UnityEngine
             return request;
         }
 
-        /// <summary>Releases the bundle (and, with unloadAllLoadedObjects, what was loaded from it).</summary>
+        /// <summary>
+        /// Releases the bundle (and, with unloadAllLoadedObjects, what was loaded from it).
+        /// </summary>
         public void Unload(bool unloadAllLoadedObjects)
         {
             if (unloadAllLoadedObjects)
@@ -84,7 +86,9 @@ namespace UnityEngine
         public Object asset { get { return m_asset; } }
     }
 
-    /// <summary>The download cache; nothing is kept between runs, so no version is ever cached.</summary>
+    /// <summary>
+    /// The download cache; nothing is kept between runs, so no version is ever cached.
+    /// </summary>
     public sealed class Caching
     {
         public static bool IsVersionCached(string url, int version)

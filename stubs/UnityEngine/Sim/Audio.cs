@@ -10,7 +10,9 @@ namespace UnityEngine
         Custom = 2
     }
 
-    /// <summary>A sound asset; art is not loaded, so it is blank with a length and frequency the host or a test sets.</summary>
+    /// <summary>
+    /// A sound asset; art is not loaded, so it is blank with a length and frequency the host or a test sets.
+    /// </summary>
     public sealed class AudioClip : Object
     {
         private float m_length;
@@ -79,7 +81,9 @@ namespace UnityEngine
             get { return m_playing && enabled && gameObject.activeInHierarchy; }
         }
 
-        /// <summary>Playback position in seconds (0 while waiting out a PlayDelayed delay).</summary>
+        /// <summary>
+        /// Playback position in seconds (0 while waiting out a PlayDelayed delay).
+        /// </summary>
         public float time
         {
             get { return m_playing && m_delay <= 0.0f ? m_time : 0.0f; }
@@ -182,7 +186,9 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>Keeps the reverb settings it is given (no sound is processed).</summary>
+    /// <summary>
+    /// Keeps the reverb settings it is given (no sound is processed).
+    /// </summary>
     public sealed class AudioReverbFilter : Behaviour
     {
         public float decayHFRatio { get; set; } = 0.5f;

@@ -7,7 +7,9 @@ namespace UnityEngine.Audio
     {
         private readonly Dictionary<string, float> m_parameters = new Dictionary<string, float>();
 
-        /// <summary>Sets an exposed parameter; every name is taken as exposed.</summary>
+        /// <summary>
+        /// Sets an exposed parameter; every name is taken as exposed.
+        /// </summary>
         public bool SetFloat(string name, float value)
         {
             if (string.IsNullOrEmpty(name))

@@ -33,7 +33,9 @@ namespace UnityEngine
             set { m_isTrigger = value; }
         }
 
-        /// <summary>The world-aligned box around the collider; empty while it is off, as in the engine.</summary>
+        /// <summary>
+        /// The world-aligned box around the collider; empty while it is off, as in the engine.
+        /// </summary>
         public Bounds bounds
         {
             get
@@ -228,7 +230,9 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>A contact between a moving Rigidbody's collider and another solid collider.</summary>
+    /// <summary>
+    /// A contact between a moving Rigidbody's collider and another solid collider.
+    /// </summary>
     public class Collision
     {
         private readonly Collider m_collider;
@@ -238,11 +242,15 @@ namespace UnityEngine
             m_collider = other;
         }
 
-        /// <summary>The other collider.</summary>
+        /// <summary>
+        /// The other collider.
+        /// </summary>
         public Collider collider { get { return m_collider; } }
     }
 
-    /// <summary>What a CharacterController touched while moving.</summary>
+    /// <summary>
+    /// What a CharacterController touched while moving.
+    /// </summary>
     public class ControllerColliderHit
     {
         private readonly Vector3 m_point;
@@ -252,7 +260,9 @@ namespace UnityEngine
             m_point = point;
         }
 
-        /// <summary>The contact point in world space.</summary>
+        /// <summary>
+        /// The contact point in world space.
+        /// </summary>
         public Vector3 point { get { return m_point; } }
     }
 }

@@ -13,7 +13,9 @@ namespace UnityEngine
         Box = 1
     }
 
-    /// <summary>A path as corners; the stand-in's paths go straight from the start to the target.</summary>
+    /// <summary>
+    /// A path as corners; the stand-in's paths go straight from the start to the target.
+    /// </summary>
     public sealed class NavMeshPath
     {
         internal Vector3[] m_corners = new Vector3[0];
@@ -81,7 +83,9 @@ namespace UnityEngine
             get { return NavMeshPathStatus.PathComplete; }
         }
 
-        /// <summary>Straight-line distance left to the destination; 0 without a path.</summary>
+        /// <summary>
+        /// Straight-line distance left to the destination; 0 without a path.
+        /// </summary>
         public float remainingDistance
         {
             get { return m_hasPath ? Vector3.Distance(transform.position, m_destination) : 0.0f; }
@@ -148,7 +152,9 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>Keeps its shape settings; with no navmesh there is nothing to carve.</summary>
+    /// <summary>
+    /// Keeps its shape settings; with no navmesh there is nothing to carve.
+    /// </summary>
     public sealed class NavMeshObstacle : Behaviour
     {
         public bool carving { get; set; }

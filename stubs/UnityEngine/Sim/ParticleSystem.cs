@@ -18,7 +18,9 @@ namespace UnityEngine
         private float m_delayLeft;
         private float m_time;
 
-        /// <summary>Length of one cycle in seconds; settable here, as the asset that would set it is not loaded.</summary>
+        /// <summary>
+        /// Length of one cycle in seconds; settable here, as the asset that would set it is not loaded.
+        /// </summary>
         public float duration
         {
             get { return m_duration; }
@@ -59,7 +61,9 @@ namespace UnityEngine
             get { return !m_playing; }
         }
 
-        /// <summary>Position in the current cycle, in seconds.</summary>
+        /// <summary>
+        /// Position in the current cycle, in seconds.
+        /// </summary>
         public float time
         {
             get { return m_time; }
@@ -106,7 +110,9 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Removes the particles; as none are simulated, only the children are told.</summary>
+        /// <summary>
+        /// Removes the particles; as none are simulated, only the children are told.
+        /// </summary>
         public void Clear()
         {
             Clear(true);
@@ -123,7 +129,9 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Whether this system or one of its children still plays.</summary>
+        /// <summary>
+        /// Whether this system or one of its children still plays.
+        /// </summary>
         public bool IsAlive()
         {
             if (m_playing)

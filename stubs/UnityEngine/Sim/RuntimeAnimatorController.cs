@@ -14,7 +14,9 @@ namespace UnityEngine
         private readonly List<AnimatorControllerState> m_states = new List<AnimatorControllerState>();
         private readonly List<AnimatorControllerTransition> m_anyStateTransitions = new List<AnimatorControllerTransition>();
 
-        /// <summary>Name of the state entered first; null or empty means the first state added.</summary>
+        /// <summary>
+        /// Name of the state entered first; null or empty means the first state added.
+        /// </summary>
         public string defaultState;
 
         public List<AnimatorControllerState> states { get { return m_states; } }
@@ -28,7 +30,9 @@ namespace UnityEngine
             return state;
         }
 
-        /// <summary>A transition taken from whatever state plays (checked before the state's own ones).</summary>
+        /// <summary>
+        /// A transition taken from whatever state plays (checked before the state's own ones).
+        /// </summary>
         public AnimatorControllerTransition AddAnyStateTransition(string destinationState)
         {
             AnimatorControllerTransition transition = new AnimatorControllerTransition(destinationState);
@@ -78,7 +82,9 @@ namespace UnityEngine
         public float length;
         public bool loop;
         public float speed = 1.0f;
-        /// <summary>The clip the state plays (GetCurrentAnimatorClipInfo); a blank clip of the state's length when not set.</summary>
+        /// <summary>
+        /// The clip the state plays (GetCurrentAnimatorClipInfo); a blank clip of the state's length when not set.
+        /// </summary>
         public AnimationClip motion;
 
         public AnimatorControllerState(string name, float length, bool loop)
@@ -111,7 +117,9 @@ namespace UnityEngine
             return transition;
         }
 
-        /// <summary>A transition taken when the state has played to its end (exit time 1) with no other condition.</summary>
+        /// <summary>
+        /// A transition taken when the state has played to its end (exit time 1) with no other condition.
+        /// </summary>
         public AnimatorControllerTransition AddExitTransition(string destinationState)
         {
             return AddTransition(destinationState).AtExitTime(1.0f);
@@ -163,9 +171,13 @@ namespace UnityEngine
         public bool hasExitTime;
         public float exitTime = 1.0f;
         public float duration;
-        /// <summary>Normalized time the destination state starts at.</summary>
+        /// <summary>
+        /// Normalized time the destination state starts at.
+        /// </summary>
         public float offset;
-        /// <summary>For a transition from any state: may it restart the state already playing (engine default true).</summary>
+        /// <summary>
+        /// For a transition from any state: may it restart the state already playing (engine default true).
+        /// </summary>
         public bool canTransitionToSelf = true;
 
         public AnimatorControllerTransition(string destinationState)

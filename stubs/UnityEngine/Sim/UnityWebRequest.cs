@@ -9,7 +9,9 @@ namespace UnityEngine.Networking
     {
         private AssetBundle m_bundle;
 
-        /// <summary>The downloaded bundle (see AssetBundle), or null unless the download succeeded.</summary>
+        /// <summary>
+        /// The downloaded bundle (see AssetBundle), or null unless the download succeeded.
+        /// </summary>
         public static AssetBundle GetContent(UnityWebRequest www)
         {
             DownloadHandlerAssetBundle handler = www != null ? www.downloadHandler as DownloadHandlerAssetBundle : null;
@@ -53,7 +55,9 @@ namespace UnityEngine.Networking
 
         public string url { get { return m_url; } }
 
-        /// <summary>Seconds before the request is dropped; 0 waits for ever.</summary>
+        /// <summary>
+        /// Seconds before the request is dropped; 0 waits for ever.
+        /// </summary>
         public int timeout { get; set; }
 
         public DownloadHandler downloadHandler

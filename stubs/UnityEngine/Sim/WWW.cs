@@ -30,7 +30,9 @@ namespace UnityEngine
 
         public string error { get { return m_transfer.isDone ? m_transfer.error : null; } }
 
-        /// <summary>The downloaded bundle (see AssetBundle), or null while loading or after a failure.</summary>
+        /// <summary>
+        /// The downloaded bundle (see AssetBundle), or null while loading or after a failure.
+        /// </summary>
         public AssetBundle assetBundle
         {
             get

@@ -37,7 +37,9 @@ namespace UnityEngine
 
         public bool isDone { get { lock (m_lock) { return m_done; } } }
 
-        /// <summary>True for a failure to connect or read (not for an HTTP error status).</summary>
+        /// <summary>
+        /// True for a failure to connect or read (not for an HTTP error status).
+        /// </summary>
         public bool transportError { get { lock (m_lock) { return m_transportError; } } }
 
         public string error { get { lock (m_lock) { return m_error; } } }
