@@ -10,10 +10,11 @@ namespace UnityEngine
         PingPong = 4,
         Default = 0,
         ClampForever = 8,
-        Clamp = 1
     }
 
-    /// <summary>An animation asset; art is not loaded, so it is blank with a length the host or a test sets.</summary>
+    /// <summary>
+    /// An animation asset; art is not loaded, so it is blank with a length the host or a test sets.
+    /// </summary>
     public sealed class AnimationClip : Object
     {
         private float m_length;
@@ -25,7 +26,9 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>One clip of an Animation component: where it is (time) and how fast it plays.</summary>
+    /// <summary>
+    /// One clip of an Animation component: where it is (time) and how fast it plays.
+    /// </summary>
     public sealed class AnimationState
     {
         private readonly AnimationClip m_clip;
@@ -61,7 +64,7 @@ namespace UnityEngine
             get { return m_clip != null ? m_clip.length : 0.0f; }
         }
 
-        // Whether the state has played to its end and stops (Once/Clamp); Loop, PingPong and ClampForever go on.
+        // Whether the state has played to its end and stops (Once); Loop, PingPong and ClampForever go on.
         internal bool IsFinished()
         {
             if (m_wrapMode == WrapMode.Loop || m_wrapMode == WrapMode.PingPong || m_wrapMode == WrapMode.ClampForever)
@@ -139,7 +142,9 @@ namespace UnityEngine
             return m_states.Count > 0 && Play(m_states[0].name);
         }
 
-        /// <summary>Plays that clip from its start and stops the others.</summary>
+        /// <summary>
+        /// Plays that clip from its start and stops the others.
+        /// </summary>
         public bool Play(string animation)
         {
             AnimationState target = Find(animation);

@@ -8,11 +8,8 @@ namespace UnityEngine
     {
         None = 0,
         Sides = 1,
-        CollidedSides = 1,
         Above = 2,
-        CollidedAbove = 2,
         Below = 4,
-        CollidedBelow = 4
     }
 
     /// <summary>
@@ -36,7 +33,9 @@ namespace UnityEngine
             set { m_isTrigger = value; }
         }
 
-        /// <summary>The world-aligned box around the collider; empty while it is off, as in the engine.</summary>
+        /// <summary>
+        /// The world-aligned box around the collider; empty while it is off, as in the engine.
+        /// </summary>
         public Bounds bounds
         {
             get
@@ -104,12 +103,6 @@ namespace UnityEngine
         {
             get { return m_size; }
             set { m_size = value; }
-        }
-
-        public Vector3 center
-        {
-            get { return m_center; }
-            set { m_center = value; }
         }
 
         internal override void GetLocalBox(out Vector3 center, out Vector3 size)
@@ -194,7 +187,7 @@ namespace UnityEngine
             if (hitCollider != null)
             {
                 Vector3 ownCenter = ComputeBounds(position).center;
-                ControllerColliderHit hit = new ControllerColliderHit(this, hitCollider, hitCollider.bounds.ClosestPoint(ownCenter));
+                ControllerColliderHit hit = new ControllerColliderHit(hitCollider.bounds.ClosestPoint(ownCenter));
                 gameObject.InternalSendMessage("OnControllerColliderHit", hit);
             }
             return flags;
@@ -237,7 +230,9 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>A contact between a moving Rigidbody's collider and another solid collider.</summary>
+    /// <summary>
+    /// A contact between a moving Rigidbody's collider and another solid collider.
+    /// </summary>
     public class Collision
     {
         private readonly Collider m_collider;
@@ -247,29 +242,27 @@ namespace UnityEngine
             m_collider = other;
         }
 
-        /// <summary>The other collider.</summary>
+        /// <summary>
+        /// The other collider.
+        /// </summary>
         public Collider collider { get { return m_collider; } }
     }
 
-    /// <summary>What a CharacterController touched while moving.</summary>
+    /// <summary>
+    /// What a CharacterController touched while moving.
+    /// </summary>
     public class ControllerColliderHit
     {
-        private readonly CharacterController m_controller;
-        private readonly Collider m_collider;
         private readonly Vector3 m_point;
 
-        internal ControllerColliderHit(CharacterController controller, Collider collider, Vector3 point)
+        internal ControllerColliderHit(Vector3 point)
         {
-            m_controller = controller;
-            m_collider = collider;
             m_point = point;
         }
 
-        internal CharacterController controllerInternal { get { return m_controller; } }
-
-        internal Collider colliderInternal { get { return m_collider; } }
-
-        /// <summary>The contact point in world space.</summary>
+        /// <summary>
+        /// The contact point in world space.
+        /// </summary>
         public Vector3 point { get { return m_point; } }
     }
 }
