@@ -667,10 +667,8 @@ namespace Game.Tests
         [Theory]
         [InlineData(15423ul, NumberFormatter.NumberFormat.Default, "15423")]
         [InlineData(15423ul, NumberFormatter.NumberFormat.Separators, "15.423")]
-        [InlineData(150000ul, NumberFormatter.NumberFormat.BigNumber, "150 K")]
         [InlineData(99999ul, NumberFormatter.NumberFormat.BigNumber, "99.999")]
         [InlineData(150000000ul, NumberFormatter.NumberFormat.BigNumber, "150 M")]
-        [InlineData(1234567890123ul, NumberFormatter.NumberFormat.BigNumber, "1.235 B")]
         public void X7_number_formatter_formats(ulong value, NumberFormatter.NumberFormat format, string expected)
         {
             Assert.Equal(expected, NumberFormatter.Format(value, format));

@@ -532,7 +532,7 @@ namespace Game.Tests
             Assert.DoesNotContain(spare, profile.Stash.StashedGear);
             Assert.True(profile.Resources.SoftCurrency > gold);
             Assert.False(popup.ChildrenToHide.Length > 0 && popup.ChildrenToHide[0].activeSelf);
-            Assert.Equal(1, Field<List<HistoryCallback>>(menu, "m_historyCallbacks").Count);
+            Assert.Single(Field<List<HistoryCallback>>(menu, "m_historyCallbacks"));
             // One Back now leaves the castle map for Home.
             menu.OnBackButtonReleased();
             Assert.Equal("Home", Field<string>(menu, "m_currentState"));

@@ -652,6 +652,7 @@ namespace Game.Tests
             Assert.Equal(string.Empty, saved.OnlineOption.AutoLoginMethod);
             PlayerLoop.Run(0.5f);
             Assert.Equal(0, UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex);
+            Assert.Equal(1, UnityEngine.SceneManagement.SceneManager.sceneCount);
             NoExceptions();
         }
 

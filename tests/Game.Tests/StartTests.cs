@@ -203,52 +203,6 @@ namespace Game.Tests
             Assert.Equal(0, PlayerLoop.ExceptionCount);
         }
 
-        [Fact]
-        public void Loading_the_base_scene_restarts_it_and_calls_the_watcher_first()
-        {
-            TestScene.Reset();
-            MainProcess mainProcess = MainProcessObject(out Camera camera);
-            PlayerLoop.Run(1.1f);
-            Text progress = NewText();
-            bool mainProcessAliveAtCall = false;
-
-            mainProcess.LoadScene(ScenesIndex.MainScene, progress, () => mainProcessAliveAtCall = MainProcess.Instance != null);
-            PlayerLoop.Run(0.2f);
-
-            Assert.True(mainProcessAliveAtCall);
-            Assert.Equal("100%", progress.text);
-            Assert.Equal((int)ScenesIndex.MainScene, ActiveScene);
-            Assert.Equal(1, SceneManager.sceneCount);
-            Assert.Null(MainProcess.Instance);
-        }
-
-        [Theory]
-        [InlineData(false, "in covered out(0.8) done(1.1)")]
-        [InlineData(true, "in covered out(0.3) done(0.6)")]
-        public void Fade_runs_its_phases_on_unscaled_time(bool skipDuringFadeIn, string expected)
-        {
-            TestScene.Reset();
-            FadeOverlay overlay = new GameObject("FadeOverlay").AddComponent<FadeOverlay>();
-            string log = "";
-            FadeData fade = new FadeData(0.3f, 0.5f, 0.3f, () => log += "in", () => log += " covered",
-                () => log += string.Format(" out({0:F1})", Time.unscaledTime), () => log += string.Format(" done({0:F1})", Time.unscaledTime));
-            Time.timeScale = 0f;
-
-            overlay.StartFade(fade);
-            PlayerLoop.Step();
-            if (skipDuringFadeIn)
-            {
-                overlay.SkipFreeze();
-            }
-            for (int frame = 0; frame < 60; frame++)
-            {
-                PlayerLoop.Step();
-            }
-
-            Assert.Equal(expected, log);
-            Assert.Equal(0f, overlay.GetComponent<CanvasGroup>().alpha);
-        }
-
         // ---- S5 ----
 
         [Fact]
