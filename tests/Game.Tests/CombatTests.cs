@@ -322,7 +322,7 @@ namespace Game.Tests
 
             // Revive: full HP, cooldowns reset, a foe again.
             ui.ReviveButtonPressed();
-            Assert.Equal(15u, b.Profile.Resources.HardCurrency);
+            Assert.Equal(35u, b.Profile.Resources.HardCurrency);
             Assert.Equal(1f, Time.timeScale);
             Assert.Equal(player.BaseStats.HP, player.CurrentStats.HP);
             Until(() => button.IsEnabled, 1f, "the skill's cooldown was not reset");

@@ -24,30 +24,11 @@ namespace Game.Tests
         #region Scene helpers
 
         /// <summary>
-        /// Scene 0's SaveManager and MightyGlobalData (fade canvas, default profile prefab, daily quests, gear tables
-        /// and an experience table of 10000 a level), woken once their fields are set, as the scene loads them.
+        /// Scene 0's global data with an experience table of 10000 a level.
         /// </summary>
         private static MightyGlobalData CreateGlobalData()
         {
-            TestScene.Create("SaveManager", typeof(SaveManager));
-            GameObject fade = TestScene.Create("Fade", typeof(Canvas), typeof(CanvasGroup), typeof(FadeOverlay));
-
-            GameObject go = new GameObject("GlobalData");
-            go.SetActive(false);
-            MightyGlobalData data = go.AddComponent<MightyGlobalData>();
-            Set(data, "m_fadeCanvas", fade.GetComponent<Canvas>());
-            Set(data, "m_fadeOverlay", fade.GetComponent<FadeOverlay>());
-            Set(data, "m_defaultProfileData", Resources.Load<GameObject>("GlobalData/DefaultPlayerProfile"));
-            Set(data, "m_experiencePerLevelCsv", new TextAsset(string.Join("\n", Enumerable.Repeat("10000", 40))));
-            Set(data, "m_DailyQuestList", Resources.Load<DailyQuestsHolder>("GlobalData/DailyQuests"));
-            foreach (string csv in new[] { "GearVariables", "GearStats", "EnemyStats", "GearUpgrades", "GearUpgradeCostsSC", "GearRankUpRecipes" })
-            {
-                Set(data, "m_" + char.ToLowerInvariant(csv[0]) + csv.Substring(1), Resources.Load<TextAsset>("Data/Gear/" + csv));
-            }
-            Set(data, "m_gearConversionToFuse", Resources.Load<TextAsset>("Data/Gear/GearFusePointsConversion"));
-            Set(data, "m_gearFuseRequirements", Resources.Load<TextAsset>("Data/Gear/GearFuseRequirements"));
-            go.SetActive(true);
-            return data;
+            return GameSceneBuilder.CreateGlobalData(experiencePerLevel: new TextAsset(string.Join("\n", Enumerable.Repeat("10000", 40))));
         }
 
         private static void Cheat(MightyCheatCode code)

@@ -88,6 +88,34 @@ namespace Game.Tests
             throw new ArgumentException(target.GetType().Name + " has no field " + field);
         }
 
+        /// <summary>
+        /// A scene object: its component added to an inactive object, its serialized fields set (name, value pairs),
+        /// then woken, as a scene load does.
+        /// </summary>
+        public static T Scene<T>(string name, params object[] fields) where T : Component
+        {
+            return Scene<T>(name, component =>
+            {
+                for (int i = 0; i < fields.Length; i += 2)
+                {
+                    Set(component, (string)fields[i], fields[i + 1]);
+                }
+            });
+        }
+
+        /// <summary>
+        /// A scene object whose setup fills its fields before it wakes.
+        /// </summary>
+        public static T Scene<T>(string name, Action<T> setup) where T : Component
+        {
+            GameObject go = new GameObject(name);
+            go.SetActive(false);
+            T component = go.AddComponent<T>();
+            setup(component);
+            go.SetActive(true);
+            return component;
+        }
+
         // ---- prefabs and assets ----
 
         /// <summary>An active object under the inactive prefab holder: Instantiate copies run, the template does not.</summary>
@@ -341,35 +369,42 @@ namespace Game.Tests
             // MainProcess hands errors to the release log handler, which quits the app: tests assert on them instead.
             LogHandler.UnregisterLogHandler();
 
-            GameObject globals = new GameObject("Globals");
+            GlobalData = CreateGlobalData();
+            GameObject globals = GlobalData.transform.parent.gameObject;
             UnityEngine.Object.DontDestroyOnLoad(globals);
-            globals.AddComponent<SaveManager>();
             globals.AddComponent<MightyDeviceParams>();
+        }
+
+        /// <summary>
+        /// Scene 0's save manager and global data (fade canvas, the shipped default profile of 500 soft and 20 hard
+        /// currency, daily quests, experience and gear tables, in-app packs), woken once their fields are set.
+        /// </summary>
+        public static MightyGlobalData CreateGlobalData(List<ShopPack> iapPacks = null, TextAsset experiencePerLevel = null)
+        {
+            GameObject globals = new GameObject("Globals");
+            globals.AddComponent<SaveManager>();
             Canvas fade = Child(globals, "Fade", typeof(Canvas)).GetComponent<Canvas>();
             FadeOverlay overlay = Child(fade.gameObject, "FadeOverlay", typeof(CanvasGroup), typeof(FadeOverlay)).GetComponent<FadeOverlay>();
 
-            GameObject defaultProfile = Prefab("DefaultProfile", typeof(DefaultPlayerProfileHolder));
-            Set(defaultProfile.GetComponent<DefaultPlayerProfileHolder>(), "DefaultPlayerProfile", new MightyPlayerProfile());
-
-            GameObject go = new GameObject("MightyGlobalData");
+            GameObject go = Child(globals, "MightyGlobalData");
             go.SetActive(false);
-            UnityEngine.Object.DontDestroyOnLoad(go);
-            GlobalData = go.AddComponent<MightyGlobalData>();
-            Set(GlobalData, "m_fadeCanvas", fade);
-            Set(GlobalData, "m_fadeOverlay", overlay);
-            Set(GlobalData, "m_defaultProfileData", defaultProfile);
-            Set(GlobalData, "m_DailyQuestList", UnityEngine.Resources.Load<DailyQuestsHolder>("GlobalData/DailyQuests"));
-            Set(GlobalData, "m_AllIapPacks", new List<ShopPack>());
-            Set(GlobalData, "m_experiencePerLevelCsv", Csv("Data/Gear/ExperiencePerLevel"));
-            Set(GlobalData, "m_gearVariables", Csv("Data/Gear/GearVariables"));
-            Set(GlobalData, "m_gearStats", Csv("Data/Gear/GearStats"));
-            Set(GlobalData, "m_enemyStats", Csv("Data/Gear/EnemyStats"));
-            Set(GlobalData, "m_gearUpgrades", Csv("Data/Gear/GearUpgrades"));
-            Set(GlobalData, "m_gearUpgradeCostsSC", Csv("Data/Gear/GearUpgradeCostsSC"));
-            Set(GlobalData, "m_gearRankUpRecipes", Csv("Data/Gear/GearRankUpRecipes"));
-            Set(GlobalData, "m_gearConversionToFuse", Csv("Data/Gear/GearFusePointsConversion"));
-            Set(GlobalData, "m_gearFuseRequirements", Csv("Data/Gear/GearFuseRequirements"));
+            MightyGlobalData data = go.AddComponent<MightyGlobalData>();
+            Set(data, "m_fadeCanvas", fade);
+            Set(data, "m_fadeOverlay", overlay);
+            Set(data, "m_defaultProfileData", UnityEngine.Resources.Load<GameObject>("GlobalData/DefaultPlayerProfile"));
+            Set(data, "m_DailyQuestList", UnityEngine.Resources.Load<DailyQuestsHolder>("GlobalData/DailyQuests"));
+            Set(data, "m_AllIapPacks", iapPacks ?? new List<ShopPack>());
+            Set(data, "m_experiencePerLevelCsv", experiencePerLevel ?? Csv("Data/Gear/ExperiencePerLevel"));
+            Set(data, "m_gearVariables", Csv("Data/Gear/GearVariables"));
+            Set(data, "m_gearStats", Csv("Data/Gear/GearStats"));
+            Set(data, "m_enemyStats", Csv("Data/Gear/EnemyStats"));
+            Set(data, "m_gearUpgrades", Csv("Data/Gear/GearUpgrades"));
+            Set(data, "m_gearUpgradeCostsSC", Csv("Data/Gear/GearUpgradeCostsSC"));
+            Set(data, "m_gearRankUpRecipes", Csv("Data/Gear/GearRankUpRecipes"));
+            Set(data, "m_gearConversionToFuse", Csv("Data/Gear/GearFusePointsConversion"));
+            Set(data, "m_gearFuseRequirements", Csv("Data/Gear/GearFuseRequirements"));
             go.SetActive(true);
+            return data;
         }
 
         private void CreateDataManager()

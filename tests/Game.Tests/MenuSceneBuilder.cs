@@ -360,29 +360,10 @@ namespace Game.Tests
             Set(main.GetComponent<MainProcess>(), "m_mainProcessCamera", mainCamera);
 
             GameObject singletons = Root("Singletons");
-            Shared<SaveManager>(singletons);
             Shared<MightyTutorialManager>(singletons);
             Shared<Rendavio.Online.Guild.GuildService>(singletons);
 
-            GameObject global = Root("GlobalData");
-            MightyGlobalData globalData = global.AddComponent<MightyGlobalData>();
-            GameObject fade = Child(global, "Fade");
-            Set(globalData, "m_fadeCanvas", fade.AddComponent<Canvas>());
-            Set(globalData, "m_fadeOverlay", fade.AddComponent<FadeOverlay>());
-            Set(globalData, "m_defaultProfileData", Resources.Load<GameObject>("GlobalData/DefaultPlayerProfile"));
-            Set(globalData, "m_DailyQuestList", Resources.Load<DailyQuestsHolder>("GlobalData/DailyQuests"));
-            Set(globalData, "m_experiencePerLevelCsv", Resources.Load<TextAsset>("Data/Gear/ExperiencePerLevel"));
-            foreach (string[] csv in new[]
-            {
-                new[] { "m_gearVariables", "GearVariables" }, new[] { "m_gearInfos", "GearInfos" }, new[] { "m_gearStats", "GearStats" },
-                new[] { "m_enemyStats", "EnemyStats" }, new[] { "m_gearUpgrades", "GearUpgrades" }, new[] { "m_gearUpgradeCostsSC", "GearUpgradeCostsSC" },
-                new[] { "m_gearRankUpRecipes", "GearRankUpRecipes" }, new[] { "m_gearConversionToFuse", "GearFusePointsConversion" },
-                new[] { "m_gearFuseRequirements", "GearFuseRequirements" },
-            })
-            {
-                Set(globalData, csv[0], Resources.Load<TextAsset>("Data/Gear/" + csv[1]));
-            }
-            Fill(global);
+            Fill(CreateGlobalData().gameObject);
         }
 
         private void BuildMenu()

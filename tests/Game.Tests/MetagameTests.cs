@@ -20,43 +20,6 @@ namespace Game.Tests
     {
         // ---- the scene's part ----
 
-        /// <summary>
-        /// Scene 0's SaveManager and MightyGlobalData (fade canvas, default profile, CSVs).
-        /// </summary>
-        static MightyGlobalData CreateGlobalData(List<ShopPack> iapPacks = null)
-        {
-            TestScene.Create("SaveManager", typeof(SaveManager));
-
-            GameObject fade = TestScene.Create("Fade", typeof(Canvas));
-            FadeOverlay overlay = new GameObject("FadeOverlay").AddComponent<FadeOverlay>();
-
-            GameObject defaultProfile = new GameObject("DefaultProfile");
-            defaultProfile.SetActive(false);
-            DefaultPlayerProfileHolder holder = defaultProfile.AddComponent<DefaultPlayerProfileHolder>();
-            Set(holder, "DefaultPlayerProfile", new MightyPlayerProfile());
-
-
-            GameObject go = new GameObject("MightyGlobalData");
-            go.SetActive(false);
-            MightyGlobalData data = go.AddComponent<MightyGlobalData>();
-            Set(data, "m_fadeCanvas", fade.GetComponent<Canvas>());
-            Set(data, "m_fadeOverlay", overlay);
-            Set(data, "m_defaultProfileData", defaultProfile);
-            Set(data, "m_DailyQuestList", UnityEngine.Resources.Load<DailyQuestsHolder>("GlobalData/DailyQuests"));
-            Set(data, "m_AllIapPacks", iapPacks ?? new List<ShopPack>());
-            Set(data, "m_experiencePerLevelCsv", Csv("Data/Gear/ExperiencePerLevel"));
-            Set(data, "m_gearVariables", Csv("Data/Gear/GearVariables"));
-            Set(data, "m_gearStats", Csv("Data/Gear/GearStats"));
-            Set(data, "m_enemyStats", Csv("Data/Gear/EnemyStats"));
-            Set(data, "m_gearUpgrades", Csv("Data/Gear/GearUpgrades"));
-            Set(data, "m_gearUpgradeCostsSC", Csv("Data/Gear/GearUpgradeCostsSC"));
-            Set(data, "m_gearRankUpRecipes", Csv("Data/Gear/GearRankUpRecipes"));
-            Set(data, "m_gearConversionToFuse", Csv("Data/Gear/GearFusePointsConversion"));
-            Set(data, "m_gearFuseRequirements", Csv("Data/Gear/GearFuseRequirements"));
-            go.SetActive(true);
-            return data;
-        }
-
         static Gear NewGear(GearType type, byte rankMax = 3, byte affixMax = 1, GearElement element = GearElement.Neutral, byte rank = 0, ushort upgrade = 0)
         {
             Gear gear = GearGenerator.GenerateNewGear(0.5f, rankMax, affixMax, type, "stuff-" + type.ToString().ToLowerInvariant() + "-neutral-1", element);
@@ -163,7 +126,7 @@ namespace Game.Tests
             profile.UpgradeGear(gear);
 
             Assert.Equal(1, gear.UpgradeLevel);
-            Assert.Equal(1000u - cost, profile.Resources.SoftCurrency);
+            Assert.Equal(500u + 1000u - cost, profile.Resources.SoftCurrency);
             Assert.True(gear.Metascore > metascore);
             Assert.True(gear.Stats.HP > hp);
         }
@@ -190,7 +153,7 @@ namespace Game.Tests
 
             Assert.Equal(1, gear.RankLevel);
             Assert.Equal(0, gear.UpgradeLevel);
-            Assert.Equal(5000u + debts.SoftCurrency - cost, profile.Resources.SoftCurrency);
+            Assert.Equal(500u + 5000u + debts.SoftCurrency - cost, profile.Resources.SoftCurrency);
             Assert.Equal(1u, profile.Resources.Materials[(int)MaterialType.B_1, (int)MaterialElement.Fire]);
             Assert.Equal(0u, profile.Resources.Materials[(int)MaterialType.C_1, (int)MaterialElement.Universal]);
             Assert.True(gear.Metascore > metascore);
@@ -234,8 +197,8 @@ namespace Game.Tests
             profile.RecycleGear(gear, results);
 
             Assert.DoesNotContain(gear, profile.Stash.StashedGear);
-            // Recycle_Coins_1 rolls 100 or 200 soft currency; Recycle_Materials_Fire one material.
-            Assert.Contains(profile.Resources.SoftCurrency, new uint[] { 100, 200 });
+            // Recycle_Coins_1 rolls 100 or 200 soft currency (on the default 500); Recycle_Materials_Fire one material.
+            Assert.Contains(profile.Resources.SoftCurrency, new uint[] { 600, 700 });
             uint materials = profile.Resources.Materials[(int)MaterialType.B_1, (int)MaterialElement.Fire]
                 + profile.Resources.Materials[(int)MaterialType.B_2, (int)MaterialElement.Fire]
                 + profile.Resources.Materials[(int)MaterialType.C_1, (int)MaterialElement.Universal];
@@ -529,13 +492,13 @@ namespace Game.Tests
                 // The billing stand-in answers unpaid: nothing is granted.
                 shop.BuyThroughIAP(pack);
                 RunUntil(() => false, 0.2);
-                Assert.Equal(0u, resources.HardCurrency);
+                Assert.Equal(20u, resources.HardCurrency);
                 Assert.False(shop.HasBeenPurchased("pack.gems.50"));
 
                 // Paid: the pack is granted, then Houston accepts the receipt.
                 GoogleIAB.TestPaidAnswer = true;
                 shop.BuyThroughIAP(pack);
-                Assert.True(RunUntil(() => resources.HardCurrency == 50));
+                Assert.True(RunUntil(() => resources.HardCurrency == 70));
                 Assert.True(shop.HasBeenPurchased("pack.gems.50"));
                 RunUntil(() => false, 1);
                 Assert.True(shop.IsAuthorized);
@@ -711,7 +674,7 @@ namespace Game.Tests
             Assert.Equal(GearElement.Fire, loadedSword.Element);
             Assert.Equal(3, loadedSword.UpgradeLevel);
             Assert.Equal(sword.Metascore, loadedSword.Metascore, 3);
-            Assert.Equal(42u, loaded.Resources.HardCurrency);
+            Assert.Equal(62u, loaded.Resources.HardCurrency);
             Assert.Equal(7u, loaded.Resources.Materials[(int)MaterialType.D_1, (int)MaterialElement.Ice]);
             Assert.Equal(2, loaded.Experience.CurrentLevel);
             Assert.Equal(30u, loaded.Experience.CurrentExperience);

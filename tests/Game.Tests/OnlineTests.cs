@@ -123,39 +123,16 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// A scene object: added while inactive, wired, set up, then activated (Awake runs).
-        /// </summary>
-        private static T Scene<T>(string name, Action<T> setup = null) where T : Component
-        {
-            var go = new GameObject(name);
-            go.SetActive(false);
-            T component = go.AddComponent<T>();
-            Wire(component);
-            setup?.Invoke(component);
-            go.SetActive(true);
-            return component;
-        }
-
-        /// <summary>
         /// The base scene's part for the online jobs: MainProcess with its loaders, the global data
         /// with a default profile, the save and tutorial managers and the guild service.
         /// </summary>
         private static void BaseScene()
         {
             Scene<GuildService>("GuildService");
-            Scene<SaveManager>("SaveManager");
-            Scene<MainProcess>("MainProcess");
+            Scene<MainProcess>("MainProcess", Wire);
             // The log handler quits on any error: the tests count errors instead.
             LogHandler.UnregisterLogHandler();
-            var canvas = new GameObject("FadeCanvas");
-            canvas.AddComponent<Canvas>();
-            Scene<MightyGlobalData>("GlobalData", g =>
-            {
-                Set(g, "m_defaultProfileData", Resources.Load<GameObject>("GlobalData/DefaultPlayerProfile"));
-                Set(g, "m_experiencePerLevelCsv", Resources.Load<TextAsset>("Data/Gear/ExperiencePerLevel"));
-                Set(g, "m_DailyQuestList", Resources.Load<DailyQuestsHolder>("GlobalData/DailyQuests"));
-                Set(g, "m_fadeCanvas", canvas.GetComponent<Canvas>());
-            });
+            CreateGlobalData();
             MightyGlobalData.Instance.PlayerProfile.TutorialProgression.m_areTutorialsAllowed = false;
             Scene<MightyTutorialManager>("Tutorials");
             // The start loads the Login scene, where the login screen lives.
@@ -515,6 +492,7 @@ namespace Game.Tests
         {
             return Scene<MenuLogin>("Login", login =>
             {
+                Wire(login);
                 foreach (string dropdown in new[] { "m_sandboxDropdown", "m_deviceAcountDropdown" })
                     Get<Dropdown>(login, dropdown).options = new[] { "A", "B", "C", "D", "E" }.Select(x => new Dropdown.OptionData(x)).ToList();
                 Get<GameObject>(login, "m_accoutNameMenu").SetActive(false);

@@ -28,20 +28,6 @@ namespace Game.Tests
 
         // ---- scene helpers ----
 
-        // Adds a component to an inactive object, sets its serialized fields, then wakes it, as a scene load does.
-        static T Scene<T>(string name, params object[] fields) where T : Component
-        {
-            GameObject go = new GameObject(name);
-            go.SetActive(false);
-            T component = go.AddComponent<T>();
-            for (int i = 0; i < fields.Length; i += 2)
-            {
-                Set(component, (string)fields[i], fields[i + 1]);
-            }
-            go.SetActive(true);
-            return component;
-        }
-
         // Scene 0's MainProcess object (LoadScene and AndroidBackButton come with it) and its camera.
         static MainProcess MainProcessObject(out Camera camera)
         {
@@ -52,23 +38,10 @@ namespace Game.Tests
             return mainProcess;
         }
 
-        // Scene 0's global data: the save manager, MightyGlobalData with its fade canvas and data, the tutorial manager.
+        // Scene 0's global data and the tutorial manager.
         static MightyGlobalData GlobalData()
         {
-            // Offline, as the app starts (a login turns these on).
-            OnlineMainProcess.Instance.IsOnline = false;
-            OnlineMainProcess.Instance.IsFullyInitialized = false;
-            Scene<SaveManager>("SaveManager");
-            GameObject canvas = new GameObject("FadeCanvas");
-            canvas.AddComponent<Canvas>();
-            FadeOverlay overlay = new GameObject("FadeOverlay").AddComponent<FadeOverlay>();
-            overlay.transform.SetParent(canvas.transform, false);
-            MightyGlobalData globalData = Scene<MightyGlobalData>("MightyGlobalData",
-                "m_defaultProfileData", Resources.Load<GameObject>("GlobalData/DefaultPlayerProfile"),
-                "m_experiencePerLevelCsv", Resources.Load<TextAsset>("Data/Gear/ExperiencePerLevel"),
-                "m_DailyQuestList", Resources.Load<DailyQuestsHolder>("GlobalData/DailyQuests"),
-                "m_fadeOverlay", overlay,
-                "m_fadeCanvas", canvas.GetComponent<Canvas>());
+            MightyGlobalData globalData = CreateGlobalData();
             Scene<MightyTutorialManager>("MightyTutorialManager");
             return globalData;
         }
