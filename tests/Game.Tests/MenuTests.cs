@@ -62,9 +62,12 @@ namespace Game.Tests
             Assert.Equal("Home", CurrentState(menu));
             Assert.False(GameSceneBuilder.Get<GameObject>(menu, "m_backButton").activeSelf);
 
+            // The hero page shows once both Animators (camera 0.5 s, UI 0.3 s) have reported, not before.
             menu.OnFooterButtonReleased(MightyMenuSystem.FooterButtons.Hero);
+            Assert.True(MenuSceneBuilder.RunUntil(() => GameSceneBuilder.Get<int>(menu, "m_stateCompleteCalled") == 1));
+            Assert.False(menu.HeroPage.gameObject.activeSelf);
             Assert.True(MenuSceneBuilder.RunUntil(() => GameSceneBuilder.Get<int>(menu, "m_stateCompleteCalled") == 2));
-            Assert.Same(menu.Player, menu.HeroPage != null ? menu.Player : null);
+            Assert.True(menu.HeroPage.gameObject.activeSelf);
             AssertNoErrors();
         }
 
