@@ -644,12 +644,23 @@ namespace Game.Tests
             List<EnemyData> deaths = new List<EnemyData>();
             WelroLorSystem.Instance.GameEvent.d_OnEnemyDeath += (data, summoned) => deaths.Add(data);
             ushort id = enemy.CharacterId;
+            // It carries two coin drops, as the drop manager hands them out.
+            DropsPack pack = GameSceneBuilder.Get<DropSource>(enemy, "m_dropSource").DropsPack;
+            pack.AddDrop(new CurrencyDrop(30, MightyCurrencyType.Soft, DropRarity.Common));
+            pack.AddDrop(new CurrencyDrop(20, MightyCurrencyType.Soft, DropRarity.Common));
+            Vector3 position = enemy.transform.position;
 
             AttackReport report = new AttackReport();
             enemy.GetTargetable().Hit(ActionEffectTypes.Physical, enemy.CurrentStats.HP * 100f, false, b.Player.CharacterId, 1f, ref report);
             Until(() => deaths.Count > 0, 1f, "OnEnemyDeath never raised");
             Assert.Equal("SoldierSkeleton", deaths[0].Name);
             Assert.DoesNotContain(enemy.GetTargetable(), Targetables(b, TargetableSide.Monster));
+            // The drops land on the ground around it (their Idle state), then it returns to its pool.
+            Assert.Empty(pack.Drops);
+            List<CollectibleDrop> drops = new List<CollectibleDrop>(Object.FindObjectsOfType<CollectibleDrop>()).FindAll(d => d.gameObject.activeInHierarchy);
+            Assert.Equal(2, drops.Count);
+            Until(() => drops.TrueForAll(d => GameSceneBuilder.Get<FlexibleFSM>(d, "FSM").State == 2), 2f, "the drops never landed");
+            Assert.All(drops, d => Assert.InRange(Vector3.Distance(d.transform.position, position), 0f, 3f));
             Until(() => !enemy.gameObject.activeSelf, 5f, "the enemy never returned to its pool");
             Assert.Null(b.Entities.GetCharacter(id));
             Assert.False(enemy.IsDying);

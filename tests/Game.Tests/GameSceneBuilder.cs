@@ -545,7 +545,7 @@ namespace Game.Tests
 
         /// <summary>
         /// The game system prefab: MightyStoryGameSystem with its objectives, drop manager, reward source and the
-        /// collectible drop base (coins, gear and material drops share it).
+        /// collectible drop base (coins, gear and material drops share it; its mesh plays the drop clip).
         /// </summary>
         private GameObject CreateGameSystemPrefab()
         {
@@ -560,6 +560,7 @@ namespace Game.Tests
 
             GameObject drop = Prefab("CollectibleDrop", typeof(CollectibleDrop));
             GameObject mesh = Child(drop, "Mesh", typeof(MeshFilter), typeof(Animation));
+            mesh.GetComponent<Animation>().AddClip(new AnimationClip { length = 1f }, "CollectibleDroping");
             Set(drop.GetComponent<CollectibleDrop>(), "m_mesh", mesh);
             Set(drop.GetComponent<CollectibleDrop>(), "m_contentsRoot", Child(drop, "Contents").transform);
             Set(system, "m_collectibleDropBasePrefab", drop);
