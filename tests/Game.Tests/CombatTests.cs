@@ -13,9 +13,9 @@ namespace Game.Tests
         // ---- the scene's part ----
 
         /// <summary>A one-hand sword equipped in the profile (the default profile has none), its combo of attacks.</summary>
-        static GameSceneBuilder Scene(int comboLength = 3)
+        static GameSceneBuilder Scene(int comboLength = 3, bool normalFlow = false)
         {
-            GameSceneBuilder b = GameSceneBuilder.Create();
+            GameSceneBuilder b = GameSceneBuilder.Create(normalFlow);
             for (int i = 0; i < comboLength; i++)
             {
                 MightyActionData attack = GameSceneBuilder.Action(GameSceneBuilder.TargetForm(TargetTypes.Target), GameSceneBuilder.Attack(1f), (ActionAnimationAlias)(10 + i));
@@ -288,14 +288,14 @@ namespace Game.Tests
         [Fact]
         public void C12_the_dead_player_is_revived_with_full_hp_and_cooldowns_then_retries()
         {
-            GameSceneBuilder b = Scene();
+            // The normal flow (MainProcess in scene 0 loaded the game): a revive is paid for.
+            GameSceneBuilder b = Scene(normalFlow: true);
             b.Profile.EquippedSkills[0] = Skill("Whirl", 30f, 20);
             b.EnemyPrefab("SoldierSkeleton", IdleTree());
             AddMenuAudio();
-            // One revive offered, for 10 hard currency.
-            EmptyShopPack revive = GameSceneBuilder.Asset<EmptyShopPack>("m_prices", new[] { new ShopPackPrice { Currency = ShopPackCurrency.HC, Amount = 10f } });
+            // One revive offered, for 30 hard currency (the profile holds 20).
+            EmptyShopPack revive = GameSceneBuilder.Asset<EmptyShopPack>("m_prices", new[] { new ShopPackPrice { Currency = ShopPackCurrency.HC, Amount = 30f } });
             GameSceneBuilder.Set(b.GameSystemPrefab.GetComponent<MightyStoryGameSystem>(), "m_revivesAvailable", new List<EmptyShopPack> { revive });
-            b.Profile.Resources.AddCurrency(MightyCurrencyType.Hard, 25);
             b.Start();
             Until(() => !ControlManager.Instance.Lock, 20f, "the floor intro never ended");
             HumanGamePlayer player = b.Player;
@@ -320,9 +320,17 @@ namespace Game.Tests
             PlayerLoop.Step();
             Assert.True(ui.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Revive"));
 
-            // Revive: full HP, cooldowns reset, a foe again.
+            // Too little hard currency: refused, nothing spent.
             ui.ReviveButtonPressed();
-            Assert.Equal(35u, b.Profile.Resources.HardCurrency);
+            PlayerLoop.Step();
+            Assert.Equal(0f, player.CurrentStats.HP);
+            Assert.True(ui.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Revive"));
+            Assert.Equal(20u, b.Profile.Resources.HardCurrency);
+
+            // Revive: full HP, cooldowns reset, a foe again.
+            b.Profile.Resources.AddCurrency(MightyCurrencyType.Hard, 25);
+            ui.ReviveButtonPressed();
+            Assert.Equal(15u, b.Profile.Resources.HardCurrency);
             Assert.Equal(1f, Time.timeScale);
             Assert.Equal(player.BaseStats.HP, player.CurrentStats.HP);
             Until(() => button.IsEnabled, 1f, "the skill's cooldown was not reset");

@@ -336,26 +336,36 @@ namespace Game.Tests
         /// <summary>
         /// A fresh engine, the game scene loaded, scene-0 singletons kept across loads, MightyDataManager. The caller
         /// may then change the builder's fields (prefabs, weapon, data) and calls Start() to bring MightyBaseGame in.
+        /// In the normal flow the singletons are in scene 0 and MainProcess loads the login scene, then the game scene.
         /// </summary>
-        public static GameSceneBuilder Create()
+        public static GameSceneBuilder Create(bool normalFlow = false)
         {
             TestScene.Reset();
             LogHandler.UnregisterLogHandler();
             Errors.Clear();
             ControlManager.Instance.Initialize();
-            SceneManager.LoadScene((int)ScenesIndex.Game_Story);
-            PlayerLoop.Step();
+            if (!normalFlow)
+            {
+                SceneManager.LoadScene((int)ScenesIndex.Game_Story);
+                PlayerLoop.Step();
+            }
 
             GameSceneBuilder b = new GameSceneBuilder();
             b.Prefabs = new GameObject("_Prefabs");
             b.Prefabs.SetActive(false);
-            b.CreateGlobals();
+            b.CreateGlobals(normalFlow);
+            if (normalFlow)
+            {
+                RunUntil(() => SceneManager.GetActiveScene().buildIndex == (int)ScenesIndex.Login);
+                MainProcess.Instance.LoadScene(ScenesIndex.Game_Story, null);
+                RunUntil(() => SceneManager.GetActiveScene().buildIndex == (int)ScenesIndex.Game_Story);
+            }
             b.CreateDataManager();
             b.CreateDefaultPrefabs();
             return b;
         }
 
-        private void CreateGlobals()
+        private void CreateGlobals(bool normalFlow)
         {
             // Scene 0's objects, kept by the app across loads: MainProcess and the global data.
             GameObject main = new GameObject("MainProcess");
@@ -364,7 +374,10 @@ namespace Game.Tests
             main.AddComponent<LoadScene>();
             main.AddComponent<AndroidBackButton>();
             Set(main.AddComponent<MainProcess>(), "m_mainProcessCamera", mainCamera);
-            UnityEngine.Object.DontDestroyOnLoad(main);
+            if (!normalFlow)
+            {
+                UnityEngine.Object.DontDestroyOnLoad(main);
+            }
             main.SetActive(true);
             // MainProcess hands errors to the release log handler, which quits the app: tests assert on them instead.
             LogHandler.UnregisterLogHandler();
