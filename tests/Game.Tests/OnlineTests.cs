@@ -909,15 +909,21 @@ namespace Game.Tests
             Scene<GuildService>("GuildService");
             LoginOnline();
             long own = CreateOwnGuild("Underdogs");
+            // The newer guild clears chapter 1 (100 points): it outranks the older one, which has none.
+            Await(Guild.FinishInstance(new List<DungeonFinishedDelta>
+            {
+                new DungeonFinishedDelta { Type = "kill", Parameters = "enemy", Value = 100 },
+                new DungeonFinishedDelta { Type = "complete", Parameters = "dungeon", Value = 3 }
+            }));
             GuildMenu menu = GuildScene(new[] { typeof(GuildRankingMenu) });
             OnlineMainProcess.Instance.RankGuild(own);
             GuildRankingMenu ranking = menu.GetPage<GuildRankingMenu>().GetComponent<GuildRankingMenu>();
             GameObject list = Get<GameObject>(ranking, "m_scrollViewContent");
             Assert.True(RunUntil(() => list.GetComponentsInChildren<GuildListItem>().Length == 2));
             GuildListItem[] rows = list.GetComponentsInChildren<GuildListItem>();
-            Assert.Equal(new long[] { first, own }, rows.Select(r => r.Guild.GuildId));
+            Assert.Equal(new long[] { own, first }, rows.Select(r => r.Guild.GuildId));
             Assert.All(rows, r => Assert.Equal(own, r.SelectedGuildId));
-            Assert.True(RunUntil(() => Get<Text>(ranking, "m_guildRankText").text == "2"), Get<Text>(ranking, "m_guildRankText").text);
+            Assert.True(RunUntil(() => Get<Text>(ranking, "m_guildRankText").text == "1"), Get<Text>(ranking, "m_guildRankText").text);
             NoExceptions();
         }
 
