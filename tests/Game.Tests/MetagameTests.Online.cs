@@ -46,8 +46,6 @@ namespace Game.Tests
             QuestData quest = b.GlobalData.CurrentLevelDesc.Quest;
             quest.DifficultiesData[0] = new QuestDifficultyData { DropDefinitions = new[] { new MightyDropDefinition { DropTableName = "Quest_Arena_Coins" } } };
             b.LevelPrefab.GetComponent<EmptyMightyLevel>().DropDefinitions = quest.GetDropDefinitions(StoryCastleDifficulty.NORMAL);
-            GameObject collectible = Get<GameObject>(b.GameSystemPrefab.GetComponent<MightyStoryGameSystem>(), "m_collectibleDropBasePrefab");
-            collectible.GetComponentInChildren<Animation>(true).AddClip(new AnimationClip { length = 1f }, "CollectibleDroping");
             SpawnerInfo spawner = ScriptableObject.CreateInstance<SpawnerInfo>();
             spawner.AddWave(ChestPrefab(b), 1);
             quest.DungeonInfo.SpawnersNEW.AddSpawner(0, 0, spawner);

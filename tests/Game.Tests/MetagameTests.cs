@@ -275,9 +275,7 @@ namespace Game.Tests
             };
             // As MightyLevel does: the level's tables are its quest's.
             b.LevelPrefab.GetComponent<EmptyMightyLevel>().DropDefinitions = quest.GetDropDefinitions(StoryCastleDifficulty.NORMAL);
-            // The collectible's drop animation clip.
-            GameObject collectible = Get<GameObject>(b.GameSystemPrefab.GetComponent<MightyStoryGameSystem>(), "m_collectibleDropBasePrefab");
-            collectible.GetComponentInChildren<Animation>(true).AddClip(new AnimationClip { length = 1f }, "CollectibleDroping");
+            b.Equip(GearType.OneHandSword, "stuff-onehandsword-neutral-1");
             b.Start();
 
             StoryDropManager drops = (StoryDropManager)WelroLorSystem.Instance.DropManager;
@@ -310,6 +308,9 @@ namespace Game.Tests
             StoryRewardPack reward = WelroLorSystem.Instance.RewardPack;
             Assert.True(RunUntil(() => reward.Resources.SoftCurrency == 200 && reward.GearDrops.Count == gear.Count));
             Assert.Equal(materials.Count, reward.MaterialDrops.Count);
+            // The floor intro came after the fade (its tracking reads the main-hand weapon) without a script error.
+            Assert.True(RunUntil(() => !ControlManager.Instance.Lock), "" + PlayerLoop.LastException);
+            Assert.True(PlayerLoop.ExceptionCount == 0, "" + PlayerLoop.LastException);
         }
 
         [Fact]
@@ -336,6 +337,7 @@ namespace Game.Tests
             Gear chest = NewGear(GearType.Chest);
             b.Profile.Stash.AddStuffToStash(chest);
             b.Profile.Stash.EquipStuff(chest);
+            b.Equip(GearType.OneHandSword, "stuff-onehandsword-neutral-1");
             b.Start();
             CollectibleManager collectibles = WelroLorSystem.Instance.CollectibleManager;
             GameCharacter player = b.Player;
@@ -354,6 +356,8 @@ namespace Game.Tests
             destinations.Add(Vector3.zero);
             collectibles.Drop(GameplayElementType.Enemy, Vector3.zero, ref destinations);
             Assert.Equal(0, collectibles.EvaluateDropCount(GameplayElementType.Enemy));
+            Assert.True(RunUntil(() => !ControlManager.Instance.Lock), "" + PlayerLoop.LastException);
+            Assert.True(PlayerLoop.ExceptionCount == 0, "" + PlayerLoop.LastException);
         }
 
         [Fact]
