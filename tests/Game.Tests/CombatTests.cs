@@ -13,9 +13,9 @@ namespace Game.Tests
         // ---- the scene's part ----
 
         /// <summary>A one-hand sword equipped in the profile (the default profile has none), its combo of attacks.</summary>
-        static GameSceneBuilder Scene(int comboLength = 3)
+        static GameSceneBuilder Scene(int comboLength = 3, bool normalFlow = false)
         {
-            GameSceneBuilder b = GameSceneBuilder.Create();
+            GameSceneBuilder b = GameSceneBuilder.Create(normalFlow);
             for (int i = 0; i < comboLength; i++)
             {
                 MightyActionData attack = GameSceneBuilder.Action(GameSceneBuilder.TargetForm(TargetTypes.Target), GameSceneBuilder.Attack(1f), (ActionAnimationAlias)(10 + i));
@@ -288,14 +288,14 @@ namespace Game.Tests
         [Fact]
         public void C12_the_dead_player_is_revived_with_full_hp_and_cooldowns_then_retries()
         {
-            GameSceneBuilder b = Scene();
+            // The normal flow (MainProcess in scene 0 loaded the game): a revive is paid for.
+            GameSceneBuilder b = Scene(normalFlow: true);
             b.Profile.EquippedSkills[0] = Skill("Whirl", 30f, 20);
             b.EnemyPrefab("SoldierSkeleton", IdleTree());
             AddMenuAudio();
-            // One revive offered, for 10 hard currency.
-            EmptyShopPack revive = GameSceneBuilder.Asset<EmptyShopPack>("m_prices", new[] { new ShopPackPrice { Currency = ShopPackCurrency.HC, Amount = 10f } });
+            // One revive offered, for 30 hard currency (the profile holds 20).
+            EmptyShopPack revive = GameSceneBuilder.Asset<EmptyShopPack>("m_prices", new[] { new ShopPackPrice { Currency = ShopPackCurrency.HC, Amount = 30f } });
             GameSceneBuilder.Set(b.GameSystemPrefab.GetComponent<MightyStoryGameSystem>(), "m_revivesAvailable", new List<EmptyShopPack> { revive });
-            b.Profile.Resources.AddCurrency(MightyCurrencyType.Hard, 25);
             b.Start();
             Until(() => !ControlManager.Instance.Lock, 20f, "the floor intro never ended");
             HumanGamePlayer player = b.Player;
@@ -320,7 +320,15 @@ namespace Game.Tests
             PlayerLoop.Step();
             Assert.True(ui.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Revive"));
 
+            // Too little hard currency: refused, nothing spent.
+            ui.ReviveButtonPressed();
+            PlayerLoop.Step();
+            Assert.Equal(0f, player.CurrentStats.HP);
+            Assert.True(ui.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Revive"));
+            Assert.Equal(20u, b.Profile.Resources.HardCurrency);
+
             // Revive: full HP, cooldowns reset, a foe again.
+            b.Profile.Resources.AddCurrency(MightyCurrencyType.Hard, 25);
             ui.ReviveButtonPressed();
             Assert.Equal(15u, b.Profile.Resources.HardCurrency);
             Assert.Equal(1f, Time.timeScale);
@@ -674,12 +682,23 @@ namespace Game.Tests
             List<EnemyData> deaths = new List<EnemyData>();
             WelroLorSystem.Instance.GameEvent.d_OnEnemyDeath += (data, summoned) => deaths.Add(data);
             ushort id = enemy.CharacterId;
+            // It carries two coin drops, as the drop manager hands them out.
+            DropsPack pack = GameSceneBuilder.Get<DropSource>(enemy, "m_dropSource").DropsPack;
+            pack.AddDrop(new CurrencyDrop(30, MightyCurrencyType.Soft, DropRarity.Common));
+            pack.AddDrop(new CurrencyDrop(20, MightyCurrencyType.Soft, DropRarity.Common));
+            Vector3 position = enemy.transform.position;
 
             AttackReport report = new AttackReport();
             enemy.GetTargetable().Hit(ActionEffectTypes.Physical, enemy.CurrentStats.HP * 100f, false, b.Player.CharacterId, 1f, ref report);
             Until(() => deaths.Count > 0, 1f, "OnEnemyDeath never raised");
             Assert.Equal("SoldierSkeleton", deaths[0].Name);
             Assert.DoesNotContain(enemy.GetTargetable(), Targetables(b, TargetableSide.Monster));
+            // The drops land on the ground around it (their Idle state), then it returns to its pool.
+            Assert.Empty(pack.Drops);
+            List<CollectibleDrop> drops = new List<CollectibleDrop>(Object.FindObjectsOfType<CollectibleDrop>()).FindAll(d => d.gameObject.activeInHierarchy);
+            Assert.Equal(2, drops.Count);
+            Until(() => drops.TrueForAll(d => GameSceneBuilder.Get<FlexibleFSM>(d, "FSM").State == 2), 2f, "the drops never landed");
+            Assert.All(drops, d => Assert.InRange(Vector3.Distance(d.transform.position, position), 0f, 3f));
             Until(() => !enemy.gameObject.activeSelf, 5f, "the enemy never returned to its pool");
             Assert.Null(b.Entities.GetCharacter(id));
             Assert.False(enemy.IsDying);

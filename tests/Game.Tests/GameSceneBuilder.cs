@@ -88,6 +88,34 @@ namespace Game.Tests
             throw new ArgumentException(target.GetType().Name + " has no field " + field);
         }
 
+        /// <summary>
+        /// A scene object: its component added to an inactive object, its serialized fields set (name, value pairs),
+        /// then woken, as a scene load does.
+        /// </summary>
+        public static T Scene<T>(string name, params object[] fields) where T : Component
+        {
+            return Scene<T>(name, component =>
+            {
+                for (int i = 0; i < fields.Length; i += 2)
+                {
+                    Set(component, (string)fields[i], fields[i + 1]);
+                }
+            });
+        }
+
+        /// <summary>
+        /// A scene object whose setup fills its fields before it wakes.
+        /// </summary>
+        public static T Scene<T>(string name, Action<T> setup) where T : Component
+        {
+            GameObject go = new GameObject(name);
+            go.SetActive(false);
+            T component = go.AddComponent<T>();
+            setup(component);
+            go.SetActive(true);
+            return component;
+        }
+
         // ---- prefabs and assets ----
 
         /// <summary>An active object under the inactive prefab holder: Instantiate copies run, the template does not.</summary>
@@ -308,26 +336,36 @@ namespace Game.Tests
         /// <summary>
         /// A fresh engine, the game scene loaded, scene-0 singletons kept across loads, MightyDataManager. The caller
         /// may then change the builder's fields (prefabs, weapon, data) and calls Start() to bring MightyBaseGame in.
+        /// In the normal flow the singletons are in scene 0 and MainProcess loads the login scene, then the game scene.
         /// </summary>
-        public static GameSceneBuilder Create()
+        public static GameSceneBuilder Create(bool normalFlow = false)
         {
             TestScene.Reset();
             LogHandler.UnregisterLogHandler();
             Errors.Clear();
             ControlManager.Instance.Initialize();
-            SceneManager.LoadScene((int)ScenesIndex.Game_Story);
-            PlayerLoop.Step();
+            if (!normalFlow)
+            {
+                SceneManager.LoadScene((int)ScenesIndex.Game_Story);
+                PlayerLoop.Step();
+            }
 
             GameSceneBuilder b = new GameSceneBuilder();
             b.Prefabs = new GameObject("_Prefabs");
             b.Prefabs.SetActive(false);
-            b.CreateGlobals();
+            b.CreateGlobals(normalFlow);
+            if (normalFlow)
+            {
+                RunUntil(() => SceneManager.GetActiveScene().buildIndex == (int)ScenesIndex.Login);
+                MainProcess.Instance.LoadScene(ScenesIndex.Game_Story, null);
+                RunUntil(() => SceneManager.GetActiveScene().buildIndex == (int)ScenesIndex.Game_Story);
+            }
             b.CreateDataManager();
             b.CreateDefaultPrefabs();
             return b;
         }
 
-        private void CreateGlobals()
+        private void CreateGlobals(bool normalFlow)
         {
             // Scene 0's objects, kept by the app across loads: MainProcess and the global data.
             GameObject main = new GameObject("MainProcess");
@@ -336,40 +374,50 @@ namespace Game.Tests
             main.AddComponent<LoadScene>();
             main.AddComponent<AndroidBackButton>();
             Set(main.AddComponent<MainProcess>(), "m_mainProcessCamera", mainCamera);
-            UnityEngine.Object.DontDestroyOnLoad(main);
+            if (!normalFlow)
+            {
+                UnityEngine.Object.DontDestroyOnLoad(main);
+            }
             main.SetActive(true);
             // MainProcess hands errors to the release log handler, which quits the app: tests assert on them instead.
             LogHandler.UnregisterLogHandler();
 
-            GameObject globals = new GameObject("Globals");
+            GlobalData = CreateGlobalData();
+            GameObject globals = GlobalData.transform.parent.gameObject;
             UnityEngine.Object.DontDestroyOnLoad(globals);
-            globals.AddComponent<SaveManager>();
             globals.AddComponent<MightyDeviceParams>();
+        }
+
+        /// <summary>
+        /// Scene 0's save manager and global data (fade canvas, the shipped default profile of 500 soft and 20 hard
+        /// currency, daily quests, experience and gear tables, in-app packs), woken once their fields are set.
+        /// </summary>
+        public static MightyGlobalData CreateGlobalData(List<ShopPack> iapPacks = null, TextAsset experiencePerLevel = null)
+        {
+            GameObject globals = new GameObject("Globals");
+            globals.AddComponent<SaveManager>();
             Canvas fade = Child(globals, "Fade", typeof(Canvas)).GetComponent<Canvas>();
             FadeOverlay overlay = Child(fade.gameObject, "FadeOverlay", typeof(CanvasGroup), typeof(FadeOverlay)).GetComponent<FadeOverlay>();
 
-            GameObject defaultProfile = Prefab("DefaultProfile", typeof(DefaultPlayerProfileHolder));
-            Set(defaultProfile.GetComponent<DefaultPlayerProfileHolder>(), "DefaultPlayerProfile", new MightyPlayerProfile());
-
-            GameObject go = new GameObject("MightyGlobalData");
+            GameObject go = Child(globals, "MightyGlobalData");
             go.SetActive(false);
-            UnityEngine.Object.DontDestroyOnLoad(go);
-            GlobalData = go.AddComponent<MightyGlobalData>();
-            Set(GlobalData, "m_fadeCanvas", fade);
-            Set(GlobalData, "m_fadeOverlay", overlay);
-            Set(GlobalData, "m_defaultProfileData", defaultProfile);
-            Set(GlobalData, "m_DailyQuestList", UnityEngine.Resources.Load<DailyQuestsHolder>("GlobalData/DailyQuests"));
-            Set(GlobalData, "m_AllIapPacks", new List<ShopPack>());
-            Set(GlobalData, "m_experiencePerLevelCsv", Csv("Data/Gear/ExperiencePerLevel"));
-            Set(GlobalData, "m_gearVariables", Csv("Data/Gear/GearVariables"));
-            Set(GlobalData, "m_gearStats", Csv("Data/Gear/GearStats"));
-            Set(GlobalData, "m_enemyStats", Csv("Data/Gear/EnemyStats"));
-            Set(GlobalData, "m_gearUpgrades", Csv("Data/Gear/GearUpgrades"));
-            Set(GlobalData, "m_gearUpgradeCostsSC", Csv("Data/Gear/GearUpgradeCostsSC"));
-            Set(GlobalData, "m_gearRankUpRecipes", Csv("Data/Gear/GearRankUpRecipes"));
-            Set(GlobalData, "m_gearConversionToFuse", Csv("Data/Gear/GearFusePointsConversion"));
-            Set(GlobalData, "m_gearFuseRequirements", Csv("Data/Gear/GearFuseRequirements"));
+            MightyGlobalData data = go.AddComponent<MightyGlobalData>();
+            Set(data, "m_fadeCanvas", fade);
+            Set(data, "m_fadeOverlay", overlay);
+            Set(data, "m_defaultProfileData", UnityEngine.Resources.Load<GameObject>("GlobalData/DefaultPlayerProfile"));
+            Set(data, "m_DailyQuestList", UnityEngine.Resources.Load<DailyQuestsHolder>("GlobalData/DailyQuests"));
+            Set(data, "m_AllIapPacks", iapPacks ?? new List<ShopPack>());
+            Set(data, "m_experiencePerLevelCsv", experiencePerLevel ?? Csv("Data/Gear/ExperiencePerLevel"));
+            Set(data, "m_gearVariables", Csv("Data/Gear/GearVariables"));
+            Set(data, "m_gearStats", Csv("Data/Gear/GearStats"));
+            Set(data, "m_enemyStats", Csv("Data/Gear/EnemyStats"));
+            Set(data, "m_gearUpgrades", Csv("Data/Gear/GearUpgrades"));
+            Set(data, "m_gearUpgradeCostsSC", Csv("Data/Gear/GearUpgradeCostsSC"));
+            Set(data, "m_gearRankUpRecipes", Csv("Data/Gear/GearRankUpRecipes"));
+            Set(data, "m_gearConversionToFuse", Csv("Data/Gear/GearFusePointsConversion"));
+            Set(data, "m_gearFuseRequirements", Csv("Data/Gear/GearFuseRequirements"));
             go.SetActive(true);
+            return data;
         }
 
         private void CreateDataManager()
@@ -510,7 +558,7 @@ namespace Game.Tests
 
         /// <summary>
         /// The game system prefab: MightyStoryGameSystem with its objectives, drop manager, reward source and the
-        /// collectible drop base (coins, gear and material drops share it).
+        /// collectible drop base (coins, gear and material drops share it; its mesh plays the drop clip).
         /// </summary>
         private GameObject CreateGameSystemPrefab()
         {
@@ -525,6 +573,7 @@ namespace Game.Tests
 
             GameObject drop = Prefab("CollectibleDrop", typeof(CollectibleDrop));
             GameObject mesh = Child(drop, "Mesh", typeof(MeshFilter), typeof(Animation));
+            mesh.GetComponent<Animation>().AddClip(new AnimationClip { length = 1f }, "CollectibleDroping");
             Set(drop.GetComponent<CollectibleDrop>(), "m_mesh", mesh);
             Set(drop.GetComponent<CollectibleDrop>(), "m_contentsRoot", Child(drop, "Contents").transform);
             Set(system, "m_collectibleDropBasePrefab", drop);

@@ -62,9 +62,12 @@ namespace Game.Tests
             Assert.Equal("Home", CurrentState(menu));
             Assert.False(GameSceneBuilder.Get<GameObject>(menu, "m_backButton").activeSelf);
 
+            // The hero page shows once both Animators (camera 0.5 s, UI 0.3 s) have reported, not before.
             menu.OnFooterButtonReleased(MightyMenuSystem.FooterButtons.Hero);
+            Assert.True(MenuSceneBuilder.RunUntil(() => GameSceneBuilder.Get<int>(menu, "m_stateCompleteCalled") == 1));
+            Assert.False(menu.HeroPage.gameObject.activeSelf);
             Assert.True(MenuSceneBuilder.RunUntil(() => GameSceneBuilder.Get<int>(menu, "m_stateCompleteCalled") == 2));
-            Assert.Same(menu.Player, menu.HeroPage != null ? menu.Player : null);
+            Assert.True(menu.HeroPage.gameObject.activeSelf);
             AssertNoErrors();
         }
 
@@ -532,7 +535,7 @@ namespace Game.Tests
             Assert.DoesNotContain(spare, profile.Stash.StashedGear);
             Assert.True(profile.Resources.SoftCurrency > gold);
             Assert.False(popup.ChildrenToHide.Length > 0 && popup.ChildrenToHide[0].activeSelf);
-            Assert.Equal(1, Field<List<HistoryCallback>>(menu, "m_historyCallbacks").Count);
+            Assert.Single(Field<List<HistoryCallback>>(menu, "m_historyCallbacks"));
             // One Back now leaves the castle map for Home.
             menu.OnBackButtonReleased();
             Assert.Equal("Home", Field<string>(menu, "m_currentState"));

@@ -130,39 +130,16 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// A scene object: added while inactive, wired, set up, then activated (Awake runs).
-        /// </summary>
-        private static T Scene<T>(string name, Action<T> setup = null) where T : Component
-        {
-            var go = new GameObject(name);
-            go.SetActive(false);
-            T component = go.AddComponent<T>();
-            Wire(component);
-            setup?.Invoke(component);
-            go.SetActive(true);
-            return component;
-        }
-
-        /// <summary>
         /// The base scene's part for the online jobs: MainProcess with its loaders, the global data
         /// with a default profile, the save and tutorial managers and the guild service.
         /// </summary>
         private static void BaseScene()
         {
             Scene<GuildService>("GuildService");
-            Scene<SaveManager>("SaveManager");
-            Scene<MainProcess>("MainProcess");
+            Scene<MainProcess>("MainProcess", Wire);
             // The log handler quits on any error: the tests count errors instead.
             LogHandler.UnregisterLogHandler();
-            var canvas = new GameObject("FadeCanvas");
-            canvas.AddComponent<Canvas>();
-            Scene<MightyGlobalData>("GlobalData", g =>
-            {
-                Set(g, "m_defaultProfileData", Resources.Load<GameObject>("GlobalData/DefaultPlayerProfile"));
-                Set(g, "m_experiencePerLevelCsv", Resources.Load<TextAsset>("Data/Gear/ExperiencePerLevel"));
-                Set(g, "m_DailyQuestList", Resources.Load<DailyQuestsHolder>("GlobalData/DailyQuests"));
-                Set(g, "m_fadeCanvas", canvas.GetComponent<Canvas>());
-            });
+            CreateGlobalData();
             MightyGlobalData.Instance.PlayerProfile.TutorialProgression.m_areTutorialsAllowed = false;
             Scene<MightyTutorialManager>("Tutorials");
             // The start loads the Login scene, where the login screen lives.
@@ -522,6 +499,7 @@ namespace Game.Tests
         {
             return Scene<MenuLogin>("Login", login =>
             {
+                Wire(login);
                 foreach (string dropdown in new[] { "m_sandboxDropdown", "m_deviceAcountDropdown" })
                     Get<Dropdown>(login, dropdown).options = new[] { "A", "B", "C", "D", "E" }.Select(x => new Dropdown.OptionData(x)).ToList();
                 Get<GameObject>(login, "m_accoutNameMenu").SetActive(false);
@@ -663,6 +641,7 @@ namespace Game.Tests
             Assert.Equal(string.Empty, saved.OnlineOption.AutoLoginMethod);
             PlayerLoop.Run(0.5f);
             Assert.Equal(0, UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex);
+            Assert.Equal(1, UnityEngine.SceneManagement.SceneManager.sceneCount);
             NoExceptions();
         }
 
@@ -941,15 +920,21 @@ namespace Game.Tests
             Scene<GuildService>("GuildService");
             LoginOnline();
             long own = CreateOwnGuild("Underdogs");
+            // The newer guild clears chapter 1 (100 points): it outranks the older one, which has none.
+            Await(Guild.FinishInstance(new List<DungeonFinishedDelta>
+            {
+                new DungeonFinishedDelta { Type = "kill", Parameters = "enemy", Value = 100 },
+                new DungeonFinishedDelta { Type = "complete", Parameters = "dungeon", Value = 3 }
+            }));
             GuildMenu menu = GuildScene(new[] { typeof(GuildRankingMenu) });
             OnlineMainProcess.Instance.RankGuild(own);
             GuildRankingMenu ranking = menu.GetPage<GuildRankingMenu>().GetComponent<GuildRankingMenu>();
             GameObject list = Get<GameObject>(ranking, "m_scrollViewContent");
             Assert.True(RunUntil(() => list.GetComponentsInChildren<GuildListItem>().Length == 2));
             GuildListItem[] rows = list.GetComponentsInChildren<GuildListItem>();
-            Assert.Equal(new long[] { first, own }, rows.Select(r => r.Guild.GuildId));
+            Assert.Equal(new long[] { own, first }, rows.Select(r => r.Guild.GuildId));
             Assert.All(rows, r => Assert.Equal(own, r.SelectedGuildId));
-            Assert.True(RunUntil(() => Get<Text>(ranking, "m_guildRankText").text == "2"), Get<Text>(ranking, "m_guildRankText").text);
+            Assert.True(RunUntil(() => Get<Text>(ranking, "m_guildRankText").text == "1"), Get<Text>(ranking, "m_guildRankText").text);
             NoExceptions();
         }
 

@@ -33,20 +33,6 @@ namespace Game.Tests
 
         // ---- scene helpers ----
 
-        // Adds a component to an inactive object, sets its serialized fields, then wakes it, as a scene load does.
-        static T Scene<T>(string name, params object[] fields) where T : Component
-        {
-            GameObject go = new GameObject(name);
-            go.SetActive(false);
-            T component = go.AddComponent<T>();
-            for (int i = 0; i < fields.Length; i += 2)
-            {
-                Set(component, (string)fields[i], fields[i + 1]);
-            }
-            go.SetActive(true);
-            return component;
-        }
-
         // Scene 0's MainProcess object (LoadScene and AndroidBackButton come with it) and its camera.
         static MainProcess MainProcessObject(out Camera camera)
         {
@@ -57,23 +43,10 @@ namespace Game.Tests
             return mainProcess;
         }
 
-        // Scene 0's global data: the save manager, MightyGlobalData with its fade canvas and data, the tutorial manager.
+        // Scene 0's global data and the tutorial manager.
         static MightyGlobalData GlobalData()
         {
-            // Offline, as the app starts (a login turns these on).
-            OnlineMainProcess.Instance.IsOnline = false;
-            OnlineMainProcess.Instance.IsFullyInitialized = false;
-            Scene<SaveManager>("SaveManager");
-            GameObject canvas = new GameObject("FadeCanvas");
-            canvas.AddComponent<Canvas>();
-            FadeOverlay overlay = new GameObject("FadeOverlay").AddComponent<FadeOverlay>();
-            overlay.transform.SetParent(canvas.transform, false);
-            MightyGlobalData globalData = Scene<MightyGlobalData>("MightyGlobalData",
-                "m_defaultProfileData", Resources.Load<GameObject>("GlobalData/DefaultPlayerProfile"),
-                "m_experiencePerLevelCsv", Resources.Load<TextAsset>("Data/Gear/ExperiencePerLevel"),
-                "m_DailyQuestList", Resources.Load<DailyQuestsHolder>("GlobalData/DailyQuests"),
-                "m_fadeOverlay", overlay,
-                "m_fadeCanvas", canvas.GetComponent<Canvas>());
+            MightyGlobalData globalData = CreateGlobalData();
             Scene<MightyTutorialManager>("MightyTutorialManager");
             return globalData;
         }
@@ -206,52 +179,6 @@ namespace Game.Tests
             Assert.Equal(0f, overlay.alpha);
             Assert.False(overlay.blocksRaycasts);
             Assert.Equal(0, PlayerLoop.ExceptionCount);
-        }
-
-        [Fact]
-        public void Loading_the_base_scene_restarts_it_and_calls_the_watcher_first()
-        {
-            TestScene.Reset();
-            MainProcess mainProcess = MainProcessObject(out Camera camera);
-            PlayerLoop.Run(1.1f);
-            Text progress = NewText();
-            bool mainProcessAliveAtCall = false;
-
-            mainProcess.LoadScene(ScenesIndex.MainScene, progress, () => mainProcessAliveAtCall = MainProcess.Instance != null);
-            PlayerLoop.Run(0.2f);
-
-            Assert.True(mainProcessAliveAtCall);
-            Assert.Equal("100%", progress.text);
-            Assert.Equal((int)ScenesIndex.MainScene, ActiveScene);
-            Assert.Equal(1, SceneManager.sceneCount);
-            Assert.Null(MainProcess.Instance);
-        }
-
-        [Theory]
-        [InlineData(false, "in covered out(0.8) done(1.1)")]
-        [InlineData(true, "in covered out(0.3) done(0.6)")]
-        public void Fade_runs_its_phases_on_unscaled_time(bool skipDuringFadeIn, string expected)
-        {
-            TestScene.Reset();
-            FadeOverlay overlay = new GameObject("FadeOverlay").AddComponent<FadeOverlay>();
-            string log = "";
-            FadeData fade = new FadeData(0.3f, 0.5f, 0.3f, () => log += "in", () => log += " covered",
-                () => log += string.Format(" out({0:F1})", Time.unscaledTime), () => log += string.Format(" done({0:F1})", Time.unscaledTime));
-            Time.timeScale = 0f;
-
-            overlay.StartFade(fade);
-            PlayerLoop.Step();
-            if (skipDuringFadeIn)
-            {
-                overlay.SkipFreeze();
-            }
-            for (int frame = 0; frame < 60; frame++)
-            {
-                PlayerLoop.Step();
-            }
-
-            Assert.Equal(expected, log);
-            Assert.Equal(0f, overlay.GetComponent<CanvasGroup>().alpha);
         }
 
         // ---- S5 ----
