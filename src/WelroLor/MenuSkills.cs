@@ -57,8 +57,8 @@ namespace WelroLor
 
             private void OnEnterIdle()
             {
-                // DisableSelection also saves the equipped skills, so entering Idle always writes
-                // the profile.
+                // DisableSelection also saves the equipped skills, so entering Idle writes the
+                // profile once the menu has been opened.
                 m_menuSkillsRef.DisableSelection();
                 m_menuSkillsRef.EnableCollection();
             }
@@ -343,7 +343,6 @@ namespace WelroLor
 
                 MenuSkillButton button = m_selectionSkillButtons[i];
                 button.SetSkillData( matchingDataIndex, richData.SkillData.m_icon, richData.SkillData.m_level, c_skillLevelMax, richData.UnlockLevel );
-                button.SetButtonData( ReplaceSelectionSkill );
                 button.Refresh();
             }
         }
@@ -374,8 +373,7 @@ namespace WelroLor
 
         private void Disable_Simple()
         {
-            // Returning to Idle runs DisableSelection, which saves, even when the menu was never
-            // opened.
+            // Returning to Idle runs DisableSelection, which saves once the menu has been opened.
             m_FSM.SetState( (int) MenuSkillsState.Idle );
 
             m_canvasMain.blocksRaycasts = false;
@@ -555,8 +553,11 @@ namespace WelroLor
             m_FSM.SetState( (int) MenuSkillsState.EquipCollectionSkill );
         }
 
-        public void ReplaceSelectionSkill( int skillIndex )
+        public void ReplaceSelectionSkill( int slotIndex )
         {
+            MenuSkillButton button = m_selectionSkillButtons[slotIndex];
+            int skillIndex = button.SkillIndex;
+
             // Reselect selected skill, leaving
             if( m_collectionSkillIndex == skillIndex )
             {
@@ -574,17 +575,14 @@ namespace WelroLor
 
             // Replace equipped skill
             {
-                // Looked up by skill index, so if two slots hold the same index the first one is
-                // replaced.
-                MenuSkillButton button = FindSelectionSkillButton( skillIndex );
                 button.SetSkillData( m_collectionSkillIndex, data.SkillData.m_icon, data.SkillData.m_level, c_skillLevelMax, data.UnlockLevel );
                 button.Refresh();
             }
 
-            // Swap with non-equipped skill
+            // Swap with non-equipped skill; an empty slot has no data, so the old slot is emptied
             if( targetButton != null )
             {
-                data = m_richSkillsData[skillIndex];
+                data = skillIndex == int.MaxValue ? data : m_richSkillsData[skillIndex];
                 targetButton.SetSkillData( skillIndex, data.SkillData.m_icon, data.SkillData.m_level, c_skillLevelMax, data.UnlockLevel );
                 targetButton.Refresh();
             }
@@ -595,14 +593,21 @@ namespace WelroLor
 
         private void SaveSelection()
         {
+            // The slots are empty until Initialize fills them (Start enters Idle before that).
+            if( m_collectionSkillButtons == null )
+            {
+                return;
+            }
+
             MightyPlayerProfile profile = SingletonMonoBehaviour<MightyGlobalData>.Instance.PlayerProfile;
 
             for( int i = 0; i < m_selectionSkillButtons.Length; ++i )
             {
                 MenuSkillButton button = m_selectionSkillButtons[i];
-                // Empty slots keep whatever the profile already stores for them.
+                // An empty slot empties the profile's slot.
                 if( button.IsEmpty() == true )
                 {
+                    profile.EquippedSkills[i] = null;
                     continue;
                 }
 

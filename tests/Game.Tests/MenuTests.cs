@@ -565,21 +565,35 @@ namespace Game.Tests
             Assert.Equal("MAX", SkillLabel(collection[2]));
             Assert.Equal(1f, Field<CanvasGroup>(collection[3], "m_visualLockedCanvas").alpha);
 
-            // Equip skill C into the empty second slot.
+            // Equip skill C into the tapped third slot, past the empty second one.
             string save = System.IO.Path.Combine(Application.persistentDataPath, "PlayerProfile.sav");
             System.IO.File.Delete(save);
             collection[2].GetComponent<Button>().onClick.Invoke();
             menu.EquipSkill();
-            slots[1].GetComponent<Button>().onClick.Invoke();
-            Assert.Equal(new[] { skills[0], skills[2], null }, scene.Profile.EquippedSkills);
+            slots[2].GetComponent<Button>().onClick.Invoke();
+            Assert.Equal(new[] { 0, int.MaxValue, 2 }, Array.ConvertAll(slots, slot => slot.SkillIndex));
+            Assert.Equal(new[] { skills[0], null, skills[2] }, scene.Profile.EquippedSkills);
             Assert.True(System.IO.File.Exists(save));
+
+            // Equipped C moved into the empty second slot leaves the third one empty.
+            collection[2].GetComponent<Button>().onClick.Invoke();
+            menu.EquipSkill();
+            slots[1].GetComponent<Button>().onClick.Invoke();
+            Assert.Equal(new[] { 0, 2, int.MaxValue }, Array.ConvertAll(slots, slot => slot.SkillIndex));
+            Assert.Equal(new[] { skills[0], skills[2], null }, scene.Profile.EquippedSkills);
 
             // Equipping A (in slot 0) over slot 1 swaps the two.
             collection[0].GetComponent<Button>().onClick.Invoke();
             menu.EquipSkill();
             slots[1].GetComponent<Button>().onClick.Invoke();
-            Assert.Equal(new[] { skills[2], skills[0], null }, scene.Profile.EquippedSkills);
+            Assert.Equal(new[] { 2, 0, int.MaxValue }, Array.ConvertAll(slots, slot => slot.SkillIndex));
             menu.Disable();
+            Assert.Equal(new[] { skills[2], skills[0], null }, scene.Profile.EquippedSkills);
+            using (System.IO.FileStream file = System.IO.File.OpenRead(save))
+            {
+                PlayerProfileData saved = (PlayerProfileData)GameSceneBuilder.Get<System.Runtime.Serialization.Formatters.Binary.BinaryFormatter>(SaveManager.Instance, "m_formater").Deserialize(file);
+                Assert.Equal(new[] { skills[2].Guid, skills[0].Guid }, saved.m_skillsId);
+            }
             AssertNoErrors();
         }
 
