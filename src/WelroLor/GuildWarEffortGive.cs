@@ -47,6 +47,8 @@ namespace WelroLor
             {
                 stash.RemoveStuffFromStash(item);
             }
+            // The gift is kept with the local profile, like the mailbox's grants.
+            OnlineMainProcess.Instance.SaveProfile();
             OnlineMainProcess.GuildService.FinishInstance(new List<DungeonFinishedDelta> { new DungeonFinishedDelta { Type = "war_effort", Parameters = "gear", Value = given.Count } });
 
             // The map is cleared and the list rebuilt so removed gear no longer appears as a card.

@@ -88,6 +88,15 @@ namespace Game.Tests
             throw new ArgumentException(target.GetType().Name + " has no field " + field);
         }
 
+        /// <summary>The profile as its save file holds it, read by the SaveManager's own formatter without looking up its assets.</summary>
+        public static PlayerProfileData SavedProfile()
+        {
+            using (System.IO.FileStream file = System.IO.File.OpenRead(typeof(MightyPlayerProfile).GetCustomAttribute<SavableFileNameAttribute>().m_filePath))
+            {
+                return (PlayerProfileData)Get<System.Runtime.Serialization.Formatters.Binary.BinaryFormatter>(SaveManager.Instance, "m_formater").Deserialize(file);
+            }
+        }
+
         // ---- prefabs and assets ----
 
         /// <summary>An active object under the inactive prefab holder: Instantiate copies run, the template does not.</summary>

@@ -589,11 +589,7 @@ namespace Game.Tests
             Assert.Equal(new[] { 2, 0, int.MaxValue }, Array.ConvertAll(slots, slot => slot.SkillIndex));
             menu.Disable();
             Assert.Equal(new[] { skills[2], skills[0], null }, scene.Profile.EquippedSkills);
-            using (System.IO.FileStream file = System.IO.File.OpenRead(save))
-            {
-                PlayerProfileData saved = (PlayerProfileData)GameSceneBuilder.Get<System.Runtime.Serialization.Formatters.Binary.BinaryFormatter>(SaveManager.Instance, "m_formater").Deserialize(file);
-                Assert.Equal(new[] { skills[2].Guid, skills[0].Guid }, saved.m_skillsId);
-            }
+            Assert.Equal(new[] { skills[2].Guid, skills[0].Guid }, GameSceneBuilder.SavedProfile().m_skillsId);
             AssertNoErrors();
         }
 

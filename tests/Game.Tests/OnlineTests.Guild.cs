@@ -90,6 +90,7 @@ namespace Game.Tests
             Gear helmet = MenuSceneBuilder.NewGear(GearType.Helmet);
             stash.AddStuffToStash(boots);
             stash.AddStuffToStash(helmet);
+            SaveManager.Instance.Save(MightyGlobalData.Instance.PlayerProfile, true);
             int stashed = stash.StashCount;
 
             // The endless page: the season is active today, the war effort open and empty.
@@ -107,6 +108,8 @@ namespace Game.Tests
             give.OnGiveSelectedGearButtonClick();
             Assert.Equal(stashed - 2, stash.StashCount);
             Assert.DoesNotContain(boots, stash.StashedGear);
+            // The gift is saved with the profile.
+            Assert.Equal(stashed - 2, SavedProfile().m_stash.StashCount);
             Assert.True(RunUntil(() => (int)ServerSeason(guildId)["season_progress"]["war_effort"]["amount"] == 2));
 
             give.OnEscButtonClick();
