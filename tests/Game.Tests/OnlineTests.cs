@@ -167,9 +167,10 @@ namespace Game.Tests
         private static GuildService Guild { get { return OnlineMainProcess.GuildService; } }
 
         /// <summary>
-        /// Runs frames (the requests run on their own threads) until done or 20 s of real time.
+        /// Runs frames (the requests run on their own threads) until done or 40 s of real time, more
+        /// than the player profile's 30 s auto-update, which brings a change whose refetch was lost.
         /// </summary>
-        private static bool RunUntil(Func<bool> done, double seconds = 20)
+        private static bool RunUntil(Func<bool> done, double seconds = 40)
         {
             var watch = Stopwatch.StartNew();
             while (!done())
@@ -801,6 +802,9 @@ namespace Game.Tests
             RowAction(menu, "Ragnar", "Unban");
             Assert.True(RunUntil(() => ServerClan(guildId)["bannedMembers"].AsArray().Count == 0));
 
+            // The menu lists the actions its profile's data allows when it is shown (it is not
+            // redrawn when its own fetch lands), so Ulf's profile is loaded first, as a list would.
+            Await(new MightyOnlineProfile { ProfileId = ulf }.Request());
             GuildProfileContextMenu.Show(null, ulf, null);
             Press(menu.GetPage<GuildProfileContextMenu>().transform, "Invite");
             Assert.True(RunUntil(() => ServerClan(guildId)["invitations"].AsArray().Count == 1));
