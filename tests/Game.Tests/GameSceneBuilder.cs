@@ -116,6 +116,17 @@ namespace Game.Tests
             return component;
         }
 
+        /// <summary>
+        /// The profile as its save file holds it, read by the SaveManager's own formatter without looking up its assets.
+        /// </summary>
+        public static PlayerProfileData SavedProfile()
+        {
+            using (System.IO.FileStream file = System.IO.File.OpenRead(typeof(MightyPlayerProfile).GetCustomAttribute<SavableFileNameAttribute>().m_filePath))
+            {
+                return (PlayerProfileData)Get<System.Runtime.Serialization.Formatters.Binary.BinaryFormatter>(SaveManager.Instance, "m_formater").Deserialize(file);
+            }
+        }
+
         // ---- prefabs and assets ----
 
         /// <summary>An active object under the inactive prefab holder: Instantiate copies run, the template does not.</summary>
