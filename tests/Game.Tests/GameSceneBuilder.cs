@@ -674,5 +674,24 @@ namespace Game.Tests
             }
             return true;
         }
+
+        /// <summary>
+        /// Runs frames until done or the given seconds of real time: a server's answer arrives on its own
+        /// thread, however few frames pass meanwhile.
+        /// </summary>
+        public static bool RunUntilInRealTime(Func<bool> done, double seconds)
+        {
+            System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
+            while (!done())
+            {
+                if (watch.Elapsed.TotalSeconds > seconds)
+                {
+                    return false;
+                }
+                PlayerLoop.Step();
+                System.Threading.Thread.Sleep(2);
+            }
+            return true;
+        }
     }
 }

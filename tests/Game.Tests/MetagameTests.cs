@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using System.Threading;
 using Prime31;
 using Rendavio;
 using Rendavio.Online;
@@ -71,17 +70,7 @@ namespace Game.Tests
 
         static bool RunUntil(Func<bool> done, double seconds = 10)
         {
-            System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
-            while (!done())
-            {
-                if (watch.Elapsed.TotalSeconds > seconds)
-                {
-                    return false;
-                }
-                PlayerLoop.Step();
-                Thread.Sleep(2);
-            }
-            return true;
+            return RunUntilInRealTime(done, seconds);
         }
 
         /// <summary>

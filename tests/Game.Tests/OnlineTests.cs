@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
 using System.Net.Http;
 using System.Reflection;
@@ -151,20 +150,24 @@ namespace Game.Tests
         private static GuildService Guild { get { return OnlineMainProcess.GuildService; } }
 
         /// <summary>
-        /// Runs frames (the requests run on their own threads) until done or 40 s of real time, more
+        /// Runs frames until done or 40 s of real time, more
         /// than the player profile's 30 s auto-update, which brings a change whose refetch was lost.
         /// </summary>
         private static bool RunUntil(Func<bool> done, double seconds = 40)
         {
-            var watch = Stopwatch.StartNew();
-            while (!done())
+            return RunUntilInRealTime(done, seconds);
+        }
+
+        /// <summary>
+        /// The own guild finishes a dungeon that clears chapter 1 (100 points).
+        /// </summary>
+        private static void ClearFirstChapter()
+        {
+            Await(Guild.FinishInstance(new List<DungeonFinishedDelta>
             {
-                if (watch.Elapsed.TotalSeconds > seconds)
-                    return false;
-                PlayerLoop.Step();
-                Thread.Sleep(2);
-            }
-            return true;
+                new DungeonFinishedDelta { Type = "kill", Parameters = "enemy", Value = 100 },
+                new DungeonFinishedDelta { Type = "complete", Parameters = "dungeon", Value = 3 }
+            }));
         }
 
         private static void Await(Async request)
@@ -925,11 +928,7 @@ namespace Game.Tests
             LoginOnline();
             long own = CreateOwnGuild("Underdogs");
             // The newer guild clears chapter 1 (100 points): it outranks the older one, which has none.
-            Await(Guild.FinishInstance(new List<DungeonFinishedDelta>
-            {
-                new DungeonFinishedDelta { Type = "kill", Parameters = "enemy", Value = 100 },
-                new DungeonFinishedDelta { Type = "complete", Parameters = "dungeon", Value = 3 }
-            }));
+            ClearFirstChapter();
             GuildMenu menu = GuildScene(new[] { typeof(GuildRankingMenu) });
             OnlineMainProcess.Instance.RankGuild(own);
             GuildRankingMenu ranking = menu.GetPage<GuildRankingMenu>().GetComponent<GuildRankingMenu>();
@@ -949,11 +948,7 @@ namespace Game.Tests
             LoginOnline();
             long guildId = CreateOwnGuild("Seasoned");
             // Chapter 1 is cleared by a finished dungeon.
-            Await(Guild.FinishInstance(new List<DungeonFinishedDelta>
-            {
-                new DungeonFinishedDelta { Type = "kill", Parameters = "enemy", Value = 100 },
-                new DungeonFinishedDelta { Type = "complete", Parameters = "dungeon", Value = 3 }
-            }));
+            ClearFirstChapter();
             GuildMenu menu = GuildScene(new[] { typeof(GuildSeasonMenu) });
             OnlineMainProcess.Instance.ViewChapter(guildId);
             GuildSeasonMenu season = menu.GetPage<GuildSeasonMenu>().GetComponent<GuildSeasonMenu>();
