@@ -288,11 +288,11 @@ namespace Game.Tests
                 "m_subProgressionInfoText", NewText(), "m_subProgressionInfoPercent", NewText(), "m_errorPopUp", errorPopup, "m_downloadPopUp", downloadPopup);
             // Its Start hides both popups, then the variation loads, or a popup asks.
             PlayerLoop.Step();
-            RunUntil(() => ActiveScene != (int)ScenesIndex.Loading || errorPopup.gameObject.activeSelf || downloadPopup.gameObject.activeSelf, 120f);
+            RunUntilInRealTime(() => ActiveScene != (int)ScenesIndex.Loading || errorPopup.gameObject.activeSelf || downloadPopup.gameObject.activeSelf, 120f);
             if (downloadPopup.gameObject.activeSelf)
             {
                 download.onClick.Invoke();
-                RunUntil(() => ActiveScene != (int)ScenesIndex.Loading || errorPopup.gameObject.activeSelf, 120f);
+                RunUntilInRealTime(() => ActiveScene != (int)ScenesIndex.Loading || errorPopup.gameObject.activeSelf, 120f);
             }
             if (errorPopup.gameObject.activeSelf)
             {
