@@ -150,7 +150,7 @@ namespace Game.Tests
                     return profile;
                 };
                 OnlineMainProcess.GuildService.Connect(connection, Rendavio.Online.Guild.ConnectionMode.FakeUbi);
-                Assert.True(MenuSceneBuilder.RunUntil(() => { System.Threading.Thread.Sleep(2); return connection.Triggered; }, 60f) && !connection.IsFailed, "login failed: " + connection.FailedValue + string.Join("\n", s_errors));
+                Assert.True(GameSceneBuilder.RunUntilInRealTime(() => connection.Triggered, 60) && !connection.IsFailed, "login failed: " + connection.FailedValue + string.Join("\n", s_errors));
                 OnlineMainProcess online = OnlineMainProcess.Instance;
                 online.IsFullyInitialized = true;
                 online.IsOnline = true;
@@ -164,16 +164,15 @@ namespace Game.Tests
                 Assert.Equal("Guild", CurrentState(scene.Menu));
                 GameObject page = scene.Menu.GuildMenu.GetPage<GuildProfileContextMenu>();
                 List<string> buttons = new List<string>();
-                Assert.True(MenuSceneBuilder.RunUntil(() =>
+                Assert.True(GameSceneBuilder.RunUntilInRealTime(() =>
                 {
                     buttons.Clear();
                     foreach (Transform child in Field<GameObject>(page.GetComponent<GuildContextMenu>(), "m_actionBarPanel").transform)
                     {
                         buttons.Add(child.GetComponent<GuildContexualListItem>().Text.text);
                     }
-                    System.Threading.Thread.Sleep(2);
                     return buttons.Contains("Chat");
-                }), string.Join(",", buttons));
+                }, 5), string.Join(",", buttons));
                 Assert.True(page.activeInHierarchy);
                 Assert.Equal(me, Field<MightyOnlineProfile>(page.GetComponent<GuildProfileContextMenu>(), "m_profile").ProfileId);
                 Assert.Equal("Logout", buttons[0]);
