@@ -278,11 +278,12 @@ namespace Game.Tests
             GuildMenu menu = null;
             MenuSceneBuilder.Build(b =>
             {
+                // Before the menu's first frame, so no request goes out through the menu's services.
+                KeepOneGuildService();
                 menu = (GuildMenu)GameSceneBuilder.Get<Dictionary<Type, object>>(b, "m_shared")[typeof(GuildMenu)];
                 menu.Menus = pages.Where(p => p[0] != typeof(GuildMessagePopup)).Select(components => Page(b, components)).ToArray();
                 menu.Popups = pages.Where(p => p[0] == typeof(GuildMessagePopup)).Select(components => Prefab(Page(b, components))).ToArray();
             });
-            KeepOneGuildService();
             if (!menu.gameObject.activeInHierarchy)
             {
                 menu.gameObject.SetActive(true);
@@ -958,7 +959,8 @@ namespace Game.Tests
             Assert.Equal(new[] { false, true, false }, chapters.Select(c => c.IsExpanded));
             Assert.True(chapters[0].ChapterInfo.IsCleared);
             Assert.Equal(2, chapters[1].ChapterInfo.Objectives.Count);
-            Assert.True(RunUntil(() => Get<GameObject>(chapters[1], "m_objectiveContentPanel").GetComponentsInChildren<GuildSeasonObjectiveListItem>().Length == 2));
+            // The rows are read again: a later refresh of the guild rebuilds them.
+            Assert.True(RunUntil(() => Get<GameObject>(list.GetComponentsInChildren<GuildChapterMenu>()[1], "m_objectiveContentPanel").GetComponentsInChildren<GuildSeasonObjectiveListItem>().Length == 2));
             NoExceptions();
         }
 

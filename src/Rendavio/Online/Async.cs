@@ -275,7 +275,7 @@ namespace Rendavio.Online
             else if (IsFailed) {
 
             }
-            else if (future.IsValid)  {
+            else if (future.IsValid && !future.IsFailed)  {
 
             }
             else if (future.IsFailed)
