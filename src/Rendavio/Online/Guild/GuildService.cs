@@ -1500,7 +1500,7 @@ namespace Rendavio.Online.Guild
             }
             else if (role1 == "elder")
             {
-                if (role2 == "elder")
+                if (role2 == "elder" || role2 == "leader")
                     return false;
                 else
                     return true;
