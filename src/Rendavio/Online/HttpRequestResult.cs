@@ -77,14 +77,26 @@ namespace Rendavio.Online
             HttpWebRequest request = ((object[])result.AsyncState)[0] as HttpWebRequest;
             byte[] body = ((object[])result.AsyncState)[1] as byte[];
 
-            using (Stream stream = request.EndGetRequestStream(result))
+            try
             {
-                stream.Write(body, 0, body.Length);
-                stream.Close();
+                using (Stream stream = request.EndGetRequestStream(result))
+                {
+                    stream.Write(body, 0, body.Length);
+                    stream.Close();
+                }
+                // The response is requested only after the body stream is closed, so the full body is
+                // sent first.
+                IAsyncResult responseResult = request.BeginGetResponse(OnResponseStream, new object[] { request });
+                ThreadPool.RegisterWaitForSingleObject(responseResult.AsyncWaitHandle, HttpRequestResult<S>.TimeoutCallback, request, OnlineConfiguration.RequestTimout, true);
             }
-            // The response is requested only after the body stream is closed, so the full body is
-            // sent first.
-            request.BeginGetResponse(OnResponseStream, new object[] { request });
+            catch (WebException e)
+            {
+                FailedValue = new HttpError(-1, "WebExceptionStatus::" + Convert.ToString(e.Status), e.Message);
+            }
+            catch (Exception e)
+            {
+                HandleException(e);
+            }
         }
 
         private string m_json;
@@ -102,10 +114,9 @@ namespace Rendavio.Online
                     if (result.IsCompleted)
                     {
                         using (Stream stream = response.GetResponseStream())
-                        using (StreamReader reader = new StreamReader(stream, Encoding.ASCII))
+                        using (StreamReader reader = new StreamReader(stream, Encoding.UTF8))
                         {
-                            // Reads the reply as ASCII, so any non-ASCII bytes in the JSON do not
-                            // come through intact.
+                            // Reads the reply as UTF-8.
                             m_json = reader.ReadToEnd();
                             try {
                                 S json = GetContent<S>();
@@ -300,8 +311,8 @@ namespace Rendavio.Online
                 asyncResult = request.BeginGetRequestStream(OnRequestStream, new object[] { request, bytes });
             }
             int requestTimeout = OnlineConfiguration.RequestTimout;
-            // The wait handle belongs to the first async step. For body-carrying methods, the
-            // timeout covers getting the request stream, not the response.
+            // The wait handle belongs to the first async step. For body-carrying methods,
+            // OnRequestStream registers a second watch for the response.
             ThreadPool.RegisterWaitForSingleObject(asyncResult.AsyncWaitHandle, HttpRequestResult<S>.TimeoutCallback, request, requestTimeout, true);
         }
 
