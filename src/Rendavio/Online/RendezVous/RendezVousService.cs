@@ -380,7 +380,7 @@ namespace Rendavio.Online.RendezVous
         {
             var body = Helper.JSONEncode( data );
 
-            // tags is encoded here but not passed to the request, so it is not sent.
+            // tags is encoded here and passed to the request as the query.
             var requestParameters = new Dictionary<string, object>()
             {
                 { "tags", tags },
@@ -389,7 +389,7 @@ namespace Rendavio.Online.RendezVous
             // merging picks PATCH, for partial update, or PUT, for replacement, on the same entity
             // address.
             string method = merging ? "PATCH" : "PUT";
-            return SendSandboxRequest<JSONNode>( method, "/public/gameinfo_storage/v1/gameinfo_storage/entity/" + content_type + "/" + content_id, null, body );
+            return SendSandboxRequest<JSONNode>( method, "/public/gameinfo_storage/v1/gameinfo_storage/entity/" + content_type + "/" + content_id, null, body, urlEncoded );
         }
 
         public AsyncValue<JSONNode> FinishInstance( List<DungeonFinishedDelta> delta )
