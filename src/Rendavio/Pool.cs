@@ -136,11 +136,11 @@ namespace Rendavio
 
         /// <summary>
         /// Adds as many new elements as are in use, doubling the pool. When the used count is zero
-        /// (a pool of size 0), nothing is added and GetElement recurses without end.
+        /// (a pool of size 0), one element is added.
         /// </summary>
         private GameObject EmptyPool_Extend_Double(BeforeBackFromPoolDelegate deleg = null)
         {
-            int size = m_usedElements.Count;
+            int size = Math.Max(1, m_usedElements.Count);
             Debug.LogWarning("Extending pool \"" + PoolName + "\" by " + size + "elements.");
             Populate(size);
             return GetElement(deleg);
