@@ -46,7 +46,7 @@ namespace Rendavio
 
                 bool fileExisting = File.Exists(savableFileName.m_filePath);
 
-                s.OnSaveStarted(savableFileName.m_filePath, fileExist);
+                s.OnSaveStarted(savableFileName.m_filePath, fileExisting);
 
                 // Serialize the object
                 var file = File.Open(savableFileName.m_filePath, FileMode.Create);
