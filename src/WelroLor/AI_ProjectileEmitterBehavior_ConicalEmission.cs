@@ -15,8 +15,8 @@ namespace WelroLor
 		{
 			// For example, 3 projectiles in a 90 degree cone give 45 degree steps at -45, 0 and
 			// 45.
-			float step = m_ConeAngle / (m_ProjectileCount - 1);
-			float rotationOffset = m_ProjectileEmitterAngle-m_ConeAngle * 0.5f;
+			float step = m_ProjectileCount > 1 ? m_ConeAngle / (m_ProjectileCount - 1) : 0.0f;
+			float rotationOffset = m_ProjectileCount > 1 ? m_ProjectileEmitterAngle-m_ConeAngle * 0.5f : m_ProjectileEmitterAngle;
 			ProjectileEmitter emitter = animator.gameObject.GetComponent<ProjectileEmitter>();
 			for (int i=0; i<m_ProjectileCount; ++i)
 			{
