@@ -38,18 +38,21 @@ namespace WelroLor
 		public void Stop( SoundData soundData )
 		{
 			SoundPlayer soundPlayer = FindSoundPlayer( soundData );
+			if ( soundPlayer == null ) return;
 			soundPlayer.Stop();
 		}
 
 	    public void StopSoft(SoundData soundData)
 	    {
 	        SoundPlayer soundPlayer = FindSoundPlayer(soundData);
+	        if (soundPlayer == null) return;
 	        soundPlayer.StopSoft();
 	    }
 
 		public void Detach( SoundData soundData )
 		{
 			SoundPlayer soundPlayer = FindSoundPlayer( soundData );
+			if ( soundPlayer == null ) return;
 			soundPlayer.Detach( m_soundPlayersAttach );
 			m_soundPlayers.Remove( soundPlayer );
 		}
