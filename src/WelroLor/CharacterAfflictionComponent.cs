@@ -155,7 +155,7 @@ namespace WelroLor {
                     m_Afflictions.Add(affliction);
 					// Watchers are attached only when the instance is created, so watchers
 					// registered afterwards never reach existing afflictions. The indexed overload
-					// below never attaches watchers.
+					// below attaches watchers the same way.
 					RegisterAfflictionWatcher(affliction);
                 }
 
@@ -171,6 +171,7 @@ namespace WelroLor {
 					AfflictionEffectData afflictionEffectData = afflictionData.m_EffectsData[afflictionEffectDataIndex];
 					affliction = afflictionEffectData.GenerateAffliction(afflictionData);
 					m_Afflictions.Add(affliction);
+					RegisterAfflictionWatcher(affliction);
 				}
 
                 affliction.Start(character, sourceStats, sourceActionFormReport, sourceActionTrackingMarkers, sourceId);
