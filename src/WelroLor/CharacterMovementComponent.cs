@@ -204,8 +204,8 @@ namespace WelroLor
             float m_rollFinalDistance = gameData.m_rollFinalDistance * m_scalingFactor;
             float rollDistance = m_rollInitialDistance + m_rollFinalDistance;
 
-            m_rollInitialSpeed = m_rollInitialDistance / gameData.m_rollInitialDuration;
-            m_rollFinalSpeed = m_rollFinalDistance / gameData.m_rollFinalDuration;
+            m_rollInitialSpeed = gameData.m_rollInitialDistance / gameData.m_rollInitialDuration;
+            m_rollFinalSpeed = gameData.m_rollFinalDistance / gameData.m_rollFinalDuration;
     
             __debugDistance = rollDistance;
             m_distanceToTargetPos = rollDistance;
@@ -335,12 +335,15 @@ namespace WelroLor
         }
 
         /// <summary>
-        /// Assumes the effect is present; the VFX lookup reads a field of the result before any
-        /// null check.
+        /// Does nothing when the effect is no longer present.
         /// </summary>
         public void StopSpeedAlteration(MovementEffectData movementAlterationData, ushort sourceId)
         {
             SpeedAlterationData speedAlterationData = FindSpeedAlterationData(movementAlterationData, sourceId);
+            if (speedAlterationData == null)
+            {
+                return;
+            }
             StopSpeedAlterationVfx(speedAlterationData);
             m_speedAlterations.Remove(speedAlterationData);
         }
