@@ -65,7 +65,7 @@ namespace WelroLor
         /// </summary>
         static CharacterShieldData Pool_FreeToActive()
         {
-            int freeIndex = Mathf.Max(0, PoolFreeIndex - 1);
+            int freeIndex = PoolFreeIndex;
             if (freeIndex < PoolFreeIndex)
             {
                 Swap(Pool, freeIndex, PoolFreeIndex);
@@ -79,7 +79,7 @@ namespace WelroLor
             ++PoolFreeIndex;
             ++PoolReleaseIndex;
 
-            return Pool[freeIndex];
+            return Pool[PoolReleaseIndex - 1];
         }
 
         /// <summary>
@@ -186,6 +186,8 @@ namespace WelroLor
             characterShieldData.ShieldEffectData = shield;
             characterShieldData.SourceId = sourceId;
             characterShieldData.UnregisterDelegate = unregisterTargetableDelegate;
+            characterShieldData.ShieldVfxInstance = null;
+            characterShieldData.ShieldVfxComponent = null;
             // Shield HP is a flat amount or a fraction of base HP; 0.2 with 500 HP gives 100.
             // Other reduction types keep 0 HP.
             switch (shield.m_OffenseReductionType)
