@@ -98,6 +98,10 @@ namespace WelroLor
         {
             //we are detaching the attachment object from our visual component
             GameObject currentAttachment = m_visualEquipment[gearSlot];
+            if (currentAttachment != null)
+            {
+                m_renderers.Remove(currentAttachment.GetComponent<Renderer>());
+            }
 
             UnityEngine.Object.Destroy(currentAttachment);
 
@@ -110,6 +114,7 @@ namespace WelroLor
             GameObject oldGear = m_visualEquipment[slot];
             if (oldGear != null)
             {
+                m_renderers.Remove(oldGear.GetComponent<Renderer>());
                 UnityEngine.Object.Destroy(oldGear);
             }
 
@@ -123,13 +128,12 @@ namespace WelroLor
             }
             else
             {
-                // The off hand bone is looked up from this transform, while the main hand bone was
-                // found from the animator.
-                bone = transform.Find(OFF_HAND_BONE);
+                // The off hand bone is looked up from the animator, like the main hand bone.
+                bone = m_animator.transform.Find(OFF_HAND_BONE);
             }
 
             // The gear must have a Renderer at its root. It joins m_renderers so fades and
-            // enabling apply to it too, and it is never removed from the list.
+            // enabling apply to it too, and it is removed from the list when the gear is destroyed.
             Renderer newGearRenderer = newGear.GetComponent<Renderer>();
             newGearRenderer.sharedMaterial = m_material;
             m_renderers.Add(newGearRenderer);
