@@ -249,6 +249,7 @@ namespace WelroLor
             }
 
             m_collectVFX = collect_vfx;
+            m_collectPartSystems = m_collectVFX.GetComponentsInChildren<ParticleSystem>(true);
             m_collectVFX.SetActive(false);
         }
         #region animations
@@ -267,8 +268,8 @@ namespace WelroLor
         #region vfx
         public void PlayCollectVFX()
         {
-            // Without particle systems found in Awake the collect VFX is never shown, including
-            // one added later by SetupFromPrefabs.
+            // Without particle systems found in Awake or SetupFromPrefabs the collect VFX is never
+            // shown.
             if (m_collectPartSystems == null)
 				return;
 
