@@ -22,6 +22,7 @@ namespace WelroLor
 		private bool[]							m_activeSystems;
 		private ComposedVFXCompleteFunc 		m_isCompleteFunction;
 		private List<TimedCallback>				m_timedCallbacks;
+		private bool							m_isDisableRunning;
 
 		[HeaderAttribute("Custom bounding box")]
 		[SerializeField]
@@ -228,6 +229,7 @@ namespace WelroLor
 			StartTrails();
 
 			// If there are timed events or the VFX can't loop, explicitly disable the particles after they reach their maximum duration
+			m_isDisableRunning = false;
 			if (IsTimed() || !CanLoop)
 			{
 				StartCoroutine(DisableParticleSystems());
@@ -247,7 +249,7 @@ namespace WelroLor
 			// them off.
 			TryRemoveLoopMode();
 			StopTrails();
-			if (!IsTimed() && CanLoop)
+			if (!m_isDisableRunning && CanLoop)
 			{
 				StartCoroutine(DisableParticleSystems());
 			}
@@ -258,6 +260,7 @@ namespace WelroLor
 		/// </summary>
 		private IEnumerator DisableParticleSystems()
 		{
+			m_isDisableRunning = true;
 			float timeStart = Time.realtimeSinceStartup;
 			int nbSystemsAlive = m_nbActiveSystems;
 			while (nbSystemsAlive > 0 || m_timedCallbacks.Count > 0)
@@ -299,6 +302,7 @@ namespace WelroLor
 
 			// Execute complete callback once the frame has been rendered
 			// This avoids having another VFX instance start and overlapping with this one (when this VFX ends)
+			m_isDisableRunning = false;
 			if (m_isCompleteFunction != null)
 			{
 				m_isCompleteFunction(this);
