@@ -65,6 +65,8 @@ namespace WelroLor
 
             public void PlayMain()
             {
+                if (State == (int)DungeonMusicStates.Transition)
+                    SetState((int)m_TransitionInState);
                 // With nothing playing there is nothing to fade out, so the intro starts at full
                 // volume right away instead of going through Transition.
                 if (m_Current == null)
@@ -88,6 +90,8 @@ namespace WelroLor
             }
             public void PlayBoss()
             {
+                if (State == (int)DungeonMusicStates.Transition)
+                    SetState((int)m_TransitionInState);
                 if (m_Current == null)
                 {
                     // Boss music started from silence stays in the None state, since
