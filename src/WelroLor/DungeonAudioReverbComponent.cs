@@ -95,6 +95,8 @@ namespace WelroLor
             float roomAudioDistanceNext;
 
             GetRoomValues(stage, playerPosition, roomIndex, out roomAudioInfoCurrent, out roomAudioDistanceCurrent);
+            if (roomAudioInfoCurrent == null)
+                return;
             // Neighbours fall back to the current room's data, so the weighted sums below never
             // read null when a neighbour does not exist.
             GetRoomValues(stage, playerPosition, roomIndex - 1, out roomAudioInfoPrevious, out roomAudioDistancePrevious, roomAudioInfoCurrent);
