@@ -91,9 +91,9 @@ namespace WelroLor
 					return defaultValue;
 				}
 				JSONNode value = data[propertyName];
-				// Uses ReferenceEquals because SimpleJSON overloads == and reports missing nodes
+				// Uses == because SimpleJSON overloads == and reports missing nodes
 				// as equal to null.
-				if ( ReferenceEquals( value, null ) )
+				if ( value == null )
 				{
 					return defaultValue;
 				}
@@ -168,6 +168,8 @@ namespace WelroLor
 		{
 			var fp = m_owner.FederatedProfile;
 			var @public = IsPublic() ? "public" : "private";
+			if ( fp == null )
+				return;
 			if ( m_data.Count > 0 )
 			{
 				GuildService guildService = OnlineMainProcess.GuildService;
