@@ -55,6 +55,10 @@ namespace WelroLor
 			s_recycleResults.Clear();
 			// Works on a fresh card instance so reparenting it under the anchor leaves the
 			// caller's card in place.
+			if (null != m_mightyCard)
+			{
+				Destroy(m_mightyCard.gameObject);
+			}
 			m_mightyCard = MightyCardData.InstantiateMightyCard(cardToCopy);
 			m_gear = gear;
 			m_onQuitCallback = onQuitCallback;
