@@ -307,7 +307,7 @@ namespace WelroLor
             get
             {
                 var data = Singleton<GearSystemData>.Instance;
-                return data._ComputeStatsLevel( data.BestRankMax, GetMaxUpgrade( data.BestAvailableRank ), data.AffixLevelMax );
+                return data._ComputeStatsLevel( data.BestAvailableRank, GetMaxUpgrade( data.BestAvailableRank ), data.AffixLevelMax );
             }
         }
 
