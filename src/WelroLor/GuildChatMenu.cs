@@ -130,9 +130,9 @@ namespace WelroLor
 		{
 			base.OnDisable();
 			
-			// Must match the condition in OnEnable: the updater exists only if it was initialized
-			// then, so a state change while enabled could leave a null updater here.
-			if(OnlineMainProcess.Instance.IsFullyInitialized)
+			// The updater exists only if it was created in OnEnable, so it is checked directly;
+			// the initialization state may change while enabled.
+			if(m_longPollingBucketUpdater != null)
 			{
 				m_longPollingBucketUpdater.StopListening();
 			}
