@@ -76,7 +76,9 @@ namespace WelroLor
             GuildService service = OnlineMainProcess.GuildService;
             SeasonInfo.EndlessInfoProxy endlessInfo = m_guild.SeasonInfo.Endless;
 
+            m_guildEndlessDepth.GoToDepthButton.onClick.RemoveListener(OnGoToDepthButtonClick);
             m_guildEndlessDepth.GoToDepthButton.onClick.AddListener(OnGoToDepthButtonClick);
+            m_guildEndlessWarEffort.ParticipateButton.onClick.RemoveListener(OnParticipateButtonClick);
             m_guildEndlessWarEffort.ParticipateButton.onClick.AddListener(OnParticipateButtonClick);
 
             m_guildEndlessWarEffort.GearToGiveText.text = endlessInfo.WarEffort.Amount.ToString();
