@@ -115,8 +115,8 @@ namespace WelroLor
                 foreach (var item in m_fields)
                 {
                     var name = item.Key;
-                    // Types other than Int, Float or String write null into the property.
-                    object val = null;
+                    // Types other than Int, Float or String keep their current value.
+                    object val = m_profile[name];
                     var type = m_profile.GetPropertyType(name);
 
                     if (type.ContentType == ContentType.Int)
