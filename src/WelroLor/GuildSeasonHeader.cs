@@ -82,8 +82,13 @@ namespace WelroLor
             }
 
 
-            // The season comes from the guild and is read without a null check here.
+            // The season comes from the guild and may be null, in which case the season fields are
+            // left as they are.
             SeasonInfo season = m_guild.SeasonInfo;
+            if (season == null)
+            {
+                return;
+            }
             m_seasonNameText.text = season.Name;
 
             // Finished is tested before started, so an ended season shows "Has Ended" even though
