@@ -53,8 +53,15 @@ namespace WelroLor
                 // The same title string also carries the message type. If it does not parse, the
                 // type becomes "unknown" and the auto-read and delete flags keep their earlier
                 // values.
-                JSONNode message = JSON.Parse(Header["title"]);
-                if (message == null)
+                JSONNode message = null;
+                try
+                {
+                    message = JSON.Parse(Header["title"]);
+                }
+                catch (Exception)
+                {
+                }
+                if (message == null || message.AsObject == null)
                     MessageType = "unknown";
                 else
                 {
