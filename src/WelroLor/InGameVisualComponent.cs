@@ -355,7 +355,9 @@ namespace WelroLor {
                 // intensity, and a later fade to alpha 0 takes longer than it would from 1.
                 m_rimColorTarget = new Color(targetColor.r,targetColor.g,targetColor.b,10);
                 m_rimDampingFactor = 0.2f;
-                m_currentBuffs.Add(buff);
+                if (!m_currentBuffs.Contains(buff)) {
+                    m_currentBuffs.Add(buff);
+                }
             } else {
                 global::Debug.LogWarning("Missing RimLight color for Buff " + ((GameStats)buffIndex).ToString());
             }
@@ -394,9 +396,9 @@ namespace WelroLor {
                             Collider c = character.GetComponent<Collider>();
                             if(null != c) {
                                 Bounds b = c.bounds;
-                                // This adds bounds size to bounds center in world space, then uses
-                                // the result as part of a local offset.
-                                boxPosSize = b.size + b.center;
+                                // This adds bounds size to the bounds center taken relative to
+                                // this transform, then uses the result as part of a local offset.
+                                boxPosSize = b.size + (b.center - this.transform.position);
                             }
                         }
                         t.SetParent(this.transform,false);
