@@ -151,9 +151,9 @@ namespace WelroLor
 
                 base.NotifyInputReleased( inputId, position, timeStamp );
                 m_commandsReceiver.NotifyStopMovement();
-                // A release without any real movement counts as a tap attack, and the attack time
-                // is recorded for the hold rule.
-                if( !m_isMoving )
+                // A quick release without any real movement counts as a tap attack, and the attack
+                // time is recorded for the hold rule.
+                if( !m_isMoving && ( timeStamp - m_initialHoldTimeStamp ) <= c_holdDurationMin )
                 {
                     m_commandsReceiver.NotifyAttack();
                     m_lastAttackTimeStamp = Time.realtimeSinceStartup;
