@@ -163,9 +163,9 @@ namespace WelroLor
                     RevealObjectiveButton(m_currentObjectiveButtonIndex);
 
                     // Leaves after revealing the last objective. When StoryObjectives is null,
-                    // only index 0 is revealed before leaving. An empty list never equals index
-                    // -1, so index 0 is revealed and the index keeps growing.
-                    if (m_levelCompleteUI.StoryObjectives == null || m_currentObjectiveButtonIndex == m_levelCompleteUI.StoryObjectives.Count - 1)
+                    // only index 0 is revealed before leaving. An empty list also leaves after
+                    // revealing index 0.
+                    if (m_levelCompleteUI.StoryObjectives == null || m_currentObjectiveButtonIndex >= m_levelCompleteUI.StoryObjectives.Count - 1)
                     {
                         State = (int)DungeonCompleteStates.Animate_ReceivedCoins;
                     }
@@ -342,6 +342,7 @@ namespace WelroLor
 
                 while (playerExperience >= m_levelCompleteUI.PlayerProfile.Experience.GetExperienceRequiredToLevelUp(playerLevel))
                 {
+                    m_targetResourceAmount -= m_levelCompleteUI.PlayerProfile.Experience.GetExperienceRequiredToLevelUp(playerLevel);
                     playerExperience -= m_levelCompleteUI.PlayerProfile.Experience.GetExperienceRequiredToLevelUp(playerLevel);
                     playerLevel++;
                     m_levelUpPopup.LevelUp(playerLevel);
@@ -353,8 +354,8 @@ namespace WelroLor
                 }
 
                 // Keeping the level reached lets the next tick continue from it instead of
-                // replaying the earlier level-ups. The target value passed at the end is still the
-                // old experience plus the gain, not rebased.
+                // replaying the earlier level-ups. The target value passed at the end is rebased
+                // by the experience consumed in level-ups.
                 m_levelCompleteUI.m_oldLevel = playerLevel;
 
                 MightyMenuSystem.Instance.UpdateExperienceCounter(playerExperience, m_levelCompleteUI.PlayerProfile.Experience.GetExperienceRequiredToLevelUp(playerLevel));
