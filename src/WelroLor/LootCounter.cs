@@ -188,10 +188,10 @@ namespace WelroLor
 
         public void TranslateCardPreview()
         {
-            // Both branches move toward this counter's own RectTransform.
+            // Moves toward the alternative transform when one is set, else this counter's own RectTransform.
             if (m_LootCounterAlternativeTransform != null)
             {
-                m_CardPreview.Translate( m_RectTransform );
+                m_CardPreview.Translate( m_LootCounterAlternativeTransform );
             }
             else
             {
@@ -240,7 +240,8 @@ namespace WelroLor
                 return;
 
             m_LootCounterFSM.ManualUpdate();
-            m_CardPreview.ManualUpdate();
+            if (m_CardPreview != null)
+                m_CardPreview.ManualUpdate();
         }
 
         #region LootCounterFSM
@@ -264,11 +265,10 @@ namespace WelroLor
 
             public override bool GetNextState(ref LootCounterStateIndex nextState)
             {
-                // WAIT always goes to SHOW, even without a card preview; TryShowLootCard is the
-                // path that skips it.
+                // WAIT goes to SHOW, or straight to INCREMENT when there is no card preview.
                 if( lootCounterRef.HasLootCardToShow() )
                 {
-                    nextState = LootCounterStateIndex.SHOW;
+                    nextState = lootCounterRef.m_CardPreview != null ? LootCounterStateIndex.SHOW : LootCounterStateIndex.INCREMENT;
                     return true;
                 }
 
