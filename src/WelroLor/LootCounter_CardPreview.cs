@@ -86,6 +86,7 @@ namespace WelroLor
         {
             // Briefly plays the show clip to read its length, then hides again, so later calls to
             // Show can report the duration.
+            m_Animator.speed = 1.0f;
             m_Animator.SetTrigger("OnShow");
             // The 0.01 second step makes the triggered transition take effect so the current clip
             // can be read.
@@ -97,6 +98,7 @@ namespace WelroLor
 
             m_Animator.SetTrigger("OnHide");
             m_Animator.Update(0.01f);
+            m_Animator.speed = 0.0f;
             // Stops particles the sample playback may have started.
             StopAppearanceEffects();
             StopTrailEffects();
