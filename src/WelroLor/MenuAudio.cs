@@ -70,6 +70,11 @@ namespace WelroLor
 
                     SetState((int)MenuMusicStates.PlayingMainIntro);
                 }
+                else if (m_Current == m_MenuAudio.IntroAudioSource)
+                {
+                    // The intro is already playing, so it simply carries on.
+                    SetState((int)MenuMusicStates.PlayingMainIntro);
+                }
                 else
                 {
                     // An already playing track is faded out while the intro is faded back in.
