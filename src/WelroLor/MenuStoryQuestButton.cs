@@ -42,6 +42,7 @@ namespace WelroLor
                 return;
             }
 
+            gameObject.SetActive(true);
             m_QuestIndex = questIndex;
             
 		    string nameId = castleData.Quests[questIndex].NameLocalizationId;
