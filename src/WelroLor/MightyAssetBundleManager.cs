@@ -162,7 +162,7 @@ namespace WelroLor
                     yield return null;
                 }
 
-                if (webRequest.isError)
+                if (webRequest.isError || webRequest.responseCode >= 400)
                 {
                     subProgressionInfoText.enabled = false;
                     subProgressionInfoPercent.enabled = false;

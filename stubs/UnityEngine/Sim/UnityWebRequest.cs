@@ -79,5 +79,10 @@ namespace UnityEngine.Networking
         public bool isError { get { return m_transfer.isDone && m_transfer.transportError; } }
 
         public string error { get { return isError ? m_transfer.error : null; } }
+
+        /// <summary>
+        /// The HTTP status of the answer; 0 until one is received.
+        /// </summary>
+        public long responseCode { get { return m_transfer.responseCode; } }
     }
 }

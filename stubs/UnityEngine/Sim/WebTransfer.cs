@@ -46,6 +46,8 @@ namespace UnityEngine
 
         public byte[] data { get { lock (m_lock) { return m_data; } } }
 
+        public long responseCode { get { lock (m_lock) { return m_responseCode; } } }
+
         public bool succeeded
         {
             get { lock (m_lock) { return m_done && !m_transportError && m_responseCode >= 200 && m_responseCode < 300; } }
