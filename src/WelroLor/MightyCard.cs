@@ -193,6 +193,7 @@ namespace WelroLor
 				cardButton.colors = colors;
 			}
 			m_cardButton = cardButton;
+			cardButton.enabled = true;
 			
 			// Add the UnityAction
 			cardButton.onClick.AddListener(onClickDelegate);
@@ -205,7 +206,7 @@ namespace WelroLor
 		public void Unbuttonize()
 		{
 			// The Button component stays on the GameObject, only disabled. A later Buttonize finds
-			// it through GetComponent, but does not enable it again.
+			// it through GetComponent and enables it again.
 			if (m_cardButton)
 			{
 				m_cardButton.enabled = false;
@@ -683,8 +684,8 @@ namespace WelroLor
 		}
 
 		/// <summary>
-		/// The currency type and amount are not copied, so a currency card copied this way shows
-		/// whatever currency data this card already held.
+		/// The currency type and amount are copied too, so a currency card copied this way shows
+		/// the same currency data as the other card.
 		/// </summary>
 		public void CopyFromCard(MightyCard other)
 		{
@@ -693,6 +694,8 @@ namespace WelroLor
 			m_dropRarity = other.m_dropRarity;
 			m_materialType = other.m_materialType;
 			m_materialElement = other.m_materialElement;
+			m_currencyType = other.m_currencyType;
+			m_currencyAmount = other.m_currencyAmount;
 			m_gearLevel = other.m_gearLevel;
 			m_gearType = other.m_gearType;
 			m_gearElement = other.m_gearElement;
