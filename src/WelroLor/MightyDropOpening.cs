@@ -344,6 +344,8 @@ namespace WelroLor
             // Skip listeners are added only in WaitInput_CardsDone.
             SkipButton.onClick.RemoveAllListeners();
             // Next and Retry listeners are added each time the flow is initialised.
+            NextButton.onClick.RemoveListener(OnNextButtonReleased);
+            RetryButton.onClick.RemoveListener(OnRetryButtonReleased);
             NextButton.onClick.AddListener(OnNextButtonReleased);
             RetryButton.onClick.AddListener(OnRetryButtonReleased);
         }
@@ -542,6 +544,8 @@ namespace WelroLor
             PlayerProfile.IsDirty = true;
 
             SaveManager.Instance.Save(PlayerProfile);
+
+            RewardPack = null;
         }
 
         private void UpdateGearMightyCard(MightyCard mc, Gear gear, CardType cardType, StuffVisual visual = null)
