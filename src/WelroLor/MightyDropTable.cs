@@ -358,10 +358,11 @@ namespace WelroLor
                     default:
                         break;
                 }
+                bool conditionChanged = dropDescriptionData.ConditionFullfiled != conditionFullfilled;
                 dropDescriptionData.ConditionFullfiled = conditionFullfilled;
                 // A failed condition always forces a recompute because ComputeRules sets that
                 // entry's weight to 0.
-                needsWeightRefresh = needsWeightRefresh || !conditionFullfilled;
+                needsWeightRefresh = needsWeightRefresh || !conditionFullfilled || conditionChanged;
             }
 
             if (needsWeightRefresh)
