@@ -390,7 +390,7 @@ namespace WelroLor
                 }
 
                 // Rotate to the same direction as previous chunk.
-                room2.transform.Rotate(Vector3.up, liRotation + liRotateTotalAngle);
+                room2.transform.localRotation = Quaternion.AngleAxis(liRotation + liRotateTotalAngle, Vector3.up);
                 liRotateTotalAngle = liRotation + liRotateTotalAngle;
 
                 // Offset of the center between the old and new transform
