@@ -317,6 +317,8 @@ namespace WelroLor
             {
                 string sSkills = (string)this["Skills"];
                 string likeJson = sSkills.Substring(1, sSkills.Length - 2);
+                if (likeJson.Length == 0)
+                    return new List<string>();
                 return new List<string>(likeJson.Split(','));
             }
 
@@ -586,7 +588,8 @@ namespace WelroLor
         public Async Request()
         {
             // force immediate updates
-            m_requestMinDuration = 1;
+            if (m_requestInProgress == null || m_requestMinDuration > 0.0)
+                m_requestMinDuration = 1;
 
             if (m_requestInProgress != null) return m_requestInProgress;
             m_requestInProgress = new Async();
@@ -624,9 +627,15 @@ namespace WelroLor
                     {
                         Async request = Request_();
                         request.Then += updated;
-                        // Failure is forwarded but the pending request is not cleared, so later
-                        // Request calls return the same failed Async.
-                        request.Except += () => { m_requestInProgress.FailedValue = request.FailedValue; };
+                        // Failure is forwarded and the pending request is cleared, so the next
+                        // Request starts a new one.
+                        request.Except += () =>
+                        {
+                            var failed = m_requestInProgress;
+                            m_requestInProgress = null;
+                            m_requestMinDuration = 1;
+                            failed.FailedValue = request.FailedValue;
+                        };
                     }
                     else
                     {
@@ -698,6 +707,10 @@ namespace WelroLor
                         // Requests are finished
                         requests.EmitThen();
                     };
+                    profile.Except += () =>
+                    {
+                        requests.FailedValue = profile.FailedValue;
+                    };
                 }
                 else
                 {
@@ -710,7 +723,7 @@ namespace WelroLor
             // case the federated request waits for it.
             string federatedId = guildService.GetFederatedId(m_profileId);
             // if we got the identifier, request the profile straight away
-            if (federatedId != null)
+            if (federatedId != null || !OnlineMainProcess.Instance.IsUsingRendezVous)
             {
                 RequestFederatedProfile();
             }
