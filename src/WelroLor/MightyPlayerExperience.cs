@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Rendavio;
 
 namespace WelroLor
@@ -73,7 +74,8 @@ namespace WelroLor
 			
             // While we have enough experience to reach the next level,
 			// reward the player with it
-			while (m_currentExperience >= ExperienceToNextLevel)
+			while (m_currentExperience >= ExperienceToNextLevel
+				&& m_currentLevel < SingletonMonoBehaviour<MightyGlobalData>.Instance.ExperiencePerLevel.Count())
 			{
 				// remove experience needed to level
 				m_currentExperience -= ExperienceToNextLevel;
