@@ -217,11 +217,12 @@ namespace WelroLor
 
         public void NotifySkillChanged()
         {
-            // The count is read once, so watchers added during notification are skipped; removing
-            // a watcher during notification can shift or overrun the indexes.
-            for (int i = 0, listenerCount = m_skillChangedListener.Count; i < listenerCount; ++i)
+            // The watchers are copied first, so watchers added or removed during notification
+            // only take effect from the next notification.
+            System.Action[] listeners = m_skillChangedListener.ToArray();
+            for (int i = 0, listenerCount = listeners.Length; i < listenerCount; ++i)
             {
-                m_skillChangedListener[i]();
+                listeners[i]();
             }
         }
 
