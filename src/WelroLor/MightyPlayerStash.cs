@@ -313,7 +313,7 @@ namespace WelroLor
 			{
 				// Re-equips the main hand when switching between two-handed and one-handed, even
 				// if its score is lower, so the combo stays consistent.
-				if (comboMainHandMetascore > equippedMainHandMetascore || comboMainHandIs2Handed != equippedComboMainHandIs2Handed)
+				if (bestMainHand != null && (comboMainHandMetascore > equippedMainHandMetascore || comboMainHandIs2Handed != equippedComboMainHandIs2Handed))
 				{
 					bestGearAction(bestMainHand);
 				}
