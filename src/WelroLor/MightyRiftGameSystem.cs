@@ -96,6 +96,12 @@ namespace WelroLor
 
 			GameEvent.d_OnEnemyDeath += EnemyDeath;
 		}
+
+		public override void OnDestroy()
+		{
+			GameEvent.d_OnEnemyDeath -= EnemyDeath;
+			base.OnDestroy();
+		}
 		#endregion
 
 		public override void OnRetry()
