@@ -623,7 +623,7 @@ namespace WelroLor
             Vector3 tileSize = preset.GetTileSize();
 
             // y-axis is not treated as a tile-base transform
-            Vector3 abs = new Vector3(transform.TileIndex.x * tileSize.x, transform.LocalPosition.y * tileSize.y, transform.TileIndex.y * tileSize.z);
+            Vector3 abs = new Vector3(transform.TileIndex.x * tileSize.x, 0.0f, transform.TileIndex.y * tileSize.z);
             Vector3 rel = VectorUtils.multiply(transform.LocalPosition, tileSize);
 
             return abs + rel;
