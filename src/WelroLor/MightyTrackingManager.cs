@@ -281,8 +281,8 @@ namespace WelroLor
         
         /// <summary>
         /// Maps a boxed value onto the matching JSON type. Anything unrecognised, including enums,
-        /// is written as its ToString text. A null value reaches ToString and throws, so callers
-        /// must pass non-null values. For example, a GearSlot passed without ToString still arrives
+        /// is written as its ToString text. A null value is left out of the payload. For example,
+        /// a GearSlot passed without ToString still arrives
         /// as its name string.
         /// </summary>
         private static void AddVar_UbiServices(JSONClass jsonData, KeyValuePair<string, object> item)
@@ -298,7 +298,7 @@ namespace WelroLor
                 jsonData.Add(item.Key, new JSONData((float)item.Value));
             else if (item.Value is double)
                 jsonData.Add(item.Key, new JSONData((double)item.Value));
-            else
+            else if (item.Value != null)
                 jsonData.Add(item.Key, new JSONData(item.Value.ToString()));
         }
         
