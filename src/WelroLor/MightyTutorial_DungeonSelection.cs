@@ -29,8 +29,7 @@ namespace WelroLor
                 CreateStatesFromEnum(typeof(TutorialState));
 
                 // When skipping the start-up wait, the first state is OpenQuestMenu. Otherwise it
-                // waits for the menu system and then moves on to OpenCampaignMenu, so
-                // OpenQuestMenu is not shown on that path.
+                // waits for the menu system and then moves on to OpenQuestMenu.
                 if (shouldSkipSceneInitilizationWaiting == true)
                 {
                     this.InitialState = (int)TutorialState.OpenQuestMenu;
@@ -49,7 +48,7 @@ namespace WelroLor
             }
             private void OnMenuSystemInitialized()
             {
-                this.State = (int)TutorialState.OpenCampaignMenu;
+                this.State = (int)TutorialState.OpenQuestMenu;
             }
 
             /// <summary>
