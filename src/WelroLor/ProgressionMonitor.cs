@@ -278,6 +278,7 @@ namespace WelroLor
             // Clearing and Initialize must come before AddWatcher, or loaded watchers would pile
             // onto existing buckets.
             m_activeWatchers.Clear();
+            m_CurrentDailyQuests.Clear();
             m_watcherDictionnary.Clear();
             Initialize();
 
@@ -295,6 +296,8 @@ namespace WelroLor
                 for (int i = 0; i < n; i++)
                 {
                     var index = dataSource.m_currentDailyQuestIndexes[i];
+                    if (index < 0)
+                        continue;
                     // Relies on the saved positions matching the order watchers were just added
                     // in.
                     var watcher = m_activeWatchers[index];
