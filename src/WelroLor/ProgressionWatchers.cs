@@ -52,13 +52,14 @@ namespace WelroLor
         public abstract float GetObjectiveProgression();
 
         /// <summary>
-        /// HasBeenClaimed is stored in the saved data but not restored here.
+        /// HasBeenClaimed is stored in the saved data and restored here.
         /// </summary>
         public override void SetupFromSavableObject(SavableData source)
         {
             var realSource = (ObjectifDataSavable)source;
             StartedTime = realSource.StartedTime;
             QuestGUID = realSource.Guid;
+            HasBeenClaimed = realSource.HasBeenClaimed;
         }
     }
 
