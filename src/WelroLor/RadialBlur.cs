@@ -72,6 +72,11 @@ namespace WelroLor
             if (!m_compositingRT)
             {
                 m_compositingRT = m_gameCompositing.GetCompositingRenderTexture();
+                if (!m_compositingRT)
+                {
+                    m_finalBlurRenderTexture = null;
+                    return;
+                }
             }
 
             RenderTextureFormat highTextureFormat = RenderTextureFormat.RGB565;
