@@ -133,6 +133,7 @@ namespace WelroLor
             amount = Math.Max(count, (UInt32)(((float)amount) * bonusFactor));
 
 
+            this.m_bonusCoins.Clear();
             List<UInt32> list = new List<UInt32>((int)count);
             DropTools.GenerateDroppedCurrencyList(ref list, amount, (int)count, 20.0f , RNG);
 
