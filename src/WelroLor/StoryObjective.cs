@@ -248,6 +248,8 @@ namespace WelroLor
         m_trackedValues[(StoryTrackedValueType)(int)lArray.GetValue(i)] = 0;
       }
 
+      m_enemyKilledByFlag = new SerializableDictionary<int, int>();
+
       m_currentObjectives.Clear();
 
       for (int i = 0; i < lObjectives.Count; ++i)
