@@ -826,6 +826,25 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void G5_elder_cannot_kick_or_ban_the_leader()
+        {
+            string astrid = OtherPlayer("Astrid");
+            long guildId = OtherClan(astrid, "Shieldmaidens", "AutoAccepted");
+            Scene<GuildService>("GuildService");
+            LoginOnline();
+            Await(Guild.Apply(guildId, "hi"));
+            Http("PUT", "/public/clans/v1/clans/mighty_guild/" + guildId + "/members/profiles/" + Guild.PlayerProfileId, "{\"role\":\"elder\"}", astrid);
+            Await(Guild.RequestClanProfile());
+            Await(Guild.RequestClanProfile(astrid));
+            Await(Guild.RequestClanInfo(guildId));
+            Await(Guild.RequestFederatedProfileByProfileId(astrid));
+            Assert.Equal("elder", Guild.GetPlayerRole());
+            Assert.False(Guild.CanKickPlayer(astrid));
+            Assert.False(Guild.CanBanPlayer(astrid));
+            NoExceptions();
+        }
+
+        [Fact]
         public void G11_mailbox_rows_reach_server_and_rewards_are_granted()
         {
             string ragnar = OtherPlayer("Ragnar");
