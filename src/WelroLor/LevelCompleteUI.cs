@@ -340,7 +340,8 @@ namespace WelroLor
 
                 ushort playerLevel = (ushort)m_levelCompleteUI.m_oldLevel;
 
-                while (playerExperience >= m_levelCompleteUI.PlayerProfile.Experience.GetExperienceRequiredToLevelUp(playerLevel))
+                while (playerExperience >= m_levelCompleteUI.PlayerProfile.Experience.GetExperienceRequiredToLevelUp(playerLevel)
+                    && playerLevel < MightyGlobalData.Instance.ExperiencePerLevel.Length)
                 {
                     m_targetResourceAmount -= m_levelCompleteUI.PlayerProfile.Experience.GetExperienceRequiredToLevelUp(playerLevel);
                     playerExperience -= m_levelCompleteUI.PlayerProfile.Experience.GetExperienceRequiredToLevelUp(playerLevel);
