@@ -226,6 +226,22 @@ namespace Game.Tests
             Assert.False(stash.HasAnyBetterUnequippedGear());
         }
 
+        [Fact]
+        public void M5_optimize_swaps_a_two_hander_for_a_better_shield_without_a_one_hander()
+        {
+            TestScene.Reset();
+            MightyPlayerStash stash = CreateGlobalData().PlayerProfile.Stash;
+            Gear hammer = NewGear(GearType.TwoHandsHammer);
+            Gear shield = NewGear(GearType.Shield, upgrade: 4);
+            stash.AddStuffToStash(hammer);
+            stash.AddStuffToStash(shield);
+            stash.EquipStuff(hammer);
+            Assert.True(shield.Metascore > hammer.Metascore);
+
+            Assert.True(stash.OptimizeEquipedStuff());
+            Assert.Same(shield, stash.GetEquippedGear(GearSlot.OffHand));
+        }
+
         /// <summary>The object a level's last tracked enemy is, for the level-complete drop.</summary>
         sealed class Tracked : ITrackedObject
         {
