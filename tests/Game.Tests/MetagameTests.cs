@@ -657,6 +657,24 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void M15_xp_past_the_last_level_keeps_the_last_level()
+        {
+            TestScene.Reset();
+            MightyPlayerProfile profile = CreateGlobalData().PlayerProfile;
+            uint[] table = MightyGlobalData.Instance.ExperiencePerLevel;
+            uint all = 0;
+            foreach (uint xp in table)
+            {
+                all += xp;
+            }
+
+            profile.Experience.RewardExperience(all + 5);
+            Assert.Equal(table.Length, profile.Experience.CurrentLevel);
+            Assert.Equal(table[table.Length - 1] + 5, profile.Experience.CurrentExperience);
+            Assert.Equal(table[table.Length - 1], profile.Experience.ExperienceToNextLevel);
+        }
+
+        [Fact]
         public void M17_profile_round_trips_through_its_save_file()
         {
             string dataPath = TestScene.Reset();
