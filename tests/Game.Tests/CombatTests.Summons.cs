@@ -232,6 +232,26 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void C14_a_conical_emitter_of_one_projectile_fires_it_along_its_aim()
+        {
+            GameSceneBuilder b = Scene(0);
+            b.Pool("Bolt", SolidBolt(b), 8);
+            b.EnemyPrefab("SoldierSkeleton", IdleTree());
+            b.Start();
+            Enemy enemy = GameSceneBuilder.SpawnEnemy("SoldierSkeleton", new Vector3(30f, 0f, 0f));
+            Run(0.5f);
+            AI_ProjectileEmitterBehavior_ConicalEmission cone = ScriptableObject.CreateInstance<AI_ProjectileEmitterBehavior_ConicalEmission>();
+            cone.m_ProjectileCount = 1;
+            ProjectileEmitter emitter = AnimatorEmitter(cone, "Bolt", enemy);
+
+            Until(() => FlyingBolts().Count == 1, 1f, "the bolt was not fired");
+            Vector3 velocity = FlyingBolts()[0].GetComponent<Rigidbody>().velocity;
+            Assert.Equal(60f * Time.fixedDeltaTime, velocity.magnitude, 3);
+            Assert.Equal(0f, Mathf.Round(AngleAroundUp(emitter.transform.forward, velocity)));
+            AssertNoErrors();
+        }
+
+        [Fact]
         public void C14_an_action_projectile_hits_at_its_impact_point_then_plays_its_action()
         {
             GameSceneBuilder b = Scene(0);

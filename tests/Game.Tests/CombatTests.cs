@@ -175,6 +175,22 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void C2_a_player_of_scale_two_rolls_twice_the_game_data_distance()
+        {
+            GameSceneBuilder b = Scene();
+            b.PlayerPrefab.transform.localScale = Vector3.one * 2f;
+            b.Start();
+            HumanGamePlayer player = b.Player;
+            Vector3 start = player.transform.position;
+            Commands(player).NotifySwipe(Vector3.right);
+            Run(1f);
+            GameData data = MightyBaseGame.GameData;
+            float expected = 2f * (data.m_rollInitialDistance + data.m_rollFinalDistance);
+            Assert.InRange((player.transform.position - start).magnitude, expected * 0.85f, expected * 1.15f);
+            AssertNoErrors();
+        }
+
+        [Fact]
         public void C3_attack_taps_play_the_combo_in_order_and_buffer_while_acting()
         {
             GameSceneBuilder b = Scene(3).Start();
