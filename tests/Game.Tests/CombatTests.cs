@@ -556,6 +556,34 @@ namespace Game.Tests
             AssertNoErrors();
         }
 
+        [Fact]
+        public void C7_a_shield_started_while_two_shields_fade_out_keeps_its_own_data()
+        {
+            GameSceneBuilder b = Scene();
+            // Shields whose effect fades out for 0.5 s after they stop.
+            GameObject vfx = b.Prefab("ShieldVfx", typeof(PoolElement), typeof(ComposedVfx));
+            GameSceneBuilder.Child(vfx, "System", typeof(ParticleSystem)).GetComponent<ParticleSystem>().duration = 0.5f;
+            b.Pool("ShieldVfx", vfx, 4);
+            b.Start();
+            CharacterShieldComponent shields = b.Player.ShieldComponent;
+            ShieldEffectData magical = GameSceneBuilder.Asset<ShieldEffectData>("m_OffenseType", ActionEffectTypes.Magical, "m_OffenseReductionType", OffenseReductionType.DamageAmount, "m_OffenseReduction", 100f, "m_Duration", 10f, "m_IsLimited", true);
+            ShieldEffectData faded = GameSceneBuilder.Asset<ShieldEffectData>("m_OffenseType", ActionEffectTypes.Magical, "m_Duration", 10f, "m_VfxPrefab", vfx);
+            ShieldEffectData physical = GameSceneBuilder.Asset<ShieldEffectData>("m_OffenseType", ActionEffectTypes.Physical, "m_OffenseReductionType", OffenseReductionType.DamageAmount, "m_OffenseReduction", 30f, "m_Duration", 10f, "m_IsLimited", true);
+            shields.StartShield(faded, 1, () => { });
+            shields.StartShield(faded, 2, () => { });
+            shields.StopShields();
+            shields.StartShield(physical, 3, () => { });
+            Run(1f);
+            for (ushort i = 4; i < 8; i++)
+            {
+                shields.StartShield(magical, i, () => { });
+            }
+            // The 30 HP physical shield still takes a 20 damage physical hit.
+            Assert.Equal(0f, shields.ApplyDamageReduction(ActionEffectTypes.Physical, 20f));
+            shields.StopShields();
+            AssertNoErrors();
+        }
+
         /// <summary>A 1-damage hit on the target carrying an affliction, with its hit VFX.</summary>
         static MightyActionData AfflictingHit(GameSceneBuilder b, AfflictionType type, AfflictionEffectData effect)
         {
