@@ -402,6 +402,27 @@ namespace Game.Tests
             AssertNoErrors();
         }
         [Fact]
+        public void D15_boss_music_asked_for_during_a_cross_fade_is_the_only_track_left()
+        {
+            GameSceneBuilder b = StoryScene();
+            b.Audio = true;
+            Resources.Load<SoundData>(Dungeon + "Audio/MusicIntro").m_Sounds[0].length = 3f;
+            Resources.Load<SoundData>(Dungeon + "Audio/MusicLoop").m_Sounds[0].length = 10f;
+            PlayingScene(b);
+            DungeonAudio audio = b.Game.DungeonAudio;
+            FlexibleFSM music = Get<FlexibleFSM>(audio, "FSM");
+            Get<SoundData>(audio, "m_BossMusic").m_Sounds[0].length = 60f;
+
+            // The boss music is asked for while the intro fades into the loop.
+            Assert.True(GameSceneBuilder.RunUntil(() => music.State == 4, 5f), "no cross-fade\n" + GameSceneBuilder.ErrorText);
+            audio.PlayBossMusic();
+            PlayerLoop.Run(0.6f);
+            Assert.Equal(3, music.State);
+            Assert.False(Get<SoundPlayer>(audio, "m_PersistentPlayer_MusicIntro").IsPlaying());
+            Assert.False(Get<SoundPlayer>(audio, "m_PersistentPlayer_MusicLoop").IsPlaying());
+            AssertNoErrors();
+        }
+        [Fact]
         public void D16_pooled_objects_are_prepared_activated_reused_and_returned()
         {
             GameSceneBuilder b = GameSceneBuilder.Create();
