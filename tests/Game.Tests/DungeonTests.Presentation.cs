@@ -423,6 +423,28 @@ namespace Game.Tests
             AssertNoErrors();
         }
         [Fact]
+        public void D15_reverb_skips_a_room_of_undefined_shape_without_errors()
+        {
+            GameSceneBuilder b = StoryScene();
+            b.Audio = true;
+            HumanGamePlayer player = PlayingScene(b).Player;
+            MightyFloor floor = b.Game.CurrentLevel.CurrentFloor;
+            RoomInfo entry = floor.Rooms[0].RoomInfo;
+            RoomInfo.RoomShapeType shape = entry.RoomShape;
+            try
+            {
+                entry.RoomShape = RoomInfo.RoomShapeType.Null;
+                player.transform.position = floor.Rooms[0].transform.position;
+                PlayerLoop.Run(0.1f);
+                Assert.Equal(0, player.CurrentRoomIndex);
+                AssertNoErrors();
+            }
+            finally
+            {
+                entry.RoomShape = shape;
+            }
+        }
+        [Fact]
         public void D16_pooled_objects_are_prepared_activated_reused_and_returned()
         {
             GameSceneBuilder b = GameSceneBuilder.Create();
