@@ -457,6 +457,22 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void U10_a_castle_with_more_quests_after_one_with_fewer_shows_all_its_buttons()
+        {
+            MenuSceneBuilder scene = Start();
+            OpenQuestMap(scene.Menu);
+            // A castle of one quest shown on the same map castle first.
+            CastleData small = MenuSceneBuilder.NewCastle("castle-small", 1);
+            scene.Profile.UnlockStoryCastle(small);
+            MenuStoryQuest.Instance.ShowStoryQuestSelection(scene.Metagame.m_storyCastles[0].menuCastle, small);
+
+            scene.Menu.ShowQuestSelection(scene.Castle);
+            MenuStoryQuestButton[] buttons = MenuStoryQuest.Instance.QuestSelectionMenu.GetComponentsInChildren<MenuStoryQuestButton>(true);
+            Assert.All(buttons, button => Assert.True(button.gameObject.activeSelf));
+            AssertNoErrors();
+        }
+
+        [Fact]
         public void U10_a_full_stash_or_no_weapon_refuses_the_quest()
         {
             MenuSceneBuilder scene = Start(b =>
