@@ -623,6 +623,25 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void M14_kills_by_flag_of_one_dungeon_do_not_count_in_the_next()
+        {
+            TestScene.Reset();
+            GameSceneBuilder b = GameSceneBuilder.Create();
+            b.Start();
+            StoryObjectiveManager objectives = WelroLorSystem.Instance.ObjectiveManager;
+            EnemyData flagged = ScriptableObject.CreateInstance<EnemyData>();
+            flagged.m_EnemyFlags = new[] { (EnemyFlag)4 };
+            WelroLorSystem.Instance.GameEvent.OnEnemyDeath(flagged, false);
+            WelroLorSystem.Instance.GameEvent.OnEnemyDeath(flagged, false);
+            Assert.Equal(2, objectives.GetKillCountByFlag(4));
+
+            // The next dungeon on the same manager.
+            objectives.Deinitialize();
+            objectives.Initialize(MightyBaseGame.Instance.CurrentLevel);
+            Assert.Equal(0, objectives.GetKillCountByFlag(4));
+        }
+
+        [Fact]
         public void M15_level_complete_xp_levels_up_and_credits_level_rewards()
         {
             TestScene.Reset();
