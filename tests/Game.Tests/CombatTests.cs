@@ -175,6 +175,22 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void C2_a_player_of_scale_two_rolls_twice_the_game_data_distance()
+        {
+            GameSceneBuilder b = Scene();
+            b.PlayerPrefab.transform.localScale = Vector3.one * 2f;
+            b.Start();
+            HumanGamePlayer player = b.Player;
+            Vector3 start = player.transform.position;
+            Commands(player).NotifySwipe(Vector3.right);
+            Run(1f);
+            GameData data = MightyBaseGame.GameData;
+            float expected = 2f * (data.m_rollInitialDistance + data.m_rollFinalDistance);
+            Assert.InRange((player.transform.position - start).magnitude, expected * 0.85f, expected * 1.15f);
+            AssertNoErrors();
+        }
+
+        [Fact]
         public void C3_attack_taps_play_the_combo_in_order_and_buffer_while_acting()
         {
             GameSceneBuilder b = Scene(3).Start();
@@ -537,6 +553,34 @@ namespace Game.Tests
             Assert.Equal(EnemyGenerator.GetStat(GameStats.HP, 1 + b.Game.CurrentLevel.DifficultyLevel + 18), spawned.BaseStats.HP, 3);
             Assert.Equal(spawned.BaseStats.HP, spawned.CurrentStats.HP, 3);
             Assert.Equal(new ITrackedObject[] { enemy, spawned }, tracked);
+            AssertNoErrors();
+        }
+
+        [Fact]
+        public void C7_a_shield_started_while_two_shields_fade_out_keeps_its_own_data()
+        {
+            GameSceneBuilder b = Scene();
+            // Shields whose effect fades out for 0.5 s after they stop.
+            GameObject vfx = b.Prefab("ShieldVfx", typeof(PoolElement), typeof(ComposedVfx));
+            GameSceneBuilder.Child(vfx, "System", typeof(ParticleSystem)).GetComponent<ParticleSystem>().duration = 0.5f;
+            b.Pool("ShieldVfx", vfx, 4);
+            b.Start();
+            CharacterShieldComponent shields = b.Player.ShieldComponent;
+            ShieldEffectData magical = GameSceneBuilder.Asset<ShieldEffectData>("m_OffenseType", ActionEffectTypes.Magical, "m_OffenseReductionType", OffenseReductionType.DamageAmount, "m_OffenseReduction", 100f, "m_Duration", 10f, "m_IsLimited", true);
+            ShieldEffectData faded = GameSceneBuilder.Asset<ShieldEffectData>("m_OffenseType", ActionEffectTypes.Magical, "m_Duration", 10f, "m_VfxPrefab", vfx);
+            ShieldEffectData physical = GameSceneBuilder.Asset<ShieldEffectData>("m_OffenseType", ActionEffectTypes.Physical, "m_OffenseReductionType", OffenseReductionType.DamageAmount, "m_OffenseReduction", 30f, "m_Duration", 10f, "m_IsLimited", true);
+            shields.StartShield(faded, 1, () => { });
+            shields.StartShield(faded, 2, () => { });
+            shields.StopShields();
+            shields.StartShield(physical, 3, () => { });
+            Run(1f);
+            for (ushort i = 4; i < 8; i++)
+            {
+                shields.StartShield(magical, i, () => { });
+            }
+            // The 30 HP physical shield still takes a 20 damage physical hit.
+            Assert.Equal(0f, shields.ApplyDamageReduction(ActionEffectTypes.Physical, 20f));
+            shields.StopShields();
             AssertNoErrors();
         }
 

@@ -226,6 +226,22 @@ namespace Game.Tests
             Assert.False(stash.HasAnyBetterUnequippedGear());
         }
 
+        [Fact]
+        public void M5_optimize_swaps_a_two_hander_for_a_better_shield_without_a_one_hander()
+        {
+            TestScene.Reset();
+            MightyPlayerStash stash = CreateGlobalData().PlayerProfile.Stash;
+            Gear hammer = NewGear(GearType.TwoHandsHammer);
+            Gear shield = NewGear(GearType.Shield, upgrade: 4);
+            stash.AddStuffToStash(hammer);
+            stash.AddStuffToStash(shield);
+            stash.EquipStuff(hammer);
+            Assert.True(shield.Metascore > hammer.Metascore);
+
+            Assert.True(stash.OptimizeEquipedStuff());
+            Assert.Same(shield, stash.GetEquippedGear(GearSlot.OffHand));
+        }
+
         /// <summary>The object a level's last tracked enemy is, for the level-complete drop.</summary>
         sealed class Tracked : ITrackedObject
         {
@@ -607,6 +623,25 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void M14_kills_by_flag_of_one_dungeon_do_not_count_in_the_next()
+        {
+            TestScene.Reset();
+            GameSceneBuilder b = GameSceneBuilder.Create();
+            b.Start();
+            StoryObjectiveManager objectives = WelroLorSystem.Instance.ObjectiveManager;
+            EnemyData flagged = ScriptableObject.CreateInstance<EnemyData>();
+            flagged.m_EnemyFlags = new[] { (EnemyFlag)4 };
+            WelroLorSystem.Instance.GameEvent.OnEnemyDeath(flagged, false);
+            WelroLorSystem.Instance.GameEvent.OnEnemyDeath(flagged, false);
+            Assert.Equal(2, objectives.GetKillCountByFlag(4));
+
+            // The next dungeon on the same manager.
+            objectives.Deinitialize();
+            objectives.Initialize(MightyBaseGame.Instance.CurrentLevel);
+            Assert.Equal(0, objectives.GetKillCountByFlag(4));
+        }
+
+        [Fact]
         public void M15_level_complete_xp_levels_up_and_credits_level_rewards()
         {
             TestScene.Reset();
@@ -638,6 +673,24 @@ namespace Game.Tests
             Assert.Equal(hard + 10, profile.Resources.HardCurrency);
             Assert.Same(skill, profile.EquippedSkills[0]);
             Assert.True(scene.Menu.HasUnlockedSkill);
+        }
+
+        [Fact]
+        public void M15_xp_past_the_last_level_keeps_the_last_level()
+        {
+            TestScene.Reset();
+            MightyPlayerProfile profile = CreateGlobalData().PlayerProfile;
+            uint[] table = MightyGlobalData.Instance.ExperiencePerLevel;
+            uint all = 0;
+            foreach (uint xp in table)
+            {
+                all += xp;
+            }
+
+            profile.Experience.RewardExperience(all + 5);
+            Assert.Equal(table.Length, profile.Experience.CurrentLevel);
+            Assert.Equal(table[table.Length - 1] + 5, profile.Experience.CurrentExperience);
+            Assert.Equal(table[table.Length - 1], profile.Experience.ExperienceToNextLevel);
         }
 
         [Fact]
