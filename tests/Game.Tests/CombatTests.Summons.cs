@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>The summoned ally, projectiles, stats, equipment visuals and the NavMesh test scenes (C13-C17).</summary>
+    /// <summary>The summoned ally, projectiles, stats, equipment visuals and the NavMesh test scenes.</summary>
     public partial class CombatTests
     {
         [Fact]

@@ -17,7 +17,7 @@ using static Game.Tests.GameSceneBuilder;
 namespace Game.Tests
 {
     /// <summary>
-    /// X: the debug parts (developer options, cheat codes, test screens, small tools), each started directly.
+    /// The debug parts (developer options, cheat codes, test screens, small tools), each started directly.
     /// </summary>
     public class DebugTests
     {

@@ -9,7 +9,7 @@ using static Game.Tests.GameSceneBuilder;
 namespace Game.Tests
 {
     /// <summary>
-    /// Dungeon presentation jobs (JOBS.md D10-D17): HUD, touch input, cameras, the level's look, effects, audio,
+    /// Dungeon presentation jobs: HUD, touch input, cameras, the level's look, effects, audio,
     /// pools and physics layers, in the story scene of DungeonTests.cs.
     /// </summary>
     public partial class DungeonTests

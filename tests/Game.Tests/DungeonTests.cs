@@ -10,7 +10,7 @@ using static Game.Tests.GameSceneBuilder;
 namespace Game.Tests
 {
     /// <summary>
-    /// Dungeon jobs (JOBS.md "D"): the level built from Data/Dungeon, spawners, triggers, the HUD,
+    /// Dungeon jobs: the level built from Data/Dungeon, spawners, triggers, the HUD,
     /// cameras, effects, audio and pools, driven from their starts.
     /// </summary>
     public partial class DungeonTests

@@ -10,7 +10,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// Menu jobs (U6-U21): the Menu scene's own classes, driven by the UI events a tap would raise.
+    /// Menu jobs: the Menu scene's own classes, driven by the UI events a tap would raise.
     /// </summary>
     public class MenuTests
     {

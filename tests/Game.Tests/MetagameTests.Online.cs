@@ -14,7 +14,7 @@ using static Game.Tests.GameSceneBuilder;
 namespace Game.Tests
 {
     /// <summary>
-    /// Metagame jobs M8 (props broken for loot), M16 (tutorial), M18 (online profile), M19 (tracking).
+    /// Metagame jobs: props broken for loot, the tutorial, the online profile, tracking.
     /// </summary>
     public partial class MetagameTests
     {

@@ -13,7 +13,7 @@ using static Game.Tests.GameSceneBuilder;
 namespace Game.Tests
 {
     /// <summary>
-    /// Metagame jobs (JOBS.md "M"): gear, drops, rewards, shop, quests, profile.
+    /// Metagame jobs: gear, drops, rewards, shop, quests, profile.
     /// </summary>
     public partial class MetagameTests
     {

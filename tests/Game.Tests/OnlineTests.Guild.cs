@@ -13,8 +13,7 @@ using static Game.Tests.GameSceneBuilder;
 namespace Game.Tests
 {
     /// <summary>
-    /// War effort and endless mode (G9), player profile pages (G13), the endless-dungeon end
-    /// page (G14).
+    /// War effort and endless mode, player profile pages, the endless-dungeon end page.
     /// </summary>
     public partial class OnlineTests
     {

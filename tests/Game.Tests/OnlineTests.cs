@@ -47,7 +47,7 @@ namespace Game.Tests
     }
 
     /// <summary>
-    /// Login, guild and online jobs (U1-U5, G1-G17) against the server stand-in.
+    /// Login, guild and online jobs against the server stand-in.
     /// </summary>
     public partial class OnlineTests : IClassFixture<OnlineServerFixture>
     {

@@ -16,7 +16,7 @@ using static Game.Tests.GameSceneBuilder;
 namespace Game.Tests
 {
     /// <summary>
-    /// Start and app-flow jobs (JOBS.md "S"): scene 0's MainProcess and singletons, scene loads,
+    /// Start and app-flow jobs: scene 0's MainProcess and singletons, scene loads,
     /// fades, global data, device settings, the back button, the log handler and saves.
     /// </summary>
     public class StartTests : IDisposable
@@ -56,7 +56,7 @@ namespace Game.Tests
             get { return SceneManager.GetActiveScene().buildIndex; }
         }
 
-        // ---- S1 ----
+        // ---- jobs ----
 
         [Fact]
         public void S1_start_reaches_login_scene()
@@ -75,8 +75,6 @@ namespace Game.Tests
             Assert.True(mainProcess.IsNormalFlow);
             Assert.Equal(0, PlayerLoop.ExceptionCount);
         }
-
-        // ---- S2 ----
 
         [Theory]
         [InlineData(false, ScenesIndex.Loading)]
@@ -112,8 +110,6 @@ namespace Game.Tests
             Assert.Equal(0, PlayerLoop.ExceptionCount);
         }
 
-        // ---- S3 ----
-
         [Fact]
         public void S3_start_inside_a_game_scene_adds_the_base_scene()
         {
@@ -145,8 +141,6 @@ namespace Game.Tests
             Assert.False(camera.gameObject.activeInHierarchy);
             Assert.Equal(0, PlayerLoop.ExceptionCount);
         }
-
-        // ---- S4 ----
 
         [Fact]
         public void S4_gameplay_to_menu_loads_under_the_covered_screen()
@@ -181,8 +175,6 @@ namespace Game.Tests
             Assert.Equal(0, PlayerLoop.ExceptionCount);
         }
 
-        // ---- S5 ----
-
         [Fact]
         public void S5_global_data_creates_then_loads_the_profile()
         {
@@ -207,8 +199,6 @@ namespace Game.Tests
             Assert.Equal(3, globalData.ProgressionMonitor.CurrentDailyQuests.Count);
             Assert.Equal(0, PlayerLoop.ExceptionCount);
         }
-
-        // ---- S6 ----
 
         [Theory]
         [InlineData("samsung SM-J320F", "Stand-in", "Stand-in GPU", 15f, 2)]
@@ -240,8 +230,6 @@ namespace Game.Tests
                 SystemInfo.graphicsDeviceName = gpu;
             }
         }
-
-        // ---- S7 ----
 
         [Theory]
         [InlineData(GameModes.Tutorial, "variation-test", ScenesIndex.Game_Tutorial)]
@@ -311,8 +299,6 @@ namespace Game.Tests
             return new GameObject("Text").AddComponent<Text>();
         }
 
-        // ---- S8 ----
-
         [Fact]
         public void S8_back_button_runs_callback_or_shows_quit_popup()
         {
@@ -356,8 +342,6 @@ namespace Game.Tests
             }
         }
 
-        // ---- S9 ----
-
         [Fact]
         public void S9_logged_error_quits_warning_does_not()
         {
@@ -370,8 +354,6 @@ namespace Game.Tests
             Debug.LogError("an error");
             Assert.True(PlayerLoop.QuitRequested);
         }
-
-        // ---- S10 ----
 
         [Fact]
         public void S10_savables_save_reload_and_save_all()
