@@ -78,8 +78,7 @@ namespace UnityEngine
             {
                 return null;
             }
-            Object asset = AsRequested(LoadAsset(path, type, true), type);
-            return asset;
+            return AsRequested(LoadAsset(path, type, true), type);
         }
 
         internal static void ClearCache()
