@@ -41,7 +41,7 @@ namespace Game.Tests
 
         #endregion
 
-        #region X1 developer options panel
+        #region Developer options panel
 
         /// <summary>
         /// SRDebugger's part: the panel lists SROptions.Current's public members that carry a Category, shows a
@@ -118,7 +118,7 @@ namespace Game.Tests
 
         #endregion
 
-        #region X2 cheat codes
+        #region Cheat codes
 
         [Fact]
         public void X2_currency_cheats_add_their_quantity_to_the_profile()
@@ -456,7 +456,7 @@ namespace Game.Tests
 
         #endregion
 
-        #region X3 level-up popup
+        #region Level-up popup
 
         [Fact]
         public void X3_test_level_up_shows_the_next_level_and_its_rewards()
@@ -499,7 +499,7 @@ namespace Game.Tests
 
         #endregion
 
-        #region X4 DummySavableTest
+        #region DummySavableTest
 
         [Fact]
         public void X4_dummy_savable_increments_soft_and_round_trips_the_save()
@@ -531,7 +531,7 @@ namespace Game.Tests
 
         #endregion
 
-        #region X5 mock HUD
+        #region Mock HUD
 
         [Fact]
         public void X5_mock_hud_values_follow_their_timelines_in_gui_time()
@@ -559,7 +559,7 @@ namespace Game.Tests
 
         #endregion
 
-        #region X6 small components
+        #region Small components
 
         private class EventRecorder : MonoBehaviour, IAnimationEventListener
         {
@@ -637,7 +637,7 @@ namespace Game.Tests
 
         #endregion
 
-        #region X7 number formatting and UI fit
+        #region Number formatting and UI fit
 
         [Theory]
         [InlineData(15423ul, NumberFormatter.NumberFormat.Default, "15423")]

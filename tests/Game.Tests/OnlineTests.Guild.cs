@@ -73,7 +73,7 @@ namespace Game.Tests
 
         #endregion
 
-        #region G: war effort, profiles, endless end page
+        #region War effort, profiles, endless end page
 
         [Fact]
         public void G9_given_gear_leaves_stash_and_counts_for_guild()

@@ -483,7 +483,7 @@ namespace Game.Tests
 
         #endregion
 
-        #region U: login
+        #region Login
 
         [Fact]
         public void U1_online_login_reaches_menu()
@@ -652,7 +652,7 @@ namespace Game.Tests
 
         #endregion
 
-        #region G: guild
+        #region Guild
 
         [Fact]
         public void G1_guild_home_shows_join_or_chat()
