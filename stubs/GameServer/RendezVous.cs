@@ -156,19 +156,19 @@ namespace GameServer
                 return Error(405, m + " not allowed");
             }
 
-            string list2 = rest[2];
+            string listName = rest[2];
             if (rest.Length == 3)
             {
                 if (m == "GET")
                 {
-                    JsonArray items = ClanJson(clan)[list2 == "bans" ? "bannedMembers" : list2] as JsonArray;
+                    JsonArray items = ClanJson(clan)[listName == "bans" ? "bannedMembers" : listName] as JsonArray;
                     if (items == null)
-                        return Error(404, "unknown list " + list2);
+                        return Error(404, "unknown list " + listName);
                     string role = call.Q("role");
-                    return Ok(PageReply(list2, items.Where(i => role == null || (string)i["role"] == role).Select(Clone), call));
+                    return Ok(PageReply(listName, items.Where(i => role == null || (string)i["role"] == role).Select(Clone), call));
                 }
                 JsonObject body = call.BodyObject() ?? new JsonObject();
-                switch (m == "POST" ? list2 : null)
+                switch (m == "POST" ? listName : null)
                 {
                     case "applications":
                         return Apply(clan, me, (string)body["plea"]);
@@ -185,7 +185,7 @@ namespace GameServer
             if (rest.Length != 5 || rest[3] != "profiles")
                 return Error(404, "unknown path");
             string target = rest[4] == "me" ? me : rest[4];
-            switch (list2 + " " + m)
+            switch (listName + " " + m)
             {
                 case "members PUT":
                     return SetRole(clan, me, target, (string)(call.BodyObject() ?? new JsonObject())["role"]);
