@@ -23,7 +23,7 @@ namespace Game.Tests
         public MightyBaseGame Game;
         public WelroLorEntitiesManager Entities;
 
-        // What the test may change before Build's last step (MightyBaseGame's activation).
+        // What the test may change before Start (MightyBaseGame's activation).
         public GameModes GameMode = GameModes.Story;
         public GameObject PlayerPrefab;
         public GameObject SummonPrefab;
