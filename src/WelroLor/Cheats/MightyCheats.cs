@@ -386,28 +386,28 @@ namespace WelroLor.Cheats
 		[MightyCheatCodeMethodAttribute(MightyCheatCode.AddSmallQuantityOfSoftCurrency, "Add {0} unit(s) of soft currency", "Resources", MightyCheatCodeBehaviorType.Button, new object[] { SOFT_CURRENCY_QUANTITY_SMALL })]
 		private static void Cheat_AddSmallQuantityOfSoftCurrency()
 		{
-			AddQuantityOfSoftCurrency((uint)SOFT_CURRENCY_QUANTITY_SMALL);
+			AddQuantityOfSoftCurrency(SOFT_CURRENCY_QUANTITY_SMALL);
 		}
 
 		// Add a medium quantity of soft currency.
 		[MightyCheatCodeMethodAttribute(MightyCheatCode.AddMediumQuantityOfSoftCurrency, "Add {0} unit(s) of soft currency", "Resources", MightyCheatCodeBehaviorType.Button, new object[] { SOFT_CURRENCY_QUANTITY_MEDIUM })]
 		private static void Cheat_AddMediumQuantityOfSoftCurrency()
 		{
-			AddQuantityOfSoftCurrency((uint)SOFT_CURRENCY_QUANTITY_MEDIUM);
+			AddQuantityOfSoftCurrency(SOFT_CURRENCY_QUANTITY_MEDIUM);
 		}
 		
 		// Add a large quantity of soft currency.
 		[MightyCheatCodeMethodAttribute(MightyCheatCode.AddLargeQuantityOfSoftCurrency, "Add {0} unit(s) of soft currency", "Resources", MightyCheatCodeBehaviorType.Button, new object[] { SOFT_CURRENCY_QUANTITY_LARGE })]
 		private static void Cheat_AddLargeQuantityOfSoftCurrency()
 		{
-			AddQuantityOfSoftCurrency((uint)SOFT_CURRENCY_QUANTITY_LARGE);
+			AddQuantityOfSoftCurrency(SOFT_CURRENCY_QUANTITY_LARGE);
 		}
 
 		// Add a xlarge quantity of soft currency.
 		[MightyCheatCodeMethodAttribute(MightyCheatCode.AddXLargeQuantityOfSoftCurrency, "Add {0} unit(s) of soft currency", "Resources", MightyCheatCodeBehaviorType.Button, new object[] { SOFT_CURRENCY_QUANTITY_XLARGE })]
 		private static void Cheat_AddXLargeQuantityOfSoftCurrency()
 		{
-			AddQuantityOfSoftCurrency((uint)SOFT_CURRENCY_QUANTITY_XLARGE);
+			AddQuantityOfSoftCurrency(SOFT_CURRENCY_QUANTITY_XLARGE);
 		}
 
 		[MightyCheatCodeMethodAttribute(MightyCheatCode.AddMediumQuantityOfSoftCurrency, true)]
@@ -430,21 +430,21 @@ namespace WelroLor.Cheats
 		[MightyCheatCodeMethodAttribute(MightyCheatCode.AddSmallQuantityOfHardCurrency, "Add {0} unit(s) of hard currency", "Resources", MightyCheatCodeBehaviorType.Button, new object[] { HARD_CURRENCY_QUANTITY_SMALL })]
 		private static void Cheat_AddSmallQuantityOfHardCurrency()
 		{
-			AddQuantityOfHardCurrency((uint)HARD_CURRENCY_QUANTITY_SMALL);
+			AddQuantityOfHardCurrency(HARD_CURRENCY_QUANTITY_SMALL);
 		}
 
 		// Add a medium quantity of hard currency.
 		[MightyCheatCodeMethodAttribute(MightyCheatCode.AddMediumQuantityOfHardCurrency, "Add {0} unit(s) of hard currency", "Resources", MightyCheatCodeBehaviorType.Button, new object[] { HARD_CURRENCY_QUANTITY_MEDIUM })]
 		private static void Cheat_AddMediumQuantityOfHardCurrency()
 		{
-			AddQuantityOfHardCurrency((uint)HARD_CURRENCY_QUANTITY_MEDIUM);
+			AddQuantityOfHardCurrency(HARD_CURRENCY_QUANTITY_MEDIUM);
 		}
 		
 		// Add a large quantity of hard currency.
 		[MightyCheatCodeMethodAttribute(MightyCheatCode.AddLargeQuantityOfHardCurrency, "Add {0} unit(s) of hard currency", "Resources", MightyCheatCodeBehaviorType.Button, new object[] { HARD_CURRENCY_QUANTITY_LARGE })]
 		private static void Cheat_AddLargeQuantityOfHardCurrency()
 		{
-			AddQuantityOfHardCurrency((uint)HARD_CURRENCY_QUANTITY_LARGE);
+			AddQuantityOfHardCurrency(HARD_CURRENCY_QUANTITY_LARGE);
 		}
 
 		[MightyCheatCodeMethodAttribute(MightyCheatCode.AddSmallQuantityOfHardCurrency, true)]
@@ -466,21 +466,21 @@ namespace WelroLor.Cheats
 		[MightyCheatCodeMethodAttribute(MightyCheatCode.AddSmallQuantityOfRiftCurrency, "Add {0} unit(s) of rift currency", "Resources", MightyCheatCodeBehaviorType.Button, new object[] { RIFT_CURRENCY_QUANTITY_SMALL })]
 		private static void Cheat_AddSmallQuantityOfRiftCurrency()
 		{
-			AddQuantityOfRiftCurrency((uint)RIFT_CURRENCY_QUANTITY_SMALL);
+			AddQuantityOfRiftCurrency(RIFT_CURRENCY_QUANTITY_SMALL);
 		}
 
 		// Add a medium quantity of rift currency.
 		[MightyCheatCodeMethodAttribute(MightyCheatCode.AddMediumQuantityOfRiftCurrency, "Add {0} unit(s) of rift currency", "Resources", MightyCheatCodeBehaviorType.Button, new object[] { RIFT_CURRENCY_QUANTITY_MEDIUM })]
 		private static void Cheat_AddMediumQuantityOfRiftCurrency()
 		{
-			AddQuantityOfRiftCurrency((uint)RIFT_CURRENCY_QUANTITY_MEDIUM);
+			AddQuantityOfRiftCurrency(RIFT_CURRENCY_QUANTITY_MEDIUM);
 		}
 		
 		// Add a large quantity of rift currency.
 		[MightyCheatCodeMethodAttribute(MightyCheatCode.AddLargeQuantityOfRiftCurrency, "Add {0} unit(s) of rift currency", "Resources", MightyCheatCodeBehaviorType.Button, new object[] { RIFT_CURRENCY_QUANTITY_LARGE })]
 		private static void Cheat_AddLargeQuantityOfRiftCurrency()
 		{
-			AddQuantityOfRiftCurrency((uint)RIFT_CURRENCY_QUANTITY_LARGE);
+			AddQuantityOfRiftCurrency(RIFT_CURRENCY_QUANTITY_LARGE);
 		}
 
 		[MightyCheatCodeMethodAttribute(MightyCheatCode.AddLargeQuantityOfRiftCurrency, true)]
@@ -503,21 +503,21 @@ namespace WelroLor.Cheats
 		[MightyCheatCodeMethodAttribute(MightyCheatCode.AddSmallQuantityOfExperience, "Add {0} unit(s) of experience", "Resources", MightyCheatCodeBehaviorType.Button, new object[] { EXPERIENCE_QUANTITY_SMALL })]
 		private static void Cheat_AddSmallQuantityOfExperience()
 		{
-			AddQuantityOfExperience((uint)EXPERIENCE_QUANTITY_SMALL);
+			AddQuantityOfExperience(EXPERIENCE_QUANTITY_SMALL);
 		}
 
 		// Add a medium quantity of experience.
 		[MightyCheatCodeMethodAttribute(MightyCheatCode.AddMediumQuantityOfExperience, "Add {0} unit(s) of experience", "Resources", MightyCheatCodeBehaviorType.Button, new object[] { EXPERIENCE_QUANTITY_MEDIUM })]
 		private static void Cheat_AddMediumQuantityOfExperience()
 		{
-			AddQuantityOfExperience((uint)EXPERIENCE_QUANTITY_MEDIUM);
+			AddQuantityOfExperience(EXPERIENCE_QUANTITY_MEDIUM);
 		}
 		
 		// Add a large quantity of experience.
 		[MightyCheatCodeMethodAttribute(MightyCheatCode.AddLargeQuantityOfExperience, "Add {0} unit(s) of experience", "Resources", MightyCheatCodeBehaviorType.Button, new object[] { EXPERIENCE_QUANTITY_LARGE })]
 		private static void Cheat_AddLargeQuantityOfExperience()
 		{
-			AddQuantityOfExperience((uint)EXPERIENCE_QUANTITY_LARGE);
+			AddQuantityOfExperience(EXPERIENCE_QUANTITY_LARGE);
 		}
 
 		[MightyCheatCodeMethodAttribute(MightyCheatCode.AddSmallQuantityOfExperience, true)]
