@@ -726,8 +726,8 @@ namespace WelroLor.Cheats
 			WelroLorModeLogic gameModeFSM = null;
 			GetInstanceFieldClassValue<MightyBaseGame, WelroLorModeLogic>(game, "m_gameModeFSM", out gameModeFSM);
 			
-			RiftModeLogic storyModeLogic = gameModeFSM as RiftModeLogic;
-			if (storyModeLogic == null)
+			RiftModeLogic riftModeLogic = gameModeFSM as RiftModeLogic;
+			if (riftModeLogic == null)
 			{
 				throw new InvalidCastException(
 					string.Format(
@@ -738,7 +738,7 @@ namespace WelroLor.Cheats
 						typeof(RiftModeLogic).Name));
 			}
 
-			storyModeLogic.Start(WelroLorStates.PrepareEndGame);
+			riftModeLogic.Start(WelroLorStates.PrepareEndGame);
 		}
 
 		// Complete floor without killing enemies.
@@ -761,12 +761,12 @@ namespace WelroLor.Cheats
 			{
 				EmptyMightyLevel currentLevel = SingletonMonoBehaviour<MightyBaseGame>.Instance.CurrentLevel;
 
-				// Despite its name this holds the index of the last floor: with 3 floors it is 2.
-				// Being on that floor completes the whole stage instead.
-				int floorCount = currentLevel.Dungeon.Floors.Count - 1;
+				// With 3 floors the last index is 2. Being on that floor completes the whole stage
+				// instead.
+				int lastFloorIndex = currentLevel.Dungeon.Floors.Count - 1;
 				int currentFloor = currentLevel.CurrentFloorIndex;
 
-				if (currentFloor == floorCount)
+				if (currentFloor == lastFloorIndex)
 				{
 					CompleteStage();
 				}
@@ -1138,9 +1138,9 @@ namespace WelroLor.Cheats
 				
 				HumanGamePlayer player = gameEntitiesManager.HumanPlayer;
 
-				bool isInvincibilityActive = !IsGameCharacterOneShotAttackActive(player);
+				bool isOneShotAttackActive = !IsGameCharacterOneShotAttackActive(player);
 				
-				SetGameCharacterOneShotAttack(player, isInvincibilityActive);
+				SetGameCharacterOneShotAttack(player, isOneShotAttackActive);
 			}
 			catch (Exception exception)
 			{
@@ -1188,9 +1188,9 @@ namespace WelroLor.Cheats
 				
 				GamePlayer summon = gameEntitiesManager.SummonPlayer;
 
-				bool isInvincibilityActive = !IsGameCharacterOneShotAttackActive(summon);
+				bool isOneShotAttackActive = !IsGameCharacterOneShotAttackActive(summon);
 				
-				SetGameCharacterOneShotAttack(summon, isInvincibilityActive);
+				SetGameCharacterOneShotAttack(summon, isOneShotAttackActive);
 			}
 			catch (Exception exception)
 			{
@@ -1246,9 +1246,9 @@ namespace WelroLor.Cheats
 				GetInstanceFieldClassValue<HumanGamePlayer, List<MightySkill>>(player, "m_skills", out playerSkills);
 
 				
-				bool isInvincibilityActive = !IsGameCharacterNoSkillCooldownActive(player, playerSkills);
+				bool isNoSkillCooldownActive = !IsGameCharacterNoSkillCooldownActive(player, playerSkills);
 
-				if (isInvincibilityActive)
+				if (isNoSkillCooldownActive)
 				{
 					EnableGameCharacterNoSkillCooldown(player, playerSkills);
 				}
@@ -1320,9 +1320,9 @@ namespace WelroLor.Cheats
 				List<MightySkill> summonSkills = null;
 				GetInstanceFieldClassValue<GamePlayer, List<MightySkill>>(summon, "m_skills", out summonSkills);
 
-				bool isInvincibilityActive = !IsGameCharacterNoSkillCooldownActive(summon, summonSkills);
+				bool isNoSkillCooldownActive = !IsGameCharacterNoSkillCooldownActive(summon, summonSkills);
 				
-				if (isInvincibilityActive)
+				if (isNoSkillCooldownActive)
 				{
 					EnableGameCharacterNoSkillCooldown(summon, summonSkills);
 				}
@@ -2070,11 +2070,11 @@ namespace WelroLor.Cheats
 			Type instanceType = typeof(T);
 
 			#region Instance fields
-			FieldInfo[] instanceFieldListList = instanceType.GetFields(
+			FieldInfo[] publicFieldList = instanceType.GetFields(
 				BindingFlags.Public |
 				BindingFlags.Instance);
 			
-			foreach (FieldInfo field in instanceFieldListList)
+			foreach (FieldInfo field in publicFieldList)
 			{
 				// Values are copied shallowly: lists and other references are shared with the
 				// original. That is why CompleteStoryStage assigns a new condition list instead of
@@ -2088,12 +2088,12 @@ namespace WelroLor.Cheats
 			// fields tie the object to its engine side and are never copied.
 			do
 			{
-				FieldInfo[] staticfieldListList = instanceType.GetFields(
+				FieldInfo[] privateFieldList = instanceType.GetFields(
 					BindingFlags.NonPublic |
 					BindingFlags.Instance |
 					BindingFlags.DeclaredOnly);
 			
-				foreach (FieldInfo field in staticfieldListList)
+				foreach (FieldInfo field in privateFieldList)
 				{
 					field.SetValue(scriptableObject, field.GetValue(instance));
 				}
