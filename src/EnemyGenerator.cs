@@ -52,6 +52,6 @@ public class EnemyGenerator {
 	/// </summary>
 	public static float GetStat(GameStats stat, int level)
 	{
-		return m_stats[stat].GetValue((float)level);
+		return m_stats[stat].GetValue(level);
 	}
 }
