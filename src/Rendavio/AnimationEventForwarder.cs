@@ -29,9 +29,9 @@ namespace Rendavio
 
 		public void OnAnimationEvent(string eventName)
 		{
-			foreach (var m_iListener in m_iListeners)
+			foreach (var listener in m_iListeners)
 			{
-				m_iListener.OnAnimationEvent(eventName);
+				listener.OnAnimationEvent(eventName);
 			}
 		}
 	}
