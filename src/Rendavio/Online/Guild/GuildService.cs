@@ -1333,17 +1333,17 @@ namespace Rendavio.Online.Guild
         public bool IsPlayerGuildMember()
         {
             // -1 from GetPlayerGuildId means the player is in no guild.
-            var itsMyCompany = GetPlayerGuildId();
-            if (itsMyCompany == -1)
+            var playerGuildId = GetPlayerGuildId();
+            if (playerGuildId == -1)
                 return false;
             return true;
         }
 
         public bool IsPlayerGuildMember(long guildId)
         {
-            var itsMyCompany = GetPlayerGuildId();
+            var playerGuildId = GetPlayerGuildId();
             // True only when the given id is the player's own guild.
-            if (guildId == -1 || guildId != itsMyCompany)
+            if (guildId == -1 || guildId != playerGuildId)
                 return false;
             return true;
         }
