@@ -492,7 +492,7 @@ namespace Rendavio.Online.OMS
 			List<SimpleJSON.JSONNode> userValue = new List<SimpleJSON.JSONNode>();
 			counter.UserValue = userValue;
 			
-			System.Func<Async> setPlayerFederatedProfileGameData = () =>{
+			System.Func<Async> setPublicGameData = () =>{
 				Dictionary<string, string> inputParameters = new Dictionary<string, string>();
 				inputParameters["data"] = profile["public"].ToJson();
 				inputParameters["public"] = "1";
@@ -504,7 +504,7 @@ namespace Rendavio.Online.OMS
 				return getResult;
 			};
 			
-			System.Func<Async> setPlayerFederatedProfileGameData2 = () =>{
+			System.Func<Async> setPrivateGameData = () =>{
 				Dictionary<string, string> inputParameters = new Dictionary<string, string>();
 				inputParameters["data"] = profile["private"].ToJson();
 				inputParameters["public"] = "0";
@@ -520,9 +520,9 @@ namespace Rendavio.Online.OMS
 			// requests are registered.
 			counter.BeginWaitList();
 			if(profile["public"] != null)
-				counter.WaitOne(setPlayerFederatedProfileGameData());
+				counter.WaitOne(setPublicGameData());
 			if(profile["private"] != null)
-				counter.WaitOne(setPlayerFederatedProfileGameData2());
+				counter.WaitOne(setPrivateGameData());
 			counter.EndWaitList();
 			return counter;
 		}
