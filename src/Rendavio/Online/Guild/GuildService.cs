@@ -1095,7 +1095,7 @@ namespace Rendavio.Online.Guild
                 future.Then += () =>
                 {
                     m_federatedProfileCache[federated_id] = future.Value;
-                    // Cleared only on success; the shown code never resets the slot on failure, so
+                    // Cleared only on success; nothing resets the slot on failure, so
                     // the failed future stays in the slot and later calls for this id keep
                     // returning it.
                     m_searchInProgress[federated_id] = null;
