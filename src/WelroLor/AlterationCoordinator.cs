@@ -74,7 +74,7 @@ namespace WelroLor
             m_AlterationTrackers.Add(alterationTrackerWrapper);
             alterationTrackerWrapper.Index = m_AlterationTrackers.Count - 1;
 
-            GameObject goAlterationTracker = Instantiate(m_AlterationTrackerPrefab) as GameObject;
+            GameObject goAlterationTracker = Instantiate(m_AlterationTrackerPrefab);
             goAlterationTracker.transform.SetParent(transform, false);
             AlterationTracker alterationTracker = goAlterationTracker.GetComponent<AlterationTracker>();
             alterationTrackerWrapper.AlterationCoordinatorRef = this;

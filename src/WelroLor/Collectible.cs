@@ -221,7 +221,7 @@ namespace WelroLor
                 throw new System.ArgumentNullException("idle_vfx_prefab");
             }
 
-            var idle_vfx = (GameObject)Instantiate(idle_vfx_prefab, m_contentsRoot.transform, false);
+            var idle_vfx = Instantiate(idle_vfx_prefab, m_contentsRoot.transform, false);
 
             if (null == idle_vfx)
             {
@@ -241,7 +241,7 @@ namespace WelroLor
                 throw new System.ArgumentNullException("collect_vfx_prefab");
             }
 
-            var collect_vfx = (GameObject)Instantiate(collect_vfx_prefab, m_contentsRoot.transform, false);
+            var collect_vfx = Instantiate(collect_vfx_prefab, m_contentsRoot.transform, false);
 
             if (null == collect_vfx)
             {

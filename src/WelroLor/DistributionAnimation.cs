@@ -71,7 +71,7 @@ namespace WelroLor
 		{
 			while (0 < count--)
 			{
-				var newParticle = (GameObject)GameObject.Instantiate(Prefab,transform,false);
+				var newParticle = GameObject.Instantiate(Prefab,transform,false);
 				// Each new particle is reparented to the transform stored by Initialize, with
 				// world position not kept.
 				newParticle.transform.SetParent(m_parentTransform,false);

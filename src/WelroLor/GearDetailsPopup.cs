@@ -514,7 +514,7 @@ namespace WelroLor
         // AddGearUpgradeResultUI
         private static void AddGearUpgradeResultUI(Transform upgradeInfoLayout, GameObject gearUpgradeResultPrefab, ushort currentGearLevel, int upgradeBonus)
         {
-            GameObject gearUpgradeResult = (GameObject)UnityEngine.Object.Instantiate(gearUpgradeResultPrefab, upgradeInfoLayout, false);
+            GameObject gearUpgradeResult = UnityEngine.Object.Instantiate(gearUpgradeResultPrefab, upgradeInfoLayout, false);
 
             GearUpgradeResultUI gearUpgradeResultUi = gearUpgradeResult.GetComponent<GearUpgradeResultUI>();
             // Shows the level after upgrade, e.g. current level 4 with bonus 1 displays level 5.
@@ -525,7 +525,7 @@ namespace WelroLor
         // AddRankUpMaterialButton
         private static void AddRankUpMaterialButton(Transform upgradeInfoLayout, GameObject rankUpMaterialButtonPrefab, MaterialType iMaterialType, MaterialElement iMaterialElement, uint requiredResource, uint playerResource)
         {
-            GameObject rankUpMaterialButton = (GameObject)UnityEngine.Object.Instantiate(rankUpMaterialButtonPrefab, upgradeInfoLayout, false);
+            GameObject rankUpMaterialButton = UnityEngine.Object.Instantiate(rankUpMaterialButtonPrefab, upgradeInfoLayout, false);
 
             RankUpMaterialButton rankUpMaterialButtonUi = rankUpMaterialButton.GetComponent<RankUpMaterialButton>();
             rankUpMaterialButtonUi.Initialize(requiredResource, playerResource, iMaterialType, iMaterialElement);

@@ -78,7 +78,7 @@ namespace WelroLor
 
         private void AddRecycledMaterial(MaterialType materialType, MaterialElement materialElement, ulong count)
         {
-            GameObject materialGo = (GameObject)GameObject.Instantiate(m_recycledMaterialPrefab, m_recycledMaterialsLayout, false);
+            GameObject materialGo = GameObject.Instantiate(m_recycledMaterialPrefab, m_recycledMaterialsLayout, false);
             MightyMaterialUI materialUI = materialGo.GetComponent<MightyMaterialUI>();
             materialUI.Initialize(materialType, materialElement, NumberFormatter.Format(count, m_recycledMaterialCountFormat));
         }

@@ -169,7 +169,7 @@ namespace WelroLor
 		/*----------------------------------------------------------------------------------------*/
 		private static void AddRecycledMaterial(Transform rewardsLayout, GameObject rewardMaterialPrefab, MaterialType materialType, MaterialElement materialElement)
 		{
-			GameObject rewardMaterialInstance = (GameObject) Instantiate(rewardMaterialPrefab, 
+			GameObject rewardMaterialInstance = Instantiate(rewardMaterialPrefab, 
 			                                                             rewardsLayout, 
 			                                                             false);
 			MightyMaterialUI rewardMaterial = rewardMaterialInstance.GetComponent<MightyMaterialUI>();

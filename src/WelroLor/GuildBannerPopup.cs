@@ -22,7 +22,7 @@ namespace WelroLor
 			// Builds 100 items once, named guild_icon000 to guild_icon099 by zero-padded index.
 			for (int i = 0; i <= 99; ++i)
 			{
-				GameObject gameObject = (GameObject)Instantiate(m_menuItem, Vector3.zero, Quaternion.identity);
+				GameObject gameObject = Instantiate(m_menuItem, Vector3.zero, Quaternion.identity);
 				var listItem = gameObject.GetComponent<GuildBannerListItem>();
 				listItem.BannerName = "guild_icon" + string.Format("{0:000}", i);
 				listItem.Listener = this;

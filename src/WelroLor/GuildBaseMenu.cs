@@ -58,7 +58,7 @@ namespace WelroLor
 		{
 			// Reparents without keeping world position and resets scale so the item adopts the
 			// parent's layout.
-			GameObject listItem = (GameObject)Instantiate(prefab, Vector3.zero, Quaternion.identity);
+			GameObject listItem = Instantiate(prefab, Vector3.zero, Quaternion.identity);
 			listItem.transform.SetParent(parent.transform, false);
 			listItem.transform.localScale = Vector3.one;
 			return listItem;

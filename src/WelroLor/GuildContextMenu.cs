@@ -70,7 +70,7 @@ namespace WelroLor
 
             // Parenting with worldPositionStays false and resetting the scale keeps the layout of
             // the template, whatever the canvas scale.
-            var buttonObject = UnityEngine.Object.Instantiate(defaultButton, Vector3.zero, Quaternion.identity) as GameObject;
+            var buttonObject = UnityEngine.Object.Instantiate(defaultButton, Vector3.zero, Quaternion.identity);
             buttonObject.transform.SetParent(panel.transform, false);
             buttonObject.transform.localScale = Vector3.one;
 

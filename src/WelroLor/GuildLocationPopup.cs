@@ -24,7 +24,7 @@ namespace WelroLor
 
             foreach (KeyValuePair<string, string> location in service.CountryService)
             {
-                GameObject instance = Instantiate(m_menuItem, transform.position, transform.rotation) as GameObject;
+                GameObject instance = Instantiate(m_menuItem, transform.position, transform.rotation);
                 GuildLocationListItem item = instance.GetComponent<GuildLocationListItem>();
                 item.CountryCode = location.Key;
                 item.CountryName = location.Value;

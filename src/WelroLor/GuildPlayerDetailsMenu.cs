@@ -57,7 +57,7 @@ namespace WelroLor
 
             for (int i = 0; i < m_propertyNames.Count; i++)
             {
-                var instance = Instantiate(m_statTemplate, transform.position, transform.rotation) as GameObject;
+                var instance = Instantiate(m_statTemplate, transform.position, transform.rotation);
                 instance.transform.SetParent(m_statsContainer.transform, false);
                 m_statValues[i] = instance.transform.Find("StatValue").GetComponent<Text>();
                 m_statNames[i] = instance.transform.Find("StatName").GetComponent<Text>();

@@ -56,7 +56,7 @@ namespace WelroLor {
 
 			foreach(JSONNode message in profile.GuildInvitations) {
 				// Each row is activated because the template itself is kept inactive.
-				var go = Instantiate(m_messageTemplate, Vector3.zero, Quaternion.identity) as GameObject;
+				var go = Instantiate(m_messageTemplate, Vector3.zero, Quaternion.identity);
 				go.SetActive(true);
 
 				var item = go.GetComponent<GuildPlayerMailboxListItem>();
@@ -69,7 +69,7 @@ namespace WelroLor {
 			}
 
 			foreach(JSONNode message in profile.GuildApplications) {
-				var go = Instantiate(m_messageTemplate, Vector3.zero, Quaternion.identity) as GameObject;
+				var go = Instantiate(m_messageTemplate, Vector3.zero, Quaternion.identity);
 				go.SetActive(true);
 
 				var item = go.GetComponent<GuildPlayerMailboxListItem>();
@@ -83,7 +83,7 @@ namespace WelroLor {
 			// skipped.
 			if(guild.GuildId != -1L) {
 				foreach(JSONNode message in guild.Invitations.JSon) {
-					var go = Instantiate(m_messageTemplate, Vector3.zero, Quaternion.identity) as GameObject;
+					var go = Instantiate(m_messageTemplate, Vector3.zero, Quaternion.identity);
 					go.SetActive(true);
 
 					var item = go.GetComponent<GuildPlayerMailboxListItem>();
@@ -94,7 +94,7 @@ namespace WelroLor {
 				}
 
 				foreach(JSONNode message in guild.Applications.JSon) {
-					var go = Instantiate(m_messageTemplate, Vector3.zero, Quaternion.identity) as GameObject;
+					var go = Instantiate(m_messageTemplate, Vector3.zero, Quaternion.identity);
 					go.SetActive(true);
 
 					var item = go.GetComponent<GuildPlayerMailboxListItem>();
@@ -104,7 +104,7 @@ namespace WelroLor {
 				}
 
 				foreach(JSONNode message in guild.Bans.JSon) {
-					var go = Instantiate(m_messageTemplate, Vector3.zero, Quaternion.identity) as GameObject;
+					var go = Instantiate(m_messageTemplate, Vector3.zero, Quaternion.identity);
 					go.SetActive(true);
 
 					var item = go.GetComponent<GuildPlayerMailboxListItem>();
@@ -117,7 +117,7 @@ namespace WelroLor {
 			var messageBox = m_profile.MessageBox;
 
             foreach (JSONNode message in messageBox.AsArray) {
-                var go = Instantiate(m_messageTemplate, Vector3.zero, Quaternion.identity) as GameObject;
+                var go = Instantiate(m_messageTemplate, Vector3.zero, Quaternion.identity);
 				go.SetActive(true);
 
 				var item = go.GetComponent<GuildPlayerMailboxListItem>();

@@ -109,7 +109,7 @@ namespace WelroLor
 			{
 				foreach (JSONClass profile in m_searchResult["clans"].AsArray)
 				{
-					var member = (GameObject)Instantiate(m_guildListItem, Vector3.zero, Quaternion.identity);
+					var member = Instantiate(m_guildListItem, Vector3.zero, Quaternion.identity);
 					var info = member.GetComponent<GuildListItem>();
 
 					var guild = new MightyGuild()

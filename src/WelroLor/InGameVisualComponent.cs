@@ -138,7 +138,7 @@ namespace WelroLor {
 
         void CreateBlobShadow(GameCharacter character, Transform parent)
         {
-            var shadow = Object.Instantiate(SingletonMonoBehaviour<MightyDataManager>.Instance.BlobShadowPrefab) as GameObject;
+            var shadow = Object.Instantiate(SingletonMonoBehaviour<MightyDataManager>.Instance.BlobShadowPrefab);
             shadow.transform.SetParent(parent);
             shadow.transform.localPosition = new Vector3(0, -0.2f, 0);
             m_blobShadow = shadow.GetComponent<BlobShadow>();

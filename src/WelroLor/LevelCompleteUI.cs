@@ -211,7 +211,7 @@ namespace WelroLor
 
             public void AddPrefab(Sprite rewardIcon, uint value)
             {
-                var rewardGameobject = (GameObject)Instantiate(m_levelCompleteUI.m_rewardPrefab, m_levelCompleteUI.RewardsLayout, false);
+                var rewardGameobject = Instantiate(m_levelCompleteUI.m_rewardPrefab, m_levelCompleteUI.RewardsLayout, false);
                 Transform icon = rewardGameobject.transform.GetChild(0);
                 Image spriteIcon = icon.GetComponent<Image>();
                 spriteIcon.sprite = rewardIcon;

@@ -351,7 +351,7 @@ namespace WelroLor
 
             private void AddPrefab(Sprite rewardIcon, uint value)
             {
-                var rewardGameobject = (GameObject)Instantiate(m_levelUpPopup.m_rewardPrefab, m_levelUpPopup.m_rewardsLayout, false);
+                var rewardGameobject = Instantiate(m_levelUpPopup.m_rewardPrefab, m_levelUpPopup.m_rewardsLayout, false);
                 Transform icon = rewardGameobject.transform.GetChild(0);
                 Image spriteIcon = icon.GetComponent<Image>();
                 spriteIcon.sprite = rewardIcon;
@@ -409,7 +409,7 @@ namespace WelroLor
 
                 foreach (var featureName in m_featureNames)
                 {
-                    GameObject featureTextGameObject = (GameObject)Instantiate(m_levelUpPopup.m_newFeatureTextPrefab, m_levelUpPopup.m_newFeaturesLayout, false);
+                    GameObject featureTextGameObject = Instantiate(m_levelUpPopup.m_newFeatureTextPrefab, m_levelUpPopup.m_newFeaturesLayout, false);
                     Text textValue = featureTextGameObject.GetComponent<Text>();
                     textValue.text = string.Format(c_newFeatureTextFormat, m_levelUpPopup.m_newFeatureNameColorHexa, featureName);
                 }
