@@ -97,19 +97,19 @@ namespace WelroLor
             {
                 Vector3 collectorPosition = CollectorTransform.position + Vector3.up;
 
-                var collectZurool = collectorPosition - m_collectible.transform.position;
+                var toCollector = collectorPosition - m_collectible.transform.position;
 
                 // Height is ignored both for the pull direction and the pickup radius, so
                 // collection happens within 2 units on the ground plane.
-                collectZurool.y = 0f;
+                toCollector.y = 0f;
                 // The velocity is overwritten every frame to 8 units per second toward the
                 // collector before SmoothDamp runs.
-                collectingVelocity = collectZurool.normalized * CollectingVelocity;
+                collectingVelocity = toCollector.normalized * CollectingVelocity;
 
                 m_collectible.transform.position = Vector3.SmoothDamp(m_collectible.transform.position, collectorPosition,
                                                                         ref collectingVelocity, CollectingSmoothFactor);
                 
-                if (collectZurool.sqrMagnitude <= CollectingRadius * CollectingRadius)
+                if (toCollector.sqrMagnitude <= CollectingRadius * CollectingRadius)
                 {
                     State = (int)CollectibleStates.Collected;
                 }
