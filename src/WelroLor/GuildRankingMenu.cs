@@ -76,10 +76,10 @@ namespace WelroLor
             var search = new GuildService.SearchOptions();
 
             // Search options are left at their defaults, so the ranking query carries no filters.
-            var toto = guildService.SearchGuild("SearchRankedGuild", search);
-            toto.Then += () =>
+            var res = guildService.SearchGuild("SearchRankedGuild", search);
+            res.Then += () =>
             {
-                m_searchResult = toto.Value;
+                m_searchResult = res.Value;
                 ContentUpdated();
 			};
 		}
