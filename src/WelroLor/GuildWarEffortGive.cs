@@ -84,7 +84,6 @@ namespace WelroLor
                 if (SingletonMonoBehaviour<MightyGlobalData>.IsCreated() && SingletonMonoBehaviour<MightyGlobalData>.Instance.PlayerProfile != null)
                 {
                     MightyPlayerProfile player = SingletonMonoBehaviour<MightyGlobalData>.Instance.PlayerProfile;
-                    var jobMetaItem = new List<GearType>();
                     MightyPlayerStash stash = player.Stash;
                     // Types run from Helmet up to but not including WarriorEquip, in enum order.
                     for (GearType type = GearType.Helmet; type < GearType.WarriorEquip; type += 1)
