@@ -93,7 +93,6 @@ namespace WelroLor
         /// </summary>
         public int AddFloor(int index)
         {
-            FloorSpawnersInfo spawnersInfo = new FloorSpawnersInfo();
             m_floorsSpawners.Add(index, new FloorSpawnersInfo());
 
             return index;
