@@ -74,13 +74,11 @@ namespace WelroLor
             buttonObject.transform.SetParent(panel.transform, false);
             buttonObject.transform.localScale = Vector3.one;
 
-            var obj = buttonObject;
-            var button = obj.GetComponent<Button>();
-            var s = obj.GetComponent<GuildContexualListItem>();
+            var s = buttonObject.GetComponent<GuildContexualListItem>();
             s.ButtonText = buttonName;
             s.ClickAction = action;
 
-			obj.SetActive(true);
+			buttonObject.SetActive(true);
 		}
 
         public void OnCloseButtonClicked()
