@@ -33,7 +33,7 @@ namespace WelroLor
 		    {
 			    materialType = (MaterialType) Enum.Parse(typeof(MaterialType), type);
 		    }
-		    catch (System.ArgumentException ex)
+		    catch (System.ArgumentException)
 		    {
 			    throw new ArgumentException(string.Format("Wrong format for id {0} : unknown material type {1}", materialID, type));
 		    }
@@ -42,7 +42,7 @@ namespace WelroLor
 		    {
 			    materialElement = (MaterialElement) Enum.Parse(typeof(MaterialElement), element);
 		    }
-		    catch (System.ArgumentException ex)
+		    catch (System.ArgumentException)
 		    {
 			    throw new ArgumentException(string.Format("Wrong format for id {0} : unknown material element {1}", materialID, element));
 		    }
