@@ -112,7 +112,7 @@ namespace WelroLor
         void OnPostRender() {
 
             // Bloom works at half resolution, e.g. 1920x1080 gives 960x540 buffers.
-            Vector2 textureSize = new Vector2((float)Screen.width, (float)Screen.height);
+            Vector2 textureSize = new Vector2(Screen.width, Screen.height);
             textureSize *= 0.5f;
 
             RenderTextureFormat highTextureFormat = RenderTextureFormat.ARGB32;
