@@ -200,9 +200,9 @@ namespace WelroLor
             GameData gameData = MightyBaseGame.GameData;
             // Each phase's speed is its distance over its duration; for example 3 units over 0.2 s
             // gives 15 units per second.
-            float m_rollInitialDistance = gameData.m_rollInitialDistance * m_scalingFactor;
-            float m_rollFinalDistance = gameData.m_rollFinalDistance * m_scalingFactor;
-            float rollDistance = m_rollInitialDistance + m_rollFinalDistance;
+            float rollInitialDistance = gameData.m_rollInitialDistance * m_scalingFactor;
+            float rollFinalDistance = gameData.m_rollFinalDistance * m_scalingFactor;
+            float rollDistance = rollInitialDistance + rollFinalDistance;
 
             m_rollInitialSpeed = gameData.m_rollInitialDistance / gameData.m_rollInitialDuration;
             m_rollFinalSpeed = gameData.m_rollFinalDistance / gameData.m_rollFinalDuration;
