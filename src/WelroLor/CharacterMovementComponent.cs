@@ -198,8 +198,8 @@ namespace WelroLor
 
             // Gathering datas
             GameData gameData = MightyBaseGame.GameData;
-            // Each phase's speed is its distance over its duration; for example 3 units over 0.2 s
-            // gives 15 units per second.
+            // Each phase's speed is its unscaled distance over its duration, as Move applies the
+            // scaling; for example 3 units over 0.2 s gives 15 units per second.
             float rollInitialDistance = gameData.m_rollInitialDistance * m_scalingFactor;
             float rollFinalDistance = gameData.m_rollFinalDistance * m_scalingFactor;
             float rollDistance = rollInitialDistance + rollFinalDistance;
