@@ -251,7 +251,7 @@ namespace WelroLor
 					}
 					else
 					{
-                        var m_Text = string.Empty;
+                        var messageText = string.Empty;
                         var playerName = item["data"]["PlayerName"].Value;
                         var targetPlayerName = item["data"]["TargetPlayerName"].Value;
                         var data = item["data"]["Content"].Value;
@@ -266,13 +266,13 @@ namespace WelroLor
                             color = new Color(220f, 0f, 0f);
                             if(m == "Leave")
                             {
-                                m_Text = targetPlayerName + " has left the guild";
+                                messageText = targetPlayerName + " has left the guild";
                             }
                             else
                             {
                                 // The raw message type is inserted in quotes, for example "Bob has
                                 // been 'KickPlayer' by Ann (reason)".
-                                m_Text = targetPlayerName + " \nhas been '" + m + "'\n by " + playerName + "\n (" + data + ")";
+                                messageText = targetPlayerName + " \nhas been '" + m + "'\n by " + playerName + "\n (" + data + ")";
                             }
                         }
                         else if(m == "Enter" || m == "Promote" || m == "SetAsLeader" || m == "UnbanPlayer" || m == "Invite" || m == "AcceptInvitation" || m == "SeasonChapterSucceded")
@@ -280,17 +280,17 @@ namespace WelroLor
                             color = new Color(0f, 220f, 0f);
 							if(m == "Enter")
 							{
-                                m_Text = targetPlayerName + " has entered the guild";
+                                messageText = targetPlayerName + " has entered the guild";
 							}
 							else
 							{
-                               m_Text = targetPlayerName + " \nhas been '" + m + "'\nby " + playerName + "\n (" + data + ")";
+                               messageText = targetPlayerName + " \nhas been '" + m + "'\nby " + playerName + "\n (" + data + ")";
 							}
                         }
 						else
 						{
 							color = new Color(220f, 220f, 0f);
-                            m_Text = targetPlayerName + " \nhas been '" + m + "'\n (" + data + ")";
+                            messageText = targetPlayerName + " \nhas been '" + m + "'\n (" + data + ")";
 						}
 
 						var original = m_notificationMessageTemplate;
@@ -298,7 +298,7 @@ namespace WelroLor
 						var s = obj.GetComponent<GuildChatMessageBehaviourScript>();
 						s.Message = item;
 						var r = obj.transform;
-						r.Find("MessageText").GetComponent<Text>().text = m_Text;
+						r.Find("MessageText").GetComponent<Text>().text = messageText;
 						r.Find("DateText").GetComponent<Text>().text = date;
 						obj.SetActive(true);
 					}
