@@ -96,8 +96,8 @@ namespace WelroLor
 			cloudsRoot.name = RootCloudsName;
 			cloudsRoot.transform.SetParent(transform);
 			cloudsRoot.transform.position = Vector3.zero;
-			// The root is tilted -90 degrees around X, so each layer's YPosition below is applied
-			// along the rotated axis.
+			// The root is tilted -90 degrees around X; each layer's YPosition below is set as its
+			// world position, so it is a world height whatever the root's rotation.
 			cloudsRoot.transform.rotation = Quaternion.Euler(-90.0f, 0.0f, 0.0f);
 
 			// Earlier cloud layers are destroyed before new ones are built, so applying a
