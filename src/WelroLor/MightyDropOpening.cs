@@ -553,7 +553,7 @@ namespace WelroLor
             MightyCard.AdditionalFlag additionalFlag = MightyCard.ComputeAdditionalFlag(gear);
             // The Equipped flag is always cleared, because freshly dropped gear is never shown as
             // equipped.
-            additionalFlag &= ~(MightyCard.AdditionalFlag)MightyCard.AdditionalFlag.Equipped;
+            additionalFlag &= ~MightyCard.AdditionalFlag.Equipped;
             mc.SetCardData(gear, additionalFlag, cardType);
         }
 

@@ -54,7 +54,7 @@ namespace WelroLor
 			{
 				throw new Exception("MightyGlobalData not created!");
 			}
-			return (uint)(SingletonMonoBehaviour<MightyGlobalData>.Instance.ExperiencePerLevel[currentLevel -1]);
+			return SingletonMonoBehaviour<MightyGlobalData>.Instance.ExperiencePerLevel[currentLevel -1];
 		}
 
 		/// <summary>

@@ -133,7 +133,7 @@ namespace WelroLor
             {
                 GameObject sectionTitle = GameObject.Instantiate(m_SectionTitlePrefab) as GameObject;
                 sectionTitle.transform.SetParent(m_ContentTransform, false);
-                Text text = sectionTitle.GetComponentInChildren<Text>() as Text;
+                Text text = sectionTitle.GetComponentInChildren<Text>();
                 text.text = descriptor.SectionLabel;
             }
 

@@ -39,7 +39,7 @@ namespace WelroLor
                 // A missing prefab is logged and skipped so the other projectiles still get pools.
                 if (prefab == null)
                 {
-                    Debug.LogError("Projectile prefab is null for " + ((Object)form).name);
+                    Debug.LogError("Projectile prefab is null for " + form.name);
                     continue;
                 }
                 WelroLor.MightyPoolManager._CreatePoolIfNeeded(prefab, null, PoolEmptyStrategy.Extend_Double, 5);
