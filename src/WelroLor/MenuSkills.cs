@@ -199,7 +199,7 @@ namespace WelroLor
         /// <summary>
         /// Three equip slots, matching the number of slots read from the profile in Initialize.
         /// </summary>
-        private MenuSkillButton[] m_selectionSkillButtons = new MenuSkillButton[3];
+        private MenuSkillButton[] m_selectionSkillButtons = new MenuSkillButton[MightyPlayerProfile.MightyEquippedSkillsCount];
         private Vector2 m_referenceResolution;
         private MenuSkillButton[] m_collectionSkillButtons;
         private SkillDisplay m_detailPopupSkillDisplay;
