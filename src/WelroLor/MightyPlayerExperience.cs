@@ -46,7 +46,7 @@ namespace WelroLor
 
 		/// <summary>
 		/// Reads the per-level table in MightyGlobalData, so this throws if that singleton does not
-		/// exist yet. Level 0 underflows to a large index.
+		/// exist yet. Level 0 gives index -1, which throws too.
 		/// </summary>
 		public uint GetExperienceRequiredToLevelUp(UInt16 currentLevel)
 		{
