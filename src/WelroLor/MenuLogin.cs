@@ -613,7 +613,7 @@ namespace WelroLor
                     OnlineMainProcess.Instance.IsFullyInitialized = true;
                     OnlineMainProcess.Instance.IsOnline = true;
                     OnlineMainProcess.Instance.IsUsingHouston = OnlineConfiguration.IsUsingHouston;
-                    OnlineMainProcess.Instance.IsUsingVallaraServices = OnlineConfiguration.IsUsingUbiServices;
+                    OnlineMainProcess.Instance.IsUsingUbiServices = OnlineConfiguration.IsUsingUbiServices;
                     OnlineMainProcess.Instance.IsUsingRendezVous = OnlineConfiguration.IsUsingRendezVous;
 
                     if (OnlineConfiguration.UseDebugLogin)

@@ -33,7 +33,7 @@ namespace WelroLor
         public bool IsFullyInitialized { get; set; }
         public bool IsOnline {get; set;}
         public bool IsUsingHouston {get; set;}
-        public bool IsUsingVallaraServices {get; set;}
+        public bool IsUsingUbiServices {get; set;}
         public bool IsUsingRendezVous {get; set;}
 
         private MightyOnlineProfile m_targetProfile;

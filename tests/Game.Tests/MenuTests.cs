@@ -155,7 +155,7 @@ namespace Game.Tests
                 online.IsFullyInitialized = true;
                 online.IsOnline = true;
                 online.IsUsingHouston = true;
-                online.IsUsingVallaraServices = true;
+                online.IsUsingUbiServices = true;
                 online.IsUsingRendezVous = true;
                 string me = OnlineMainProcess.GuildService.PlayerProfileId;
                 OnlineMainProcess.Instance.PlayerProfile.ProfileId = me;

@@ -121,7 +121,7 @@ namespace Game.Tests
             online.IsFullyInitialized = true;
             online.IsOnline = true;
             online.IsUsingHouston = true;
-            online.IsUsingVallaraServices = true;
+            online.IsUsingUbiServices = true;
             online.IsUsingRendezVous = true;
             return restore;
         }

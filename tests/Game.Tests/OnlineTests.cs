@@ -219,7 +219,7 @@ namespace Game.Tests
             online.IsFullyInitialized = true;
             online.IsOnline = true;
             online.IsUsingHouston = true;
-            online.IsUsingVallaraServices = true;
+            online.IsUsingUbiServices = true;
             online.IsUsingRendezVous = true;
         }
 
