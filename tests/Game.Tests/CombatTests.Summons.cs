@@ -184,6 +184,7 @@ namespace Game.Tests
         [Theory]
         [InlineData(false, 4, new[] { 0f, 90f, 180f, -90f })]
         [InlineData(true, 3, new[] { -30f, 0f, 30f })]
+        [InlineData(false, 1, new[] { 0f })]
         [InlineData(true, 1, new[] { 0f })]
         public void C14_animator_emitters_fire_their_pattern_from_the_state_entered(bool conical, int count, float[] expected)
         {
@@ -194,9 +195,10 @@ namespace Game.Tests
             Enemy enemy = GameSceneBuilder.SpawnEnemy("SoldierSkeleton", new Vector3(30f, 0f, 0f));
             Run(0.5f);
 
-            // An emitter whose animator fires on entering its state (the single, conical or circular emission).
+            // An emitter whose animator fires on entering its state (the single, conical or circular emission);
+            // a cone of one fires along its aim.
             AI_ProjectileEmitterBehavior emission;
-            if (count == 1)
+            if (count == 1 && !conical)
             {
                 emission = ScriptableObject.CreateInstance<AI_ProjectileEmitterBehavior_SingleEmission>();
             }
@@ -228,26 +230,6 @@ namespace Game.Tests
             float[] sorted = (float[])expected.Clone();
             System.Array.Sort(sorted);
             Assert.Equal(sorted, angles.ToArray());
-            AssertNoErrors();
-        }
-
-        [Fact]
-        public void C14_a_conical_emitter_of_one_projectile_fires_it_along_its_aim()
-        {
-            GameSceneBuilder b = Scene(0);
-            b.Pool("Bolt", SolidBolt(b), 8);
-            b.EnemyPrefab("SoldierSkeleton", IdleTree());
-            b.Start();
-            Enemy enemy = GameSceneBuilder.SpawnEnemy("SoldierSkeleton", new Vector3(30f, 0f, 0f));
-            Run(0.5f);
-            AI_ProjectileEmitterBehavior_ConicalEmission cone = ScriptableObject.CreateInstance<AI_ProjectileEmitterBehavior_ConicalEmission>();
-            cone.m_ProjectileCount = 1;
-            ProjectileEmitter emitter = AnimatorEmitter(cone, "Bolt", enemy);
-
-            Until(() => FlyingBolts().Count == 1, 1f, "the bolt was not fired");
-            Vector3 velocity = FlyingBolts()[0].GetComponent<Rigidbody>().velocity;
-            Assert.Equal(60f * Time.fixedDeltaTime, velocity.magnitude, 3);
-            Assert.Equal(0f, Mathf.Round(AngleAroundUp(emitter.transform.forward, velocity)));
             AssertNoErrors();
         }
 
