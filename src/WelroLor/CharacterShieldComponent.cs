@@ -60,17 +60,12 @@ namespace WelroLor
         }
 
         /// <summary>
-        /// Moves the boundary records so that one record becomes active, then advances both
+        /// Swaps the first free record to the end of the active range, then advances both
         /// indices.
         /// </summary>
         static CharacterShieldData Pool_FreeToActive()
         {
             int freeIndex = PoolFreeIndex;
-            if (freeIndex < PoolFreeIndex)
-            {
-                Swap(Pool, freeIndex, PoolFreeIndex);
-            }
-
             if (freeIndex > PoolReleaseIndex)
             {
                 Swap(Pool, freeIndex, PoolReleaseIndex);
