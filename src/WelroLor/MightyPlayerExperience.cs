@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using Rendavio;
 
 namespace WelroLor
@@ -75,7 +74,7 @@ namespace WelroLor
             // While we have enough experience to reach the next level,
 			// reward the player with it
 			while (m_currentExperience >= ExperienceToNextLevel
-				&& m_currentLevel < SingletonMonoBehaviour<MightyGlobalData>.Instance.ExperiencePerLevel.Count())
+				&& m_currentLevel < SingletonMonoBehaviour<MightyGlobalData>.Instance.ExperiencePerLevel.Length)
 			{
 				// remove experience needed to level
 				m_currentExperience -= ExperienceToNextLevel;
