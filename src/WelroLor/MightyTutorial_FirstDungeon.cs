@@ -35,7 +35,7 @@ namespace WelroLor
 		{
 			// Identifier 0; the rewards tutorial that follows uses 1, so the two values must stay
 			// distinct.
-			return 0;
+			return (int)TutorialPrimary.FirstDungeon;
 		}
 
 

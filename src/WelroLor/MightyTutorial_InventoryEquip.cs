@@ -58,7 +58,7 @@ namespace WelroLor
 		{
 			// Identifies this tutorial to the tutorial manager; it has to stay unique among
 			// tutorials.
-			return 2;
+			return (int)TutorialPrimary.InventoryEquip;
 		}
 
 		/// <summary>
