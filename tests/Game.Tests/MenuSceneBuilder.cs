@@ -705,22 +705,5 @@ namespace Game.Tests
                 Fill(popup.gameObject);
             }
         }
-
-        // ---- driving ----
-
-        /// <summary>Runs frames until the condition holds (at most `seconds` of game time).</summary>
-        public static bool RunUntil(Func<bool> condition, float seconds = 5f)
-        {
-            float end = Time.time + seconds;
-            while (!condition())
-            {
-                if (Time.time > end)
-                {
-                    return false;
-                }
-                PlayerLoop.Step();
-            }
-            return true;
-        }
     }
 }

@@ -54,7 +54,7 @@ namespace Game.Tests
 
             menu.OnFooterButtonReleased(MightyMenuSystem.FooterButtons.Quest);
             Assert.Equal("Quest", CurrentState(menu));
-            Assert.True(MenuSceneBuilder.RunUntil(() => GameSceneBuilder.Get<int>(menu, "m_stateCompleteCalled") == 2));
+            Assert.True(GameSceneBuilder.RunUntil(() => GameSceneBuilder.Get<int>(menu, "m_stateCompleteCalled") == 2));
             Assert.True(menu.MenuTouchZone.enabled);
             Assert.True(GameSceneBuilder.Get<GameObject>(menu, "m_backButton").activeSelf);
 
@@ -64,9 +64,9 @@ namespace Game.Tests
 
             // The hero page shows once both Animators (camera 0.5 s, UI 0.3 s) have reported, not before.
             menu.OnFooterButtonReleased(MightyMenuSystem.FooterButtons.Hero);
-            Assert.True(MenuSceneBuilder.RunUntil(() => GameSceneBuilder.Get<int>(menu, "m_stateCompleteCalled") == 1));
+            Assert.True(GameSceneBuilder.RunUntil(() => GameSceneBuilder.Get<int>(menu, "m_stateCompleteCalled") == 1));
             Assert.False(menu.HeroPage.gameObject.activeSelf);
-            Assert.True(MenuSceneBuilder.RunUntil(() => GameSceneBuilder.Get<int>(menu, "m_stateCompleteCalled") == 2));
+            Assert.True(GameSceneBuilder.RunUntil(() => GameSceneBuilder.Get<int>(menu, "m_stateCompleteCalled") == 2));
             Assert.True(menu.HeroPage.gameObject.activeSelf);
             AssertNoErrors();
         }
@@ -206,7 +206,7 @@ namespace Game.Tests
         private static void OpenQuestMap(MightyMenuSystem menu)
         {
             menu.OnFooterButtonReleased(MightyMenuSystem.FooterButtons.Quest);
-            Assert.True(MenuSceneBuilder.RunUntil(() => Field<int>(menu, "m_stateCompleteCalled") == 2));
+            Assert.True(GameSceneBuilder.RunUntil(() => Field<int>(menu, "m_stateCompleteCalled") == 2));
         }
 
         [Fact]
@@ -231,7 +231,7 @@ namespace Game.Tests
             Assert.Equal(0, level.QuestIndex);
             Assert.Equal(StoryCastleDifficulty.HARD, level.CastleDifficulty);
             Assert.Null(level.SummonData);
-            Assert.True(MenuSceneBuilder.RunUntil(() => SceneManager.GetActiveScene().buildIndex == (int)ScenesIndex.Loading));
+            Assert.True(GameSceneBuilder.RunUntil(() => SceneManager.GetActiveScene().buildIndex == (int)ScenesIndex.Loading));
             AssertNoErrors();
         }
 
@@ -321,7 +321,7 @@ namespace Game.Tests
             typeof(MightyDropOpening).GetMethod("OnNextButtonReleased", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
                 .Invoke(MightyDropOpening.Instance, null);
 
-            Assert.True(MenuSceneBuilder.RunUntil(() => MenuStoryQuest.Instance.State == MenuStoryState.QuestBriefing));
+            Assert.True(GameSceneBuilder.RunUntil(() => MenuStoryQuest.Instance.State == MenuStoryState.QuestBriefing));
             Assert.Equal(1, MenuStoryQuest.Instance.m_questIndex);
             Assert.Same(scene.Castle, MenuStoryQuest.Instance.m_castleData);
             Assert.Equal("Quest 1 - Dungeon I", Field<Text>(MenuStoryQuest.Instance.QuestBriefingMenu, "m_dungeonNameText").text);
@@ -379,7 +379,7 @@ namespace Game.Tests
         private static MenuHero OpenHero(MightyMenuSystem menu)
         {
             menu.OnFooterButtonReleased(MightyMenuSystem.FooterButtons.Hero);
-            Assert.True(MenuSceneBuilder.RunUntil(() => menu.HeroPage.gameObject.activeSelf));
+            Assert.True(GameSceneBuilder.RunUntil(() => menu.HeroPage.gameObject.activeSelf));
             return menu.HeroPage;
         }
 

@@ -304,7 +304,7 @@ namespace Game.Tests
             {
                 Transform button = tutorials.TutorialButton.transform;
                 Assert.True(anchors[i]() != null, "step " + i + " has no button");
-                Assert.True(MenuSceneBuilder.RunUntil(() => button.parent == anchors[i]() && button.GetComponentInChildren<ParticleSystemRenderer>(true).enabled, 3f),
+                Assert.True(GameSceneBuilder.RunUntil(() => button.parent == anchors[i]() && button.GetComponentInChildren<ParticleSystemRenderer>(true).enabled, 3f),
                     "step " + i + " not highlighted; under " + button.parent.name + "; " + PlayerLoop.LastException);
                 Assert.False(Get<CanvasGroup>(menu, "m_UICanvasGroup").blocksRaycasts);
                 button.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
@@ -330,15 +330,15 @@ namespace Game.Tests
             // Back from the first dungeon, the rewards tutorial opens a pack of the tutorial quest's drops (an axe and
             // 200 coins, on reset resources) from the dungeon reward source: the chest's clip opens it, each card's
             // clip reveals it.
-            Assert.True(MenuSceneBuilder.RunUntil(() => DropOpeningState() == "OpenChest"), DropOpeningState() + "; " + PlayerLoop.LastException);
+            Assert.True(GameSceneBuilder.RunUntil(() => DropOpeningState() == "OpenChest"), DropOpeningState() + "; " + PlayerLoop.LastException);
             MightyDropOpening.Instance.OnAnimationEvent("ChestOpened");
-            Assert.True(MenuSceneBuilder.RunUntil(() => DropOpeningState() == "RevealCards"), DropOpeningState() + "; " + PlayerLoop.LastException);
+            Assert.True(GameSceneBuilder.RunUntil(() => DropOpeningState() == "RevealCards"), DropOpeningState() + "; " + PlayerLoop.LastException);
             foreach (MightyCard card in MightyDropOpening.Instance.GetComponentsInChildren<MightyCard>())
             {
                 typeof(MightyCard).GetMethod("OnCardRevealed", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(card, null);
             }
             // At its end the opening is done and the rewards tutorial completed; the next one, the upgrade, starts.
-            Assert.True(MenuSceneBuilder.RunUntil(() => tutorials.IsTutorialCompleted(TutorialPrimary.FirstDungeonRewards)), DropOpeningState() + "; " + PlayerLoop.LastException);
+            Assert.True(GameSceneBuilder.RunUntil(() => tutorials.IsTutorialCompleted(TutorialPrimary.FirstDungeonRewards)), DropOpeningState() + "; " + PlayerLoop.LastException);
             Assert.Equal("Done", DropOpeningState());
             Assert.Single(b.Profile.Stash.StashedGear.FindAll(g => g.EquipmentType == GearType.OneHandAxe));
             Assert.Equal(200u, b.Profile.Resources.SoftCurrency);
