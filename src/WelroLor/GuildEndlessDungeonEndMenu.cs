@@ -13,8 +13,8 @@ using Rendavio.Online.RendezVous;
 namespace WelroLor
 {
     /// <summary>
-    /// End-of-run page for the endless dungeon. The run button reads the input field as an integer,
-    /// so text that is not a number makes Convert throw, and sends it as the run's depth.
+    /// End-of-run page for the endless dungeon. The run button reads the input field as an integer
+    /// and sends it as the run's depth; text that is not a number sends nothing.
     /// </summary>
     public class GuildEndlessDungeonEndMenu : GuildPlayerClanBaseMenu
     {
@@ -41,7 +41,11 @@ namespace WelroLor
         /// </summary>
         public void OnRunButtonClicked()
         {
-            int result = Convert.ToInt32(m_inputField.text);
+            int result;
+            if (!int.TryParse(m_inputField.text, out result))
+            {
+                return;
+            }
 
             var finishAsync = OnlineMainProcess.GuildService.FinishInstance(new List<DungeonFinishedDelta> { new DungeonFinishedDelta { Type = "endless", Parameters = "depth", Value = result } });
             finishAsync.MainThreadThen += () =>

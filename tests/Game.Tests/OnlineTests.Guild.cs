@@ -133,6 +133,8 @@ namespace Game.Tests
             GuildEndlessDungeonEndMenu end = menu.GetPage<GuildEndlessDungeonEndMenu>().GetComponent<GuildEndlessDungeonEndMenu>();
             PlayerLoop.Step();
             Assert.True(end.isActiveAndEnabled);
+            // An empty field sends nothing.
+            end.OnRunButtonClicked();
             Get<InputField>(end, "m_inputField").text = "42";
             end.OnRunButtonClicked();
             Text result = Get<Text>(end, "m_resultText");
