@@ -11,11 +11,11 @@ namespace WelroLor {
 
 		string ProfileId {
 			get { return m_profile.ProfileId; }
-			// Setting the id replaces the profile, refreshes at once with the empty profile, then
-			// requests data if online; this request has no continuation, so the menu is not
-			// refreshed when it completes. Offline no profile is made (it needs the online
-			// services), so the refresh shows only Logout.
-			set { m_profile = OnlineMainProcess.Instance.IsOnline ? new MightyOnlineProfile { ProfileId = value } : null; ContentUpdated(); if (OnlineMainProcess.Instance.IsOnline) m_profile.Request(); }
+			// Setting the id replaces the profile, clears the last warning, refreshes at once with
+			// the empty profile, then requests data if online; this request has no continuation, so
+			// the menu is not refreshed when it completes. Offline no profile is made (it needs the
+			// online services), so the refresh shows only Logout.
+			set { m_profile = OnlineMainProcess.Instance.IsOnline ? new MightyOnlineProfile { ProfileId = value } : null; GetComponent<GuildContextMenu>().m_warningMessageText.text = string.Empty; ContentUpdated(); if (OnlineMainProcess.Instance.IsOnline) m_profile.Request(); }
 		}
 
 		/// <summary>
@@ -71,8 +71,6 @@ namespace WelroLor {
             // Buttons are rebuilt from scratch on every refresh so stale actions vanish when
             // rights change.
             contextMenu.ClearButtons();
-
-            contextMenu.m_warningMessageText.text = string.Empty;
 
             // Logout is offered even offline or before a profile is loaded.
             contextMenu.AddButton("Logout", () => {

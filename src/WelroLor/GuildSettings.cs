@@ -122,10 +122,12 @@ namespace WelroLor
             Guild.Description = m_descriptionInputField.text;
             // The dropdown order must match this array, so index 0 is auto-accepted.
             Guild.ApplicationStatus = m_guildTypes[m_typeDropdown.value];
-            // Empty or non-numeric text throws here, stopping the apply partway with name,
-            // description and status already written.
-            Guild.RequiredMighty = Convert.ToInt32(m_mightyRequiredInputField.text);
-            Guild.RequiredLevel = Convert.ToInt32(m_levelRequiredInputField.text);
+            // Empty or non-numeric text is no requirement, 0.
+            int required;
+            int.TryParse(m_mightyRequiredInputField.text, out required);
+            Guild.RequiredMighty = required;
+            int.TryParse(m_levelRequiredInputField.text, out required);
+            Guild.RequiredLevel = required;
         }
 
         public void OnLocationButtonClicked()

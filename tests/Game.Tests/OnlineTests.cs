@@ -686,7 +686,8 @@ namespace Game.Tests
             Get<InputField>(settings, "m_descriptionInputField").text = "We hunt";
             Get<Dropdown>(settings, "m_typeDropdown").value = 1;
             Get<InputField>(settings, "m_mightyRequiredInputField").text = "10";
-            Get<InputField>(settings, "m_levelRequiredInputField").text = "3";
+            // An empty level field is no requirement.
+            Get<InputField>(settings, "m_levelRequiredInputField").text = string.Empty;
             settings.OnLocationSelected("DE", "Germany");
             PlayerLoop.Step();
             Assert.True(Get<Button>(create, "m_okButton").interactable);
@@ -699,6 +700,7 @@ namespace Game.Tests
             Assert.Equal("Moderated", (string)clan["applicationStatus"]);
             Assert.Equal("We hunt", (string)clan["metadata"]["description"]);
             Assert.Equal(10, (int)clan["metadata"]["required_mighty"]);
+            Assert.Equal(0, (int)clan["metadata"]["required_level"]);
             Assert.Equal(Guild.PlayerProfileId, (string)clan["leader"]["profileId"]);
             string session = (string)clan["metadata"]["game_session_id"];
             Assert.False(string.IsNullOrEmpty(session));
@@ -806,6 +808,17 @@ namespace Game.Tests
             main.ListInvitation(guildId);
             GuildDetailsMenu details = menu.GetPage<GuildDetailsMenu>().GetComponent<GuildDetailsMenu>();
             Assert.True(RunUntil(() => Rows(details).SequenceEqual(new[] { "Ulf" })), string.Join(", ", Rows(details)));
+
+            // A refused action's message stays shown through the refresh that follows it.
+            GuildProfileContextMenu.Show(null, ulf, null);
+            GuildProfileContextMenu context = menu.GetPage<GuildProfileContextMenu>().GetComponent<GuildProfileContextMenu>();
+            Text warning = context.GetComponent<GuildContextMenu>().m_warningMessageText;
+            context.HandleRequestResult(Guild.Promote(ulf));
+            Assert.True(RunUntil(() => warning.text != string.Empty));
+            string refused = warning.text;
+            GameObject button = context.GetComponentInChildren<GuildContexualListItem>().gameObject;
+            Assert.True(RunUntil(() => button == null));
+            Assert.Equal(refused, warning.text);
             NoExceptions();
         }
 
