@@ -127,6 +127,12 @@ namespace WelroLor
             // The hex color is stored here because the feature step formats text with it. Refresh
             // runs after this line, so that step always sees it set.
             m_newFeatureNameColorHexa = ColorUtility.ToHtmlStringRGB(m_newFeatureNameColor);
+            // Shown again while up, the footer gets back its saved state first, so Refresh saves
+            // that state again rather than the popup's own hiding.
+            if (null != m_footer && gameObject.activeInHierarchy)
+            {
+                m_footer.SetActive(m_footerActiveState);
+            }
             gameObject.SetActive(true);
             Refresh(newLevel);
             MightyMenuSystem.Instance.UpdateCurrencyUI();

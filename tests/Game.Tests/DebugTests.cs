@@ -494,6 +494,19 @@ namespace Game.Tests
             Assert.False(popup.gameObject.activeInHierarchy);
             menu.Menu.TestLevelUp();
             Assert.Equal("3", GameSceneBuilder.Get<Text>(popup, "m_levelText").text);
+
+            // Two levels gained in a row: the second is shown from the queue, then the footer
+            // comes back.
+            popup.OnNextTapped();
+            GameObject footer = GameSceneBuilder.Get<GameObject>(popup, "m_footer");
+            Assert.True(footer.activeSelf);
+            popup.LevelUp(2);
+            popup.LevelUp(3);
+            popup.OnNextTapped();
+            Assert.Equal("3", GameSceneBuilder.Get<Text>(popup, "m_levelText").text);
+            popup.OnNextTapped();
+            Assert.False(popup.gameObject.activeInHierarchy);
+            Assert.True(footer.activeSelf);
             Assert.True(PlayerLoop.ExceptionCount == 0, "script exception: " + PlayerLoop.LastException);
         }
 
