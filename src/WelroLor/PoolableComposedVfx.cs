@@ -78,11 +78,11 @@ namespace WelroLor
                 m_VfxPoolElement = MightyPoolManager.GetFreeElement<PoolElement>(m_VfxPoolElementPrefab, null);
                 m_Vfx = m_VfxPoolElement.GetComponent<ComposedVfx>();
                 m_Vfx.SetCompletionDelegate(OnCompleted);
-            }
 
-            // Registers OnReturnToPool on each Attach, so the wrapper drops its references however
-            // the element returns.
-            this.WatchReturnToPool(OnReturnToPool);
+                // Registers OnReturnToPool once for each element fetched, so the wrapper drops its
+                // references however the element returns.
+                this.WatchReturnToPool(OnReturnToPool);
+            }
 
             // Attach
             m_Vfx.Attach(attachmentTransform, attachmentWorldBounds, attachmentOffsetFactor);

@@ -319,6 +319,9 @@ namespace Game.Tests
             poolable.Attach(player.transform, new Bounds(player.transform.position, Vector3.one), Vector3.zero);
             GameObject element = poolable.GetGameObject();
             Assert.Same(player.transform, element.transform.parent);
+            // Attached again before it returns, it keeps its element.
+            poolable.Attach(player.transform, new Bounds(player.transform.position, Vector3.one), Vector3.zero);
+            Assert.Same(element, poolable.GetGameObject());
             poolable.ActivateVFX();
             Assert.True(poolable.IsRunning());
             Assert.True(GameSceneBuilder.RunUntil(() => !poolable.CanBeDetached(), 2f), "never returned");
