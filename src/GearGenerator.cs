@@ -60,11 +60,11 @@ public class GearGenerator : Singleton<GearGenerator>
     /// <summary>
     /// Builds the stats an item of this level would have at neutral alignment, then shifts
     /// metascore between the offensive and defensive sides according to alignment, keeping the
-    /// total metascore.
+    /// total metascore. The stats level is the gear's own unless one is given.
     /// </summary>
-    public void GetItemInfo(Gear gear, out float itemMetascore, out StatsComponent itemStats)
+    public void GetItemInfo(Gear gear, out float itemMetascore, out StatsComponent itemStats, int? statsLevel = null)
     {
-        var level = gear.StatsLevel;
+        var level = statsLevel ?? gear.StatsLevel;
         var type = gear.EquipmentType;
         var alignment = gear.Alignment;
         StatsComponent wantedItemGlobalStats;

@@ -198,7 +198,7 @@ namespace WelroLor
 		{
 			int statsLevel = FullPotentialStatsLevel;
 			float currMetascore;
-			Singleton<GearGenerator>.Instance.GetItemInfo(this, out currMetascore, out m_fullPotentialStats);
+			Singleton<GearGenerator>.Instance.GetItemInfo(this, out currMetascore, out m_fullPotentialStats, statsLevel);
 			return currMetascore;
 		}
 

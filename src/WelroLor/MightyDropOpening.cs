@@ -420,8 +420,8 @@ namespace WelroLor
 
             // Gear cards are created before any other card in ResolveDrops, so index i in
             // MightyCards is the card for gear i. This pairing breaks if anything is instantiated
-            // before the gear loop.
-            for (int i = 0; i < m_collectedGears.Count; ++i)
+            // before the gear loop. Gears past the card slots have no card.
+            for (int i = 0; i < m_collectedGears.Count && i < MightyCards.Count; ++i)
             {
                 MightyCard mightyCard = MightyCards[i];
                 Gear gear = m_collectedGears[i];
@@ -457,19 +457,23 @@ namespace WelroLor
                 m_collectedGears.Add(gear);
 
                 MightyCard mc = InstantiateMightyCard();
-                UpdateGearMightyCard(mc, gear, CardType.Preview, visual);
+                // A drop past the card slots is credited but gets no card.
+                if (mc != null)
+                {
+                    UpdateGearMightyCard(mc, gear, CardType.Preview, visual);
 
-                // The lambda captures this iteration's gear, so each card opens the popup for its
-                // own item.
-                Button button = mc.Buttonize(()=>{
-                    MightyMenuSystem.Instance.MainMenuAudio.PlayButtonReleased(false);
-                    GearDetailsPopup.ShowGearPopup(gear, 0, GearDetailsPopup.AvailableFeatures.Equip);
-                    // The same delegate instances built in Start are added on every tap.
-                    SingletonMonoBehaviour<GearDetailsPopup>.Instance.PopupClosedWatchers.Add(m_onGearDetailsPopupClosedDelegate);
-                    SingletonMonoBehaviour<GearDetailsPopup>.Instance.FeatureUsedWatchers.Add(m_onGearDetailsFeatureUsed);
-                });
+                    // The lambda captures this iteration's gear, so each card opens the popup for
+                    // its own item.
+                    Button button = mc.Buttonize(()=>{
+                        MightyMenuSystem.Instance.MainMenuAudio.PlayButtonReleased(false);
+                        GearDetailsPopup.ShowGearPopup(gear, 0, GearDetailsPopup.AvailableFeatures.Equip);
+                        // The same delegate instances built in Start are added on every tap.
+                        SingletonMonoBehaviour<GearDetailsPopup>.Instance.PopupClosedWatchers.Add(m_onGearDetailsPopupClosedDelegate);
+                        SingletonMonoBehaviour<GearDetailsPopup>.Instance.FeatureUsedWatchers.Add(m_onGearDetailsFeatureUsed);
+                    });
 
-                button.enabled = false;
+                    button.enabled = false;
+                }
 
                 MightyTrackingManager.LootEvent("dungeon", gear.FullPotentialStatsLevel, gear.VisualGUID, "Gear", gear.GearSlot);
             }
@@ -508,7 +512,10 @@ namespace WelroLor
                 ReverseCantor(kv.Key, ref materialElementInt, ref materialTypeInt);
                 
                 MightyCard mc = InstantiateMightyCard();
-                mc.SetCardData((MaterialType)materialTypeInt, (MaterialElement)materialElementInt, CardType.Full);
+                if (mc != null)
+                {
+                    mc.SetCardData((MaterialType)materialTypeInt, (MaterialElement)materialElementInt, CardType.Full);
+                }
             }
 
             // CURRENCIES
@@ -523,7 +530,10 @@ namespace WelroLor
                         MightyCurrencyType currencyType = (MightyCurrencyType)i;
                         MightyCard mc = InstantiateMightyCard();
 
-                        mc.SetCardData(currencyType, currencyValue, CardType.Preview);
+                        if (mc != null)
+                        {
+                            mc.SetCardData(currencyType, currencyValue, CardType.Preview);
+                        }
 
                         PlayerProfile.Resources.AddCurrency(currencyType, currencyValue);
 
@@ -561,7 +571,7 @@ namespace WelroLor
         /// <summary>
         /// Cards are pooled across openings. The index walks the pool and creates new cards only
         /// while free slots remain, and each card is parented to the slot that matches its position
-        /// in MightyCards.
+        /// in MightyCards. Once every slot is taken there is no card, and null is returned.
         /// </summary>
         private MightyCard InstantiateMightyCard()
         {
@@ -569,9 +579,7 @@ namespace WelroLor
             Transform transform = null;
             if(m_instantiatedCardsIndex>=m_instantiatedCards.Count)
             {
-                // Once the pool is used up and every slot is taken, mightyCard stays null, so a
-                // pack with more cards than CardSlots.Length reaches the SetParent call with no
-                // card.
+                // Once the pool is used up and every slot is taken, mightyCard stays null.
                 if(m_instantiatedCardsIndex<CardSlots.Length)
                 {
                     GameObject go = GameObject.Instantiate(MightyCardPrefab);
@@ -593,6 +601,10 @@ namespace WelroLor
             else
             {
                 mightyCard = m_instantiatedCards[m_instantiatedCardsIndex];
+            }
+            if(mightyCard==null)
+            {
+                return null;
             }
             if(transform==null)
             {

@@ -8,8 +8,7 @@ namespace WelroLor
     public class Reache_Castle_Objective : SimpleTargetValueObjective
     {
         /// <summary>
-        /// Not written by GetSavableObject, so after a reload it is null and only a null castle id
-        /// matches.
+        /// Saved with the progress, so a reloaded objective still waits for the same castle.
         /// </summary>
         string CastleId;
         public Reache_Castle_Objective()
@@ -52,6 +51,36 @@ namespace WelroLor
         public override string GetObjectiveProgressionLabel()
         {
             return IsComplete() ? "Reached" : "Not Reached";
+        }
+
+        public override Rendavio.SavableData GetSavableObject()
+        {
+            return new Reache_Castle_ObjectiveSavable(this.GetType(), StartedTime, QuestGUID, HasBeenClaimed, TargetValue, CurrentValue, CastleId);
+        }
+
+        /// <summary>
+        /// Saved data of the plain objective form holds no castle id, so the id stays unset.
+        /// </summary>
+        public override void SetupFromSavableObject(Rendavio.SavableData source)
+        {
+            base.SetupFromSavableObject(source);
+            var realSource = source as Reache_Castle_ObjectiveSavable;
+            if (realSource != null)
+            {
+                CastleId = realSource.CastleId;
+            }
+        }
+    }
+
+    [System.Serializable]
+    public class Reache_Castle_ObjectiveSavable : SimpleObjectiveMonitorSavable
+    {
+        public string CastleId;
+
+        public Reache_Castle_ObjectiveSavable(System.Type t, double startedTime, string QuestDescriptorId, bool hasBeenClaimed, int target, int current, string castleId)
+            : base(t, startedTime, QuestDescriptorId, hasBeenClaimed, target, current)
+        {
+            CastleId = castleId;
         }
     }
 }

@@ -128,6 +128,8 @@ namespace Game.Tests
             Gear gear = NewGear(GearType.Chest, rankMax: 3, element: GearElement.Fire, upgrade: GearSystemData.GetMaxUpgrade(0));
             profile.Stash.AddStuffToStash(gear);
             float metascore = gear.Metascore;
+            // Its full potential, at its top rank, outscores it.
+            Assert.True(gear.ComputeFullPotential() > metascore);
             MightyResourcesPack debts = new MightyResourcesPack();
             Assert.Equal(MightyPlayerProfile.CanRankUpGearError.NotEnoughResources, profile.CanRankUpGear(gear, ref debts));
             // Fire rank 1 recipe: 2 B_1 (Fire), 1 C_1 (Universal).
@@ -377,13 +379,18 @@ namespace Game.Tests
             first.GatherDrop(new CurrencyDrop(120, MightyCurrencyType.Soft, DropRarity.Common));
             first.GatherDrop(new CurrencyDrop(4, MightyCurrencyType.Hard, DropRarity.Common));
             first.GatherDrop(new CurrencyDrop(40, MightyCurrencyType.Experience, DropRarity.Common));
+            // More cards than the six slots: the drops past them are credited without a card.
+            for (int i = 0; i < 3; i++)
+                first.GatherDrop(new GearDrop(GearType.Helmet, 2, 1, GearElement.Ice, DropRarity.Rare));
             RewardPack second = new RewardPack();
             second.Initialize("reward-source-dungeon");
             second.GatherDrop(new CurrencyDrop(999, MightyCurrencyType.Soft, DropRarity.Common));
             uint soft = 0;
             uint hard = 0;
+            int ice = 0;
             MenuSceneBuilder scene = BuildMenu(b =>
             {
+                ice = b.Profile.Stash.StashedGear.FindAll(g => g.Element == GearElement.Ice).Count;
                 soft = b.Profile.Resources.SoftCurrency;
                 hard = b.Profile.Resources.HardCurrency;
                 b.Profile.RewardPacks.Add(first);
@@ -395,6 +402,7 @@ namespace Game.Tests
             Assert.Same(second, Assert.Single(profile.RewardPacks));
             Gear gear = Assert.Single(profile.Stash.StashedGear.FindAll(g => g.Element == GearElement.Nature));
             Assert.Equal(GearType.Shoulder, gear.EquipmentType);
+            Assert.Equal(3 + ice, profile.Stash.StashedGear.FindAll(g => g.Element == GearElement.Ice).Count);
             Assert.Equal(5u, profile.Resources.Materials[(int)MaterialType.B_2, (int)MaterialElement.Nature]);
             Assert.Equal(soft + 120, profile.Resources.SoftCurrency);
             Assert.Equal(hard + 4, profile.Resources.HardCurrency);
@@ -581,6 +589,11 @@ namespace Game.Tests
 
             profile.UnlockStoryCastle(other);
             Assert.False(objective.IsComplete());
+            // A restart keeps the castle that the saved objective waits for.
+            SaveManager.Instance.Save(MightyGlobalData.Instance.ProgressionMonitor, true);
+            PlayerLoop.Reset();
+            profile = CreateGlobalData().PlayerProfile;
+            objective = (ProgressionObjective)MightyGlobalData.Instance.ProgressionMonitor.ActiveWatcher.Find(w => w is Reache_Castle_Objective);
             profile.UnlockStoryCastle(castle);
             Assert.True(objective.IsComplete());
         }
