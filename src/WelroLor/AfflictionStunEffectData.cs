@@ -3,9 +3,9 @@ namespace WelroLor
     public sealed class AfflictionStunEffectData : AfflictionEffectData
     {
         /// <summary>
-        /// A mask of 1 blocks only the type at bit 0.
+        /// A stun blocks physical and magical actions and movement alike.
         /// </summary>
-        public MightyActionFettersComponent m_ActionFettersToApply = new MightyActionFettersComponent(1);
+        public MightyActionFettersComponent m_ActionFettersToApply = new MightyActionFettersComponent(MightyActionFettersComponent.GetActionFetterByteValue(ActionEffectTypes.Physical) | MightyActionFettersComponent.GetActionFetterByteValue(ActionEffectTypes.Magical) | MightyActionFettersComponent.GetActionFetterByteValue(ActionEffectTypes.Movement));
 
         public override AfflictionType GetAfflictionType() {
             return AfflictionType.Stun;

@@ -641,6 +641,9 @@ namespace Game.Tests
             Until(() => afflictions.IsAfflicted(AfflictionType.Stun), 1f, "no stun");
             Commands(enemy).NotifyAttack();
             Assert.Null(enemy.CurrentAction);
+            // Nor a magical one, nor a step.
+            Assert.True(afflictions.AfflictionActionFettersComponent.IsFettered(ActionEffectTypes.Magical));
+            Assert.True(afflictions.AfflictionActionFettersComponent.IsFettered(ActionEffectTypes.Movement));
             Until(() => !afflictions.IsAfflicted(AfflictionType.Stun), 1.5f, "the stun never ended");
             Commands(enemy).NotifyAttack();
             Assert.NotNull(enemy.CurrentAction);
