@@ -124,16 +124,22 @@ namespace Rendavio.Online.UbiServices.Native
                         }
 
                         // The toolkit can return the literal text "null". Deleting the token
-                        // forces a fresh one, and the loop retries until a real token comes back.
-                        do
+                        // forces a fresh one; while none comes back, the next tick tries again
+                        // until the request times out.
+                        token = toolkit.ubimobileAccessToken_get(m_env);
+                        if (token == "null")
                         {
+                            toolkit.ubimobileAccessToken_delete(m_env);
                             token = toolkit.ubimobileAccessToken_get(m_env);
-                            if (token == "null")
+                        }
+                        if (token == "null")
+                        {
+                            if ((DateTime.Now - startTime).TotalMilliseconds > OnlineConfiguration.RequestTimout)
                             {
-                                toolkit.ubimobileAccessToken_delete(m_env);
-                                token = toolkit.ubimobileAccessToken_get(m_env);
+                                r.FailedValue = new HttpError(-1, "UbimobileToolkit::TokenNull", "No ubimobile access token could be obtained");
                             }
-                        } while (token == "null");
+                            return;
+                        }
                         credentials = new PlayerCredentials(new global::UbiServices.String(token), CredentialsType.Enum.CREDENTIALS_UBIMOBILE);
 
                         using (SessionConfig config = new SessionConfig())
@@ -191,7 +197,7 @@ namespace Rendavio.Online.UbiServices.Native
 
                             UbimobileToolkit common = UbimobileToolkit.instance;
                             // The token is kept only after the session succeeds. If saving fails,
-                            // the callback returns before RemoveUpdatedCb, so it stays hooked.
+                            // the failure value ends the Async, which unhooks this callback.
                             if (!common.ubimobileAccessToken_save(m_env, token))
                             {
                                 r.FailedValue = new HttpError(200, "UbimobileToolkit::SaveFalse", "The ubimobile access token save failed");
